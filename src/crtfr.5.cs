@@ -1,0 +1,759 @@
+using System;
+using System.Drawing;
+namespace CalvoTia.TE
+{
+	internal partial class CRtfr : COp
+	{
+		/// <summary>
+		/// Prepares the current table row for a new run of cell definitions and resets the
+		/// per-group cell properties so each following cell starts from defaults. Always returns
+		/// true, so callers checking for false never see a failure from it.
+		/// </summary>
+		internal bool SetRtfRowDefault(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup)
+		{
+			// A skipped or truncated table takes no more rows; true keeps reading going past it.
+			if (tc.True(rtf.flags & (uint)(tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE))) return true;
+			int j, l, n, p, s, x;
+			bool y;
+			int z, ar, @as;
+			// When the row being read sits at the same nesting level as the initial cell, the
+			// current row and cell are dropped so a new row is started instead of being added to
+			// the one in progress.
+			if (rtf.InitialCell > 0 && rtf.PastingColumn == false)
+			{
+				z = e.cell[rtf.InitialCell].level;
+				ar = (e.RtfCurCellId > 0 ? (short)e.cell[e.RtfCurCellId].level : 0);
+				if (z == ar)
+				{
+					e.RtfCurRowId = e.RtfCurCellId = 0;
+					group[CurGroup].InTable = false;
+				}
+			}
+			// An open row left from an earlier definition is removed before the current row is
+			// reset.
+			if (rtf.OpenRowId > 0) DeleteRtfRow(rtf, rtf.OpenRowId);
+			rtf.OpenRowId = 0;
+			// A row already finalized is being defined again: its cells are reused in order, so
+			// only the last-cell pointer and the group cell defaults are reset, and REFRESHCONTPTR
+			// tells CreateRtfCell to walk the existing cells.
+			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.FINALIZED))
+			{
+				@as = (int)e.TableRow[e.RtfCurRowId].FirstCell;
+				while (@as > 0 && tc.True(e.cell[@as].flags & (uint)tc.CFLAG.INVALID)) @as = (int)e.cell[@as].NextCell;
+				// RtfLastCellX points at the cell before the first valid one, or is 0 when that
+				// cell starts the row, so the next cell is taken from the row's first cell.
+				if (@as <= 0 || e.cell[@as].PrevCell <= 0) e.RtfLastCellX = 0;
+				else e.RtfLastCellX = (int)e.cell[@as].PrevCell;
+				// Border slots 0 to 18 are cleared; CreateRtfCell reads slots 4 to 7 for the cell
+				// sides and slots 6 and 7 for the margin.
+				for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
+				for (s = 0; s < 19; s++) group[CurGroup].BorderColor[s] = tc.CLR_AUTO;
+				group[CurGroup].CellShading = (int)0;
+				group[CurGroup].CellPatBC = tc.CLR_WHITE;
+				group[CurGroup].CellPatFC = Color.Black;
+				group[CurGroup].CellColSpan = (int)1;
+				group[CurGroup].TextAngle = (int)0;
+				group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
+				// -1 marks padding as unset; CreateRtfCell then takes the padding from the row.
+				group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = -1;
+				e.TableAux[e.RtfCurRowId].flags |= (uint)tc.TBLAUX.REFRESHCONTPTR;
+				return true;
+			}
+			l = e.RtfCurRowId;
+			if (l > 0)
+			{
+				// A virtual row keeps its cells and is only marked to reuse them; otherwise every
+				// valid cell is removed so the row gets new cells.
+				if (tc.True(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL))
+				{
+					e.TableAux[l].flags |= (uint)tc.TBLAUX.REFRESHCONTPTR;
+				}
+				else
+				{
+					x = (int)e.TableRow[l].FirstCell;
+					while (x > 0)
+					{
+						if (tc.False(e.cell[x].flags & (uint)tc.CFLAG.INVALID))
+							RemoveCell(x);
+						// NextCell is read after RemoveCell, so the cell record must still hold
+						// its link once removed.
+						x = e.cell[x].NextCell;
+					}
+				}
+				// When no cells remain, the row record is rebuilt from scratch, keeping only its
+				// links to the previous and next rows so the row chain stays whole.
+				if (e.TableRow[l].FirstCell <= 0)
+				{
+					n = (int)e.TableRow[l].PrevRow;
+					p = (int)e.TableRow[l].NextRow;
+					e.TableRow[l] = new tc.StrTableRow();
+					e.TableRow[l].init();
+					e.TableAux[l] = new tc.StrTableAux();
+					e.TableRow[l].InUse = true;
+					e.TableRow[l].PrevRow = (short)n;
+					e.TableRow[l].NextRow = (short)p;
+					e.TableRow[l].flags = tc.ResetUintFlag(ref e.TableRow[l].flags, (uint)tc.RFLAGS.RESTOREWIDTHS);
+					e.TableRow[l].CellMargin = 0;
+					e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = (int)-1;
+				}
+				e.TableRow[l].MinHeight = 0;
+			}
+			else if ((l = GetTableRowSlot()) > 0)
+			{
+				e.TableRow[l].InUse = true;
+				n = e.RtfCurRowId;
+				e.RtfCurRowId = l;
+				if (n > 0)
+				{
+					e.TableRow[n].NextRow = (short)l;
+					e.TableRow[l].PrevRow = (short)n;
+				}
+				else e.TableRow[l].PrevRow = (short)-1;
+				e.TableRow[l].FirstCell = (short)-1;
+				e.TableRow[l].NextRow = (short)-1;
+				e.TableRow[l].CellMargin = 0;
+				e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = (int)-1;
+				// -2 marks the row band as not yet assigned, both on the row and in the group.
+				e.TableAux[l].RowBand = -2;
+				group[CurGroup].RowBand = -2;
+				// A pending row-keep request is used once, by this row only, and then cleared.
+				if (tc.True(rtf.flags1 & (uint)tc.RTF1.PRESROWKEEP))
+				{
+					e.TableRow[l].flags |= (uint)tc.RFLAGS.ROWKEEP;
+					tc.ResetUintFlag(ref rtf.flags1, (uint)tc.RTF1.PRESROWKEEP);
+				}
+			}
+			if (tc.True(e.TerFlags7 & (uint)tc.TFLAG7.DEFAULTRTL))
+				e.TableRow[l].flow = (byte)tc.TEFLOW.RTL;
+			// The column-paste case applies only to rows that hold RESTOREWIDTHS and have a valid
+			// starting column.
+			y = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & (uint)tc.RFLAGS.RESTOREWIDTHS));
+			// A virtual row keeps its current cell so the reused cells continue from where they
+			// were.
+			if (tc.False(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL)) e.RtfCurCellId = 0;
+			e.RtfLastCellX = 0;
+			if (y)
+			{
+				//If a row with RESTOREWIDTHS flag, then we know table must have been pasting as column
+				j = (int)rtf.InitTblCol;
+				// Moves to the cell before the paste column, counting column spans. Example:
+				// InitTblCol 3 over cells spanning 1 and 1 moves two cells and stops with j at 1.
+				if (j > 0)
+				{
+					e.RtfLastCellX = (int)e.TableRow[l].FirstCell;
+					while (j > 1 && e.cell[e.RtfLastCellX].NextCell > 0)
+					{
+						j -= e.cell[e.RtfLastCellX].ColSpan;
+						e.RtfLastCellX = (int)e.cell[e.RtfLastCellX].NextCell;
+					}
+				}
+			}
+			for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
+			for (s = 0; s < 19; s++) group[CurGroup].BorderColor[s] = tc.CLR_AUTO;
+			group[CurGroup].CellShading = (int)0;
+			group[CurGroup].CellPatBC = tc.CLR_WHITE;
+			group[CurGroup].CellPatFC = Color.Black;
+			group[CurGroup].CellColSpan = (int)1;
+			group[CurGroup].TextAngle = (int)0;
+			group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
+			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = (int)-1;
+			// Marking the row finalized makes a repeated row definition take the reuse path above.
+			e.TableAux[e.RtfCurRowId].flags |= (uint)tc.TBLAUX.FINALIZED;
+			rtf.TableRead = true;
+			return true;
+		}
+		/// <summary>
+		/// Starts a table at the current group: ends a pending paragraph, sets the table nesting
+		/// level, and prepares the first row. ResultCode is set only on failure.
+		/// </summary>
+		internal bool BeginRtfTable(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup, out int ResultCode)
+		{
+			ResultCode = 0;
+			if (tc.True(group[CurGroup].FrmFlags & (uint)tc.GFRM2.INTABLE)) rtf.TableInFrame = true;
+			// For later input types, when non-table text just ended a line that is not part of a
+			// segment chain, a paragraph mark is sent first so the table starts on its own line.
+			if (e.RtfInput >= (int)tc.RTF_INPUT.WORDPADWRITE2 && e.RtfInput != (int)tc.RTF_INPUT.WORD0 && tc.False(rtf.flags1 & (uint)tc.RTF1.BODYTEXT)
+				&& e.RtfCurCellId == 0 && e.CurLine > 0 && e.text[e.CurLine - 1].len > 0 && e.text[e.CurLine - 1].cid == 0 &&
+				tc.False(e.text[e.CurLine - 1].flags & ((uint)tc.TFLAG.FIRSTSEG | (uint)tc.TFLAG.CONTSEG)))
+			{
+				rtf.OutBuf += new string(e.ParaChar, 1);
+				rtf.OutBufLen++;
+				if (!SendRtfText(rtf)) { ResultCode = (int)rtf.RtfResult.TABLE_ERR; return false; }
+			}
+			// A column paste must start with a table; text read before the first table stops the
+			// reading here.
+			if (rtf.PastingColumn && rtf.SomeTextRead && tc.False(rtf.TableRead))
+			{
+				//pasting column needs be rtf stream text not starting with table, we truncate here 
+				//and inform application
+				rtf.SuspendReading = true;
+				MessageBeep(0);
+				return false;
+			}
+			if (tc.False(group[CurGroup].gflags & (uint)tc.RTFGRP.PLAINTEXT) && tc.False(rtf.flags1 & (uint)tc.RTF1.PASTEDTABLE))
+			{
+				// The group level is one below the start level when the table is not embedded, and
+				// the table level is changed only when it differs.
+				group[CurGroup].level = e.RtfInitLevel + 1;
+				if (rtf.EmbedTable == false)
+					group[CurGroup].level--;
+				if (rtf.CurTblLevel != group[CurGroup].level)
+					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, (int)rtf.CurTblLevel);
+			}
+			if (tc.True(group[CurGroup].gflags2 & (uint)tc.RTFGRP2.DFRMTXT) && tc.False(rtf.flags1 & (uint)tc.RTF1.PASTEDTABLE))
+			{
+				if (rtf.CurTblLevel != group[CurGroup].level)
+					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, (int)rtf.CurTblLevel);
+			}
+			if (SetRtfRowDefault(rtf, group, CurGroup) == false)
+			{
+				ResultCode = (int)rtf.RtfResult.OUTOFMEM;
+				return false;
+			}
+			rtf.SkipSpaces = true;
+			return true;
+		}
+		//create a cell
+		internal bool CreateRtfCell(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup)
+		{
+			int j, n;
+			int m = 0;
+			int mc = 0;
+			int s, x, y, z, ax, ay;
+			bool bf1 = false;
+			// The width values are read and cleared before the truncation check, so they never
+			// carry over to a later cell, even in a skipped table.
+			m = group[CurGroup].clwWidth;
+			mc = group[CurGroup].clftsWidth;
+			group[CurGroup].clwWidth = 0;
+			group[CurGroup].clftsWidth = 0;
+			if (tc.True(rtf.flags & ((uint)tc.RTF.SKIPPINGTBL | (uint)tc.RTF.TRUNCTABLE))) return true; //truncated table
+
+			int ResultCode;
+			if (e.RtfCurRowId == 0)
+			{
+				// With no current row, an open row is resumed before a new table is started.
+				if (rtf.OpenRowId > 0)
+				{
+					e.RtfCurRowId = rtf.OpenRowId;
+					e.RtfCurCellId = rtf.OpenCellId;
+					e.RtfLastCellX = rtf.OpenLastCellX;
+				}
+				else if (BeginRtfTable(rtf, group, CurGroup, out ResultCode) == false)
+					return PrintError(tc.ERR_INSUFFICIENT_MEMORY_TABLE, null);
+			}
+			s = -1;
+			// When a finalized row is being defined again, the next existing cell after
+			// RtfLastCellX is reused; an invalid one forces a new slot.
+			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.REFRESHCONTPTR))
+			{
+				if (e.RtfLastCellX == 0) s = e.TableRow[e.RtfCurRowId].FirstCell;
+				else
+				{
+					s = e.cell[e.RtfLastCellX].NextCell;
+					if (s > 0 && tc.True(e.cell[s].flags & (uint)tc.CFLAG.INVALID)) s = -1;
+				}
+			}
+			if (s <= 0)
+			{
+				if ((s = GetCellSlot(false)) <= 0)
+				{
+					PrintError(tc.ERR_LIMIT_CELLS, null);
+					rtf.flags |= (uint)tc.RTF.TRUNCTABLE;
+					return true;
+				}
+				bf1 = true;
+				e.cell[s].InUse = true;
+				e.cell[s].row = e.RtfCurRowId;
+				e.cell[s].LastLine = e.cell[s].FirstLine = -1;
+				e.cell[s].level = (short)(rtf.CurTblLevel - 1);
+				// The new cell's parent is the current cell one table level up; that parent's row
+				// is flagged so nesting is written out.
+				e.cell[s].ParentCell = (int)(ax = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
+				if (e.HtmlMode) e.cell[s].flags |= (uint)tc.CFLAG.HTML;
+				if (ax > 0)
+				{
+					ay = e.cell[ax].row;
+					e.TableRow[ay].flags |= (uint)tc.RFLAGS.WRITETAG;
+				}
+				e.cell[s].NextCell = e.cell[s].PrevCell = -1;
+			}
+
+			z = e.TableRow[e.RtfCurRowId].CellMargin;
+			// The cell margin is the largest of the row margin and the group border slots 6 and 7.
+			z = Math.Max(z, group[CurGroup].BorderWidth[6]);
+			z = Math.Max(z, group[CurGroup].BorderWidth[7]);
+			e.cell[s].margin = (short)z;
+			// Padding comes from the group only when some side was set. -2 means "use the row's
+			// value", and a negative result then falls back to the margin for left and right and
+			// to 0 for top and bottom.
+			if (group[CurGroup].ClLeftPad != -1 || group[CurGroup].ClRightPad != -1 || group[CurGroup].ClTopPad != -1 || group[CurGroup].ClBotPad != -1)
+			{
+				if (group[CurGroup].ClLeftPad == -2)
+					group[CurGroup].ClLeftPad = (int)e.TableRow[e.RtfCurRowId].LeftPad;
+				if (group[CurGroup].ClRightPad == -2)
+					group[CurGroup].ClRightPad = (int)e.TableRow[e.RtfCurRowId].RightPad;
+				if (group[CurGroup].ClTopPad == -2)
+					group[CurGroup].ClTopPad = e.TableRow[e.RtfCurRowId].TopPad;
+				if (group[CurGroup].ClBotPad == -2)
+					group[CurGroup].ClBotPad = e.TableRow[e.RtfCurRowId].BotPad;
+
+				e.cell[s].LeftPad = (int)(group[CurGroup].ClLeftPad >= 0 ? group[CurGroup].ClLeftPad : z);
+				e.cell[s].RightPad = (int)(group[CurGroup].ClRightPad >= 0 ? group[CurGroup].ClRightPad : z);
+				e.cell[s].TopPad = (int)(group[CurGroup].ClTopPad >= 0 ? (short)group[CurGroup].ClTopPad : 0);
+				e.cell[s].BotPad = (int)(group[CurGroup].ClBotPad >= 0 ? (short)group[CurGroup].ClBotPad : 0);
+			}
+			else
+			{
+				e.cell[s].LeftPad = (int)e.TableRow[e.RtfCurRowId].LeftPad;
+				e.cell[s].RightPad = (int)e.TableRow[e.RtfCurRowId].RightPad;
+				e.cell[s].TopPad = (int)e.TableRow[e.RtfCurRowId].TopPad;
+				e.cell[s].BotPad = (int)e.TableRow[e.RtfCurRowId].BotPad;
+			}
+			e.cell[s].border = (byte)0;
+			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.LEFT])) e.cell[s].border |= (byte)tc.CBD.LFT;
+			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.TOP])) e.cell[s].border |= (byte)tc.CBD.TOP;
+			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.RIGHT])) e.cell[s].border |= (byte)tc.CBD.RGT;
+			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.BOTTOM])) e.cell[s].border |= (byte)tc.CBD.BOT;
+			if (tc.True(e.cell[s].border & (byte)tc.CBD.LFT))
+				e.cell[s].BorderWidth[0] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.LEFT];
+			if (tc.True(e.cell[s].border & (byte)tc.CBD.TOP))
+				e.cell[s].BorderWidth[1] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.TOP];
+			if (tc.True(e.cell[s].border & (byte)tc.CBD.RGT))
+				e.cell[s].BorderWidth[2] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.RIGHT];
+			if (tc.True(e.cell[s].border & (byte)tc.CBD.BOT))
+				e.cell[s].BorderWidth[3] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.BOTTOM];
+			e.cell[s].BorderColor[0] = group[CurGroup].BorderColor[(int)tc.RTFCELL.LEFT];
+			e.cell[s].BorderColor[1] = group[CurGroup].BorderColor[(int)tc.RTFCELL.TOP];
+			e.cell[s].BorderColor[2] = group[CurGroup].BorderColor[(int)tc.RTFCELL.RIGHT];
+			e.cell[s].BorderColor[3] = group[CurGroup].BorderColor[(int)tc.RTFCELL.BOTTOM];
+			// Clears the four side borders so the next cell does not inherit them; the other
+			// border slots stay for the row.
+			for (j = 0; j < 4; j++)  //reset cell border vars for next cell
+			{
+				group[CurGroup].BorderWidth[4 + j] = 0;
+				group[CurGroup].BorderColor[4 + j] = tc.CLR_AUTO;
+			}
+			e.cell[s].shading = (int)group[CurGroup].CellShading;
+			e.cell[s].BackColor = group[CurGroup].CellPatBC;
+			// A pattern color other than black is mixed into the back color here, so the cell
+			// keeps no separate shading percent.
+			if (group[CurGroup].CellShading > 0 && group[CurGroup].CellPatFC != Color.Black)
+			{
+				e.cell[s].BackColor = GetShadedColor(group[CurGroup].CellPatFC, group[CurGroup].CellPatBC, group[CurGroup].CellShading);
+				e.cell[s].shading = 0;
+			}
+			if (group[CurGroup].CellColSpan > 0) e.cell[s].ColSpan = (ushort)group[CurGroup].CellColSpan;
+			e.cell[s].TextAngle = (short)group[CurGroup].TextAngle;
+			group[CurGroup].CellShading = (int)0;
+			group[CurGroup].CellPatBC = tc.CLR_WHITE;
+			group[CurGroup].CellPatFC = Color.Black;
+			group[CurGroup].CellColSpan = (int)1;
+			group[CurGroup].TextAngle = (int)0;
+			group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
+			group[CurGroup].CellMargin = (int)0;
+			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = (int)-1;
+			// Only the cell flag bits in this mask are copied from the group, and they are cleared
+			// from the group after use.
+			n = 94208;
+			e.cell[s].flags = tc.ResetUintFlag(ref e.cell[s].flags, (uint)n);
+			e.cell[s].flags |= (uint)(group[CurGroup].CellFlags & n);
+			group[CurGroup].CellFlags = tc.ResetUintFlag(ref group[CurGroup].CellFlags, (uint)n);
+			if (e.RtfCurCellId == 0) e.RtfCurCellId = s;
+			// Only a new slot is linked after RtfLastCellX; a reused cell is already in the row.
+			if (bf1)
+				InsertCell(s, e.RtfLastCellX, e.RtfCurRowId, 'A');
+			if (e.RtfLastCellX > 0) x = e.cell[e.RtfLastCellX].x + e.cell[e.RtfLastCellX].width;
+			else x = e.TableRow[e.RtfCurRowId].indent;
+			e.cell[s].x = x;
+			y = rtf.IntParam;
+			
+			// With RESTOREWIDTHS the width is the gap from the previous right edge; otherwise it
+			// runs from the cell's x to the right edge, plus the row's added indent.
+			if (tc.True(e.TableRow[e.RtfCurRowId].flags & (uint)tc.RFLAGS.RESTOREWIDTHS)) e.cell[s].width = y - rtf.PrevCellX;
+			else e.cell[s].width = y - x + e.TableRow[e.RtfCurRowId].AddedIndent;
+			// An exact width overrides the edge value, and the running edge is moved by the same
+			// amount so later cells shift with it. Example: right edge 3000, exact width 2000 for
+			// a cell at 0 gives PrevCellX 2000.
+			if (m > 0 && mc == (int)tc.CLW_RULE.EXACT)
+			{
+				e.cell[s].width = m;
+				if (m <= e.cell[s].margin * 2)
+					//make sure we don't stretch the bottom when margins are too large vs cell width
+				{
+					// Example: width 100 with margin 60 gives margin (100-40)/2 = 30; a width
+					// under 40 gives 0.
+					e.cell[s].margin = (short)((m - 40) / 2);
+					if (e.cell[s].margin < 0) e.cell[s].margin = 0;
+				}
+				y += (m - rtf.IntParam);
+			}
+			else if (mc == (int)tc.CLW_RULE.AUTO)  //auto width
+			{
+				e.cell[s].flags |= (uint)(tc.CFLAG.FIXCELLWIDTH | tc.CFLAG.CFWCHANGED);
+				e.ReformatTable = true;
+			}
+			// An auto-width cell keeps no fixed width; every other cell fixes its current width.
+			if (mc == (int)tc.CLW_RULE.AUTO)
+				e.cell[s].FixWidth = 0;
+			else e.cell[s].FixWidth = e.cell[s].width;
+			rtf.PrevCellX = y;
+			e.RtfLastCellX = s;
+			// The page-break and keep requests apply once, to this cell only.
+			if (tc.True(rtf.flags & (uint)tc.RTF.INITPCELL))
+			{
+				e.cell[s].flags |= (uint)tc.CFLAG.PAGEBREAKBEFORE;
+				rtf.flags = tc.ResetUintFlag(ref rtf.flags, (uint)tc.RTF.INITPCELL);
+			}
+			else tc.ResetUintFlag(ref e.cell[s].flags, (uint)tc.CFLAG.PAGEBREAKBEFORE);
+			if (tc.True(rtf.flags1 & (uint)tc.RTF1.PCELLKEEP))
+			{
+				e.cell[s].flags |= (uint)tc.CFLAG.CELLKEEP;
+				rtf.flags1 = tc.ResetUintFlag(ref rtf.flags1, (uint)tc.RTF1.PCELLKEEP);
+			}
+			else tc.ResetUintFlag(ref e.cell[s].flags, (uint)tc.CFLAG.CELLKEEP);
+			return true;
+		}
+
+		/// <summary>
+		/// Sends the collected text in OutBuf into the document with the current group's format and
+		/// empties the buffer. A buffer that is empty, at group level 0, or inside a page-number
+		/// field is dropped and counts as success.
+		/// </summary>
+		internal bool SendRtfText(tc.ClsRtf rtf)
+		{
+			bool rc;
+			tc.StrRtfGroup grp = rtf.group[rtf.GroupLevel];
+			tc.StrRtfPict pict = new tc.StrRtfPict();
+			tc.StrRtfObject obj = new tc.StrRtfObject();
+			if (rtf.OutBufLen == 0) return true;
+			if (rtf.GroupLevel == 0)  //too many }
+			{
+				rtf.OutBufLen = 0;
+				rtf.OutBuf = "";
+				return true;
+			}
+			if (rtf.InitFieldId > 0 && (rtf.group[rtf.GroupLevel].FieldId == (int)tc.RFC.FLD_PAGE ||
+				rtf.group[rtf.GroupLevel].FieldId == (int)tc.RFC.FLD_NUMPAGES))
+			{
+				rtf.OutBufLen = 0;
+				rtf.OutBuf = "";
+				return true;
+			}
+			// The text is left in OutBuf here, unlike the other early returns.
+			if (tc.True(rtf.group[rtf.GroupLevel].gflags & (uint)tc.RTFGRP.SHPTEXT)) return true; //text either processed or ignored
+			// Text inside a form item is added to that form's starting text and not put into the
+			// document.
+			if (tc.True(grp.gflags & (uint)tc.RTFGRP.FORMITEM) && rtf.pict >= 0 && rtf.pict < e.TotalFonts && e.TerFont[rtf.pict].InUse &&
+				tc.True(e.TerFont[rtf.pict].style & (uint)tc.FS.FORMITEM))
+			{
+				tc.ClsForm ff = e.TerFont[rtf.pict].form;
+				ff.InitText += rtf.OutBuf;
+				rtf.OutBufLen = 0;
+				rtf.OutBuf = "";
+				return true;
+			}
+			if (rtf.group[rtf.GroupLevel].TypeFace == null || rtf.group[rtf.GroupLevel].TypeFace.Length == 0)
+				GetRtfDefaultFont(rtf);
+
+			// A buffer holding only the field marker is sent as a form field; anything else is
+			// sent as characters.
+			if (rtf.OutBufLen == 1 && rtf.OutBuf[0] == tc.ET_OBJ_FLD) rc = ImportRtfData(tc.ET_MEM_FORMFIELD, ref rtf.group[rtf.GroupLevel], rtf, pict, obj);
+			else rc = ImportRtfData(tc.ET_MEM_CHAR, ref rtf.group[rtf.GroupLevel], rtf.OutBuf, pict, obj);
+			if (rtf.OutBufLen > 0) rtf.PrevChar = rtf.OutBuf[rtf.OutBufLen - 1];
+
+			// When an Asian character is not yet complete, its last character stays in the buffer
+			// so it can be joined with the bytes that follow.
+			if (rtf.HasIncompleteAsianChar && rtf.OutBufLen > 0)
+			{
+				rtf.OutBuf = rtf.OutBuf.Substring(rtf.OutBufLen - 1);
+
+				rtf.OutBufLen = rtf.OutBuf.Length;
+				rtf.HasIncompleteAsianChar = false;
+			}
+			else
+			{
+
+				rtf.OutBuf = "";
+				rtf.OutBufLen = 0;
+			}
+			rtf.OutBufHasUnicode = false;
+			rtf.flags |= (uint)tc.RTF.PTEXT;
+			rtf.flags1 |= (uint)tc.RTF1.BODYTEXT;
+			return rc;
+		}
+		/// <summary>
+		/// Fills in the group's typeface, family and character set from its default font, finding
+		/// that font's slot once per group chain. Ids 0 to 499 are their own slots; other ids are
+		/// searched from slot 500.
+		/// </summary>
+		internal bool GetRtfDefaultFont(tc.ClsRtf rtf)
+		{
+			tc.StrRtfGroup grp = GetRtfGroup(rtf);
+			int j, fi, df;
+			if (tc.False(grp.gflags2 & (uint)tc.RTFGRP2.DEFFSET))
+			{
+				// \f0 \f12 \f55
+				df = rtf.group[rtf.GroupLevel].DefFont;
+				if (df >= 0 && df < 500) fi = df;
+				else
+				{
+					fi = 500;
+					// An id not found leaves fi at MaxRtfFonts.
+					while (fi < grp.MaxRtfFonts)
+					{
+						if (grp.font[fi].InUse && grp.font[fi].FontId == df) break;
+						else fi++;
+					}
+				}
+				// The slot found is stored in every group from RtfGroup up to the current level,
+				// and DEFFSET stops the search from being repeated.
+				for (j = rtf.group[rtf.GroupLevel].RtfGroup; j <= rtf.GroupLevel; j++)
+				{
+					rtf.group[j].DefFont = fi;
+					rtf.group[j].gflags2 |= (uint)tc.RTFGRP2.DEFFSET;
+				}
+			}
+			fi = rtf.group[rtf.GroupLevel].DefFont;
+			rtf.group[rtf.GroupLevel].TypeFace = grp.font[fi].name;
+			rtf.group[rtf.GroupLevel].FontFamily = grp.font[fi].family;
+			rtf.group[rtf.GroupLevel].CharSet = grp.font[fi].CharSet;
+			return true;
+		}
+
+		/// <summary>
+		/// Reads words until the group that was open on entry closes. Data after \bin is read as
+		/// raw characters so braces inside it do not end the group.
+		/// </summary>
+		internal int SkipRtfGroup(tc.ClsRtf rtf)
+		{
+			int i, nl;
+			nl = rtf.GroupLevel;
+			while (true)
+			{
+				if (!GetRtfWord(rtf)) return tc.KEYWD_MEM;
+				else
+				{
+					if (rtf.IsControlWord && rtf.CurWord == "bin")
+					{
+						int nbytes = (int)rtf.DoubleParam;
+						rtf.WordLen = 0;
+						for (i = 0; ; i++)
+						{
+							if (!GetRtfChar(rtf)) break;
+							// The loop reads at least one character, even when nbytes is 0.
+							if (i >= nbytes - 1) break;
+						}
+					}
+					else if (rtf.GroupEnd && rtf.GroupLevel < nl) break;
+				}
+			}
+			return tc.KEYWD_OK;
+		}
+		/// <summary>
+		/// Reads the font table group into the group's font array. Font ids 0 to 499 go to the slot
+		/// with the same number; other ids take the first free slot from 500 up. The array grows on
+		/// demand up to 5000 slots.
+		/// </summary>
+		internal int ReadRtfFontTable(tc.ClsRtf rtf)
+		{
+			tc.StrRtfFont[] font = null;
+			tc.StrRtfGroup[] group = rtf.group;
+			int j, i, s, nbytes, fid, gi, sid, lev;
+			int ext = 0;
+			ext = rtf.GroupLevel;
+			GetRtfGroup(rtf, out gi);
+			font = group[gi].font;
+			while (true)
+			{
+				if (!GetRtfWord(rtf)) return tc.KEYWD_MEM;
+				if (rtf.GroupBegin)
+				{
+				}
+				else if (rtf.GroupEnd)
+				{
+					if (rtf.GroupLevel < ext) break;
+				}
+				else
+				{
+					// Plain text at the table's own level is ignored.
+					if (rtf.GroupLevel == ext && !rtf.IsControlWord) continue;
+					if (strcmpi(rtf.CurWord, "f") == 0)
+					{
+						fid = rtf.IntParam;
+						if (fid >= 0 && fid < 500) sid = fid;
+						else
+						{
+							// At first a large id takes slot 500, which makes the array grow.
+							if (group[gi].MaxRtfFonts < 500) sid = 500;
+							else
+							{
+								sid = 500;
+								while (sid < group[gi].MaxRtfFonts)
+								{
+									if (tc.False(font[sid].InUse)) break;
+									else sid++;
+								}
+							}
+						}
+						if (sid < 0 || sid >= 5000) return tc.KEYWD_SYNTAX;
+						if (sid >= group[gi].MaxRtfFonts)
+						{
+							// The array grows 50 slots past the needed one, capped at 4999 slots
+							// but never smaller than sid+1. Example: sid 500 gives 550 slots.
+							nbytes = sid + 50;
+							if (nbytes >= 5000) nbytes = 5000 - 1;
+							if (nbytes < sid + 1) nbytes = sid + 1;
+							group[gi].font = ReAlloc(group[gi].font, nbytes);
+							for (j = group[gi].MaxRtfFonts; j < nbytes; j++)
+							{
+								tc.StrRtfFont i_as;
+								i_as = new tc.StrRtfFont();
+								group[gi].font[j] = i_as.init();
+							}
+							group[gi].MaxRtfFonts = nbytes;
+							font = group[gi].font;
+						}
+						font[sid].InUse = true;
+						font[sid].FontId = fid;
+						font[sid].CharSet = (int)tc.CS_OPTION_DEFAULT;
+						font[sid].family = "";
+						font[sid].name = "";
+						bool bh = false;
+						if (!GetRtfWord(rtf)) return tc.KEYWD_MEM;
+						// The word after \f is either the character set, or a family word that
+						// loses its leading f; plain text is kept for the name loop below.
+						if (rtf.IsControlWord)
+						{
+							if (strcmpi(rtf.CurWord, "fcharset") == 0) //fcharset0
+								font[sid].CharSet = i = rtf.IntParam;
+							else
+							{
+								bool bflam = true;
+								if (rtf.WordLen <= 1) return tc.KEYWD_SYNTAX;
+								if (rtf.CurWord[0] != 'f' && rtf.CurWord[0] != 'F') bflam = false;
+								if (rtf.CurWord.Length > 29) rtf.CurWord = rtf.CurWord.Substring(0, 29);
+								font[sid].family = rtf.CurWord;
+								if (bflam) font[sid].family = font[sid].family.Substring(1);
+								else if (font[sid].family.Length == 0) font[sid].family = rtf.CurWord;
+								font[sid].family = font[sid].family.Trim();
+							}
+						}
+						else bh = true;
+						lev = rtf.GroupLevel;
+						bool fault = true;
+						while (true)
+						{
+							// bh makes the first pass use the word already read.
+							if (!bh && !GetRtfWord(rtf)) return tc.KEYWD_MEM;
+							bh = false;
+							if (rtf.GroupEnd && rtf.GroupLevel < lev)
+							{
+								font[sid].name = font[sid].name.Trim();
+								break;
+							}
+							if (rtf.WordLen == 0) continue;
+							if (rtf.IsControlWord)
+							{
+								// An alternate name is skipped when the main name is Unicode or a
+								// common font; otherwise the main name moves to name2 and the
+								// alternate text is read as the name.
+								if (strcmpi(rtf.CurWord, "falt") == 0)
+								{
+									bool isUnicode = false;
+									string n = font[sid].name.ToLower();
+									GetCharSet(e.TerGr, (string)font[sid].name, ref isUnicode);
+									if (isUnicode == true || n == "arial" || n == "courier" || n == "courier new" ||
+										n == "times new roman")
+									{
+										if (rtf.GroupLevel > lev) SkipRtfGroup(rtf);
+									}
+									else { font[sid].name2 = font[sid].name; font[sid].name = ""; fault = true; }
+								}
+								else if (strcmpi(rtf.CurWord, "fcharset") == 0)
+									font[sid].CharSet = i = rtf.IntParam;
+								else if (rtf.GroupLevel > lev) SkipRtfGroup(rtf);
+							}
+							else
+							{
+								if (fault) font[sid].name += rtf.CurWord;
+								int dl = rtf.CurWord.Length;
+								// A trailing ';' ends the font name; it is cut off, and a trailing
+								// word from the charset list is removed too.
+								if (dl > 0 && rtf.CurWord[dl - 1] == ';')
+								{
+									if (rtf.WordHasHex)
+									{
+										s = font[sid].name.Length;
+										font[sid].name = font[sid].name.Substring(0, s - 1);
+									}
+									else
+									{
+										s = font[sid].name.Length;
+										if (fault && s > 0)
+										{
+											bool isUnicode = false;
+											font[sid].name = font[sid].name.Substring(0, s - 1);
+											font[sid].name = font[sid].name.Trim();
+											GetCharSet(e.TerGr, (string)font[sid].name, ref isUnicode);
+											if (isUnicode == false)
+											{
+												string ChSets = "Western,Greek,Cyr,CE,(Hebrew),(Arabic),(Baltic)";
+												for (j = font[sid].name.Length - 1; j >= 0; j--)
+													if (font[sid].name[j] == ' ') break;
+												if (j > 0)
+												{
+													string tst = font[sid].name.Substring(j + 1);
+													if (ChSets.IndexOf(tst) >= 0)
+													{
+														font[sid].name = font[sid].name.Substring(0, j);
+														font[sid].name = font[sid].name.Trim();
+													}
+												}
+											}
+											string upper = font[sid].name.ToUpper();
+											// Wingdings names are given character set 2.
+											if (upper.IndexOf("WINGDINGS") == 0) font[sid].CharSet = 2;
+											// An empty name copies font 0.
+											if (font[sid].name.Length == 0)  //WordPad fonttable 
+											{
+												font[sid].name = font[0].name;
+												font[sid].family = font[0].family;
+												font[sid].CharSet = font[0].CharSet;
+											}
+										}
+										// Only a ';' at the entry's own level ends the entry; one
+										// inside a nested group keeps reading and stops collecting
+										// the name.
+										if (rtf.GroupLevel == lev) break;
+										fault = false;
+									}
+								}
+							}
+						}
+					}
+					else
+					{
+						if (!rtf.IsControlWord) return tc.KEYWD_SYNTAX;
+						int rc = ProcessRtfControl(rtf);
+						if (rc != tc.KEYWD_OK) return rc;
+					}
+				}
+			}
+			GetRtfDefaultFont(rtf);
+			// For older input types, the editor's default font follows the document default when
+			// the face, size or style differs; the stored size is halved when passed on.
+			if (e.RtfInput < (long)tc.RTF_INPUT.WORDPADWRITE2)
+			{
+				if (group[rtf.GroupLevel].TypeFace != e.TerFont[0].TypeFace ||
+					group[rtf.GroupLevel].PointSize2 != e.TerFont[0].TwipsSize / 10 ||
+					group[rtf.GroupLevel].style != e.TerFont[0].style)
+					e.SetTerDefaultFont(group[rtf.GroupLevel].TypeFace,
+						group[rtf.GroupLevel].PointSize2 / 2,
+						group[rtf.GroupLevel].style, e.TerFont[0].TextColor, false);
+			}
+			return tc.KEYWD_OK;
+		}
+
+}
+}
