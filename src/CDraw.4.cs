@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 namespace CalvoTia.TE {
-internal class CDraw : COp {
+internal partial class CDraw : COp {
 
   // perform DG_SelectText
   public bool SelectTerText(

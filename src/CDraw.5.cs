@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using CalvoTia.TE;
-using CalvoTia.SuiForms;
 
 namespace CalvoTia.TE
 {

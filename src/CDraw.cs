@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace CalvoTia.TE
 {
-internal class CDraw : COp
+internal partial class CDraw : COp
 {
 internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   {

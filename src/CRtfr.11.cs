@@ -1,6 +1,6 @@
-using tc;
+using static CalvoTia.TE.tc;
 namespace CalvoTia.TE {
-	internal class CRtfr : COp {
+	internal partial class CRtfr : COp {
 		#region Fix negative indents
 		internal bool FixNegativeIndents(ClsRtf rtf) {
 			var i = 0;

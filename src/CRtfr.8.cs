@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using tc = MsOfcLib.tzctl;
 using sc = System.Windows.Forms;
-using SS = MsOfcLib;
 
 namespace CalvoTia.TE
 {

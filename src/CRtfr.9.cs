@@ -1,12 +1,13 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using static tc;
+using static CalvoTia.TE.tc;
 
 namespace CalvoTia.TE
 {
     internal partial class CRtfr : COp
     {
+        Tern Tx { get { return e; } }
         /// <summary>
         /// Parses one shape group token by token until the group that opened it closes. Returns 0
         /// when done, 1 when a word cannot be read, 3 when sending the shape paragraph text fails,

@@ -11,7 +11,7 @@ namespace CalvoTia.TE {
   /// Reads RTF from a file or string into the control, saves undo for inserts, and fixes up lines
   /// afterwards.
   /// </summary>
-  internal class CRtfr : COp {  // contains funcs for RTF input/output 11-25-05
+  internal partial class CRtfr : COp {  // contains funcs for RTF input/output 11-25-05
     internal CRtfr(Tern Tern) : base(Tern) { e = Tern; }
 
    /// <summary>
