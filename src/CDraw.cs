@@ -7,6 +7,7 @@ namespace CalvoTia.TE
 {
 internal partial class CDraw : COp
 {
+internal CDraw(Tern tern) : base(tern) { }
 internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   {
   int left,n,i,j,x,y,temp,width,pfmt,fmt,space,space2,first,height,SpaceBef,SpaceAft,ParaSpaceBef,ParaSpaceAft;

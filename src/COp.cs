@@ -11,5 +11,8 @@ namespace CalvoTia.TE
 		{
 			e = tern;
 		}
+
+		internal CInit init { get { return e.init; } }
+		internal CTrk trk { get { return e.trk; } }
 	}
 }

@@ -7,8 +7,20 @@ namespace CalvoTia.TE
 	/// </summary>
 	public partial class Tern : UserControl
 	{
+		internal CRtfr rtfr;
+		internal CDraw draw;
+		internal CCtl ctl;
+		internal CInit init;
+		internal CTrk trk;
+
 		public Tern()
 		{
+			rtfr = new CRtfr(this);
+			draw = new CDraw(this);
+			ctl = new CCtl(this);
+			init = new CInit(this);
+			trk = new CTrk(this);
+			InitFonts();
 		}
 	}
 }

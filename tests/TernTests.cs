@@ -8,12 +8,9 @@ namespace CalvoTia.TE.Tests
 		[Fact]
 		public void ControlSitsOnAForm()
 		{
-			using (var form = new Form())
-			{
-				var tern = new Tern { Dock = DockStyle.Fill };
-				form.Controls.Add(tern);
-				Assert.Same(form, tern.Parent);
-			}
+			var tern = TestTern.Create();
+			Assert.IsType<Form>(tern.Parent);
+			Assert.Equal(1, tern.TotalLines);
 		}
 	}
 }

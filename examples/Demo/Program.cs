@@ -13,6 +13,7 @@ namespace Demo
 			var form = new Form { Text = "Demo", Width = 800, Height = 600 };
 			var tern = new Tern { Dock = DockStyle.Fill };
 			form.Controls.Add(tern);
+			if (args.Length > 0) tern.TerInsertRtfFile(args[0], -2, 0, true);
 			Application.Run(form);
 		}
 	}

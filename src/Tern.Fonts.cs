@@ -1,0 +1,87 @@
+using System.Drawing;
+
+namespace CalvoTia.TE
+{
+	/// <summary>
+	/// The control's default formats and its character style and default font functions.
+	/// </summary>
+	public partial class Tern
+	{
+		/// <summary>
+		/// Fills the default entries of the format tables: font 0 (TerArg's face and size), the plain
+		/// paragraph format, tab and bullet entries 0, and the built-in styles 0 "Normal" (paragraph) and
+		/// 1 "Default Paragraph Font" (character).
+		/// </summary>
+		internal void InitFonts()
+		{
+			rtfr.InitTerObject(0);
+			TerFont[0].InUse = true;
+			TerFont[0].TypeFace = TerArg.FontTypeFace;
+			TerFont[0].TwipsSize = TerArg.PointSize * 20;
+			TerFont[0].CharStyId = 1;
+			rtfr.CreateOneFont(TerGr, 0, true);
+			PfmtId[0].BkColor = tc.CLR_WHITE;
+			PfmtId[0].BorderColor = tc.CLR_AUTO;
+			TerTab[0] = new tc.StrTab { pos = new int[tc.MAXTAB], type = new int[tc.MAXTAB], flags = new int[tc.MAXTAB] };
+			TerBlt[0] = new tc.StrBlt().init();
+			StyleId[0] = rtfr.NewStyleId();
+			StyleId[0].InUse = true;
+			StyleId[0].name = "Normal";
+			StyleId[0].type = 2;
+			StyleId[1] = rtfr.NewStyleId();
+			StyleId[1].InUse = true;
+			StyleId[1].name = "Default Paragraph Font";
+			StyleId[1].type = 1;
+			StyleId[1].flags = 1;
+			TotalSID = 2;
+		}
+
+		/// <summary>
+		/// Sets (on) or clears style bits of the selected text, or without a selection of the format the
+		/// next typed text gets (InputFontId).
+		/// </summary>
+		internal bool SetTerCharStyle(int style, bool on, bool repaint)
+		{
+			if (HilightType == 0)
+				InputFontId = rtfr.GetStyledFont(InputFontId >= 0 ? InputFontId : rtfr.GetCurCfmt(CurLine, CurCol), style, on);
+			else
+			{
+				int bl = HilightBegRow, bc = HilightBegCol, el = HilightEndRow, ec = HilightEndCol;
+				if (bl > el || (bl == el && bc > ec))
+				{
+					bl = HilightEndRow; bc = HilightEndCol; el = HilightBegRow; ec = HilightBegCol;
+				}
+				int from = -1, to = 0;
+				for (int l = bl; l <= el; l++)
+				{
+					int end = l == el ? ec : text[l].len;
+					ushort[] fmt = rtfr.OpenCfmt(l);
+					for (int c = l == bl ? bc : 0; c < end; c++)
+					{
+						if ((TerFont[fmt[c]].style & 128) != 0) continue;	// pictures keep their format
+						if (fmt[c] != from) to = rtfr.GetStyledFont(from = fmt[c], style, on);
+						fmt[c] = (ushort)to;
+					}
+					rtfr.CloseCfmt(l);
+				}
+				TerArg.modified = 1;
+			}
+			if (repaint) PaintTer();
+			return true;
+		}
+
+		/// <summary>Makes a face, point size, style and colour the default font (format 0) of the control.</summary>
+		internal bool SetTerDefaultFont(string TypeFace, int PointSize, int style, Color TextColor, bool repaint)
+		{
+			TerArg.FontTypeFace = TypeFace;
+			TerArg.PointSize = PointSize;
+			TerFont[0].TypeFace = TypeFace;
+			TerFont[0].TwipsSize = PointSize * 20;
+			TerFont[0].style = style;
+			TerFont[0].TextColor = TextColor;
+			rtfr.CreateOneFont(TerGr, 0, true);
+			if (repaint) PaintTer();
+			return true;
+		}
+	}
+}

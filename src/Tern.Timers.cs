@@ -1,0 +1,46 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace CalvoTia.TE
+{
+	/// <summary>
+	/// What each tick of the control's timers (SetTimer/KillTimer keep them by id in TerTimers) does; and the caret.
+	/// </summary>
+	public partial class Tern
+	{
+		internal Control TerCaret;	// the caret: a thin child control OurSetCaretPos places
+
+		/// <summary>
+		/// A tick of timer id: the hilight keeps stretching (and scrolling) while the mouse is held
+		/// outside the text, the wheel scrolls a line up or down, the resting mouse shows its tip, an
+		/// animated picture (TIMER_ANIM + its font id) shows its next frame.
+		/// </summary>
+		internal void OnTerTimer(int id)
+		{
+			if (IsDisposed)
+			{
+				draw.KillTimer(hTerWnd, id);
+				return;
+			}
+			if (id == tc.TIMER_HILIGHT)
+			{
+				Point p = PointToClient(MousePosition);
+				int lParam = (p.Y << 16) | (p.X & 0xFFFF);
+				if (StretchHilight && MouseButtons != MouseButtons.None) draw.TerMousePos(lParam, true);
+				if (StretchHilight && MouseButtons != MouseButtons.None && MouseOverShoot != ' ') draw.TerSetHilight(MouseButtons, lParam, true);
+				else draw.KillHilightTimer();
+			}
+			else if (id == tc.TIMER_WHEEL_UP || id == tc.TIMER_WHEEL_DOWN)
+			{
+				// ScrollText brings the cursor line into the window: the line beyond the edge scrolls in.
+				int line = id == tc.TIMER_WHEEL_UP ? BeginLine - 1 : BeginLine + System.Math.Max(WinHeight, 1);
+				if (line < 0 || line >= TotalLines) return;
+				CurLine = line;
+				if (CurCol > text[line].len) CurCol = 0;
+				draw.ScrollText();
+			}
+			else if (id == tc.TIMER_MOUSE_STOP) draw.MouseStopAction();
+			else if (id >= tc.TIMER_ANIM) draw.DrawAnimPict(id);
+		}
+	}
+}
