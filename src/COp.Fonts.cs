@@ -132,6 +132,9 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal int NewParaId2(int CurId, StrPfmt pfmt)
 		{
+			pfmt.LeftIndent = TwipsToScrX(pfmt.LeftIndentTwips);	// the screen indents the drawing code reads
+			pfmt.RightIndent = TwipsToScrX(pfmt.RightIndentTwips);
+			pfmt.FirstIndent = TwipsToScrX(pfmt.FirstIndentTwips);
 			if (CurId < e.TotalPfmts && SameValue(e.PfmtId[CurId], pfmt)) return CurId;
 			for (int i = 0; i < e.TotalPfmts; i++) if (SameValue(e.PfmtId[i], pfmt)) return i;
 			if (e.TotalPfmts >= e.PfmtId.Length) e.PfmtId = ReAlloc(e.PfmtId, e.TotalPfmts * 2);

@@ -373,7 +373,7 @@ namespace CalvoTia.TE
 		/// <summary>The state of a key or mouse button: bit 0x8000 set while it is down.</summary>
 		internal int GetKeyState(int vk)
 		{
-			Keys m = GdiLastMods = Control.ModifierKeys;
+			Keys m = GdiLastMods = e.KeyMods ?? Control.ModifierKeys;	// during a key: the modifiers of that key
 			MouseButtons b = Control.MouseButtons;
 			bool down = false;
 			switch (vk)

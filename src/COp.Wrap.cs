@@ -14,7 +14,7 @@ namespace CalvoTia.TE
 		/// broken again into lines that fit the wrap width (TerWrapWidth: the page, column, frame or
 		/// cell width) less the paragraph's indents. Each line gets its height, the first line of a
 		/// paragraph flag 4; the paragraph's ending flags and tab record go with its last line. The
-		/// cursor stays at the same character.
+		/// cursor stays at the same character; the sections' line ranges follow the new lines.
 		/// </summary>
 		internal bool WordWrap(int FirstLine, int count)
 		{
@@ -39,6 +39,7 @@ namespace CalvoTia.TE
 			if (made.Count > n) MoveLineArrays(first, made.Count - n, 'B');
 			else if (made.Count < n) MoveLineArrays(first, n - made.Count, 'D');
 			made.CopyTo(e.text, first);
+			if (made.Count != n) SetSectPageSize();	// the sections' first lines and header/footer lines moved
 
 			if (InDoc) AbsToRowCol(pos, out e.CurLine, out e.CurCol);
 			return true;
@@ -104,7 +105,7 @@ namespace CalvoTia.TE
 				{
 					char ch = t[k];
 					if (k < n - 1 && IsLineEnd(ch)) { k++; break; }
-					int w = WrapCharWidth(f[k], ch, x, pfmt);
+					int w = WrapCharWidth(t, f, k, n, x, pfmt);
 					if (x + w > limit && k > s && ch != ' ' && w > 0)
 					{
 						if (brk > s) k = brk;
@@ -167,13 +168,24 @@ namespace CalvoTia.TE
 			}
 		}
 
-		/// <summary>Screen width of character ch in format fmt at x (from the text area's left edge), as
-		/// the drawing measures it: a tab reaches the next tab stop, hidden text and line ends take none.</summary>
-		int WrapCharWidth(int fmt, char ch, int x, int pfmt)
+		/// <summary>Screen width of character t[k] (of n) in format f[k] at x (from the text area's left edge), as
+		/// the drawing measures it: a tab reaches the next tab stop, less the text after it up to the next
+		/// tab for a right or decimal stop (half of it for a centred one); hidden text and line ends take none.</summary>
+		int WrapCharWidth(char[] t, ushort[] f, int k, int n, int x, int pfmt)
 		{
-			int type;
+			int type, fmt = f[k], seg = 0;
+			char ch = t[k];
 			if (HiddenText(fmt) || IsLineEnd(ch)) return 0;
-			if (ch == '\t') return NextTabStop(e.PfmtId[pfmt], x, out type) - x;
+			if (ch == '\t')
+			{
+				int stop = NextTabStop(e.PfmtId[pfmt], x, out type);
+				for (int j = k + 1; type != TAB_LEFT && j < n && t[j] != '\t' && !IsLineEnd(t[j]); j++)
+				{
+					if (type == TAB_DECIMAL && (t[j] == '.' || t[j] == ',')) break;
+					seg += WrapCharWidth(t, f, j, n, 0, pfmt);
+				}
+				return Math.Max(type == TAB_RIGHT || type == TAB_DECIMAL ? stop - x - seg : type == TAB_CENTERED ? stop - x - seg / 2 : stop - x, 0);
+			}
 			if (True(e.TerFont[fmt].style & 196608)) ch = char.ToUpper(ch);	// caps
 			return LwrCharWidth(fmt, true, ch);
 		}

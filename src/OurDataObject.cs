@@ -45,6 +45,11 @@ namespace CalvoTia.TE
 			return null;
 		}
 
+		// IDataObject.GetFormats(bool): the formats GetData serves; a clipboard stores only those listed here.
+		public override string[] GetFormats(bool autoConvert) {
+			return new string[] { DataFormats.Rtf, DataFormats.UnicodeText, DataFormats.Text, "SSClipInfo" };
+		}
+
 		// IDataObject.GetDataPresent(string)
 		public override Boolean GetDataPresent(string fmt) {
 			return GetDataPresent(fmt, false);

@@ -101,6 +101,7 @@ namespace CalvoTia.TE
 			RepaintRuler = true;
 			draw.OldDrawRuler(false);
 			draw.DrawVRuler(false);
+			if (WheelShowing) draw.DrawWheel(BufGr);
 			CurFrame = 0;
 			TerGr = WinGr;
 			return true;

@@ -32,11 +32,14 @@ namespace CalvoTia.TE
 			}
 			else if (id == tc.TIMER_WHEEL_UP || id == tc.TIMER_WHEEL_DOWN)
 			{
-				// ScrollText brings the cursor line into the window: the line beyond the edge scrolls in.
-				int line = id == tc.TIMER_WHEEL_UP ? BeginLine - 1 : BeginLine + System.Math.Max(WinHeight, 1);
+				// ScrollText brings the cursor line into the window: the line above it, or the first
+				// one not wholly shown below (WinHeight counts a partly shown row), scrolls in.
+				int row = 0;
+				while (row < WinHeight && RowY[row + 1] <= TerWinOrgY + TerWinHeight) row++;
+				int line = id == tc.TIMER_WHEEL_UP ? BeginLine - 1 : BeginLine + row;
 				if (line < 0 || line >= TotalLines) return;
 				CurLine = line;
-				if (CurCol > text[line].len) CurCol = 0;
+				CurCol = System.Math.Min(CurCol, LastCol(line));
 				draw.ScrollText();
 			}
 			else if (id == tc.TIMER_MOUSE_STOP) draw.MouseStopAction();

@@ -22,10 +22,11 @@ namespace CalvoTia.TE
 
 		// Characters stored in the text. The literals the code tests give 12 page, 18 row, 20 section,
 		// 22 column, 15 soft return (\lbr sets its CharId), 16/17 header/footer, 23 non-breaking hyphen
-		// (\_); 5, 6, 11 (CellChar), 14 and 24 are in use as well.
+		// (\_); the drawing code labels the first-page header/footer lines 25/26, the left ones 7/8 and the
+		// right ones 2/3; 5, 6, 11 (CellChar), 14 and 24 are in use as well.
 		internal const char TAB_CHAR = '\t', PAGE_CHAR = '\x0c', SOFT_RETURN_CHAR = '\x0f', ROW_CHAR = '\x12', SECT_CHAR = '\x14', COLUMN_CHAR = '\x16', UMINUS_CHAR = '\x17';
-		internal const char HEADER_CHAR = '\x10', FOOTER_CHAR = '\x11', FIRST_HEADER_CHAR = '\x1a', FIRST_FOOTER_CHAR = '\x1b';
-		internal const char FIRST_HEADER_LEFT_CHAR = '\x1c', FIRST_FOOTER_LEFT_CHAR = '\x1d', FIRST_HEADER_RIGHT_CHAR = '\x1e', FIRST_FOOTER_RIGHT_CHAR = '\x1f';
+		internal const char HEADER_CHAR = '\x10', FOOTER_CHAR = '\x11', FIRST_HEADER_CHAR = '\x19', FIRST_FOOTER_CHAR = '\x1a';
+		internal const char FIRST_HEADER_LEFT_CHAR = '\x07', FIRST_FOOTER_LEFT_CHAR = '\x08', FIRST_HEADER_RIGHT_CHAR = '\x02', FIRST_FOOTER_RIGHT_CHAR = '\x03';
 		internal const char BULLET_CHAR = '\u2022', ZWNJ_CHAR = '\u200c';	// \bullet and \zwnj are real Unicode characters
 
 		// Reader results (ProcessRtfControl returns the WSTAT codes; RtfRead reports 1 and 2 as errors
@@ -74,7 +75,9 @@ namespace CalvoTia.TE
 		internal const uint STYLE_RTF_CS = 8, RTF_STYLESHEET = 16, STYLE_RTF_BACKGROUND = 32, STYLE_RTF_FRM_H = 64, STYLE_RTF_FRM_V = 128, STYLE_RTF_SHPGRP = 256;
 		internal const uint STYLE_RTF_DP_GROUP = 512, STYLE_RTF_SEQ = 1024, STYLE_RTF_DP_DIMENSION = 2048, RTF_IN_SHAPE = 16384, STYLE_RTF_DP_TEXT = RTF_IN_SHAPE, RTF_IN_UPICT = RTF_IN_SHAPE;
 		internal const uint RTF3_SHOW_FIELD_RESULT = 131072, STYLE_RTF_RESULT = RTF3_SHOW_FIELD_RESULT, STYLE_RTF_DP_VALUE = 262144, STYLE_RTF_NEST = 524288;
-		internal const uint STYLE_RTF_DP_NO_FILL = 0x100000, STYLE_RTF_LOOP = 0x200000, RTF_BODY = 0x400000, RTF_TABBED_TEXT = 0x1000000, RTF_COLUMN_TEXT = RTF_TABBED_TEXT;
+		internal const uint STYLE_RTF_DP_NO_FILL = 0x100000, STYLE_RTF_LOOP = 0x200000, RTF_BODY = 0x400000;
+		// \leveltext and \levelnumbers set 2^27 and 2^28: their \'hh bytes (length, level placeholders) are kept as text.
+		internal const uint RTF_TABBED_TEXT = 0x8000000, RTF_COLUMN_TEXT = 0x10000000;
 		internal const uint STYLE_RTF_SHAPE = 0x2000000, RTF_IN_INLINESHAPE = 0x20000000;
 		// Second group flags (gflags2, uint). Literals: 1, 16, 64.
 		internal const uint RTF3_HDR_FTR = 4, RTF_EXACT_SIZE = RTF3_HDR_FTR, RTF3_NEST = 8, STYLE_RTF_TS = 32, RTF_GFLAG2_TEXT_BOX_BEGIN = 128;
@@ -146,8 +149,9 @@ namespace CalvoTia.TE
 		internal static class RTF { internal const uint SKIPPINGTBL = 8, TRUNCTABLE = 16, INITPCELL = 0x20000, PTEXT = 0x40000; }
 		/// <summary>gflags2 bits: DEFFSET (2) is cleared for each new font table.</summary>
 		internal static class RTFGRP2 { internal const uint DEFFSET = 2, DFRMTXT = 256; }
-		/// <summary>gflags bits of the table and text reader.</summary>
-		internal static class RTFGRP { internal const uint PLAINTEXT = 0x4000000, SHPTEXT = 0x40000000, FORMITEM = 0x80000000; }
+		/// <summary>gflags bits of the table and text reader. SHPTEXT: the group's text is read by its own reader and
+		/// stays in OutBuf (a style sheet entry's name, taken by UpdateRtfStylesheet).</summary>
+		internal static class RTFGRP { internal const uint PLAINTEXT = STYLE_RTF_NEST, SHPTEXT = RTF_STYLESHEET, FORMITEM = 0x80000000; }
 		/// <summary>Cell width rules (\clftsWidth).</summary>
 		internal static class CLW_RULE { internal const int AUTO = 1, EXACT = 3; }
 		/// <summary>Line flags of wrapped segments.</summary>
