@@ -15,8 +15,9 @@ namespace CalvoTia.TE
 	/// </summary>
 	public partial class Tern
 	{
-		// Values the code reads through the control.
-		internal readonly char ParaChar = '\r', CellChar = '\x0b';
+		// Values the code reads through the control. The paragraph mark is 21: the reader tests a line
+		// that "only contains a CR" and a lone header paragraph by that code.
+		internal readonly char ParaChar = '\x15', CellChar = '\x0b';
 		internal readonly int PICT_OBJECT = 8, PICT_CONTAINER = 12;
 		internal readonly int FIELD_MERGEFIELD = 20, FIELD_UPDATEDFIELDS = 21;
 		internal readonly int ERR_RTF_TOO_MANY_NESTED_GROUP = 130;

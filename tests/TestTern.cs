@@ -24,7 +24,7 @@ namespace CalvoTia.TE.Tests
 		internal static string Line(Tern t, int line)
 		{
 			var l = t.text[line];
-			return new string(l.txt, 0, l.len).TrimEnd('\r', t.CellChar, tc.ROW_CHAR);
+			return new string(l.txt, 0, l.len).TrimEnd(t.ParaChar, t.CellChar, tc.ROW_CHAR);
 		}
 	}
 }
