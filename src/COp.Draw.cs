@@ -615,16 +615,30 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		/// <summary>Starts the animation timer of picture pict (TIMER_ANIM + pict) unless it runs; each tick shows the next frame.</summary>
+		/// <summary>
+		/// Starts the animation timer of picture pict (TIMER_ANIM + pict) unless it runs, the next frame being the one
+		/// after the frame shown: the frames in the order read, then the picture itself again.
+		/// </summary>
 		internal bool SetAnimTimer(int pict)
 		{
 			ClsAnim a = e.TerFont[pict].anim;
 			if (a.TimerId != 0 || e.InPrinting) return true;
+			a.NextAnim = a.CurAnim == 0 || a.CurAnim == pict ? a.FirstAnim : e.TerFont[a.CurAnim].anim.NextAnim;
 			a.TimerId = TIMER_ANIM + pict;
-			SetTimer(e.hTerWnd, a.TimerId, AnimFrameDelay);
+			SetTimer(e.hTerWnd, a.TimerId, a.delay > 0 ? a.delay : AnimFrameDelay);
 			return true;
 		}
 
-		const int AnimFrameDelay = 100;	// ms a frame shows: the document keeps no delay of its own
+		const int AnimFrameDelay = 100;	// ms a frame shows when the document (\ssanimdelay) gives none
+
+		/// <summary>Appends frame pict (read in a \ssanimseq group after picture first) to the animation of first, each frame showing delay ms.</summary>
+		internal bool LinkAnimFrame(int first, int pict, int delay)
+		{
+			ClsAnim a = e.TerFont[first].anim ?? (e.TerFont[first].anim = new ClsAnim { FirstAnim = pict, delay = delay });
+			if (a.NextAnim != 0) e.TerFont[a.NextAnim].anim.NextAnim = pict;
+			a.NextAnim = pict;	// till the first draw: the last frame read
+			e.TerFont[pict].anim = new ClsAnim { NextAnim = first };
+			return true;
+		}
 	}
 }

@@ -667,7 +667,7 @@ namespace CalvoTia.TE {
 			if (!BuildRtfPicture(ref group, pic, pict)) {
 				return false;
 			}
-			return true;
+			return LinkAnimFrame(i, pict, group.AnimDelay);
 		}
 
 		internal bool BuildRtfPictFrame(ref StrRtfGroup group, int pict) {

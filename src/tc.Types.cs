@@ -192,8 +192,11 @@ namespace CalvoTia.TE
 			internal int PictType, MetaType, ObjectType, PictAlign, FrameType, ParaFID, PictWidth, PictHeight, OrigPictWidth, OrigPictHeight, PictX, PictY, bmWidth, bmHeight, CropLeft, CropRight, CropTop, CropBot;
 			internal ushort[] CharWidth; internal byte[] PictData; internal Guid ImageType; internal Image image; internal IntPtr hMeta, pMem; internal ClsForm form; internal Control ctl; internal ClsAnim anim; internal Font hFont;
 		}
-		/// <summary>Animation state of a picture: the frame shown, the next one and its timer.</summary>
-		internal class ClsAnim { internal int CurAnim, NextAnim, TimerId; }
+		/// <summary>
+		/// Animation of a picture: the frame shown (0: the picture itself), the next one, its timer, the first frame
+		/// after the picture and the ms each frame shows. A frame's own ClsAnim holds only NextAnim: the frame after it.
+		/// </summary>
+		internal class ClsAnim { internal int CurAnim, NextAnim, TimerId, FirstAnim, delay; }
 		/// <summary>Form field (text box, check box or combo box) of a picture font.</summary>
 		internal class ClsForm { internal string name, CtlClass, InitText; internal int FontId, MaxLen, InitNum, flags; internal Color TextBkColor; }
 		/// <summary>Date and time of a revision; equal when the times are.</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -111,20 +112,38 @@ namespace CalvoTia.TE.Tests
 		}
 
 		[Fact]
-		public void AnimatedPictureShowsItsNextFrameEachTick()
+		public void TrackedInsertShowsItsReviewerAsTip()
 		{
-			var t = Load(0, Pict(Color.Red) + @"\par " + Pict(Color.Blue) + @"\par ");
-			int red = t.text[2].fmt[0], blue = t.text[3].fmt[0];
-			// No RTF links frames yet (the reader leaves \ssanimseq pictures out): linked here as DrawAnimPict reads them.
-			t.TerFont[red].anim = new tc.ClsAnim { NextAnim = blue };
-			t.PaintTer();
-			Assert.True(t.TerTimers.ContainsKey(tc.TIMER_ANIM + red));
+			var t = TestTern.Create();
+			t.TerEnableTracking(true, "Alice", false, 0, Color.Empty, 0, Color.Empty);
+			t.InsertRtfBuf(@"{\rtf1 added\par}", 0, 0, true);	// inserted while tracking: Alice's insert
+			Raise(t, "OnMouseMove", At(t, MouseButtons.None, 0, 2));
+			t.TerGr = t.BufGr;	// the tip is drawn on the window: here on the buffer, to be read
+			var tip = new Bitmap(t.BufBM);
+			using (var g = Graphics.FromImage(tip)) t.draw.DrawMouseStopMsg(g, "Inserted by Alice\n" + t.TrackTime.dt.ToString("g"));
+			t.OnTerTimer(tc.TIMER_MOUSE_STOP);
+			Assert.True(Same(tip, t.BufBM));
+		}
+
+		[Fact]
+		public void AnimatedPictureShowsItsFramesInTurn()
+		{
+			// The picture, then a \ssanimseq group of the frames that follow it.
+			var t = Load(0, Pict(Color.Red) + @"{\ssanimseq\ssanimdelay300" + Pict(Color.Blue) + Pict(Color.Lime) + @"}\par ");
+			int red = t.text[2].fmt[0];
+			Assert.Equal(2, t.text[2].len);	// the picture and the paragraph end: the frames are not in the text
+			Assert.Equal(300, t.TerTimers[tc.TIMER_ANIM + red].Interval);
 			int x = t.TerFont[red].PictX + t.TerWinOrgX + 5, y = t.TerFont[red].PictY + t.TerWinOrgY + 5;
-			Assert.Equal(Color.Red.ToArgb(), t.BufBM.GetPixel(x, y).ToArgb());
-			t.TerGr = t.BufGr;	// the frame is drawn on the window: here on the buffer, to be read
-			t.OnTerTimer(tc.TIMER_ANIM + red);
-			Assert.Equal(Color.Blue.ToArgb(), t.BufBM.GetPixel(x, y).ToArgb());
-			Assert.Equal(blue, t.TerFont[red].anim.CurAnim);
+			t.TerGr = t.BufGr;	// the frames are drawn on the window: here on the buffer, to be read
+			var cur = new List<int>();
+			foreach (var c in new[] { Color.Blue, Color.Lime, Color.Red, Color.Blue })
+			{
+				t.OnTerTimer(tc.TIMER_ANIM + red);
+				Assert.Equal(c.ToArgb(), t.BufBM.GetPixel(x, y).ToArgb());
+				cur.Add(t.TerFont[red].anim.CurAnim);
+			}
+			Assert.Equal((red, cur[0]), (cur[2], cur[3]));
+			Assert.NotEqual(cur[0], cur[1]);
 			Assert.True(t.TerTimers.ContainsKey(tc.TIMER_ANIM + red));
 		}
 

@@ -712,6 +712,7 @@ namespace CalvoTia
 		SetRtfParaId (ar, ref group);
 		if (!(pic.PictId > 0)) 
 			BuildRtfPicture(ref group, pic, l);
+		rtf.FirstAnimPict = l;	// a \ssanimseq group that follows animates this picture
 		e.text[ar].height = e.PrtFont[l].height;
 		bool		putpictframe = false;
 		// A picture frame is built for shape types 75 or 201 when gflags bit 256 is clear, or for
