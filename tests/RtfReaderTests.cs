@@ -203,7 +203,7 @@ namespace CalvoTia.TE.Tests
 
 			l = Find(t, "Name: John");
 			Assert.Equal(2, Font(t, l, 6).FieldId);	// text form field over its result
-			Assert.StartsWith("0|Name", Font(t, l, 6).FieldCode);
+			Assert.Equal("0|Name", Font(t, l, 6).FieldCode);
 
 			t = TestTern.Create();
 			Assert.True(t.InsertRtfBuf(@"{\rtf1 Agree {\field{\*\fldinst {FORMCHECKBOX {\*\formfield{\fftype1\ffres1{\*\ffname Ok}}}}}{\fldrslt }}\par}", 0, 0, false));
