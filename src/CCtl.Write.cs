@@ -60,8 +60,7 @@ namespace CalvoTia.TE
 		/// <summary>The table level of the line above the block's base level; below 0 outside the block's tables.</summary>
 		internal int RelLevel(int line, int BaseLevel)
 		{
-			int c = e.text[line].cid;
-			return (c > 0 ? e.cell[c].level : -1) - BaseLevel;
+			return TableLevel(line) - BaseLevel;
 		}
 
 		/// <summary>True when the block from line r1 to r2 takes the line: header and footer lines only when both ends lie in them.</summary>
@@ -96,11 +95,11 @@ namespace CalvoTia.TE
 		/// Writes the block as RTF into e.RtfClipData (output 2, the clipboard, is the one kind written;
 		/// null when nothing is selected): font and colour tables, then each paragraph with its alignment,
 		/// indents, spacing and tabs, its text in groups of one character format, pictures with their
-		/// data, and the table rows with their cell edges. warnings tells of objects left out.
+		/// data, and the table rows with their cell edges. warnings stays empty.
 		/// </summary>
 		internal bool RtfWrite(int output, string file, out string warnings)
 		{
-			int r1, c1, r2, c2, b, l, c, i, f, r, rel, end, row = 0, skipped = 0;
+			int r1, c1, r2, c2, b, l, c, i, f, r, rel, end, row = 0;
 			var fonts = new List<string>();
 			var colors = new List<int>();
 			var body = new StringBuilder();
@@ -132,7 +131,7 @@ namespace CalvoTia.TE
 					ParaStart = false;
 					if (True(e.TerFont[f].style & 128))
 					{
-						if (!WritePict(body, e.TerFont[f])) skipped++;
+						WritePict(body, e.TerFont[f]);
 						continue;
 					}
 					body.Append("{" + CharProps(e.TerFont[f], fonts, colors) + " ");
@@ -155,7 +154,6 @@ namespace CalvoTia.TE
 			}
 			rtf.Append("}").Append(body).Append("}");
 			e.RtfClipData = rtf.ToString().ToCharArray();
-			if (skipped > 0) warnings = skipped + " object(s) without a picture left out";
 			return true;
 		}
 
@@ -217,11 +215,11 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Writes a picture as \pict with its goal size and its data in hex: PNG, JPEG, EMF, WMF and BMP data as
-		/// read, other images as PNG. False for an object without a picture, which is left out.
+		/// read, other images as PNG. An object without a picture is left out.
 		/// </summary>
-		static bool WritePict(StringBuilder s, StrFont f)
+		static void WritePict(StringBuilder s, StrFont f)
 		{
-			if (f.image == null) return false;
+			if (f.image == null) return;
 			int k = Array.IndexOf(PictFormat, f.ImageType);
 			byte[] data = f.PictData;
 			if (k < 0 || data == null)
@@ -234,7 +232,6 @@ namespace CalvoTia.TE
 			s.Append("{\\pict" + PictWord[k] + "\\picw" + f.image.Width + "\\pich" + f.image.Height + "\\picwgoal" + f.PictWidth + "\\pichgoal" + f.PictHeight + " ");
 			foreach (byte x in data) s.Append(x.ToString("x2"));
 			s.Append('}');
-			return true;
 		}
 
 		/// <summary>A character as RTF text: breaks and tabs as control words, other control characters left out, Unicode as \u.</summary>

@@ -175,7 +175,7 @@ namespace CalvoTia.TE
 		{
 			int flags = e.PfmtId[e.text[line].pfmt].flags, box = flags & 0x100F0;
 			e.TextBorder |= flags & 0xC0;
-			if ((line == 0 || True(e.text[line - 1].flags & 3)) && (line == 0 || True(box & 0x10000) || (e.PfmtId[e.text[line - 1].pfmt].flags & 0x100F0) != box))
+			if (ParaFirstLine(line) && (line == 0 || True(box & 0x10000) || (e.PfmtId[e.text[line - 1].pfmt].flags & 0x100F0) != box))
 				e.TextBorder |= flags & 0x10;
 			if (True(e.text[line].flags & 3) && (line + 1 >= e.TotalLines || (e.PfmtId[e.text[line + 1].pfmt].flags & 0x100F0) != box))
 				e.TextBorder |= flags & 0x20;
@@ -264,7 +264,7 @@ namespace CalvoTia.TE
 					if (num) return s;
 					// Text read without its level numbers: one separator after each level's number ("%1.%2."), else the number before it.
 					string r = "";
-					if (s.Length == blt.lvl + 1 && blt.lvl < lv.Length)
+					if (s.Length == blt.lvl + 1)
 						for (k = 0; k <= blt.lvl; k++) r += NumberText(lv[k].NumType, k == blt.lvl ? ListNumber(line, blt.ls, k, lv[k].start) : AncestorNumber(line, blt.ls, k, lv[k].start)) + s[k];
 					return r.Length > 0 ? r : NumberText(lv[blt.lvl].NumType, ListNumber(line, blt.ls, blt.lvl, lv[blt.lvl].start)) + s;
 				}
@@ -276,7 +276,7 @@ namespace CalvoTia.TE
 			int id = e.PfmtId[e.text[line].pfmt].BltId;
 			for (int i = line; i >= 0; i--)
 			{
-				if (i > 0 && False(e.text[i - 1].flags & 3)) continue;	// not a paragraph's first line
+				if (!ParaFirstLine(i)) continue;
 				if (e.PfmtId[e.text[i].pfmt].BltId != id) break;
 				m++;
 			}
@@ -293,7 +293,7 @@ namespace CalvoTia.TE
 			int n = Math.Max(start, 1) - 1;
 			for (int i = line; i >= 0; i--)
 			{
-				if (i > 0 && False(e.text[i - 1].flags & 3)) continue;
+				if (!ParaFirstLine(i)) continue;
 				StrBlt b = e.TerBlt[e.PfmtId[e.text[i].pfmt].BltId];
 				if (e.PfmtId[e.text[i].pfmt].BltId == 0 || b.ls != ls) continue;
 				if (b.lvl < lvl) break;
@@ -308,7 +308,7 @@ namespace CalvoTia.TE
 			for (int i = line - 1; i >= 0; i--)
 			{
 				StrBlt b = e.TerBlt[e.PfmtId[e.text[i].pfmt].BltId];
-				if ((i == 0 || True(e.text[i - 1].flags & 3)) && e.PfmtId[e.text[i].pfmt].BltId > 0 && b.ls == ls && b.lvl <= lvl)
+				if (ParaFirstLine(i) && e.PfmtId[e.text[i].pfmt].BltId > 0 && b.ls == ls && b.lvl <= lvl)
 					return b.lvl == lvl ? ListNumber(i, ls, lvl, start) : Math.Max(start, 1);
 			}
 			return Math.Max(start, 1);
@@ -377,12 +377,11 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Draws an HTML table cell's border (sides of the current frame's border, widths in twips in the
-		/// frame order top, bottom, left, right) sunken: dark top and left, light bottom and right; raised
-		/// when inset is false.
+		/// frame order top, bottom, left, right) sunken: dark top and left, light bottom and right.
 		/// </summary>
 		internal bool DrawHtmlCellBorder(Graphics gr, int CellId, int left, int top, int right, int bottom, int[] BorderWidth, bool inset)
 		{
-			Color dark = inset ? Color.Gray : Color.LightGray, light = inset ? Color.LightGray : Color.Gray;
+			Color dark = Color.Gray, light = Color.LightGray;
 			int[] side = { 1, 2, 4, 8 };
 			for (int i = 0; i < 4; i++)
 			{
@@ -398,7 +397,7 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Draws the line between a column frame and the column before it (the frame before it in the
-		/// same section and at the same top), in the middle of the gap; shifted by XOffset, YOffset.
+		/// same section and at the same top), in the middle of the gap.
 		/// </summary>
 		internal bool DrawLineBetCol(Graphics gr, int FrameNo, int XOffset, int YOffset)
 		{
@@ -406,8 +405,8 @@ namespace CalvoTia.TE
 			if (FrameNo == 0) return true;
 			StrFrame p = e.frame[FrameNo - 1];
 			if (p.sect != f.sect || p.y != f.y || p.x + p.width > f.x) return true;
-			int x = (p.x + p.width + f.x) / 2 + XOffset;
-			gr.DrawLine(Pens.Black, x, f.y + YOffset, x, f.y + f.height + YOffset);
+			int x = (p.x + p.width + f.x) / 2;
+			gr.DrawLine(Pens.Black, x, f.y, x, f.y + f.height);
 			return true;
 		}
 
@@ -423,7 +422,7 @@ namespace CalvoTia.TE
 			if (height < 0) height = f.height;
 			if (f.ctl != null)
 			{
-				if (screen && !e.InPrinting)
+				if (!e.InPrinting)
 				{
 					f.ctl.SetBounds(x - e.TerWinOrgX + e.TerWinRect.left, y - e.TerWinOrgY + e.TerWinRect.top, width, height);
 					f.ctl.Visible = true;
@@ -552,12 +551,12 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Sets the mouse cursor for the point in lParam (client x, y), or with UsePos false for where the
-		/// mouse is: the wheel's cursor while it shows, an I-beam over the text, else the arrow.
+		/// Sets the mouse cursor for where the mouse is: the wheel's cursor while it shows, an I-beam over
+		/// the text, else the arrow.
 		/// </summary>
 		internal bool TerSetCursorShape(int lParam, bool UsePos)
 		{
-			Point p = UsePos ? new Point((short)LOWORD(lParam), (short)HIWORD(lParam)) : e.PointToClient(Control.MousePosition);
+			Point p = e.PointToClient(Control.MousePosition);
 			Cursor c = e.WheelShowing && e.WheelCur != null ? e.WheelCur : ToRectangle(e.TerWinRect).Contains(p) ? Cursors.IBeam : Cursors.Default;
 			if (e.Cursor != c) e.Cursor = c;
 			return true;

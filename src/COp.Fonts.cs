@@ -51,7 +51,7 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool CreateOneFont(Graphics gr, int FontId, bool prt)
 		{
-			if (gr == null) gr = MeasureGr ?? (MeasureGr = Graphics.FromImage(new Bitmap(1, 1)));
+			if (gr == null) gr = WidthGraphics;
 			ref StrFont f = ref e.TerFont[FontId];
 			FontStyle fs = FontStyle.Regular;
 			if ((f.style & STYLE_BOLD) != 0) fs |= FontStyle.Bold;
@@ -142,30 +142,11 @@ namespace CalvoTia.TE
 			return e.TotalPfmts++;
 		}
 
-		/// <summary>
-		/// The format id of paragraph format CurId with one attribute changed. type: 1 left, 2 right, 3 first
-		/// line indent, 4 space before, 5 after, 6 between, 7 line spacing, 8 flags, 9 pflags, 10 tab id,
-		/// 11 bullet id, 12 style id, 13 shading.
-		/// </summary>
+		/// <summary>The format id of paragraph format CurId with its pflags set to val (type 9, the one the reader sets).</summary>
 		internal int SetParaParam(int CurId, int type, int val)
 		{
 			StrPfmt p = e.PfmtId[CurId].Copy();
-			switch (type)
-			{
-				case 1: p.LeftIndentTwips = val; break;
-				case 2: p.RightIndentTwips = val; break;
-				case 3: p.FirstIndentTwips = val; break;
-				case 4: p.SpaceBefore = val; break;
-				case 5: p.SpaceAfter = val; break;
-				case 6: p.SpaceBetween = val; break;
-				case 7: p.LineSpacing = val; break;
-				case 8: p.flags = val; break;
-				case 9: p.pflags = val; break;
-				case 10: p.TabId = val; break;
-				case 11: p.BltId = val; break;
-				case 12: p.StyId = val; break;
-				case 13: p.shading = val; break;
-			}
+			p.pflags = val;
 			return NewParaId2(CurId, p);
 		}
 
@@ -222,14 +203,21 @@ namespace CalvoTia.TE
 		/// <summary>A free list slot (slot 0 stays the "no list" entry), cleared.</summary>
 		internal int GetListSlot()
 		{
-			int i;
-			for (i = 1; i < e.TotalLists; i++) if (!e.list[i].InUse) break;
-			if (i == e.TotalLists)
-			{
-				if (i >= e.list.Length) e.list = ReAlloc(e.list, i * 2);
-				e.TotalLists++;
-			}
+			int i = FreeSlot(ref e.list, ref e.TotalLists, l => l.InUse);
 			e.list[i] = new StrList();
+			return i;
+		}
+
+		/// <summary>The first slot above 0 not in use, else a new one at the end (growing a).</summary>
+		static int FreeSlot<T>(ref T[] a, ref int total, Predicate<T> InUse)
+		{
+			int i;
+			for (i = 1; i < total && InUse(a[i]); i++) ;
+			if (i == total)
+			{
+				if (i >= a.Length) a = ReAlloc(a, i * 2);
+				total++;
+			}
 			return i;
 		}
 
@@ -241,13 +229,7 @@ namespace CalvoTia.TE
 		/// <summary>A free list override slot (slot 0 stays the "no list" entry), cleared.</summary>
 		internal int GetListOrSlot()
 		{
-			int i;
-			for (i = 1; i < e.TotalListOr; i++) if (!e.ListOr[i].InUse) break;
-			if (i == e.TotalListOr)
-			{
-				if (i >= e.ListOr.Length) e.ListOr = ReAlloc(e.ListOr, i * 2);
-				e.TotalListOr++;
-			}
+			int i = FreeSlot(ref e.ListOr, ref e.TotalListOr, l => l.InUse);
 			e.ListOr[i] = new StrListOr();
 			return i;
 		}
@@ -268,40 +250,25 @@ namespace CalvoTia.TE
 		/// <summary>A free paragraph frame slot above 0 (0 means "no frame"), cleared.</summary>
 		internal int GetParaFrameSlot()
 		{
-			int i;
-			for (i = 1; i < e.TotalParaFrames; i++) if (!e.ParaFrame[i].InUse) break;
-			if (i == e.TotalParaFrames)
-			{
-				if (i >= e.ParaFrame.Length) e.ParaFrame = ReAlloc(e.ParaFrame, i * 2);
-				e.TotalParaFrames++;
-			}
+			int i = FreeSlot(ref e.ParaFrame, ref e.TotalParaFrames, f => f.InUse);
 			e.ParaFrame[i] = default(StrParaFrame);
 			return i;
 		}
 
-		/// <summary>
-		/// The Windows character set of a font, from its name: symbol fonts 2, the CJK fonts theirs, else 0.
-		/// isUnicode is set for fonts that cover Unicode beyond one code page.
-		/// </summary>
-		internal int GetCharSet(Graphics gr, string name, ref bool isUnicode)
+		/// <summary>Sets isUnicode for fonts, known by their name, that cover Unicode beyond one code page (CJK fonts).</summary>
+		internal void GetCharSet(Graphics gr, string name, ref bool isUnicode)
 		{
 			string n = name.ToLower();
-			int cs = 0;
-			if (n.StartsWith("symbol") || n.StartsWith("wingdings") || n.StartsWith("webdings")) cs = 2;
-			else if (n.Contains("mincho") || n.Contains("ms gothic") || n.Contains("meiryo")) cs = 128;
-			else if (n.Contains("batang") || n.Contains("gulim") || n.Contains("dotum") || n.Contains("malgun")) cs = 129;
-			else if (n.Contains("simsun") || n.Contains("simhei") || n.Contains("yahei") || n.Contains("nsimsun")) cs = 134;
-			else if (n.Contains("mingliu") || n.Contains("jhenghei") || n.Contains("pmingliu")) cs = 136;
-			isUnicode = n.Contains("unicode") || cs >= 128;
-			return cs;
+			isUnicode = n.Contains("unicode") || n.Contains("mincho") || n.Contains("ms gothic") || n.Contains("meiryo") || n.Contains("batang")
+				|| n.Contains("gulim") || n.Contains("dotum") || n.Contains("malgun") || n.Contains("simsun") || n.Contains("simhei")
+				|| n.Contains("yahei") || n.Contains("mingliu") || n.Contains("jhenghei");
 		}
 
-		/// <summary>The code page of a character set; true for the double-byte sets.</summary>
-		internal static bool IsMbcsCharSet(int CharSet, out int CodePage)
+		/// <summary>The code page of a character set (the reader sets 10000 for the Mac set 77 itself).</summary>
+		internal static void IsMbcsCharSet(int CharSet, out int CodePage)
 		{
 			switch (CharSet)
 			{
-				case 77: CodePage = 10000; break;
 				case 128: CodePage = 932; break;
 				case 129: CodePage = 949; break;
 				case 130: CodePage = 1361; break;
@@ -319,7 +286,6 @@ namespace CalvoTia.TE
 				case 255: CodePage = 437; break;
 				default: CodePage = 1252; break;
 			}
-			return CharSet == 128 || CharSet == 129 || CharSet == 130 || CharSet == 134 || CharSet == 136;
 		}
 
 		/// <summary>Decodes bytes of a code page (0 = ANSI, 1252) into text; returns the character count.</summary>
@@ -378,15 +344,8 @@ namespace CalvoTia.TE
 		internal int GetStyledFont(int fid, int style, bool on)
 		{
 			StrFont f = e.TerFont[fid];
-			f.style = on ? f.style | style : f.style & ~style;
-			for (int i = 0; i < e.TotalFonts; i++)
-				if (e.TerFont[i].InUse && (e.TerFont[i].style & 128) == 0 && e.TerFont[i].flags == f.flags && IsSameFormat(e.TerFont[i], f)) return i;
-			int n = FindOpenSlot();
-			if (n < 0) return fid;
-			f.hFont = null;
-			f.CharWidth = new ushort[256];
-			e.TerFont[n] = f;
-			return CreateOneFont(e.TerGr, n, true) ? n : fid;
+			return GetNewFont(e.TerGr, fid, f.TypeFace, f.TwipsSize, on ? f.style | style : f.style & ~style, f.TextColor, f.TextBkColor, f.UlineColor,
+				f.FieldId, f.AuxId, f.CharId, f.CharStyId, f.ParaStyId, f.expand, f.offset, f.TempStyle, f.FieldCode, f.ScaleX, f.CharSet, f.flags, f.TextAngle);
 		}
 	}
 }

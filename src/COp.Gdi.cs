@@ -253,9 +253,7 @@ namespace CalvoTia.TE
 		/// <summary>Fills a polygon in BrushColor and outlines it with the DC's pen.</summary>
 		internal bool Polygon(Graphics gr, Color BrushColor, Point[] pt)
 		{
-			using (SolidBrush b = new SolidBrush(BrushColor)) gr.FillPolygon(b, pt);
-			gr.DrawPolygon(DC(gr).pen, pt);
-			return true;
+			return Polygon(gr, true, BrushColor, DC(gr).pen, pt);
 		}
 
 		internal bool Polygon(Graphics gr, bool fill, Color BrushColor, Pen pen, Point[] pt)
@@ -293,11 +291,10 @@ namespace CalvoTia.TE
 			return dc.saved.Count;
 		}
 
-		/// <summary>Goes back to save level id (a negative id counts back from the last save).</summary>
+		/// <summary>Goes back to save level id.</summary>
 		internal bool RestoreDC(Graphics gr, int id)
 		{
 			GdiDC dc = DC(gr);
-			if (id < 0) id = dc.saved.Count + 1 + id;
 			if (id < 1 || id > dc.saved.Count) return false;
 			GdiDC s = dc.saved[id - 1];
 			dc.saved.RemoveRange(id - 1, dc.saved.Count - id + 1);
@@ -358,7 +355,7 @@ namespace CalvoTia.TE
 			if (min <= 0x20D && max >= 0x200 && (p.X != e.MouseX || p.Y != e.MouseY))
 			{
 				msg.message = 0x200;
-				msg.lParam = (IntPtr)((p.Y << 16) | (p.X & 0xFFFF));
+				msg.lParam = (IntPtr)PointParam(p);
 				return true;
 			}
 			if (min <= 0x109 && max >= 0x100 && Control.ModifierKeys != GdiLastMods)
@@ -390,6 +387,9 @@ namespace CalvoTia.TE
 
 		internal static int LOWORD(int val) { return val & 0xFFFF; }
 		internal static int HIWORD(int val) { return (val >> 16) & 0xFFFF; }
+
+		/// <summary>The Win32 mouse lParam of a client point: x in the low word, y in the high word.</summary>
+		internal static int PointParam(Point p) { return (p.Y << 16) | (p.X & 0xFFFF); }
 
 		internal static Rectangle ToRectangle(RECT r) { return System.Drawing.Rectangle.FromLTRB(r.left, r.top, r.right, r.bottom); }
 		internal static Rectangle FromRect(RECT r) { return ToRectangle(r); }

@@ -32,8 +32,7 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Inserts count fresh lines before ('B') or after ('A') line, or deletes count lines from line
-		/// on ('D').
+		/// Inserts count fresh lines before line ('B'), or deletes count lines from line on ('D').
 		/// </summary>
 		internal bool MoveLineArrays(int line, int count, char dir)
 		{
@@ -47,7 +46,6 @@ namespace CalvoTia.TE
 				for (i = e.TotalLines; i < e.TotalLines + count; i++) InitLine(i);	// the freed slots hold empty lines
 				return true;
 			}
-			if (dir == 'A') line++;
 			if (!CheckLineLimit(e.TotalLines + count)) return false;
 			Array.Copy(e.text, line, e.text, line + count, e.TotalLines - line);
 			e.TotalLines += count;
@@ -84,8 +82,8 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Deletes count characters at col ('D'), or inserts count blanks before ('B') or after ('A')
-		/// col in the format of the character there.
+		/// Deletes count characters at col ('D'), or inserts count blanks before col ('B') in the format
+		/// of the character there.
 		/// </summary>
 		internal bool MoveLineData(int line, int col, int count, char dir)
 		{
@@ -100,7 +98,6 @@ namespace CalvoTia.TE
 				if (l.ctid != null) Array.Copy(l.ctid, col + count, l.ctid, col, len - col - count);
 				return LineAlloc(line, len - count, len - count);
 			}
-			if (dir == 'A') col++;
 			if (col > len) col = len;
 			ushort f = (ushort)GetCurCfmt(line, col);
 			LineAlloc(line, len, len + count);

@@ -23,11 +23,10 @@ namespace CalvoTia.TE
 			return Math.Min(s, e.TotalSects - 1);
 		}
 
-		/// <summary>Grows the section tables to count slots (-1: by half); new slots copy section 0, unused.</summary>
+		/// <summary>Grows the section tables by half (count is always -1); new slots copy section 0, unused.</summary>
 		internal bool ExpandSectArray(int count)
 		{
-			if (count < 0) count = e.MaxSects + e.MaxSects / 2 + 1;
-			if (count <= e.MaxSects) return false;
+			count = e.MaxSects + e.MaxSects / 2 + 1;
 			Array.Resize(ref e.TerSect, count);
 			Array.Resize(ref e.TerSect1, count);
 			for (int i = e.MaxSects; i < count; i++)
@@ -187,13 +186,13 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// In page mode, paginates again from the page of RepageBeginLine: to the end of the document
-		/// when full, else the next two pages.
+		/// In page mode, paginates again from the page of RepageBeginLine to the end of the document
+		/// (the reader, the one caller, always asks for full).
 		/// </summary>
 		internal bool RequestPagination(bool full)
 		{
 			if (!e.TerArg.PageMode) return false;
-			return Repaginate(false, false, full ? 0 : 2, false);
+			return Repaginate(false, false, 0, false);
 		}
 
 		/// <summary>Shows or hides the header and footer text in page mode, paginating and painting again.</summary>

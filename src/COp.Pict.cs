@@ -99,17 +99,13 @@ namespace CalvoTia.TE
 		/// Creates the control of a form field or control picture (its CtlClass: TextBox, CheckBox, ComboBox
 		/// or another Windows Forms control; a text box by default) as a hidden child of the control, with
 		/// the field's initial value, name and font; the picture takes the control's size. The drawing code
-		/// shows and places it. A given ctl is used instead of a new one.
+		/// shows and places it. The reader's callers pass no ctl.
 		/// </summary>
 		internal bool RealizeControl(int pict, Control ctl)
 		{
 			ClsForm form = e.TerFont[pict].form;
-			if (ctl == null)
-			{
-				string cls = form.CtlClass ?? "";
-				Type t = typeof(Control).Assembly.GetType("System.Windows.Forms." + cls);
-				ctl = t != null && typeof(Control).IsAssignableFrom(t) && !t.IsAbstract ? (Control)Activator.CreateInstance(t) : new TextBox();
-			}
+			Type t = typeof(Control).Assembly.GetType("System.Windows.Forms." + (form.CtlClass ?? ""));
+			ctl = t != null && typeof(Control).IsAssignableFrom(t) && !t.IsAbstract ? (Control)Activator.CreateInstance(t) : new TextBox();
 			ctl.Font = e.TerFont[form.FontId > 0 ? form.FontId : 0].hFont;
 			ctl.Name = form.name ?? "";
 			if (form.TextBkColor.A == 255) ctl.BackColor = form.TextBkColor;

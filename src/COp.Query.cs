@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 
 namespace CalvoTia.TE
@@ -12,10 +11,8 @@ namespace CalvoTia.TE
 	/// </summary>
 	internal partial class COp
 	{
-		static Graphics WidthGr;
-
-		/// <summary>Measures characters beyond a font's width table, and bullets.</summary>
-		static Graphics WidthGraphics { get { return WidthGr ?? (WidthGr = Graphics.FromImage(new Bitmap(1, 1))); } }
+		/// <summary>Measures characters beyond a font's width table, bullets, and fonts while the control has no graphics.</summary>
+		static Graphics WidthGraphics { get { return MeasureGr ?? (MeasureGr = Graphics.FromImage(new Bitmap(1, 1))); } }
 
 		/// <summary>Paints the control now: the document into the buffer, the buffer to the window.</summary>
 		internal bool PaintTer()
@@ -190,7 +187,7 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Selects table columns: from the column of the hilight's start cell to the column of the line's
-		/// cell, over the rows from the start to the line, or over the whole table with WholeCol.
+		/// cell, over the rows from the start to the line; then repaints.
 		/// </summary>
 		internal bool HilightTableCol(int line, bool WholeCol, bool repaint)
 		{
@@ -203,17 +200,7 @@ namespace CalvoTia.TE
 			e.HilightWithColCursor = true;
 			e.HilightEndRow = line;
 			e.HilightEndCol = e.text[line].len;
-			if (WholeCol)
-			{
-				int s = Math.Min(e.HilightBegRow, line), t = Math.Max(e.HilightBegRow, line);
-				while (s > 0 && InSameTable(e.text[s - 1].cid, c1)) s--;
-				while (t + 1 < e.TotalLines && InSameTable(e.text[t + 1].cid, c1)) t++;
-				e.HilightBegRow = s;
-				e.HilightBegCol = 0;
-				e.HilightEndRow = t;
-				e.HilightEndCol = e.text[t].len;
-			}
-			if (repaint) PaintTer();
+			PaintTer();
 			return true;
 		}
 
@@ -282,26 +269,21 @@ namespace CalvoTia.TE
 		/// <summary>
 		/// The spacing of a line of the given text height: the paragraph's space before (first line) and
 		/// after (last line), and the line spacing (at least or exactly SpaceBetween twips, or LineSpacing
-		/// percent more, or double), which is added above the text. In pixels, or printer units.
+		/// percent more, or double), which is added above the text. In pixels.
 		/// </summary>
 		internal bool GetLineSpacing2(int line, int height, out int SpaceBef, out int SpaceAft, out int ParaSpaceBef, out int ParaSpaceAft, bool screen)
 		{
 			StrPfmt pf = e.PfmtId[e.text[line].pfmt];
 			int extra = 0;
-			ParaSpaceBef = ParaFirstLine(line) ? TwipsToY(pf.SpaceBefore, screen) : 0;
-			ParaSpaceAft = True(e.text[line].flags & 3) ? TwipsToY(pf.SpaceAfter, screen) : 0;
-			if (pf.SpaceBetween > 0) extra = Math.Max(0, TwipsToY(pf.SpaceBetween, screen) - height);
-			else if (pf.SpaceBetween < 0) extra = TwipsToY(-pf.SpaceBetween, screen) - height;
+			ParaSpaceBef = ParaFirstLine(line) ? TwipsToScrY(pf.SpaceBefore) : 0;
+			ParaSpaceAft = True(e.text[line].flags & 3) ? TwipsToScrY(pf.SpaceAfter) : 0;
+			if (pf.SpaceBetween > 0) extra = Math.Max(0, TwipsToScrY(pf.SpaceBetween) - height);
+			else if (pf.SpaceBetween < 0) extra = TwipsToScrY(-pf.SpaceBetween) - height;
 			else if (True(pf.flags & PARA_SPACE_100)) extra = height;
 			else if (pf.LineSpacing != 0) extra = height * pf.LineSpacing / 100;
 			SpaceBef = ParaSpaceBef + extra;
 			SpaceAft = ParaSpaceAft;
 			return true;
-		}
-
-		int TwipsToY(int twips, bool screen)
-		{
-			return screen ? TwipsToScrY(twips) : MulDiv(twips, e.UnitResY, 1440);
 		}
 
 		/// <summary>The screen height a line takes: text, spacing and, WithObjSpace, the object space before it.</summary>
@@ -314,22 +296,22 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Space the object holding the line asks above its first line: the top padding of a table cell,
-		/// or the margin of a paragraph frame.
+		/// or the margin of a paragraph frame, in pixels.
 		/// </summary>
 		internal int GetObjSpcBef(int line, bool screen)
 		{
 			int c = e.text[line].cid, f = e.text[line].fid;
 			bool first = line == 0 || (c > 0 ? e.text[line - 1].cid != c : e.text[line - 1].fid != f);
 			if (!first) return 0;
-			if (c > 0) return TwipsToY(e.cell[c].TopPad, screen);
-			return f > 0 ? TwipsToY(e.ParaFrame[f].margin, screen) : 0;
+			if (c > 0) return TwipsToScrY(e.cell[c].TopPad);
+			return f > 0 ? TwipsToScrY(e.ParaFrame[f].margin) : 0;
 		}
 
 		/// <summary>
 		/// The first-line indent of the line's paragraph. With a bullet or number the text moves right by
 		/// space (to the left indent for a hanging indent, else by 360 twips; at least the bullet's width
 		/// and 60 twips), where the bullet is drawn; draw tells whether the bullet shows (a continued
-		/// level keeps only the indent).
+		/// level keeps only the indent). In pixels.
 		/// </summary>
 		internal int GetFirstIndent(int line, out int space, out bool draw, bool screen)
 		{
@@ -344,23 +326,18 @@ namespace CalvoTia.TE
 				if (draw) space = Math.Max(space, DrawBullet(WidthGraphics, line, e.text[line].pfmt, 0, 0, 0, false) + TwipsToScrX(60));
 				indent += space;
 			}
-			if (!screen)
-			{
-				space = ScrToUnitX(space);
-				indent = ScrToUnitX(indent);
-			}
 			return indent;
 		}
 
 		/// <summary>
 		/// The width in pixels the line wraps in: its cell's width less the cell padding, its paragraph
-		/// frame's width less the margins, else the section's page width less the margins. CellId -1 takes
-		/// the line's own cell.
+		/// frame's width less the margins, else the section's page width less the margins. CellId is -1:
+		/// the line's own cell is taken.
 		/// </summary>
 		internal int TerWrapWidth(int line, int CellId)
 		{
 			int w, f = e.text[line].fid;
-			if (CellId < 0) CellId = e.text[line].cid;
+			CellId = e.text[line].cid;
 			if (CellId > 0)
 			{
 				int pad = e.cell[CellId].LeftPad + e.cell[CellId].RightPad;
@@ -376,18 +353,17 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Width of the line's text: in pixels on the screen, else printer units; without the ending
-		/// paragraph, cell and break characters when SkipEnd, and without trailing spaces unless
-		/// TrailSpaces.
+		/// Width in pixels of the line's text without the ending paragraph, cell and break characters
+		/// and the trailing spaces.
 		/// </summary>
 		internal int GetLineWidth2(int line, bool screen, bool TrailSpaces, bool SkipEnd)
 		{
 			ClsLinePtr t = e.text[line];
 			int n = t.len, w = 0, i;
-			if (SkipEnd) while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == 15)) n--;
-			if (!TrailSpaces) while (n > 0 && t.txt[n - 1] == ' ') n--;
-			ushort[] cw = screen ? GetLineCharWidth(line) : null;
-			for (i = 0; i < n; i++) w += screen ? cw[i] : LwrCharWidth(t.fmt == null ? t.UniFmt : t.fmt[i], false, t.txt[i]);
+			while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == 15)) n--;
+			while (n > 0 && t.txt[n - 1] == ' ') n--;
+			ushort[] cw = GetLineCharWidth(line);
+			for (i = 0; i < n; i++) w += cw[i];
 			return w;
 		}
 
@@ -520,7 +496,7 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Screen x of column col of a painted line: its left edge (pos 0), middle (1) or right edge (2).
+		/// Screen x of column col of a painted line: its left edge (pos 0) or right edge (2).
 		/// Columns past the end give the end of the line.
 		/// </summary>
 		internal int ColToUnits(int col, int line, int pos)
@@ -533,7 +509,6 @@ namespace CalvoTia.TE
 			else x += e.frame[e.CurFrame].SpaceLeft + e.PfmtId[e.text[line].pfmt].LeftIndent;
 			for (i = 0; i < col; i++) x += cw[i];
 			if (col < len && pos == 2) x += cw[col];
-			else if (col < len && pos == 1) x += cw[col] / 2;
 			return x;
 		}
 
@@ -649,17 +624,12 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		/// <summary>
-		/// True when the character at line, col is in a hyperlink; with invoke the link's target is opened.
-		/// </summary>
+		/// <summary>True when the character at line, col is in a hyperlink.</summary>
 		internal bool InvokeTextLink(bool invoke, int line, int col)
 		{
 			if (line < 0 || line >= e.TotalLines || col < 0 || col >= e.text[line].len) return false;
 			int f = GetCurCfmt(line, col);
-			if (e.TerFont[f].FieldId != 14 && False(e.TerFont[f].style & STYLE_LINK)) return false;	// 14: HYPERLINK field
-			string target = ExtractQuotedText(e.TerFont[f].FieldCode ?? "");
-			if (invoke && target.Length > 0) Process.Start(target);
-			return true;
+			return e.TerFont[f].FieldId == 14 || True(e.TerFont[f].style & STYLE_LINK);	// 14: HYPERLINK field
 		}
 
 		/// <summary>A free drag object slot, the table growing by 10 when full.</summary>

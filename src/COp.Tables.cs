@@ -28,12 +28,12 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Returns a fresh cell slot (above 0) marked in use, with no links. append takes a new slot at
-		/// the end; otherwise free slots are reused from FirstFreeCellId on.
+		/// Returns a fresh cell slot (above 0) marked in use, with no links: free slots are reused from
+		/// FirstFreeCellId on (the reader never asks to append).
 		/// </summary>
 		internal int GetCellSlot(bool append)
 		{
-			int i = append ? e.TotalCells : Math.Max(1, e.FirstFreeCellId);
+			int i = Math.Max(1, e.FirstFreeCellId);
 			for (; i < e.TotalCells; i++) if (!e.cell[i].InUse) break;
 			if (i >= e.TotalCells) e.TotalCells = i + 1;
 			if (i >= e.cell.Length)
@@ -44,7 +44,7 @@ namespace CalvoTia.TE
 			e.cell[i] = NewCell();
 			e.CellAux[i] = new StrCellAux();
 			e.cell[i].InUse = true;
-			if (!append) e.FirstFreeCellId = i + 1;
+			e.FirstFreeCellId = i + 1;
 			return i;
 		}
 
@@ -70,12 +70,11 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Links cell into row after ('A') or before ('B') the cell at; at 0 or below puts it first in
+		/// Links cell into row after the cell at (where is always 'A'); at 0 or below puts it first in
 		/// the row.
 		/// </summary>
 		internal bool InsertCell(int cell, int at, int row, char where)
 		{
-			if (where == 'B' && at > 0) at = e.cell[at].PrevCell;
 			int next = at > 0 ? e.cell[at].NextCell : e.TableRow[row].FirstCell;
 			e.cell[cell].row = row;
 			e.cell[cell].PrevCell = at > 0 ? at : -1;

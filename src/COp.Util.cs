@@ -67,10 +67,9 @@ namespace CalvoTia.TE
 			return (val >> (HighBit - count + 1)) & (uint)((1L << count) - 1);
 		}
 
-		/// <summary>a * b / c with rounding and a 64-bit product; -1 when c is 0, like Win32.</summary>
+		/// <summary>a * b / c with rounding and a 64-bit product (callers never divide by 0).</summary>
 		internal static int MulDiv(int a, int b, int c)
 		{
-			if (c == 0) return -1;
 			return (int)Math.Round((double)a * b / c, MidpointRounding.AwayFromZero);
 		}
 
@@ -145,11 +144,11 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Formats a date with a Word date picture (MM/dd/yyyy, h:mm am/pm ...); an empty picture gives
-		/// the short date. when is seconds since 1970, -1 for now.
+		/// the short date. The date is now (callers pass when -1).
 		/// </summary>
 		internal static void GetDateString(string picture, out string result, int when)
 		{
-			DateTime t = when < 0 ? DateTime.Now : new DateTime(1970, 1, 1).AddSeconds(when);
+			DateTime t = DateTime.Now;
 			if (picture == null || picture.Trim().Length == 0)
 			{
 				result = t.ToShortDateString();
@@ -183,11 +182,9 @@ namespace CalvoTia.TE
 			return BorderType >= 14 && BorderType <= 17;
 		}
 
-		/// <summary>Records the error, shows it to the user unless in batch mode, and returns false.</summary>
+		/// <summary>Shows the error to the user unless in batch mode, and returns false.</summary>
 		internal bool PrintError(int code, string info)
 		{
-			e.TerLastError = code;
-			e.TerLastErrorInfo = info;
 			dm("PrintError " + code + " " + info);
 			if (!e.BatchMode) ShowMessage("Error " + code + (string.IsNullOrEmpty(info) ? "" : ": " + info), "Error", MessageBoxButtons.OK);
 			return false;

@@ -140,12 +140,7 @@ namespace CalvoTia.TE
 					l.ctid = new ushort[len];
 					Array.Copy(tg, s, l.ctid, 0, len);
 				}
-				l.pfmt = p.pfmt;
-				l.cid = p.cid;
-				l.fid = p.fid;
-				l.page = p.page;
-				l.flags = p.flags;
-				l.flags2 = p.flags2;
+				CopyLineAttr(p, l);
 				for (k = s + 1; k < end; k++)
 				{
 					l.flags |= e.text[src[k]].flags;
@@ -166,6 +161,17 @@ namespace CalvoTia.TE
 				if (!shown && len > 0) l.height = 0;	// a hidden line has no height
 				made.Add(l);
 			}
+		}
+
+		/// <summary>Gives line to the paragraph format, cell, frame, page and flags of line from.</summary>
+		static void CopyLineAttr(ClsLinePtr from, ClsLinePtr to)
+		{
+			to.pfmt = from.pfmt;
+			to.cid = from.cid;
+			to.fid = from.fid;
+			to.page = from.page;
+			to.flags = from.flags;
+			to.flags2 = from.flags2;
 		}
 
 		/// <summary>Screen width of character t[k] (of n) in format f[k] at x (from the text area's left edge), as
@@ -192,13 +198,12 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Splits the cursor line at the cursor: the rest of it (with the line's ending flags and tab
-		/// record) moves to a new line below, and the cursor to its start. A nonzero SplitChar (a
-		/// paragraph or line break) ends the first part; with TabAlign the new line then starts with the
-		/// first part's leading tabs. The char's insertion is saved for undo unless NoUndo.
+		/// record) moves to a new line below, and the cursor to its start. The reader's insert, the one
+		/// caller, asks for no split character (SplitChar 0, so TabAlign has no effect) and saves its own undo.
 		/// </summary>
 		internal bool TerSplitLine(int SplitChar, int TabAlign, bool NoUndo)
 		{
-			int line = e.CurLine, col = Math.Min(e.CurCol, e.text[line].len), len = e.text[line].len, n = len - col, i = 0;
+			int line = e.CurLine, col = Math.Min(e.CurCol, e.text[line].len), len = e.text[line].len, n = len - col;
 			if (!CheckLineLimit(e.TotalLines + 1))
 			{
 				PrintError(86, e.MsgString[88]);
@@ -211,40 +216,13 @@ namespace CalvoTia.TE
 			nl.UniFmt = l.UniFmt;
 			if (l.fmt != null) Array.Copy(l.fmt, col, OpenCfmt(line + 1), 0, n);
 			if (l.ctid != null) Array.Copy(l.ctid, col, OpenCtid(line + 1), 0, Math.Min(n, l.ctid.Length - col));
-			nl.pfmt = l.pfmt;
-			nl.cid = l.cid;
-			nl.fid = l.fid;
-			nl.page = l.page;
+			CopyLineAttr(l, nl);
 			nl.height = l.height;
-			nl.flags = l.flags;
-			nl.flags2 = l.flags2;
 			nl.tabw = l.tabw;
 			ResetUintFlag(ref nl.flags, 4);
 			ResetUintFlag(ref l.flags, 2051);	// the line's end (flags 1, 2, 2048) moved down
 			l.tabw = null;
-			ushort fmt = (ushort)GetCurCfmt(line, col > 0 ? col - 1 : col);
 			LineAlloc(line, len, col);
-			if (SplitChar != 0)
-			{
-				LineAlloc(line, col, col + 1);
-				l.txt[col] = (char)SplitChar;
-				if (l.fmt != null || fmt != l.UniFmt) OpenCfmt(line)[col] = fmt;
-				if (SplitChar == e.ParaChar || SplitChar == e.CellChar)
-				{
-					l.flags |= 1;
-					nl.flags |= 4;
-				}
-				if (TabAlign != 0)
-				{
-					for (i = 0; i < col && l.txt[i] == '\t'; i++) ;
-					if (i > 0)
-					{
-						MoveLineData(line + 1, 0, i, 'B');
-						for (int k = 0; k < i; k++) nl.txt[k] = '\t';
-					}
-				}
-				if (!NoUndo) SaveUndo(line, col, line + 1, i > 0 ? i - 1 : -1, 'I');
-			}
 			CloseCfmt(line);
 			CloseCfmt(line + 1);
 			CloseCtid(line);
@@ -344,12 +322,12 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// Refreshes what the toolbar shows: the list of style names when FillStyles is asked for
-		/// (e.ToolBarFillStyles), and the font at the cursor.
+		/// Refreshes what the toolbar shows: the list of style names when e.ToolBarFillStyles asks for it
+		/// (the reader, the one caller, always passes FillStyles), and the font at the cursor.
 		/// </summary>
 		internal void UpdateToolBar(bool FillStyles)
 		{
-			if (FillStyles && e.ToolBarFillStyles)
+			if (e.ToolBarFillStyles)
 			{
 				e.ToolBarStyles.Clear();
 				for (int i = 0; i < e.TotalSID; i++)

@@ -23,8 +23,6 @@ namespace CalvoTia.TE
 		}
 
 		internal List<UndoRec> UndoTbl = new List<UndoRec>();
-		internal int TerLastError;
-		internal string TerLastErrorInfo;
 		internal string DmTrace;
 		/// <summary>The \info group of the last RTF read: title, author ... and the dates.</summary>
 		internal Dictionary<string, string> DocInfo = new Dictionary<string, string>();
@@ -62,9 +60,9 @@ namespace CalvoTia.TE
 		}
 
 		/// <summary>
-		/// From line/col (included) searches forward or backward for a character whose font has the
-		/// field id (and the field code, when given). On success line/col hold it, and the cursor
-		/// moves there when MoveCursor is set.
+		/// From line/col (included) searches backward for a character whose font has the field id; on
+		/// success line/col hold it. The reader, the one caller, gives no field code, searches backward
+		/// and leaves the cursor.
 		/// </summary>
 		internal bool TerLocateFieldChar(int FieldId, string FieldCode, bool forward, ref int line, ref int col, bool MoveCursor)
 		{
@@ -74,35 +72,25 @@ namespace CalvoTia.TE
 				if (c >= 0 && c < text[l].len)
 				{
 					int fmt = rtfr.GetCurCfmt(l, c);
-					if (TerFont[fmt].FieldId == FieldId && (FieldCode == null || FieldCode == TerFont[fmt].FieldCode))
+					if (TerFont[fmt].FieldId == FieldId)
 					{
 						line = l;
 						col = c;
-						if (MoveCursor)
-						{
-							CurLine = l;
-							CurCol = c;
-						}
 						return true;
 					}
 				}
-				if (forward)
-				{
-					if (++c >= text[l].len) { l++; c = 0; }
-				}
-				else if (--c < 0 && --l >= 0) c = text[l].len - 1;
+				if (--c < 0 && --l >= 0) c = text[l].len - 1;
 			}
 			return false;
 		}
 
 		/// <summary>
-		/// Turns change tracking on or off. On, the named reviewer (added when new) becomes the one
+		/// Turns change tracking on: the named reviewer (added when new) becomes the one
 		/// new text is credited to; with SetStyles its insert and delete styles are set too.
 		/// </summary>
 		internal bool TerEnableTracking(bool enable, string reviewer, bool SetStyles, int InsStyle, System.Drawing.Color InsColor, int DelStyle, System.Drawing.Color DelColor)
 		{
-			TrackChanges = enable;
-			if (!enable) return true;
+			TrackChanges = enable;	// callers only turn it on
 			int i;
 			for (i = 0; i < TotalReviewers; i++)
 				if (string.Compare(this.reviewer[i].name, reviewer, true) == 0) break;

@@ -36,41 +36,15 @@ namespace CalvoTia.TE
 			TotalSID = 2;
 		}
 
-		/// <summary>
-		/// Sets (on) or clears style bits of the selected text, or without a selection of the format the
-		/// next typed text gets (InputFontId).
-		/// </summary>
+		/// <summary>Sets (on) or clears style bits of the format the next typed text gets (InputFontId, set by the
+		/// reader before it calls this for a footnote mark; repaint is never asked for).</summary>
 		internal bool SetTerCharStyle(int style, bool on, bool repaint)
 		{
-			if (HilightType == 0)
-				InputFontId = rtfr.GetStyledFont(InputFontId >= 0 ? InputFontId : rtfr.GetCurCfmt(CurLine, CurCol), style, on);
-			else
-			{
-				int bl = HilightBegRow, bc = HilightBegCol, el = HilightEndRow, ec = HilightEndCol;
-				if (bl > el || (bl == el && bc > ec))
-				{
-					bl = HilightEndRow; bc = HilightEndCol; el = HilightBegRow; ec = HilightBegCol;
-				}
-				int from = -1, to = 0;
-				for (int l = bl; l <= el; l++)
-				{
-					int end = l == el ? ec : text[l].len;
-					ushort[] fmt = rtfr.OpenCfmt(l);
-					for (int c = l == bl ? bc : 0; c < end; c++)
-					{
-						if ((TerFont[fmt[c]].style & 128) != 0) continue;	// pictures keep their format
-						if (fmt[c] != from) to = rtfr.GetStyledFont(from = fmt[c], style, on);
-						fmt[c] = (ushort)to;
-					}
-					rtfr.CloseCfmt(l);
-				}
-				TerArg.modified = 1;
-			}
-			if (repaint) PaintTer();
+			InputFontId = rtfr.GetStyledFont(InputFontId, style, on);
 			return true;
 		}
 
-		/// <summary>Makes a face, point size, style and colour the default font (format 0) of the control.</summary>
+		/// <summary>Makes a face, point size, style and colour the default font (format 0) of the control (the reader asks for no repaint).</summary>
 		internal bool SetTerDefaultFont(string TypeFace, int PointSize, int style, Color TextColor, bool repaint)
 		{
 			TerArg.FontTypeFace = TypeFace;
@@ -80,7 +54,6 @@ namespace CalvoTia.TE
 			TerFont[0].style = style;
 			TerFont[0].TextColor = TextColor;
 			rtfr.CreateOneFont(TerGr, 0, true);
-			if (repaint) PaintTer();
 			return true;
 		}
 	}

@@ -13,17 +13,11 @@ namespace CalvoTia.TE
 	{
 		internal Keys? KeyMods;	// the modifiers of the key being handled, for GetKeyState
 
-		/// <summary>The Win32 mouse lParam: x in the low word, y in the high word.</summary>
-		static int MouseParam(MouseEventArgs me)
-		{
-			return (me.Y << 16) | (me.X & 0xFFFF);
-		}
-
 		protected override void OnMouseDown(MouseEventArgs me)
 		{
 			base.OnMouseDown(me);
 			Focus();
-			int lParam = MouseParam(me);
+			int lParam = COp.PointParam(me.Location);
 			if (WheelShowing) draw.ResetWheel();	// the click only ends the wheel
 			else if (me.Button == MouseButtons.Middle) draw.ActivateWheel(lParam);
 			else if (me.Button == MouseButtons.Left)
@@ -39,7 +33,7 @@ namespace CalvoTia.TE
 		protected override void OnMouseMove(MouseEventArgs me)
 		{
 			base.OnMouseMove(me);
-			int lParam = MouseParam(me);
+			int lParam = COp.PointParam(me.Location);
 			if (WheelShowing) draw.SetWheelTimer(lParam, false);
 			else if (me.Button == MouseButtons.Left && StretchHilight) draw.TerSetHilight(MouseButtons.Left, lParam, false);
 			else if (me.Button == MouseButtons.None) draw.SetMouseStopTimer(lParam);

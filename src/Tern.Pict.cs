@@ -17,7 +17,8 @@ namespace CalvoTia.TE
 
 		/// <summary>
 		/// Loads a picture from a file or a http:, https: or file: address into a new picture id, linked to
-		/// that name; with insert it is put into the text at the cursor. Returns the id, -1 on failure.
+		/// that name. Returns the id, -1 on failure. The reader, the one caller, places the picture itself
+		/// (insert and repaint are never asked for).
 		/// </summary>
 		internal int TerInsertPictureFile(string FileName, bool insert, int align, bool repaint)
 		{
@@ -49,16 +50,6 @@ namespace CalvoTia.TE
 			PictLink[pict] = FileName;
 			rtfr.SetPictSize(pict, rtfr.TwipsToScrY(f.PictHeight), rtfr.TwipsToScrX(f.PictWidth), true);
 			rtfr.XlateSizeForPrt(pict);
-			if (insert)
-			{
-				rtfr.MoveLineData(CurLine, CurCol, 1, 'B');
-				text[CurLine].txt[CurCol] = (char)0x18;
-				ushort[] fmt = rtfr.OpenCfmt(CurLine);
-				fmt[CurCol++] = (ushort)pict;
-				rtfr.CloseCfmt(CurLine);
-				TerArg.modified = 1;
-				if (repaint) PaintTer();
-			}
 			return pict;
 		}
 
@@ -86,21 +77,19 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		/// <summary>Gets (get) or sets the alternate text of a picture.</summary>
+		/// <summary>Sets the alternate text of a picture (the reader never asks to get it).</summary>
 		internal bool TerPictAltInfo(int pict, bool get, ref string AltText)
 		{
 			if (!IsPict(pict)) return false;
-			if (get) AltText = PictAlt.TryGetValue(pict, out string s) ? s : "";
-			else PictAlt[pict] = AltText;
+			PictAlt[pict] = AltText;
 			return true;
 		}
 
-		/// <summary>Gets (get) or sets the file name a picture is linked to ("" for none).</summary>
+		/// <summary>Sets the file name a picture is linked to ("" for none; the reader never asks to get it).</summary>
 		internal bool TerPictLinkName(int pict, bool get, ref string name)
 		{
 			if (!IsPict(pict)) return false;
-			if (get) name = PictLink.TryGetValue(pict, out string s) ? s : "";
-			else PictLink[pict] = name;
+			PictLink[pict] = name;
 			return true;
 		}
 	}

@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace CalvoTia.TE
@@ -24,10 +23,10 @@ namespace CalvoTia.TE
 			}
 			if (id == tc.TIMER_HILIGHT)
 			{
-				Point p = PointToClient(MousePosition);
-				int lParam = (p.Y << 16) | (p.X & 0xFFFF);
-				if (StretchHilight && MouseButtons != MouseButtons.None) draw.TerMousePos(lParam, true);
-				if (StretchHilight && MouseButtons != MouseButtons.None && MouseOverShoot != ' ') draw.TerSetHilight(MouseButtons, lParam, true);
+				int lParam = COp.PointParam(PointToClient(MousePosition));
+				bool held = StretchHilight && MouseButtons != MouseButtons.None;
+				if (held) draw.TerMousePos(lParam, true);
+				if (held && MouseOverShoot != ' ') draw.TerSetHilight(MouseButtons, lParam, true);
 				else draw.KillHilightTimer();
 			}
 			else if (id == tc.TIMER_WHEEL_UP || id == tc.TIMER_WHEEL_DOWN)

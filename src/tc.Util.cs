@@ -14,7 +14,6 @@ namespace CalvoTia.TE
 		internal static bool False(bool v) { return !v; }
 		internal static bool False(int v) { return v == 0; }
 		internal static bool False(uint v) { return v == 0; }
-		internal static bool False(long v) { return v == 0; }
 		internal static bool False(object v) { return v == null; }
 
 		/// <summary>Clears the mask bits in flags and returns the new value.</summary>
