@@ -31,10 +31,12 @@ namespace CalvoTia.TE
 			var s = new StringBuilder();
 			if (!ctl.GetCopyBlock(out r1, out c1, out r2, out c2, out b)) return "";
 			for (int l = r1; l <= r2; l++)
-				for (int c = l == r1 ? c1 : 0; ctl.LineCopied(l, r1, r2) && c < (l == r2 ? c2 : text[l].len); c++)
+			{
+				if (!ctl.LineCopied(l, r1, r2)) continue;
+				bool InTable = ctl.RelLevel(l, b) >= 0;
+				for (int c = l == r1 ? c1 : 0; c < (l == r2 ? c2 : text[l].len); c++)
 				{
 					char ch = text[l].txt[c];
-					bool InTable = ctl.RelLevel(l, b) >= 0;
 					if (ch == ParaChar || ch == tc.SOFT_RETURN_CHAR || (ch == CellChar && !InTable)) s.Append("\r\n");
 					else if (ch == CellChar) s.Append('\t');
 					else if (ch == tc.ROW_CHAR && InTable)
@@ -44,6 +46,7 @@ namespace CalvoTia.TE
 					}
 					else if (ch >= ' ' || ch == '\t' || ch == tc.PAGE_CHAR) s.Append(ch);
 				}
+			}
 			return s.ToString();
 		}
 	}
