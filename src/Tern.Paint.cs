@@ -94,6 +94,7 @@ namespace CalvoTia.TE
 			TotalHlSegs = 0;
 			SectLine = draw.GetSectDisplayLine(0);
 			CurFrame = 0;
+			for (int i = 0; i < TotalFonts; i++) if (tc.True(TerFont[i].style & 128)) TerFont[i].flags &= ~64;	// shown: drawn by this paint
 			draw.PaintRows(BufGr, 0, TotalLines - BeginLine);
 			PaintFlag = 0;
 			InvertHlSegs();

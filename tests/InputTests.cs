@@ -129,7 +129,7 @@ namespace CalvoTia.TE.Tests
 		public void AnimatedPictureShowsItsFramesInTurn()
 		{
 			// The picture, then a \ssanimseq group of the frames that follow it.
-			var t = Load(0, Pict(Color.Red) + @"{\ssanimseq\ssanimdelay300" + Pict(Color.Blue) + Pict(Color.Lime) + @"}\par ");
+			var t = Load(0, Pict(Color.Red) + @"{\ssanimseq\ssanimdelay300" + Pict(Color.Blue) + Pict(Color.Lime) + @"}\par " + string.Concat(Enumerable.Repeat(@"more line\par ", 60)));
 			int red = t.text[2].fmt[0];
 			Assert.Equal(2, t.text[2].len);	// the picture and the paragraph end: the frames are not in the text
 			Assert.Equal(300, t.TerTimers[tc.TIMER_ANIM + red].Interval);
@@ -145,6 +145,20 @@ namespace CalvoTia.TE.Tests
 			Assert.Equal((red, cur[0]), (cur[2], cur[3]));
 			Assert.NotEqual(cur[0], cur[1]);
 			Assert.True(t.TerTimers.ContainsKey(tc.TIMER_ANIM + red));
+			// Scrolled out of the window the picture stops; its next tick draws no frame.
+			t.BeginLine = 10;
+			t.TerRepaint(true);
+			t.OnTerTimer(tc.TIMER_ANIM + red);
+			var win = new Rectangle(t.TerWinOrgX, t.TerWinOrgY, t.TerWinWidth, t.TerWinHeight);
+			var frames = new[] { Color.Red.ToArgb(), Color.Blue.ToArgb(), Color.Lime.ToArgb() };
+			Assert.DoesNotContain(Enumerable.Range(0, win.Width * win.Height), i => frames.Contains(t.BufBM.GetPixel(win.X + i % win.Width, win.Y + i / win.Width).ToArgb()));
+			Assert.False(t.TerTimers.ContainsKey(tc.TIMER_ANIM + red));
+			// Scrolled back in, its drawing starts the animation again.
+			t.BeginLine = 0;
+			t.TerRepaint(true);
+			Assert.True(t.TerTimers.ContainsKey(tc.TIMER_ANIM + red));
+			t.OnTerTimer(tc.TIMER_ANIM + red);
+			Assert.Equal(Color.Lime.ToArgb(), t.BufBM.GetPixel(x, y).ToArgb());
 		}
 
 		/// <summary>An RTF picture: a 16 x 16 bitmap of one colour.</summary>
