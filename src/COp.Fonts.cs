@@ -64,13 +64,13 @@ namespace CalvoTia.TE
 			catch (ArgumentException) { font = new Font(FontFamily.GenericSansSerif, size / 20, fs, GraphicsUnit.Point); }
 			FontFamily fam = font.FontFamily;
 			float em = fam.GetEmHeight(font.Style);
-			float ascent = size * fam.GetCellAscent(font.Style) / em, height = ascent + size * fam.GetCellDescent(font.Style) / em;
+			float ascent = size * fam.GetCellAscent(font.Style) / em, descent = size * fam.GetCellDescent(font.Style) / em, height = ascent + descent;
 			float raise = f.offset;	// twips, positive raises the text
 			if ((f.style & STYLE_SUPER) != 0) raise += twips * fam.GetCellAscent(font.Style) / em / 3;
 			if ((f.style & STYLE_SUB) != 0) raise -= twips / 5;
 			f.hFont = font;
-			f.BaseHeight = (int)Math.Round((ascent + raise) * e.ScrResY / 1440);
-			f.height = (int)Math.Round((height + Math.Max(raise, 0)) * e.ScrResY / 1440);
+			f.BaseHeight = (int)Math.Ceiling((ascent + raise) * e.ScrResY / 1440);	// ascent and descent each rounded up, as Windows reports them
+			f.height = f.BaseHeight + (int)Math.Ceiling((descent - Math.Min(raise, 0)) * e.ScrResY / 1440);
 			f.BaseHeightAdj = 0;
 			if (f.CharWidth == null) f.CharWidth = new ushort[256];
 			ushort[] pw = null;

@@ -106,6 +106,7 @@ namespace CalvoTia.TE
 			if (pDX == null) width = gr.MeasureString(s, font, PointF.Empty, TypoFormat).Width;
 			else for (int i = 0; i < count; i++) width += pDX[i];
 			if (fill) using (SolidBrush b = new SolidBrush(dc.BkColor)) gr.FillRectangle(b, x, y, width, height);
+			x--;	// Mono's DrawString sets the glyphs about a pixel right of the point given: from x - 1 their ink stays in their widths
 			using (SolidBrush brush = new SolidBrush(dc.TextColor))
 			{
 				if (pDX == null)

@@ -7,10 +7,10 @@ namespace CalvoTia.TE.Tests
 	public class PaintTests
 	{
 		/// <summary>A control showing the RTF body, painted once.</summary>
-		static Tern Painted(string body)
+		static Tern Painted(string body, int width = 600)
 		{
-			var t = TestTern.Create();
-			Assert.True(t.InsertRtfBuf(@"{\rtf1{\fonttbl{\f0 Times New Roman;}}\f0\fs24 " + body + "}", 0, 0, false));
+			var t = TestTern.Create(width);
+			Assert.True(t.InsertRtfBuf(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Calibri;}{\f2 Arial;}}\f0\fs24 " + body + "}", 0, 0, false));
 			Assert.True(t.TerRepaint(true));
 			return t;
 		}
@@ -32,6 +32,14 @@ namespace CalvoTia.TE.Tests
 			var p = new int[r.Width * r.Height];
 			for (int i = 0; i < p.Length; i++) p[i] = t.BufBM.GetPixel(r.X + i % r.Width, r.Y + i / r.Width).ToArgb() & 0xffffff;
 			return p;
+		}
+
+		/// <summary>The bounds of the dark pixels of the bitmap in the rectangle.</summary>
+		static Rectangle InkBox(Bitmap bm, Rectangle r)
+		{
+			var dark = Enumerable.Range(0, r.Width * r.Height).Select(i => new Point(r.X + i % r.Width, r.Y + i / r.Width))
+				.Where(p => { Color c = bm.GetPixel(p.X, p.Y); return c.R + c.G + c.B < 384; }).ToList();
+			return Rectangle.FromLTRB(dark.Min(p => p.X), dark.Min(p => p.Y), dark.Max(p => p.X) + 1, dark.Max(p => p.Y) + 1);
 		}
 
 		static Rectangle Ruler(Tern t) { return new Rectangle(0, 0, t.TerWinWidth, t.TerWinOrgY); }
@@ -118,6 +126,24 @@ namespace CalvoTia.TE.Tests
 			Assert.True(t.RowHeight[1] > 3 * t.RowHeight[0] / 2);
 			Assert.Equal(t.RowY[0] + t.RowHeight[0], t.RowY[1]);
 			Assert.Equal(t.RowY[2] + t.draw.TwipsToScrY(240) + t.RowHeight[2], t.RowY[3]);	// space before the paragraph
+		}
+
+		[Theory]
+		[InlineData(@"\qr Right\par")]
+		[InlineData(@"\qc Page header\par")]
+		[InlineData(@"\f1\fs22 gjpqy going\par")]
+		[InlineData(@"\f2\fs22 gjpqy going\par")]
+		public void TextPaintsAsWideAndAsTallAsItIsDrawnWhole(string body)
+		{
+			var t = Painted(body, 900);
+			Rectangle painted = InkBox(t.BufBM, new Rectangle(t.TerWinOrgX, t.RowY[0], t.TerWinWidth, t.RowHeight[0]));
+			using (var bm = new Bitmap(300, 100))
+			using (var gr = Graphics.FromImage(bm))
+			{
+				gr.Clear(Color.White);
+				gr.DrawString(TestTern.Line(t, 0), t.TerFont[t.text[0].UniFmt].hFont, Brushes.Black, 10, 10, StringFormat.GenericTypographic);
+				Assert.Equal(InkBox(bm, new Rectangle(0, 0, 300, 100)).Size, painted.Size);
+			}
 		}
 
 		[Fact]
