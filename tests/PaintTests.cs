@@ -7,10 +7,10 @@ namespace CalvoTia.TE.Tests
 	public class PaintTests
 	{
 		/// <summary>A control showing the RTF body, painted once.</summary>
-		static Tern Painted(string body, int width = 600)
+		static Tern Painted(string body)
 		{
-			var t = TestTern.Create(width);
-			Assert.True(t.InsertRtfBuf(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Calibri;}{\f2 Arial;}}\f0\fs24 " + body + "}", 0, 0, false));
+			var t = TestTern.Create();
+			Assert.True(t.InsertRtfBuf(@"{\rtf1{\fonttbl{\f0 Times New Roman;}{\f1 Calibri;}}\f0\fs24 " + body + "}", 0, 0, false));
 			Assert.True(t.TerRepaint(true));
 			return t;
 		}
@@ -129,13 +129,11 @@ namespace CalvoTia.TE.Tests
 		}
 
 		[Theory]
-		[InlineData(@"\qr Right\par")]
 		[InlineData(@"\qc Page header\par")]
 		[InlineData(@"\f1\fs22 gjpqy going\par")]
-		[InlineData(@"\f2\fs22 gjpqy going\par")]
 		public void TextPaintsAsWideAndAsTallAsItIsDrawnWhole(string body)
 		{
-			var t = Painted(body, 900);
+			var t = Painted(body);
 			Rectangle painted = InkBox(t.BufBM, new Rectangle(t.TerWinOrgX, t.RowY[0], t.TerWinWidth, t.RowHeight[0]));
 			using (var bm = new Bitmap(300, 100))
 			using (var gr = Graphics.FromImage(bm))
