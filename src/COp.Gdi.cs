@@ -107,15 +107,16 @@ namespace CalvoTia.TE
 			else for (int i = 0; i < count; i++) width += pDX[i];
 			if (fill) using (SolidBrush b = new SolidBrush(dc.BkColor)) gr.FillRectangle(b, x, y, width, height);
 			x--;	// Mono's DrawString sets the glyphs about a pixel right of the point given: from x - 1 their ink stays in their widths
+			float top = y - 0.5f;	// and half a pixel below it, which the glyphs' baseline rounds to a whole pixel down
 			using (SolidBrush brush = new SolidBrush(dc.TextColor))
 			{
 				if (pDX == null)
 				{
-					if (!rtl) gr.DrawString(s, font, brush, x, y, TypoFormat);
+					if (!rtl) gr.DrawString(s, font, brush, x, top, TypoFormat);
 					else using (StringFormat sf = (StringFormat)TypoFormat.Clone())
 						{
 							sf.FormatFlags |= StringFormatFlags.DirectionRightToLeft;
-							gr.DrawString(s, font, brush, new RectangleF(x, y, width + 1, 0), sf);	// height 0: no limit
+							gr.DrawString(s, font, brush, new RectangleF(x, top, width + 1, 0), sf);	// height 0: no limit
 						}
 					return;
 				}
@@ -124,7 +125,7 @@ namespace CalvoTia.TE
 				for (int i = 0; i < count; i++)
 				{
 					if (rtl) cx -= pDX[i];
-					if (s[i] != ' ') gr.DrawString(s[i].ToString(), font, brush, cx, y, TypoFormat);
+					if (s[i] != ' ') gr.DrawString(s[i].ToString(), font, brush, cx, top, TypoFormat);
 					if (!rtl) cx += pDX[i];
 				}
 			}

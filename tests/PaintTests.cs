@@ -131,15 +131,21 @@ namespace CalvoTia.TE.Tests
 		[Theory]
 		[InlineData(@"\qc Page header\par")]
 		[InlineData(@"\f1\fs22 gjpqy going\par")]
-		public void TextPaintsAsWideAndAsTallAsItIsDrawnWhole(string body)
+		public void TextPaintsAsWideAndAsTallAsItIsDrawnUncut(string body)
 		{
 			var t = Painted(body);
 			Rectangle painted = InkBox(t.BufBM, new Rectangle(t.TerWinOrgX, t.RowY[0], t.TerWinWidth, t.RowHeight[0]));
+			tc.StrFont f = t.TerFont[t.text[0].UniFmt];
 			using (var bm = new Bitmap(300, 100))
 			using (var gr = Graphics.FromImage(bm))
 			{
 				gr.Clear(Color.White);
-				gr.DrawString(TestTern.Line(t, 0), t.TerFont[t.text[0].UniFmt].hFont, Brushes.Black, 10, 10, StringFormat.GenericTypographic);
+				int x = 10;	// each character at the control's own width, as it paints them (no kerning)
+				foreach (char c in TestTern.Line(t, 0))
+				{
+					gr.DrawString(c.ToString(), f.hFont, Brushes.Black, x, 10, StringFormat.GenericTypographic);
+					x += f.CharWidth[c];
+				}
 				Assert.Equal(InkBox(bm, new Rectangle(0, 0, 300, 100)).Size, painted.Size);
 			}
 		}
