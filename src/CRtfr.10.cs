@@ -89,7 +89,7 @@ namespace CalvoTia.TE
 		// such line exists, the current line is kept.
 		if (rtf.InsertBefCell > 0)
 		{
-		    cid = e.cell[rtf.InsertAftCell].level;
+		    cid = e.cell[rtf.InsertBefCell].level;
 		    for (i = 0; i < e.TotalLines; i++)
 		    {
 			if (LevelCell(cid, -e.text[i].cid) == rtf.InsertBefCell)
@@ -591,17 +591,20 @@ namespace CalvoTia.TE
 			// need to create a bitmap file header from the
 			// the data bits that we have - this is a DIB bitmap
 			COp.BITMAPINFOHEADER dib = new COp.BITMAPINFOHEADER();
+                        IntPtr bitmapPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(dib));
 			try
 			{
-                            IntPtr bitmapPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(dib));
                             Marshal.Copy(pict.data, 0, bitmapPtr, Marshal.SizeOf(dib));
                             dib = (COp.BITMAPINFOHEADER)Marshal.PtrToStructure(
                                 bitmapPtr, typeof(COp.BITMAPINFOHEADER));
-                            Marshal.FreeCoTaskMem(bitmapPtr);
 			}
 			catch (Exception)
 			{
 			    return 0;
+			}
+			finally
+			{
+                            Marshal.FreeCoTaskMem(bitmapPtr);
 			}
 			k = 4;
 			j = dib.biSize;

@@ -429,7 +429,7 @@ namespace CalvoTia.TE
                     rtf.sect.flags = tc.ResetUintFlag(ref rtf.sect.flags, SECT_PAGE_START);
                     break;
 
-                case "vertal":
+                case "vertalb":
                     if (False(group[level].gflags & 128))
                     {
                         rtf.sect.flags = tc.ResetUintFlag(ref rtf.sect.flags, SECT_CENTER_PAGE | SECT_BOT_ALIGN);

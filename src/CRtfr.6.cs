@@ -779,7 +779,7 @@ namespace CalvoTia.TE
 						if(fs.Length > 0)
 							{
 							StrRtfGroup group = GetRtfGroup(rtf);
-							if(fs[0] == sym)
+							if(fs.Length > 1 && fs[0] == sym)
 								{
 								fs = fs.Substring(1, fs.Length-2);
 								fs = fs.Trim();
@@ -878,10 +878,11 @@ namespace CalvoTia.TE
 
 			PictFile = ResolveLinkFileName(PictFile);
 
-			if(PictFile.IndexOf("http:") != 0
-				&& PictFile.IndexOf("https:") != 0
-				&& PictFile.IndexOf("file:") != 0
-				&& !File.Exists(PictFile))
+			// Only a file inside the folder of linked pictures is read: no address, share or path out of it.
+			string dir = Path.GetFullPath(ResolveLinkFileName(".")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			if(PictFile.IndexOf(':') > 1
+				|| !Path.GetFullPath(PictFile).StartsWith(dir, StringComparison.Ordinal)
+				|| !File.Exists(PictFile))
 				return -1;
 
 			i = e.TerInsertPictureFile(PictFile, false, 0, false);

@@ -186,7 +186,7 @@ namespace CalvoTia.TE
                             {
                                 if ((p = ReadRtfShapeParam(rtf, out str)) > 0) return p;
                                 fLine = True(ToInt(str));
-                                if (fLine) cGrpPos[n].shape.FrmFlags = 1024;
+                                if (fLine) cGrpPos[n].shape.FrmFlags |= 1024;
                             }
                             else if (strcmpi(CurCmd, "lineDashing") == 0)
                             {

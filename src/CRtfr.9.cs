@@ -67,9 +67,8 @@ namespace CalvoTia.TE
             // width, a black line, a white background and a DistFromText of 180.
             for(int i=shp_group; i <=rtf.GroupLevel; i++)
             {
-                // This tests ar[lev], not ar[i]. lev is the current level for every pass, so
-                // either all levels are reset or none are.
-                if(True(ar[lev].gflags & 536870912)) continue;
+                // A level that carries bit 536870912 keeps its values.
+                if(True(ar[i].gflags & 536870912)) continue;
                 ar[i].shape.LineWdth = 0;
                 ar[i].shape.LineColor = Color.Black;
                 ar[i].shape.BackColor = Color.White;
@@ -196,9 +195,9 @@ namespace CalvoTia.TE
                             if (strcmpi(Word, "pVerticies") == 0)
                             {
                                 // A vertex list looks like "count;type;(x,y);(x,y)...". Splitting
-                                // on every separator leaves the count and type as the first two
-                                // items, then the point coordinates.
-                                string[] Verticies = val.Split(new char[] { ';', '(', ')', ',', ' ' });
+                                // on every separator, empty items dropped, leaves the count and
+                                // type as the first two items, then the point coordinates.
+                                string[] Verticies = val.Split(new char[] { ';', '(', ')', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                 if (Verticies.Length >= 2)
                                 {
                                     int num_v = ToInt(Verticies[0]);
@@ -507,9 +506,7 @@ namespace CalvoTia.TE
                                 if (y == 202 || y == 1)
                                 {
                                     ar[group].shape.LineWdth = border_w;
-                                    // This assignment replaces all the shape frame flags instead
-                                    // of adding to them.
-                                    ar[group].shape.FrmFlags = 1024; // we have a border shape
+                                    ar[group].shape.FrmFlags |= 1024; // we have a border shape
                                 }
                             }
                         }
@@ -525,7 +522,7 @@ namespace CalvoTia.TE
                                     // A visible border with no width yet gets a default of 20
                                     // twips.
                                     if (ar[group].shape.LineWdth == 0) ar[group].shape.LineWdth = 20;
-                                    ar[group].shape.FrmFlags = 1024; // we have a border shape
+                                    ar[group].shape.FrmFlags |= 1024; // we have a border shape
                                     if (pid > 0)
                                     {
                                         Tx.ParaFrame[pid].flags |= 1024;
@@ -542,11 +539,8 @@ namespace CalvoTia.TE
                             {
                                 if (!bLineVisible)
                                 {
-                                    // This sets bit 262144 and then clears it again when pid is
-                                    // greater than 0, so the bit stays set only when pid is 0 or
-                                    // less.
+                                    // Bit 262144 marks the frame's line as hidden.
                                     Tx.ParaFrame[pid].flags |= 262144;
-                                    if (pid > 0) ResetUintFlag(ref Tx.ParaFrame[pid].flags, 262144);
                                 }
                             }
                         }
@@ -561,7 +555,7 @@ namespace CalvoTia.TE
                                 if ((y == 20 || y == 1) && pid > 0)
                                     Tx.ParaFrame[pid].flags |= 3072;
                                 if (y == 202 || y == 1)
-                                    ar[group].shape.FrmFlags = 3072;
+                                    ar[group].shape.FrmFlags |= 3072;
                             }
                         }
                         else if (strcmpi(Word, "fillBlip") == 0)

@@ -121,13 +121,13 @@ namespace CalvoTia.TE {
         if (! pt)  return false;
       }
 
-      // Clears cid on the lines from the nearest line above with flag 4 down to the line before
-      // the cursor.
+      // Clears cid on the lines from the nearest line above with flag 4 (or from the first line)
+      // down to the line before the cursor.
       if (e.InUndo && True(e.TerOpFlags2 & 262144)) {  // extra cells were marked for insert - move back before it if possible
         for (p = e.CurLine-1;! (p < 0); p--)
           if (True(e.text[p].flags & 4)) break;
 
-        for (;p < e.CurLine; p++) e.text[p].cid = 0;    // remove cell ids from paragraphs scanned above
+        for (p = Math.Max(p, 0); p < e.CurLine; p++) e.text[p].cid = 0;    // remove cell ids from paragraphs scanned above
       }
 
       // Clip table state is reset for a new insert unless a field-moved table row is pending or

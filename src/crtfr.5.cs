@@ -6,8 +6,8 @@ namespace CalvoTia.TE
 	{
 		/// <summary>
 		/// Prepares the current table row for a new run of cell definitions and resets the
-		/// per-group cell properties so each following cell starts from defaults. Always returns
-		/// true, so callers checking for false never see a failure from it.
+		/// per-group cell properties so each following cell starts from defaults. Returns false
+		/// only when no slot for a new row can be had.
 		/// </summary>
 		internal bool SetRtfRowDefault(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup)
 		{
@@ -123,6 +123,7 @@ namespace CalvoTia.TE
 					tc.ResetUintFlag(ref rtf.flags1, (uint)tc.RTF1.PRESROWKEEP);
 				}
 			}
+			else return false;	// no row slot: out of memory
 			if (tc.True(e.TerFlags7 & (uint)tc.TFLAG7.DEFAULTRTL))
 				e.TableRow[l].flow = (byte)tc.TEFLOW.RTL;
 			// The column-paste case applies only to rows that hold RESTOREWIDTHS and have a valid
@@ -377,6 +378,7 @@ namespace CalvoTia.TE
 			// a cell at 0 gives PrevCellX 2000.
 			if (m > 0 && mc == (int)tc.CLW_RULE.EXACT)
 			{
+				y += (m - e.cell[s].width);
 				e.cell[s].width = m;
 				if (m <= e.cell[s].margin * 2)
 					//make sure we don't stretch the bottom when margins are too large vs cell width
@@ -386,7 +388,6 @@ namespace CalvoTia.TE
 					e.cell[s].margin = (short)((m - 40) / 2);
 					if (e.cell[s].margin < 0) e.cell[s].margin = 0;
 				}
-				y += (m - rtf.IntParam);
 			}
 			else if (mc == (int)tc.CLW_RULE.AUTO)  //auto width
 			{
@@ -499,13 +500,13 @@ namespace CalvoTia.TE
 				else
 				{
 					fi = 500;
-					// An id not found leaves fi at MaxRtfFonts.
 					while (fi < grp.MaxRtfFonts)
 					{
 						if (grp.font[fi].InUse && grp.font[fi].FontId == df) break;
 						else fi++;
 					}
 				}
+				if (fi >= grp.MaxRtfFonts) fi = 0;	// an id not in the table takes the first slot
 				// The slot found is stored in every group from RtfGroup up to the current level,
 				// and DEFFSET stops the search from being repeated.
 				for (j = rtf.group[rtf.GroupLevel].RtfGroup; j <= rtf.GroupLevel; j++)

@@ -149,6 +149,16 @@ namespace CalvoTia.TE.Tests
 		}
 
 		[Fact]
+		public void TableInsertedInANestedCellGoesBeforeTheCellsFirstLine()
+		{
+			var t = TestTern.Create();
+			Assert.True(t.InsertRtfBuf(@"{\rtf1\trowd\cellx3000\pard\intbl\itap1 A\cell\pard\intbl\itap2 N1a\par N1b\nestcell"
+				+ @"{\*\nesttableprops\trowd\cellx3000\nestrow}{\nonesttables\par}\pard\intbl\itap1 B\cell\row}", 0, 0, false));
+			Assert.True(t.InsertRtfBuf(@"{\rtf1\trowd\cellx1000\pard\intbl X\cell\row}", Find(t, "N1b"), 0, false));
+			Assert.Equal(Find(t, "X") + 2, Find(t, "N1a"));
+		}
+
+		[Fact]
 		public void SectionsAndHeader()
 		{
 			var t = LoadSample();
@@ -212,6 +222,42 @@ namespace CalvoTia.TE.Tests
 			Assert.Equal("Ok", box.form.name);
 			Assert.True(((CheckBox)box.ctl).Checked);
 			Assert.Same(t, box.ctl.Parent);
+		}
+
+		[Fact]
+		public void LinkedPictureIsReadOnlyFromItsFolder()
+		{
+			string png = Path.Combine(Environment.CurrentDirectory, "linked.png"), outside = Path.Combine(Path.GetTempPath(), "linked.png");
+			using (var bm = new System.Drawing.Bitmap(2, 2)) { bm.Save(png); bm.Save(outside); }
+			foreach (var name in new[] { "linked.png", outside })
+			{
+				var t = TestTern.Create();
+				Assert.True(t.InsertRtfBuf(@"{\rtf1 A {\field{\*\fldinst INCLUDEPICTURE """ + name + @"""}{\fldrslt }} B\par}", 0, 0, false));
+				Assert.Equal(name == outside ? "A  B" : "A \x18 B", TestTern.Line(t, 0));
+			}
+		}
+
+		[Fact]
+		public void LineShapesFromAVertexListAndWithTheLineOff()
+		{
+			var t = TestTern.Create();
+			Assert.True(t.InsertRtfBuf(@"{\rtf1 {\shp{\*\shpinst\shpleft100\shptop200\shpright2100\shpbottom1200{\sp{\sn pVerticies}{\sv 8;2;(10,20);(110,70)}}}}\par}", 0, 0, false));
+			Assert.Equal(new[] { 110, 100, 50 }, new[] { t.ParaFrame[1].x, t.ParaFrame[1].width, t.ParaFrame[1].height });
+
+			t = TestTern.Create();
+			Assert.True(t.InsertRtfBuf(@"{\rtf1 {\shp{\*\shpinst\shpleft100\shptop200\shpright2100\shpbottom1200{\sp{\sn shapeType}{\sv 20}}{\sp{\sn fLine}{\sv 0}}}}\par}", 0, 0, false));
+			Assert.Equal(262144, t.ParaFrame[1].flags & 262144);	// the line marked hidden
+		}
+
+		[Fact]
+		public void DefaultFontNotInTheFontTableTakesTheFirstOne()
+		{
+			foreach (var deff in new[] { 300, 600 })
+			{
+				var t = TestTern.Create();
+				Assert.True(t.InsertRtfBuf(@"{\rtf1\deff" + deff + @"{\fonttbl{\f0 Arial;}} text\par}", 0, 0, false));
+				Assert.Equal("Arial", Font(t, 0, 1).TypeFace);
+			}
 		}
 
 		[Fact]
