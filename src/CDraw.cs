@@ -12,7 +12,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   {
   int left,n,i,j,x,y,temp,width,pfmt,fmt,space,space2,first,height,SpaceBef,SpaceAft,ParaSpaceBef,ParaSpaceAft;
   int HilightBegRow2=0,HilightEndRow2=0,HilightBegCol2=0,HilightEndCol2=0,tmp1,tmp2,q;
-  int bottom,TextX,BaseHeight,SaveWinHeight,FontHeight,SegCount;
+  int bottom,TextX,BaseHeight,FontHeight,SegCount;
   char []c;
   RECT r=new RECT();
   int cell,MinLevel,MinCell=(-1),MaxCell=(-1),SaveType,shading,isfirst;
@@ -27,7 +27,6 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   bool FrameBorder=false,ClearSpace=false,BorderOutside=false;
   
   dm("PaintRows");
-  SaveWinHeight=e.WinHeight;
   SaveType=e.HilightType;
   // A selection of exactly one character that is a clicked picture is painted without a highlight.
   if (e.HilightType==2 && e.PictureClicked && e.HilightBegRow==e.HilightEndRow && e.HilightBegCol==(e.HilightEndCol - 1)) e.HilightType=0;
@@ -234,9 +233,6 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
                width=0;
                if (bottom==(e.TerWinOrgY+e.TerWinHeight)) width=1;
                ClearEOL(gr,left,e.RowY[e.frame[e.CurFrame].RowOffset+n],x,bottom-e.RowY[e.frame[e.CurFrame].RowOffset+n]+width,!e.EnableTransparent);
-               // WinHeight was set to the row count only for this clear and is put back to its
-               // saved value. It stays reduced if no clear was needed.
-               if (!e.TerArg.PageMode && e.WinHeight<SaveWinHeight) e.WinHeight=SaveWinHeight;
                }
                
          break;

@@ -204,5 +204,15 @@ namespace CalvoTia.TE.Tests
 			t.draw.ScrollText();
 			Assert.Equal(3, t.BeginLine);
 		}
+
+		[Fact]
+		public void WinHeightCountsTheRowsShownWhenTheTextEndsAboveTheBottom()
+		{
+			var t = Painted(string.Concat(Enumerable.Range(0, 60).Select(i => "line " + i + @"\par ")));
+			Assert.True(t.WinHeight > 3);
+			t.BeginLine = t.TotalLines - 2;
+			t.TerRepaint(true);	// two rows, then the rest of the window is cleared
+			Assert.Equal(2, t.WinHeight);
+		}
 	}
 }
