@@ -76,7 +76,7 @@ namespace CalvoTia.TE
 						if ((NewStyle & 128) != 0)
 							TerPictOut(gr, x, RowUnits, WRect, NewFmt, count, line);
 						else
-							TerTextOut(gr, x, RowUnits + BaseHeightAdj, WRect, ptr, count, e.pLineCharWidth, BaseHeight);
+							TerTextOut(gr, x, RowUnits + BaseHeightAdj, WRect, ptr, count, CopyArray(e.pLineCharWidth,col), BaseHeight);
 					}
 					OldFmt = NewFmt;
 				}
