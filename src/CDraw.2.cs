@@ -102,12 +102,12 @@ namespace CalvoTia.TE
 					// When the previous run overhangs into this one and this run does not, a
 					// leading space is skipped and its width added, so the overhang is not
 					// overdrawn by the space.
-					if (FirstOpFmt && !LastOpFmt && i < count && ptr[i] == ' ')
+					if (FirstOpFmt && !LastOpFmt && i < count && ptr[0] == ' ')
 					{
 						e.NextX += LwrCharWidth(NewFmt, true, ' ');
 						i++;
 						startch++;
-						NewFmt = TempBuf[i];
+						NewFmt = TempBuf[startch];
 						NewStyle = e.TerFont[NewFmt].style;
 					}
 					// The loop runs to i == count inclusive so the last pending run is flushed; ch

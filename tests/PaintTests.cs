@@ -166,6 +166,17 @@ namespace CalvoTia.TE.Tests
 		}
 
 		[Fact]
+		public void ARunAfterAnOverhangingFormatKeepsItsFirstCharacter()
+		{
+			var t = Painted(@"x y{\b z}\par");
+			var row = new Rectangle(0, t.RowY[0], t.TerWinWidth, t.RowHeight[0]);
+			int[] plain = Pixels(t, row);
+			t.TerFont[0].flags |= 1;	// the format before the line's first run overhangs into it
+			t.TerRepaint(true);
+			Assert.Equal(plain, Pixels(t, row));	// only a leading space would be skipped: "x" is not
+		}
+
+		[Fact]
 		public void AlignmentAndIndentsPlaceTheLine()
 		{
 			var t = Painted(@"\qc Centered\par\qr Right\par\ql\li720\fi-360 Hanging\par\pard\li720 Indented\par");
