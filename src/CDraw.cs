@@ -144,7 +144,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
         if (True(e.frame[e.CurFrame].flags & FRAME_BORDER) && (False(e.BkPictId) || False(e.TerFlags2 & 16))) FrameBorder=true;
         
         // Check if a full table cell must be hilighted
-        if (cellfmtptr>0 && True(e.frame[e.CurFrame].flags1 & 1) && e.HilightType!=0 && !OneCellHilight && isfirst>=e.HilightBegRow && isfirst<=e.HilightEndRow && LineSelected(isfirst))
+        if (cellfmtptr>0 && True(e.frame[e.CurFrame].flags1 & 1) && e.HilightType!=0 && !OneCellHilight && isfirst>=HilightBegRow2 && isfirst<=HilightEndRow2 && LineSelected(isfirst))
              e.FullCellHilight=true;
         
         // FrameBkColor is swapped in here and restored below, so later rows keep the normal
