@@ -914,7 +914,7 @@ namespace CalvoTia.TE
 							} 
 
 						t2 = 2;
-						GetTextExtentPoint( gr, e.TerFont[e.CurFmtId].hFont, txt.ToString(), count, out z );
+						GetTextExtentPoint( gr, e.TerFont[e.CurFmtId].hFont, new string(txt), count, out z );
 
 						if( e.InPrinting )
 							t2 = ScrToUnitX(t2); 
