@@ -456,10 +456,10 @@ internal partial class CDraw : COp {
     if (color == PageColor() ) color = Color.White;
     bkgnd = PageColor();
     pen = new Pen(color);
-    gr.FillEllipse(new System.Drawing.SolidBrush(bkgnd),l - ird, t - ird, 2 * ird, 2 * ird);
+    using (System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(bkgnd)) gr.FillEllipse(b,l - ird, t - ird, 2 * ird, 2 * ird);
     gr.DrawEllipse(pen,l - ird, t - ird, 2 * ird, 2 * ird);
     pen.Dispose();
-    gr.FillEllipse(new System.Drawing.SolidBrush(color),l-2, t-2, 5, 5);
+    using (System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(color)) gr.FillEllipse(b,l-2, t-2, 5, 5);
 
     points[0].X = l;
     points[0].Y = t - (ird - 2);
@@ -467,7 +467,7 @@ internal partial class CDraw : COp {
     points[1].Y = t - 4;
     points[2].X = l + (ird - 6);
     points[2].Y = t - 4;
-    gr.FillPolygon(new System.Drawing.SolidBrush(color),points);
+    using (System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(color)) gr.FillPolygon(b,points);
 
     points[0].X = l;
     points[0].Y = t + (ird - 3);
@@ -475,7 +475,7 @@ internal partial class CDraw : COp {
     points[1].Y = t + 4;
     points[2].X = l + (ird - 7);
     points[2].Y = t + 4;
-    gr.FillPolygon(new System.Drawing.SolidBrush(color),points);
+    using (System.Drawing.SolidBrush b = new System.Drawing.SolidBrush(color)) gr.FillPolygon(b,points);
 
     return(1!=0);
   }
