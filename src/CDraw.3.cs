@@ -231,7 +231,7 @@ namespace CalvoTia.TE
 					// Matrix (0, -1, 1, 0) turns the text a quarter turn so the numbers run along
 					// the vertical ruler. The offset places the label origin at BegX and x, on top
 					// of the existing translation.
-					MemGr.Transform = new Matrix(am, vScale, hScale, ah, f, ff);
+					using (Matrix turn = new Matrix(am, vScale, hScale, ah, f, ff)) MemGr.Transform = turn;
 					MemGr.DrawString(bn, font, Brushes.Black, new Point(0, 0), stringFormat);
 					MemGr.Restore(save);
 				}
@@ -239,6 +239,8 @@ namespace CalvoTia.TE
 				n += p;
 				l++;
 				}
+			stringFormat.Dispose();
+			matrix.Dispose();
 
 			p = s / 2f; 
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
