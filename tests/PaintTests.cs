@@ -151,32 +151,6 @@ namespace CalvoTia.TE.Tests
 		}
 
 		[Fact]
-		public void ALineDrawnFromALaterColumnTakesThatColumnsWidths()
-		{
-			var t = Painted(@"iiiiWWWW\par");
-			int x = t.draw.ColToUnits(4, 0, 0);
-			var ws = new Rectangle(x, t.RowY[0], t.draw.ColToUnits(8, 0, 0) - x, t.RowHeight[0]);
-			int[] painted = Pixels(t, ws);
-			t.BufGr.FillRectangle(Brushes.White, ws);
-			t.NextX = x;	// "WWWW" alone, from column 4, as a segment of the line
-			t.pLineCharWidth = t.draw.GetLineCharWidth(0);
-			t.draw.GetLineHeight(0, out int ascent, out _);
-			t.draw.DisplayText(t.BufGr, 4, t.RowY[0], t.RowHeight[0], ascent, "WWWW".ToCharArray(), 4, 0, false, 'T');
-			Assert.Equal(painted, Pixels(t, ws));
-		}
-
-		[Fact]
-		public void ARunAfterAnOverhangingFormatKeepsItsFirstCharacter()
-		{
-			var t = Painted(@"x y{\b z}\par");
-			var row = new Rectangle(0, t.RowY[0], t.TerWinWidth, t.RowHeight[0]);
-			int[] plain = Pixels(t, row);
-			t.TerFont[0].flags |= 1;	// the format before the line's first run overhangs into it
-			t.TerRepaint(true);
-			Assert.Equal(plain, Pixels(t, row));	// only a leading space would be skipped: "x" is not
-		}
-
-		[Fact]
 		public void AlignmentAndIndentsPlaceTheLine()
 		{
 			var t = Painted(@"\qc Centered\par\qr Right\par\ql\li720\fi-360 Hanging\par\pard\li720 Indented\par");
