@@ -2800,11 +2800,11 @@ namespace CalvoTia.TE
                 {
                     rtf.FootnoteNo--;
                     rtf.EndnoteNo++;
-                    FmtRtfFootnoteNbr(rtf, out string numbuf2, rtf.EndnoteNo, e.EndnoteNumFmt);
-                    group[level].EndnoteMarker = numbuf2[0];
-                    if (numbuf2.Length > 1) e.FootnoteRest = numbuf2.Substring(1); else e.FootnoteRest = "";
+                    FmtRtfFootnoteNbr(rtf, out string NoteNbr, rtf.EndnoteNo, e.EndnoteNumFmt);
+                    group[level].EndnoteMarker = NoteNbr[0];
+                    if (NoteNbr.Length > 1) e.FootnoteRest = NoteNbr.Substring(1); else e.FootnoteRest = "";
                     if (rtf.InsLine >= 0 && rtf.InsLine < e.TotalLines && e.text[rtf.InsLine].len == 1)
-                        e.text[rtf.InsLine].txt[0] = numbuf2[0];
+                        e.text[rtf.InsLine].txt[0] = NoteNbr[0];
                     rtf.flags2 = tc.ResetUintFlag(ref rtf.flags2, RTF2_FOOTNOTE);
                 }
             }
@@ -2814,8 +2814,8 @@ namespace CalvoTia.TE
                 if (False(group[level].style & STYLE_FOOTNOTE))
                 {
                     rtf.FootnoteNo++;
-                    FmtRtfFootnoteNbr(rtf, out string numbuf1, rtf.FootnoteNo, e.FootnoteNumFmt);
-                    rtf.OutBuf += numbuf1;
+                    FmtRtfFootnoteNbr(rtf, out string NoteNbr, rtf.FootnoteNo, e.FootnoteNumFmt);
+                    rtf.OutBuf += NoteNbr;
                     rtf.OutBufLen = rtf.OutBuf.Length;
                     e.FootnoteRest = "";
                     rtf.flags2 |= RTF2_FTN_NBR;
@@ -2827,11 +2827,11 @@ namespace CalvoTia.TE
                 }
                 else
                 {
-                    string numbuf2;
+                    string NoteNbr;
                     if (True(group[level].style & STYLE_RTF_ENDNOTE))
-                        FmtRtfFootnoteNbr(rtf, out numbuf2, rtf.EndnoteNo, e.EndnoteNumFmt);
-                    else FmtRtfFootnoteNbr(rtf, out numbuf2, rtf.FootnoteNo, e.FootnoteNumFmt);
-                    rtf.OutBuf += numbuf2;
+                        FmtRtfFootnoteNbr(rtf, out NoteNbr, rtf.EndnoteNo, e.EndnoteNumFmt);
+                    else FmtRtfFootnoteNbr(rtf, out NoteNbr, rtf.FootnoteNo, e.FootnoteNumFmt);
+                    rtf.OutBuf += NoteNbr;
                     rtf.OutBufLen = rtf.OutBuf.Length;
                 }
             }
