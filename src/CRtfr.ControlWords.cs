@@ -430,7 +430,7 @@ namespace CalvoTia.TE
                     break;
 
                 case "vertalb":
-                    if (False(group[level].gflags & 128))
+                    if (False(group[level].gflags & STYLE_RTF_FRM_V))
                     {
                         rtf.sect.flags = tc.ResetUintFlag(ref rtf.sect.flags, SECT_CENTER_PAGE | SECT_BOT_ALIGN);
                         rtf.sect.flags |= SECT_BOT_ALIGN;
@@ -438,7 +438,7 @@ namespace CalvoTia.TE
                     break;
 
                 case "vertalc":
-                    if (False(group[level].gflags & 128))
+                    if (False(group[level].gflags & STYLE_RTF_FRM_V))
                     {
                         rtf.sect.flags = tc.ResetUintFlag(ref rtf.sect.flags, SECT_CENTER_PAGE | SECT_BOT_ALIGN);
                         rtf.sect.flags |= SECT_CENTER_PAGE;
@@ -813,7 +813,7 @@ namespace CalvoTia.TE
                     break;
 
                 case "shprslt":
-                    if (True(group[level].gflags & 128)
+                    if (True(group[level].gflags & STYLE_RTF_FRM_V)
                         && False(group[level].gflags & STYLE_RTF_SHAPE))
                     {
                         if (True(rtf.flags & RTFLAG_PICT)) ExtractRtfPict(rtf);
@@ -2573,7 +2573,7 @@ namespace CalvoTia.TE
 
             else if (word == "sstblend") // end of table
             {
-                if (True(rtf.flags & 4)) rtf.flags |= RTFLAG_NO_ROW_CELL;
+                if (True(rtf.flags & RTFLAG_TABLE)) rtf.flags |= RTFLAG_NO_ROW_CELL;
             }
 
             else if (word == "clpadt")
