@@ -61,10 +61,10 @@ namespace CalvoTia.TE
                     CurCh = rtf.CurChar;
                     // A character directly after a backslash is never a delimiter, so \{ \} and \\
                     // stay in one word. In Mac mode a backslash is an ordinary character.
-                    if (WordLen > 0 && (CurWord[WordLen - 1] != (char)'\\' || fMAC))
+                    if (WordLen > 0 && (CurWord[WordLen - 1] != '\\' || fMAC))
                     {
-                        if (CurCh == (char)'{' || CurCh == (char)'}' ||
-                           (CurCh == (char)'\\' && !fMAC))
+                        if (CurCh == '{' || CurCh == '}' ||
+                           (CurCh == '\\' && !fMAC))
                         {
                             // The delimiter is pushed back so the next call starts with it.
                             PushRtfChar(rtf);
@@ -76,34 +76,34 @@ namespace CalvoTia.TE
                     CurWord[WordLen] = CurCh; WordLen++;
                     if (WordLen == 1)
                     {
-                        if (CurCh == (char)'{' || CurCh == (char)'}')
+                        if (CurCh == '{' || CurCh == '}')
                             break;
                         // In an equation a ')' is stored and then uncounted, so the next character
                         // overwrites it.
-                        if (CurCh == (char)')' && e.RtfInEquation)
+                        if (CurCh == ')' && e.RtfInEquation)
                             WordLen--;
                     }
                     else
                     {
                         /* double backslash */
                         if ((WordLen == 2) &&
-                            (CurWord[WordLen - 2] == (char)'\\') &&
-                            (CurWord[WordLen - 1] == (char)'\\') && !fMAC)
+                            (CurWord[WordLen - 2] == '\\') &&
+                            (CurWord[WordLen - 1] == '\\') && !fMAC)
                             break;
                         // A space ends the word unless KEEP_SPACE is set, and the space is stored
                         // with the word. Text words keep it; control words lose it to the trim
                         // below. In an equation a '(' also ends the word.
-                        if ((CurCh == (char)' ' && ((rtf.flags1 & tc.RTFFLAG1_KEEP_SPACE)) == 0) || e.RtfInEquation && CurCh == '(')
+                        if ((CurCh == ' ' && ((rtf.flags1 & tc.RTFFLAG1_KEEP_SPACE)) == 0) || e.RtfInEquation && CurCh == '(')
                             break;
-                        if (CurCh == (char)')' && e.RtfInEquation)
+                        if (CurCh == ')' && e.RtfInEquation)
                             WordLen--;
                         else
                         {
-                            if (rtf.mac && WordLen > 1 && CurCh == (char)'\n' && LastCh != (char)'\r')
+                            if (rtf.mac && WordLen > 1 && CurCh == '\n' && LastCh != '\r')
                                 break;
                             // A complete \'hh escape forms a word by itself.
                             if (WordLen == 4 &&
-                                CurWord[WordLen - 4] == (char)'\\' && CurWord[WordLen - 3] == (char)'\'' &&
+                                CurWord[WordLen - 4] == '\\' && CurWord[WordLen - 3] == '\'' &&
                                 IsHexChar(CurWord[WordLen - 2]) && IsHexChar(CurWord[WordLen - 1]))
                                 break;
                         }
@@ -121,7 +121,7 @@ namespace CalvoTia.TE
 
                 // While IgnoreCount is nonzero, braces do not change the level and are passed on
                 // as ordinary characters.
-                if (WordLen == 1 && CurWord[0] == (char)'{' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
+                if (WordLen == 1 && CurWord[0] == '{' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
                 {
                     // Pending text is sent first so it keeps the formatting of the enclosing
                     // group.
@@ -150,7 +150,7 @@ namespace CalvoTia.TE
                     return true;
                 }
 
-                if (WordLen == 1 && CurWord[0] == (char)'}' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
+                if (WordLen == 1 && CurWord[0] == '}' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
                 {
                     // some document has no '\n' after last group; add \n
                     i = rtf.GroupLevel;
@@ -335,20 +335,20 @@ namespace CalvoTia.TE
                                     {
                                         /* Convert double quote mark */
                                         if (szRtfWord[i] == (char)147)
-                                            szRtfWord[i] = (char)tc.chDblQuote;
+                                            szRtfWord[i] = tc.chDblQuote;
                                         else
                                             if (szRtfWord[i] == (char)148)
-                                            szRtfWord[i] = (char)tc.chDblQuote;
+                                            szRtfWord[i] = tc.chDblQuote;
                                     }
 
                                     /* convert \'0a to line when in word document */
                                     if (szRtfWord[i] == tc.chLF &&
                                         (rtf.group[rtf.GroupLevel].gflags & (tc.RTF_TABBED_TEXT | tc.RTF_COLUMN_TEXT)) == 0)
                                     {
-                                        szRtfWord[i++] = (char)'l';
-                                        szRtfWord[i++] = (char)'i';
-                                        szRtfWord[i++] = (char)'n';
-                                        szRtfWord[i++] = (char)'e';
+                                        szRtfWord[i++] = 'l';
+                                        szRtfWord[i++] = 'i';
+                                        szRtfWord[i++] = 'n';
+                                        szRtfWord[i++] = 'e';
                                         rtf.IsControlWord = true;
                                         fFoundDigit = false;
                                         continue;
@@ -405,7 +405,7 @@ namespace CalvoTia.TE
                     else
                     {
                         // A backslash starts an escape only outside Mac mode.
-                        if (CurCh == (char)(fMAC ? '\\' : '\\') && !fMAC) //RTF
+                        if (CurCh == '\\' && !fMAC) //RTF
                             fHex = true;
                         else
                         {
@@ -436,7 +436,7 @@ namespace CalvoTia.TE
                                 // A hyphen not followed by a digit or a space ends the word. The
                                 // hyphen is neither stored nor pushed back; only the characters
                                 // after it are read again.
-                                if (CurCh == (char)'-' && (j + 1 == WordLen ||
+                                if (CurCh == '-' && (j + 1 == WordLen ||
                                     (CurWord[j + 1] < '0' || CurWord[j + 1] > '9') &&
                                     CurWord[j + 1] != ' '))
                                 {
@@ -450,15 +450,15 @@ namespace CalvoTia.TE
                                 }
 
                                 /* allow ".-" as desc or asc doc property */
-                                if (CurCh != (char)'.' && CurCh != (char)'-' &&
-                                    (CurCh < (char)'0' || CurCh > (char)'9'))
+                                if (CurCh != '.' && CurCh != '-' &&
+                                    (CurCh < '0' || CurCh > '9'))
                                     fFoundSpace = false;
                                 else
                                     fFoundSpace = true;
 
                                 /* if it is not digit or letter or space, then bracket it with \ */
                                 if (fFoundSpace == false &&
-                                    char.IsLetter(CurCh) == false && CurCh != (char)' ')
+                                    char.IsLetter(CurCh) == false && CurCh != ' ')
                                 {
                                     // Here the delimiter is pushed back as well (k reaches j), so
                                     // the next token starts with it.
@@ -478,7 +478,7 @@ namespace CalvoTia.TE
                                         rtf.CurChar = CurWord[k];
                                         PushRtfChar(rtf);
                                     }
-                                    if (CurCh == (char)' ')
+                                    if (CurCh == ' ')
                                         GetRtfChar(rtf);
                                     break;
                                 }
@@ -596,7 +596,7 @@ namespace CalvoTia.TE
             {
                 if (rtf.TextIndex < rtf.TextLen)
                 {
-                    rtf.CurChar = (char)rtf.text[rtf.TextIndex];
+                    rtf.CurChar = rtf.text[rtf.TextIndex];
                     rtf.TextIndex++;
                     rtf.FilePos++;
                     return true;
@@ -616,7 +616,7 @@ namespace CalvoTia.TE
                 }
 
                 rtf.TextIndex = 0;
-                rtf.CurChar = (char)rtf.text[rtf.TextIndex];
+                rtf.CurChar = rtf.text[rtf.TextIndex];
                 rtf.TextIndex++;
                 rtf.FilePos++;
                 return true;
@@ -656,7 +656,7 @@ namespace CalvoTia.TE
             // On a non-hex character false is returned and that character is left in CurChar.
             // ReadRtfObjBytes relies on this to recognise '}' and '{'.
             if (rtf.CurChar >= '0' && rtf.CurChar <= '9')
-                rtf.CurChar -= (char)'0';
+                rtf.CurChar -= '0';
             else
                 if (rtf.CurChar >= 'A' && rtf.CurChar <= 'F')
                 rtf.CurChar = (char)(rtf.CurChar - 'A' + 10);
@@ -677,7 +677,7 @@ namespace CalvoTia.TE
             }
 
             if (rtf.CurChar >= '0' && rtf.CurChar <= '9')
-                rtf.CurChar -= (char)'0';
+                rtf.CurChar -= '0';
             else
                 if (rtf.CurChar >= 'A' && rtf.CurChar <= 'F')
                 rtf.CurChar = (char)(rtf.CurChar - 'A' + 10);
