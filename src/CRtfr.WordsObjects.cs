@@ -24,7 +24,7 @@ namespace CalvoTia.TE
             // outermost group closes, or when a malformed word stops the read.
             char LastCh = (char)0, CurCh = (char)0, HexCh;
             int i, j, k;
-            bool fHex, fFoundSpace;
+            bool fHex, fNumChar;
             bool fFoundDigit = false;
             int WordLen;
             bool fMAC = (rtf.flags & tc.RTFFLAG_MAC) != 0 ? true : false;
@@ -52,8 +52,7 @@ namespace CalvoTia.TE
                     if ((WordLen + 10) > MaxWordLen)
                     {
                         // The buffer grows by 300 once fewer than 10 free slots remain.
-                        k = 300;
-                        CurWord = ReAlloc(CurWord, MaxWordLen + k + 1);
+                        CurWord = ReAlloc(CurWord, MaxWordLen + 300 + 1);
                         MaxWordLen += 300;
                     }
 
@@ -184,11 +183,11 @@ namespace CalvoTia.TE
                         }
                     }
 
-                    int Fid2 = rtf.group[rtf.GroupLevel - 1].FieldId;
+                    int ParentFieldId = rtf.group[rtf.GroupLevel - 1].FieldId;
                     // When an updated-fields group closes and its parent is not one, a "}" is sent
                     // as hidden text and the style is then restored.
                     if ((rtf.group[rtf.GroupLevel].FieldId == e.FIELD_UPDATEDFIELDS) &&
-                        (Fid2 != e.FIELD_UPDATEDFIELDS))
+                        (ParentFieldId != e.FIELD_UPDATEDFIELDS))
                     {
                         int save_style = rtf.group[rtf.GroupLevel].style;
                         rtf.group[rtf.GroupLevel].style |= tc.RTF_STYLE_HIDDEN;
@@ -205,9 +204,9 @@ namespace CalvoTia.TE
                         the last line of header/footer is added to first line of 
                         body.  EF-105 also needs this to fix.
                     */
-                    int Hflal = rtf.group[rtf.GroupLevel - 1].flags & PAGE_HDR_FTR;
+                    int ParentHdrFtr = rtf.group[rtf.GroupLevel - 1].flags & PAGE_HDR_FTR;
                     if (((e.RtfInHdrFtr & PAGE_HDR_FTR) != 0) &&
-                        Hflal == 0 &&
+                        ParentHdrFtr == 0 &&
                         ((rtf.group[rtf.GroupLevel].gflags2 & tc.RTF_EXACT_SIZE) != 0))
                     {
                         if ((rtf.flags & tc.RTFFLAG_PAGEBREAK) == 0)
@@ -452,12 +451,12 @@ namespace CalvoTia.TE
                                 /* allow ".-" as desc or asc doc property */
                                 if (CurCh != '.' && CurCh != '-' &&
                                     (CurCh < '0' || CurCh > '9'))
-                                    fFoundSpace = false;
+                                    fNumChar = false;
                                 else
-                                    fFoundSpace = true;
+                                    fNumChar = true;
 
                                 /* if it is not digit or letter or space, then bracket it with \ */
-                                if (fFoundSpace == false &&
+                                if (fNumChar == false &&
                                     char.IsLetter(CurCh) == false && CurCh != ' ')
                                 {
                                     // Here the delimiter is pushed back as well (k reaches j), so
@@ -471,7 +470,7 @@ namespace CalvoTia.TE
                                 }
 
                                 /* if the last is digit and CurCh is not digit */
-                                if (fFoundDigit && (!fFoundSpace))
+                                if (fFoundDigit && (!fNumChar))
                                 {
                                     for (k = WordLen - 1; k >= j; k--)
                                     {
@@ -482,7 +481,7 @@ namespace CalvoTia.TE
                                         GetRtfChar(rtf);
                                     break;
                                 }
-                                if (fFoundSpace == true)
+                                if (fNumChar == true)
                                     fFoundDigit = true;
                             }
                             if (CurCh != tc.chCR && CurCh != tc.chLF)
@@ -723,14 +722,14 @@ namespace CalvoTia.TE
             int i, j, k, len;
             char ch, CurCh;
             char LastCh = (char)0;
-            char ch2 = '\\';
+            char BackSlash = '\\';
             char[] OutText = InText.ToCharArray();
             len = InText.Length;
             j = 0;
             for (i = 0; i < len; i++)
             {
                 CurCh = OutText[i];
-                if (LastCh == ch2)
+                if (LastCh == BackSlash)
                 {
                     if (CurCh == '\'' && (i + 2 < len))
                     {
@@ -748,9 +747,9 @@ namespace CalvoTia.TE
                     }
                     else
                     {
-                        OutText[j] = ch2;
+                        OutText[j] = BackSlash;
                         j++;
-                        if (CurCh != ch2)
+                        if (CurCh != BackSlash)
                         {
                             OutText[j] = CurCh;
                             j++;
@@ -758,7 +757,7 @@ namespace CalvoTia.TE
                     }
                 }
                 else
-                    if (CurCh != ch2)
+                    if (CurCh != BackSlash)
                 {
                     OutText[j] = CurCh;
                     j++;
@@ -766,9 +765,9 @@ namespace CalvoTia.TE
                 LastCh = CurCh;
             }
             // A backslash at the very end is kept.
-            if (LastCh == ch2)
+            if (LastCh == BackSlash)
             {
-                OutText[j] = ch2;
+                OutText[j] = BackSlash;
                 j++;
             }
             return new string(OutText, 0, j);
@@ -782,7 +781,7 @@ namespace CalvoTia.TE
         internal int ReadRtfObject(tc.ClsRtf rtf)
         {
             int i = 0, err, ObjectType = 0;
-            bool fyet = false;
+            bool fDataYet = false;
             bool fPictYet = false, fResult = false;
             byte[] data = null;
             int ObjectAspect = 0;
@@ -851,13 +850,13 @@ namespace CalvoTia.TE
                     {
                         // Only the first \objdata that yields data is kept; later ones are
                         // ignored.
-                        if (fyet)
+                        if (fDataYet)
                             continue;
                         data = ReadRtfObjBytes(rtf, out size);
                         if (data == null)
                             return 2;
                         if (size > 0)
-                            fyet = true;
+                            fDataYet = true;
                     }
                     else
                         if (fResult)
@@ -1137,13 +1136,13 @@ namespace CalvoTia.TE
             // Collects every token up to the group's closing brace into str. Control words add
             // only their name, without backslash or parameter.
             int i, WordLen;
-            int gll = 0;
+            int level = 0;
             bool foundCtrl = true;
             str = "";
 
             i = 0;
 
-            gll = rtf.GroupLevel;
+            level = rtf.GroupLevel;
 
             for (; ; )
             {
@@ -1154,7 +1153,7 @@ namespace CalvoTia.TE
 
                 if (rtf.GroupEnd)
                 {
-                    if (rtf.GroupLevel < gll)
+                    if (rtf.GroupLevel < level)
                         break;
                 }
                 else
