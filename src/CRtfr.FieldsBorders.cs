@@ -21,7 +21,7 @@ namespace CalvoTia.TE
 			StrRtfGroup[] cGroup;
 			StrRtfObject obj = default(StrRtfObject);
 
-			int NameKeyPos = 0;
+			int NameLevel = 0;
 
 			cGroup = rtf.group;
 
@@ -47,7 +47,7 @@ namespace CalvoTia.TE
 				if(!GetRtfWord(rtf))
 					return 1;
 
-				if(NameIsOn && rtf.GroupLevel < NameKeyPos)
+				if(NameIsOn && rtf.GroupLevel < NameLevel)
 					NameIsOn = false;
 
 				// if it is a group found
@@ -115,7 +115,7 @@ namespace CalvoTia.TE
 					else if(strcmpi(rtf.CurWord, "ffname") == 0)
 						{
 						NameIsOn = true;
-						NameKeyPos = rtf.GroupLevel;
+						NameLevel = rtf.GroupLevel;
 						}
 					}
 				else
@@ -219,8 +219,8 @@ namespace CalvoTia.TE
 			int level;
 			int i;
 			string s = "";
-			string s2 = "";
-			int nb = 0;
+			string tag_text = "";
+			int tag_int = 0;
 
 			level = rtf.GroupLevel;
 			s = "";
@@ -247,7 +247,7 @@ namespace CalvoTia.TE
 					{
 					if(rtf.CurWord == "sstagint")
 						{
-						nb = rtf.IntParam;
+						tag_int = rtf.IntParam;
 						done = false;
 						tag_found = true;
 						}
@@ -257,7 +257,7 @@ namespace CalvoTia.TE
 				if(done && s.Length + rtf.CurWord.Length < 1000)
 					s += rtf.CurWord;
 				if(tag_found)
-					s2 += rtf.CurWord;
+					tag_text += rtf.CurWord;
 				}
 
 			s = s.Trim();
@@ -271,8 +271,8 @@ namespace CalvoTia.TE
 
 				e.CharTag[i].InUse = true;
 				e.CharTag[i].type = 0;
-				e.CharTag[i].AuxInt = nb;
-				e.CharTag[i].AuxText = s2;
+				e.CharTag[i].AuxInt = tag_int;
+				e.CharTag[i].AuxText = tag_text;
 				e.CharTag[i].name = s;
 
 				if(True(rtf.TagId))
@@ -304,20 +304,20 @@ namespace CalvoTia.TE
 			int level, i = 0;
 			int lvl, m;
 			string s;
-			string ft = "";
-			string fs = "";
-			char sym = (char)34;
+			string font_size = "";
+			string font_name = "";
+			char quote = (char)34;
 			char sym_val = '\0';
 			bool in_include = false;
 			bool is_form_field = false;
 			bool sym_found = false;
-			bool sym_on = false;
-			bool sym_fs = false;
-			bool sym_ft = false;
+			bool is_form_text = false;
+			bool in_font_name = false;
+			bool in_font_size = false;
 			bool is_merge = false;
 			bool field_display = false;
 
-			bool hyp_found = false;
+			bool inst_found = false;
 			int saved_style = 0;
 			Color sym_color_fore = Color.Black;
 			Color sym_color_back = Color.White;
@@ -354,7 +354,7 @@ namespace CalvoTia.TE
 					if(rtf.InitFieldId > 0)
 						{
 						SkipRtfGroup(rtf);
-						hyp_found = true;
+						inst_found = true;
 						continue;
 						}
 
@@ -430,9 +430,9 @@ namespace CalvoTia.TE
 							continue;
 							}
 
-						hyp_found = true;
+						inst_found = true;
 
-						if(strcmpi(s, "SYMBOL") == 0 && !sym_fs)
+						if(strcmpi(s, "SYMBOL") == 0 && !in_font_name)
 							{
 							if(!GetRtfWord(rtf))
 								return 1;
@@ -449,8 +449,8 @@ namespace CalvoTia.TE
 								}
 
 							sym_found = true;
-							sym_fs = sym_ft = false;
-							fs = ft = "";
+							in_font_name = in_font_size = false;
+							font_name = font_size = "";
 
 							int tot, j;
 							tot = s.Length;
@@ -479,22 +479,22 @@ namespace CalvoTia.TE
 						else if(sym_found)
 							{
 							if(s == "\\")
-								sym_fs = sym_ft = false;
+								in_font_name = in_font_size = false;
 
-							if(sym_fs)
-								fs += rtf.CurWord;
-							if(sym_ft)
-								ft += rtf.CurWord;
+							if(in_font_name)
+								font_name += rtf.CurWord;
+							if(in_font_size)
+								font_size += rtf.CurWord;
 
 							if(strcmpi(s, "f") == 0)
-								sym_fs = true;
+								in_font_name = true;
 							if(strcmpi(s, "s") == 0)
-								sym_ft = true;
+								in_font_size = true;
 							}
 						else if(strcmpi(s, "s") == 0 && sym_found)
 							{
-							sym_fs = false;
-							sym_ft = true;
+							in_font_name = false;
+							in_font_size = true;
 							}
 						else if(strcmpi(s, "PAGE") == 0)
 							{
@@ -660,14 +660,14 @@ namespace CalvoTia.TE
 							ReadRtfGroupText(rtf, out s);
 
 							//If the file contains quotes, it is not quoted!
-							bool NoQuotes = s.IndexOf('\"') >= 0;
+							bool HasQuotes = s.IndexOf('\"') >= 0;
 							//Parse out just the file name (all tokens enclosed in quotes)
 							string s3 = ExtractQuotedText(s);
 							//Format the file name
 							StripSlashes(s3, out s);
 							//Then eliminate all excess tokens
 							int r = s.IndexOf(" ");
-							if(!NoQuotes && r >= 0)
+							if(!HasQuotes && r >= 0)
 								s = s.Substring(0,r);
 
 							//Now read in the file
@@ -710,7 +710,7 @@ namespace CalvoTia.TE
 							//enable the other field results
 							if(strcmpi(s, "FORMTEXT") == 0)
 								{
-								sym_on = true;
+								is_form_text = true;
 								continue; // don't set IsFormField
 								}
 							if(strcmpi(s, "FORMCHECKBOX") == 0 ||
@@ -774,51 +774,51 @@ namespace CalvoTia.TE
 					if(sym_found)
 						{
 						lvl = rtf.GroupLevel;
-						fs = fs.Trim();
-						ft = ft.Trim();
-						if(fs.Length > 0)
+						font_name = font_name.Trim();
+						font_size = font_size.Trim();
+						if(font_name.Length > 0)
 							{
 							StrRtfGroup group = GetRtfGroup(rtf);
-							if(fs.Length > 1 && fs[0] == sym)
+							if(font_name.Length > 1 && font_name[0] == quote)
 								{
-								fs = fs.Substring(1, fs.Length-2);
-								fs = fs.Trim();
+								font_name = font_name.Substring(1, font_name.Length-2);
+								font_name = font_name.Trim();
 								}
-							string s2 = fs;
+							string s2 = font_name;
 							int tot2 = s2.Length;
-							if(tot2 > 0 && s2[tot2-1] == sym)
-								fs = s2.Substring(0, tot2-1);
+							if(tot2 > 0 && s2[tot2-1] == quote)
+								font_name = s2.Substring(0, tot2-1);
 
 							int j;
 							for(j = 0; j < group.MaxRtfFonts; j++)
 								{
 								if(group.font[j].InUse)
 									{
-									if(strcmpi(group.font[j].name, fs) == 0)
+									if(strcmpi(group.font[j].name, font_name) == 0)
 										{
 										break;
 										}
-									if(strcmpi(group.font[j].name2, fs) == 0)
+									if(strcmpi(group.font[j].name2, font_name) == 0)
 										{
-										fs = group.font[j].name;
+										font_name = group.font[j].name;
 										break;
 										}
 									}
 								}
-							rtf.group[lvl].TypeFace = fs;
+							rtf.group[lvl].TypeFace = font_name;
 							if(j < group.MaxRtfFonts)
 								rtf.group[lvl].CharSet = group.font[j].CharSet;
-							if(strcmpi(fs, "wingdings") == 0)
+							if(strcmpi(font_name, "wingdings") == 0)
 								rtf.group[lvl].CharSet = 2;
-							if(strcmpi(fs, "Monotype Sorts") == 0)
+							if(strcmpi(font_name, "Monotype Sorts") == 0)
 								rtf.group[lvl].CharSet = 2;
 							if(rtf.group[lvl].CharSet == 2)
 								rtf.group[lvl].CharType = 0;
 							}
 
-						if(ft.Length > 0)
+						if(font_size.Length > 0)
 							{
-							int size = ToInt(ft);
+							int size = ToInt(font_size);
 							if(size > 0)
 								rtf.group[lvl].PointSize2 = size * 2;
 							}
@@ -838,8 +838,8 @@ namespace CalvoTia.TE
 				else if(strcmpi(rtf.CurWord, "fldrslt") == 0 && rtf.IsControlWord)
 					{
 					if(!is_form_field)
-						sym_on = false;
-					if(sym_on)
+						is_form_text = false;
+					if(is_form_text)
 						{
 						i = rtf.GroupLevel;
 						// if it is a user form, then be sure not to create a nested field
@@ -847,7 +847,7 @@ namespace CalvoTia.TE
 						break;
 						}
 
-					if((is_form_field || !hyp_found) && !orig_FieldGroup)
+					if((is_form_field || !inst_found) && !orig_FieldGroup)
 						SkipRtfGroup(rtf);
 					else
 						break;
