@@ -505,7 +505,7 @@ namespace CalvoTia.TE
 
 							rtf.OutBuf = "1";
 							rtf.OutBufLen = 1;
-							rtf.group[lvl].FieldId = 1;
+							rtf.group[lvl].FieldId = ID_PAGE_FIELD;
 							if(!SendRtfText(rtf))
 								return 1;
 							is_form_field = true;
@@ -742,7 +742,7 @@ namespace CalvoTia.TE
 										return 1;
 
 								for(m = i; m <= rtf.GroupLevel; m++)
-									rtf.group[m].FieldId = 6;
+									rtf.group[m].FieldId = ID_TEXT_FIELD;
 
 								int svStyle;
 								svStyle = rtf.group[rtf.GroupLevel].style;
@@ -756,7 +756,7 @@ namespace CalvoTia.TE
 
 								//skip everything from here on!
 								for(m = level; m <= rtf.GroupLevel; m++)
-									rtf.group[m].gflags |= 131072;
+									rtf.group[m].gflags |= RTF3_SHOW_FIELD_RESULT;
 
 								if(svIgnoreCount > 0)
 									{
@@ -1078,7 +1078,7 @@ namespace CalvoTia.TE
 			{
 			//If selected, add on paragraph border explicitly
 			if(BorderType == 12)
-				group.flags |= 240;
+				group.flags |= PARA_BOX;
 			if(BorderType == 2)
 				group.flags |= 64;
 			if(BorderType == 3)
