@@ -962,9 +962,7 @@ namespace CalvoTia.TE
 
 					if(s3.Length > 0)
 						{
-						int len = s3.Length;
-						char c = s3[len-1];
-						if(c != '\\')
+						if(s3[s3.Length-1] != '\\')
 							s3 += "\\";
 						s3 += PictFile;
 						PictFile = s3;
