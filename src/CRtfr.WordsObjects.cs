@@ -24,7 +24,7 @@ namespace CalvoTia.TE
             // outermost group closes, or when a malformed word stops the read.
             char LastCh = (char)0, CurCh = (char)0, HexCh;
             int i, j, k;
-            bool fHex, fFoundSpace;
+            bool fHex, fNumChar;
             bool fFoundDigit = false;
             int WordLen;
             bool fMAC = (rtf.flags & tc.RTFFLAG_MAC) != 0 ? true : false;
@@ -52,8 +52,7 @@ namespace CalvoTia.TE
                     if ((WordLen + 10) > MaxWordLen)
                     {
                         // The buffer grows by 300 once fewer than 10 free slots remain.
-                        k = 300;
-                        CurWord = ReAlloc(CurWord, MaxWordLen + k + 1);
+                        CurWord = ReAlloc(CurWord, MaxWordLen + 300 + 1);
                         MaxWordLen += 300;
                     }
 
@@ -61,10 +60,10 @@ namespace CalvoTia.TE
                     CurCh = rtf.CurChar;
                     // A character directly after a backslash is never a delimiter, so \{ \} and \\
                     // stay in one word. In Mac mode a backslash is an ordinary character.
-                    if (WordLen > 0 && (CurWord[WordLen - 1] != (char)'\\' || fMAC))
+                    if (WordLen > 0 && (CurWord[WordLen - 1] != '\\' || fMAC))
                     {
-                        if (CurCh == (char)'{' || CurCh == (char)'}' ||
-                           (CurCh == (char)'\\' && !fMAC))
+                        if (CurCh == '{' || CurCh == '}' ||
+                           (CurCh == '\\' && !fMAC))
                         {
                             // The delimiter is pushed back so the next call starts with it.
                             PushRtfChar(rtf);
@@ -76,34 +75,34 @@ namespace CalvoTia.TE
                     CurWord[WordLen] = CurCh; WordLen++;
                     if (WordLen == 1)
                     {
-                        if (CurCh == (char)'{' || CurCh == (char)'}')
+                        if (CurCh == '{' || CurCh == '}')
                             break;
                         // In an equation a ')' is stored and then uncounted, so the next character
                         // overwrites it.
-                        if (CurCh == (char)')' && e.RtfInEquation)
+                        if (CurCh == ')' && e.RtfInEquation)
                             WordLen--;
                     }
                     else
                     {
                         /* double backslash */
                         if ((WordLen == 2) &&
-                            (CurWord[WordLen - 2] == (char)'\\') &&
-                            (CurWord[WordLen - 1] == (char)'\\') && !fMAC)
+                            (CurWord[WordLen - 2] == '\\') &&
+                            (CurWord[WordLen - 1] == '\\') && !fMAC)
                             break;
                         // A space ends the word unless KEEP_SPACE is set, and the space is stored
                         // with the word. Text words keep it; control words lose it to the trim
                         // below. In an equation a '(' also ends the word.
-                        if ((CurCh == (char)' ' && ((rtf.flags1 & tc.RTFFLAG1_KEEP_SPACE)) == 0) || e.RtfInEquation && CurCh == '(')
+                        if ((CurCh == ' ' && ((rtf.flags1 & tc.RTFFLAG1_KEEP_SPACE)) == 0) || e.RtfInEquation && CurCh == '(')
                             break;
-                        if (CurCh == (char)')' && e.RtfInEquation)
+                        if (CurCh == ')' && e.RtfInEquation)
                             WordLen--;
                         else
                         {
-                            if (rtf.mac && WordLen > 1 && CurCh == (char)'\n' && LastCh != (char)'\r')
+                            if (rtf.mac && WordLen > 1 && CurCh == '\n' && LastCh != '\r')
                                 break;
                             // A complete \'hh escape forms a word by itself.
                             if (WordLen == 4 &&
-                                CurWord[WordLen - 4] == (char)'\\' && CurWord[WordLen - 3] == (char)'\'' &&
+                                CurWord[WordLen - 4] == '\\' && CurWord[WordLen - 3] == '\'' &&
                                 IsHexChar(CurWord[WordLen - 2]) && IsHexChar(CurWord[WordLen - 1]))
                                 break;
                         }
@@ -121,7 +120,7 @@ namespace CalvoTia.TE
 
                 // While IgnoreCount is nonzero, braces do not change the level and are passed on
                 // as ordinary characters.
-                if (WordLen == 1 && CurWord[0] == (char)'{' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
+                if (WordLen == 1 && CurWord[0] == '{' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
                 {
                     // Pending text is sent first so it keeps the formatting of the enclosing
                     // group.
@@ -150,7 +149,7 @@ namespace CalvoTia.TE
                     return true;
                 }
 
-                if (WordLen == 1 && CurWord[0] == (char)'}' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
+                if (WordLen == 1 && CurWord[0] == '}' && rtf.group[rtf.GroupLevel].IgnoreCount == 0)
                 {
                     // some document has no '\n' after last group; add \n
                     i = rtf.GroupLevel;
@@ -184,11 +183,11 @@ namespace CalvoTia.TE
                         }
                     }
 
-                    int Fid2 = rtf.group[rtf.GroupLevel - 1].FieldId;
+                    int ParentFieldId = rtf.group[rtf.GroupLevel - 1].FieldId;
                     // When an updated-fields group closes and its parent is not one, a "}" is sent
                     // as hidden text and the style is then restored.
                     if ((rtf.group[rtf.GroupLevel].FieldId == e.FIELD_UPDATEDFIELDS) &&
-                        (Fid2 != e.FIELD_UPDATEDFIELDS))
+                        (ParentFieldId != e.FIELD_UPDATEDFIELDS))
                     {
                         int save_style = rtf.group[rtf.GroupLevel].style;
                         rtf.group[rtf.GroupLevel].style |= tc.RTF_STYLE_HIDDEN;
@@ -205,9 +204,9 @@ namespace CalvoTia.TE
                         the last line of header/footer is added to first line of 
                         body.  EF-105 also needs this to fix.
                     */
-                    int Hflal = rtf.group[rtf.GroupLevel - 1].flags & PAGE_HDR_FTR;
+                    int ParentHdrFtr = rtf.group[rtf.GroupLevel - 1].flags & PAGE_HDR_FTR;
                     if (((e.RtfInHdrFtr & PAGE_HDR_FTR) != 0) &&
-                        Hflal == 0 &&
+                        ParentHdrFtr == 0 &&
                         ((rtf.group[rtf.GroupLevel].gflags2 & tc.RTF_EXACT_SIZE) != 0))
                     {
                         if ((rtf.flags & tc.RTFFLAG_PAGEBREAK) == 0)
@@ -335,20 +334,20 @@ namespace CalvoTia.TE
                                     {
                                         /* Convert double quote mark */
                                         if (szRtfWord[i] == (char)147)
-                                            szRtfWord[i] = (char)tc.chDblQuote;
+                                            szRtfWord[i] = tc.chDblQuote;
                                         else
                                             if (szRtfWord[i] == (char)148)
-                                            szRtfWord[i] = (char)tc.chDblQuote;
+                                            szRtfWord[i] = tc.chDblQuote;
                                     }
 
                                     /* convert \'0a to line when in word document */
                                     if (szRtfWord[i] == tc.chLF &&
                                         (rtf.group[rtf.GroupLevel].gflags & (tc.RTF_TABBED_TEXT | tc.RTF_COLUMN_TEXT)) == 0)
                                     {
-                                        szRtfWord[i++] = (char)'l';
-                                        szRtfWord[i++] = (char)'i';
-                                        szRtfWord[i++] = (char)'n';
-                                        szRtfWord[i++] = (char)'e';
+                                        szRtfWord[i++] = 'l';
+                                        szRtfWord[i++] = 'i';
+                                        szRtfWord[i++] = 'n';
+                                        szRtfWord[i++] = 'e';
                                         rtf.IsControlWord = true;
                                         fFoundDigit = false;
                                         continue;
@@ -405,7 +404,7 @@ namespace CalvoTia.TE
                     else
                     {
                         // A backslash starts an escape only outside Mac mode.
-                        if (CurCh == (char)(fMAC ? '\\' : '\\') && !fMAC) //RTF
+                        if (CurCh == '\\' && !fMAC) //RTF
                             fHex = true;
                         else
                         {
@@ -436,7 +435,7 @@ namespace CalvoTia.TE
                                 // A hyphen not followed by a digit or a space ends the word. The
                                 // hyphen is neither stored nor pushed back; only the characters
                                 // after it are read again.
-                                if (CurCh == (char)'-' && (j + 1 == WordLen ||
+                                if (CurCh == '-' && (j + 1 == WordLen ||
                                     (CurWord[j + 1] < '0' || CurWord[j + 1] > '9') &&
                                     CurWord[j + 1] != ' '))
                                 {
@@ -450,15 +449,15 @@ namespace CalvoTia.TE
                                 }
 
                                 /* allow ".-" as desc or asc doc property */
-                                if (CurCh != (char)'.' && CurCh != (char)'-' &&
-                                    (CurCh < (char)'0' || CurCh > (char)'9'))
-                                    fFoundSpace = false;
+                                if (CurCh != '.' && CurCh != '-' &&
+                                    (CurCh < '0' || CurCh > '9'))
+                                    fNumChar = false;
                                 else
-                                    fFoundSpace = true;
+                                    fNumChar = true;
 
                                 /* if it is not digit or letter or space, then bracket it with \ */
-                                if (fFoundSpace == false &&
-                                    char.IsLetter(CurCh) == false && CurCh != (char)' ')
+                                if (fNumChar == false &&
+                                    char.IsLetter(CurCh) == false && CurCh != ' ')
                                 {
                                     // Here the delimiter is pushed back as well (k reaches j), so
                                     // the next token starts with it.
@@ -471,18 +470,18 @@ namespace CalvoTia.TE
                                 }
 
                                 /* if the last is digit and CurCh is not digit */
-                                if (fFoundDigit && (!fFoundSpace))
+                                if (fFoundDigit && (!fNumChar))
                                 {
                                     for (k = WordLen - 1; k >= j; k--)
                                     {
                                         rtf.CurChar = CurWord[k];
                                         PushRtfChar(rtf);
                                     }
-                                    if (CurCh == (char)' ')
+                                    if (CurCh == ' ')
                                         GetRtfChar(rtf);
                                     break;
                                 }
-                                if (fFoundSpace == true)
+                                if (fNumChar == true)
                                     fFoundDigit = true;
                             }
                             if (CurCh != tc.chCR && CurCh != tc.chLF)
@@ -596,7 +595,7 @@ namespace CalvoTia.TE
             {
                 if (rtf.TextIndex < rtf.TextLen)
                 {
-                    rtf.CurChar = (char)rtf.text[rtf.TextIndex];
+                    rtf.CurChar = rtf.text[rtf.TextIndex];
                     rtf.TextIndex++;
                     rtf.FilePos++;
                     return true;
@@ -616,7 +615,7 @@ namespace CalvoTia.TE
                 }
 
                 rtf.TextIndex = 0;
-                rtf.CurChar = (char)rtf.text[rtf.TextIndex];
+                rtf.CurChar = rtf.text[rtf.TextIndex];
                 rtf.TextIndex++;
                 rtf.FilePos++;
                 return true;
@@ -656,7 +655,7 @@ namespace CalvoTia.TE
             // On a non-hex character false is returned and that character is left in CurChar.
             // ReadRtfObjBytes relies on this to recognise '}' and '{'.
             if (rtf.CurChar >= '0' && rtf.CurChar <= '9')
-                rtf.CurChar -= (char)'0';
+                rtf.CurChar -= '0';
             else
                 if (rtf.CurChar >= 'A' && rtf.CurChar <= 'F')
                 rtf.CurChar = (char)(rtf.CurChar - 'A' + 10);
@@ -677,7 +676,7 @@ namespace CalvoTia.TE
             }
 
             if (rtf.CurChar >= '0' && rtf.CurChar <= '9')
-                rtf.CurChar -= (char)'0';
+                rtf.CurChar -= '0';
             else
                 if (rtf.CurChar >= 'A' && rtf.CurChar <= 'F')
                 rtf.CurChar = (char)(rtf.CurChar - 'A' + 10);
@@ -723,14 +722,14 @@ namespace CalvoTia.TE
             int i, j, k, len;
             char ch, CurCh;
             char LastCh = (char)0;
-            char ch2 = '\\';
+            char BackSlash = '\\';
             char[] OutText = InText.ToCharArray();
             len = InText.Length;
             j = 0;
             for (i = 0; i < len; i++)
             {
                 CurCh = OutText[i];
-                if (LastCh == ch2)
+                if (LastCh == BackSlash)
                 {
                     if (CurCh == '\'' && (i + 2 < len))
                     {
@@ -748,9 +747,9 @@ namespace CalvoTia.TE
                     }
                     else
                     {
-                        OutText[j] = ch2;
+                        OutText[j] = BackSlash;
                         j++;
-                        if (CurCh != ch2)
+                        if (CurCh != BackSlash)
                         {
                             OutText[j] = CurCh;
                             j++;
@@ -758,7 +757,7 @@ namespace CalvoTia.TE
                     }
                 }
                 else
-                    if (CurCh != ch2)
+                    if (CurCh != BackSlash)
                 {
                     OutText[j] = CurCh;
                     j++;
@@ -766,9 +765,9 @@ namespace CalvoTia.TE
                 LastCh = CurCh;
             }
             // A backslash at the very end is kept.
-            if (LastCh == ch2)
+            if (LastCh == BackSlash)
             {
-                OutText[j] = ch2;
+                OutText[j] = BackSlash;
                 j++;
             }
             return new string(OutText, 0, j);
@@ -782,7 +781,7 @@ namespace CalvoTia.TE
         internal int ReadRtfObject(tc.ClsRtf rtf)
         {
             int i = 0, err, ObjectType = 0;
-            bool fyet = false;
+            bool fDataYet = false;
             bool fPictYet = false, fResult = false;
             byte[] data = null;
             int ObjectAspect = 0;
@@ -851,13 +850,13 @@ namespace CalvoTia.TE
                     {
                         // Only the first \objdata that yields data is kept; later ones are
                         // ignored.
-                        if (fyet)
+                        if (fDataYet)
                             continue;
                         data = ReadRtfObjBytes(rtf, out size);
                         if (data == null)
                             return 2;
                         if (size > 0)
-                            fyet = true;
+                            fDataYet = true;
                     }
                     else
                         if (fResult)
@@ -1137,13 +1136,13 @@ namespace CalvoTia.TE
             // Collects every token up to the group's closing brace into str. Control words add
             // only their name, without backslash or parameter.
             int i, WordLen;
-            int gll = 0;
+            int level = 0;
             bool foundCtrl = true;
             str = "";
 
             i = 0;
 
-            gll = rtf.GroupLevel;
+            level = rtf.GroupLevel;
 
             for (; ; )
             {
@@ -1154,7 +1153,7 @@ namespace CalvoTia.TE
 
                 if (rtf.GroupEnd)
                 {
-                    if (rtf.GroupLevel < gll)
+                    if (rtf.GroupLevel < level)
                         break;
                 }
                 else
