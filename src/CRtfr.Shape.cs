@@ -7,7 +7,6 @@ namespace CalvoTia.TE
 {
     internal partial class CRtfr : COp
     {
-        Tern Tx { get { return e; } }
         /// <summary>
         /// Parses one shape group token by token until the group that opened it closes. Returns 0
         /// when done, 1 when a word cannot be read, 3 when sending the shape paragraph text fails,
@@ -30,7 +29,7 @@ namespace CalvoTia.TE
             bool bShapeFlipH = false, bShapeFlipV = false;
             int LinkPict;
             int pid;
-            int ShapeParentFID = Tx.RtfParaFID;
+            int ShapeParentFID = e.RtfParaFID;
             int FillPattern = 1;
             bool bLineVisible = true;
             bool ShapePictSent = false;
@@ -105,25 +104,25 @@ namespace CalvoTia.TE
                         ar[group].shape.x = rtf.IntParam;
                         // ForceInline becomes true once a frame has been made for the shape. After
                         // that, geometry words also update the frame that was already created.
-                        if (ForceInline && Tx.RtfParaFID > 0)
+                        if (ForceInline && e.RtfParaFID > 0)
                         {
-                            Tx.ParaFrame[Tx.RtfParaFID].x = Tx.ParaFrame[Tx.RtfParaFID].OrgX = ar[group].shape.x;
+                            e.ParaFrame[e.RtfParaFID].x = e.ParaFrame[e.RtfParaFID].OrgX = ar[group].shape.x;
                         }
                     }
                     else if (strcmpi(rtf.CurWord, "shpright") == 0)
                     {
                         ar[group].shape.width = rtf.IntParam - ar[group].shape.x;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].width = ar[group].shape.width;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].width = ar[group].shape.width;
                     }
                     else if (strcmpi(rtf.CurWord, "shptop") == 0)
                     {
                         ar[group].shape.y = rtf.IntParam;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].ParaY = ar[group].shape.y;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].ParaY = ar[group].shape.y;
                     }
                     else if (strcmpi(rtf.CurWord, "shpbottom") == 0)
                     {
                         ar[group].shape.height = rtf.IntParam - ar[group].shape.y;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].height = ar[group].shape.height;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].height = ar[group].shape.height;
                     }
                     else if (strcmpi(rtf.CurWord, "shpbxpage") == 0)
                         ar[group].shape.FrmFlags |= 1;
@@ -258,7 +257,7 @@ namespace CalvoTia.TE
                                     prp.PictType = prp.type = 11;
                                     ShapePictSent = true;
                                     ar[group].gflags2 |= 1;
-                                    Tx.RtfParaFID = ar[group].ParaFID;
+                                    e.RtfParaFID = ar[group].ParaFID;
                                     rtf.GroupLevel = group;
                                     ImportRtfData(6, ref rtf.group[rtf.GroupLevel], null, prp, sro);
                                     rtf.GroupLevel = slev;
@@ -273,7 +272,7 @@ namespace CalvoTia.TE
                                     // The paragraph-frame branch emits a single paragraph
                                     // character so that a frame paragraph exists to carry the
                                     // shape.
-                                    rtf.OutBuf += new String(Tx.ParaChar, 1);
+                                    rtf.OutBuf += new String(e.ParaChar, 1);
                                     ++rtf.OutBufLen;
                                     rtf.GroupLevel = group;
                                     if (!SendRtfText(rtf))
@@ -281,12 +280,12 @@ namespace CalvoTia.TE
                                     rtf.GroupLevel = slev;
                                     ForceInline = true;
                                 }
-                                // Tx.RtfParaFID now names the frame that was just made, so colours
+                                // e.RtfParaFID now names the frame that was just made, so colours
                                 // and the border width read so far are copied into it.
-                                Tx.ParaFrame[Tx.RtfParaFID].LineColor = ar[group].shape.LineColor;
-                                Tx.ParaFrame[Tx.RtfParaFID].BackColor = ar[group].shape.BackColor;
-                                Tx.ParaFrame[Tx.RtfParaFID].LineWdth = border_w;
-                                Tx.ParaFrame[Tx.RtfParaFID].flags |= 1024;
+                                e.ParaFrame[e.RtfParaFID].LineColor = ar[group].shape.LineColor;
+                                e.ParaFrame[e.RtfParaFID].BackColor = ar[group].shape.BackColor;
+                                e.ParaFrame[e.RtfParaFID].LineWdth = border_w;
+                                e.ParaFrame[e.RtfParaFID].flags |= 1024;
                                 if (ShapeLine) SetRtfLineOrient(rtf, bShapeFlipH, bShapeFlipV);
                                 // Clears both the picture-wanted bit 16384 and the frame-paragraph
                                 // bit 32768 once the frame exists.
@@ -300,15 +299,15 @@ namespace CalvoTia.TE
                                     // In a cell, a text box is set up only for input modes below
                                     // 2, and only when the line just before the current paragraph
                                     // start holds no cell or frame id.
-                                    if (!(Tx.RtfInput < 2)) OkToPatchTextBox = false;
+                                    if (!(e.RtfInput < 2)) OkToPatchTextBox = false;
                                     else
                                     {
                                         long ll;
                                         // Walks back from the current line until a line has flag
                                         // bits 3 set.
-                                        for (ll = Tx.CurLine; ll > 0; --ll)
-                                            if (True(Tx.text[ll-1].flags & 3)) break;
-                                        if (ll > 0 && (Tx.text[ll-1].cid != 0 || Tx.text[ll-1].fid != 0))
+                                        for (ll = e.CurLine; ll > 0; --ll)
+                                            if (True(e.text[ll-1].flags & 3)) break;
+                                        if (ll > 0 && (e.text[ll-1].cid != 0 || e.text[ll-1].fid != 0))
                                             OkToPatchTextBox = false;
                                     }
                                 }
@@ -381,15 +380,15 @@ namespace CalvoTia.TE
                             // Properties go to the picture frame when one is active (flags2 bit
                             // 8), and to the current paragraph frame otherwise. Each change is
                             // mirrored into the group shape, because the frame may not exist yet.
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int pos = ToInt(val);
                             if (pid > 0)
                             {
                                 if (pos == 1)
-                                    Tx.ParaFrame[pid].flags |= 33554432;
+                                    e.ParaFrame[pid].flags |= 33554432;
                                 else if (pos == 3)
-                                    Tx.ParaFrame[pid].flags2 |= 16;
+                                    e.ParaFrame[pid].flags2 |= 16;
                             }
                             if (pos == 1)
                                 ar[group].shape.FrmFlags |= 33554432;
@@ -398,7 +397,7 @@ namespace CalvoTia.TE
                         }
                         else if (strcmpi(Word, "posh") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int pos = ToInt(val);
                             if (pid > 0)
@@ -406,11 +405,11 @@ namespace CalvoTia.TE
                                 // posh 1 pins the frame to x 0. Values 2 and 3 set positioning
                                 // flag bits 8 and 4.
                                 if (pos == 1)
-                                    Tx.ParaFrame[pid].x = Tx.ParaFrame[pid].OrgX = 0;
+                                    e.ParaFrame[pid].x = e.ParaFrame[pid].OrgX = 0;
                                 else if (pos == 2)
-                                    Tx.ParaFrame[pid].flags |= 8;
+                                    e.ParaFrame[pid].flags |= 8;
                                 else if (pos == 3)
-                                    Tx.ParaFrame[pid].flags |= 4;
+                                    e.ParaFrame[pid].flags |= 4;
                             }
                             if (pos == 1)
                                 ar[group].shape.x = 0;
@@ -423,15 +422,15 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             ShapeVPosRel = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
                                 // 268435552 covers the three vertical anchor bits: 64 for posrelv
                                 // 0, 32 for 1, and 268435456 for 3.
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 268435552);
-                                if (ShapeVPosRel == 0) Tx.ParaFrame[pid].flags |= 64;
-                                else if (ShapeVPosRel == 1) Tx.ParaFrame[pid].flags |= 32;
-                                else if (ShapeVPosRel == 3) Tx.ParaFrame[pid].flags |= 268435456;
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 268435552);
+                                if (ShapeVPosRel == 0) e.ParaFrame[pid].flags |= 64;
+                                else if (ShapeVPosRel == 1) e.ParaFrame[pid].flags |= 32;
+                                else if (ShapeVPosRel == 3) e.ParaFrame[pid].flags |= 268435456;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 268435552);
                             if (ShapeVPosRel == 0) ar[group].shape.FrmFlags |= 64;
@@ -442,21 +441,21 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             ShapeHPosRel = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
                                 // 1610612737 covers bits 1, 536870912 and 1073741824, the
                                 // horizontal anchors for posrelh 1, 3 and 2.
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 1610612737);
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 1610612737);
                                 if (ShapeHPosRel == 1)
                                 {
                                     // For posrelh 1 the frame x is its original x minus the
                                     // section left margin converted to twips.
-                                    Tx.ParaFrame[pid].x = Tx.ParaFrame[pid].OrgX - (int)InchesToTwips(rtf.sect.LeftMargin);
-                                    Tx.ParaFrame[pid].flags |= 1;
+                                    e.ParaFrame[pid].x = e.ParaFrame[pid].OrgX - (int)InchesToTwips(rtf.sect.LeftMargin);
+                                    e.ParaFrame[pid].flags |= 1;
                                 }
-                                else if (ShapeHPosRel == 2) Tx.ParaFrame[pid].flags |= 1073741824;
-                                else if (ShapeHPosRel == 3) Tx.ParaFrame[pid].flags |= 536870912;
+                                else if (ShapeHPosRel == 2) e.ParaFrame[pid].flags |= 1073741824;
+                                else if (ShapeHPosRel == 3) e.ParaFrame[pid].flags |= 536870912;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 1610612737);
                             if (ShapeHPosRel == 1) ar[group].shape.FrmFlags |= 1;
@@ -468,9 +467,9 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             if (ToInt(val) == 1)
                             {
-                                pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                                pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                                 if (pid > 0)
-                                    Tx.ParaFrame[pid].flags2 |= 128;
+                                    e.ParaFrame[pid].flags2 |= 128;
                                 ar[group].shape.FrmFlags2 |= 128;
                             }
                         }
@@ -478,18 +477,18 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int InCell = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 16777216);
-                                if (InCell == 1) Tx.ParaFrame[pid].flags |= 16777216;
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 16777216);
+                                if (InCell == 1) e.ParaFrame[pid].flags |= 16777216;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 16777216);
                             if (InCell == 1) ar[group].shape.FrmFlags |= 16777216;
                         }
                         else if (strcmpi(Word, "lineWidth") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             // While fLine has turned the line off, lineWidth is not read and
                             // border_w keeps its previous value.
                             if (bLineVisible)
@@ -500,8 +499,8 @@ namespace CalvoTia.TE
                                 border_w = (int)EmuToTwips(border_w);
                                 if ((y == 20 || y == 1) && pid > 0)
                                 {
-                                    Tx.ParaFrame[pid].LineWdth = border_w;
-                                    Tx.ParaFrame[pid].flags |= 1024;
+                                    e.ParaFrame[pid].LineWdth = border_w;
+                                    e.ParaFrame[pid].flags |= 1024;
                                 }
                                 if (y == 202 || y == 1)
                                 {
@@ -512,7 +511,7 @@ namespace CalvoTia.TE
                         }
                         else if (strcmpi(Word, "fLine") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             bLineVisible = True(ToInt(val));
                             if (y == 202 || y == 1 || y == 75)
@@ -525,14 +524,14 @@ namespace CalvoTia.TE
                                     ar[group].shape.FrmFlags |= 1024; // we have a border shape
                                     if (pid > 0)
                                     {
-                                        Tx.ParaFrame[pid].flags |= 1024;
-                                        if (Tx.ParaFrame[pid].LineWdth == 0) Tx.ParaFrame[pid].LineWdth = 20;
+                                        e.ParaFrame[pid].flags |= 1024;
+                                        if (e.ParaFrame[pid].LineWdth == 0) e.ParaFrame[pid].LineWdth = 20;
                                     }
                                 }
                                 else
                                 {
                                     ResetUintFlag(ref ar[group].shape.FrmFlags, 1024);
-                                    if (pid > 0) ResetUintFlag(ref Tx.ParaFrame[pid].flags, 1024);
+                                    if (pid > 0) ResetUintFlag(ref e.ParaFrame[pid].flags, 1024);
                                 }
                             }
                             else if (y == 20)
@@ -540,20 +539,20 @@ namespace CalvoTia.TE
                                 if (!bLineVisible)
                                 {
                                     // Bit 262144 marks the frame's line as hidden.
-                                    Tx.ParaFrame[pid].flags |= 262144;
+                                    e.ParaFrame[pid].flags |= 262144;
                                 }
                             }
                         }
                         else if (strcmpi(Word, "lineDashing") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int dash = ToInt(val);
                             // Only dash style 6 is turned into frame flags (3072).
                             if (dash == 6)
                             {
                                 if ((y == 20 || y == 1) && pid > 0)
-                                    Tx.ParaFrame[pid].flags |= 3072;
+                                    e.ParaFrame[pid].flags |= 3072;
                                 if (y == 202 || y == 1)
                                     ar[group].shape.FrmFlags |= 3072;
                             }
@@ -604,7 +603,7 @@ namespace CalvoTia.TE
                                 ar[rtf.GroupLevel].LinkPictHeight = ar[group].shape.height;
                                 LinkPict = ReadRtfLinkedPicture(rtf, val);
                             }
-                            else Tx.TerPictLinkName(LinkPict, false, ref val);
+                            else e.TerPictLinkName(LinkPict, false, ref val);
                             // Once a linked picture exists, the embedded pict copy is no longer
                             // wanted.
                             if (LinkPict >= 0) ResetUintFlag(ref rtf.flags, 16384);
@@ -615,7 +614,7 @@ namespace CalvoTia.TE
                             if (LinkPict >= 0 && val != "10" && val != "14")
                             {
                                 string pib_name = "";
-                                Tx.TerPictLinkName(LinkPict, false, ref pib_name);
+                                e.TerPictLinkName(LinkPict, false, ref pib_name);
                             }
                         }
                         else if (strcmpi(Word, "fillColor") == 0)
@@ -625,18 +624,18 @@ namespace CalvoTia.TE
                             // A filled background shape sets the page colour, or the default text
                             // background when TerFlags6 bit 16384 is set. This happens only for
                             // input mode below 2 and when TerFlags3 bit 131072 is clear.
-                            if (ShapeFilled && Tx.RtfInput < 2 && False(Tx.TerFlags3 & 131072))
+                            if (ShapeFilled && e.RtfInput < 2 && False(e.TerFlags3 & 131072))
                             {
-                                if (True(Tx.TerFlags6 & 16384)) 
-                                    Tx.TextDefBkColor = color;
-                                else Tx.PageBkColor = color;
+                                if (True(e.TerFlags6 & 16384)) 
+                                    e.TextDefBkColor = color;
+                                else e.PageBkColor = color;
                             }
-                            if ((y == 20 || y == 1 || y == 3 || y == 13) && Tx.RtfParaFID > 0)
+                            if ((y == 20 || y == 1 || y == 3 || y == 13) && e.RtfParaFID > 0)
                             {
-                                Tx.ParaFrame[Tx.RtfParaFID].BackColor = color;
+                                e.ParaFrame[e.RtfParaFID].BackColor = color;
                                 // FillPattern becomes 0 once fFilled 0 has been read. A colour
                                 // read after that still leaves the frame unfilled.
-                                Tx.ParaFrame[Tx.RtfParaFID].FillPattern = FillPattern;
+                                e.ParaFrame[e.RtfParaFID].FillPattern = FillPattern;
                             }
                             if (y == 202 || y == 1 || y == 3 || y == 13)
                             {
@@ -659,9 +658,9 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0)
                                 return p;
                             Color color = ToColor(ToInt(val));
-                            if ((y == 20 || y == 1) && Tx.RtfParaFID > 0)
+                            if ((y == 20 || y == 1) && e.RtfParaFID > 0)
                             {
-                                Tx.ParaFrame[Tx.RtfParaFID].LineColor = color;
+                                e.ParaFrame[e.RtfParaFID].LineColor = color;
                             }
                             if (y == 202 || y == 1)
                             {
@@ -671,24 +670,24 @@ namespace CalvoTia.TE
                         else if(strcmpi(Word, "adjustValue") == 0)
                         { // store first shape adjustment value in frame
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if(Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].AdjVal1 = ToInt(val);
+                            if(e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].AdjVal1 = ToInt(val);
                         }
                         else if (strcmpi(Word, "adjust2Value") == 0)
                         { // store second shape adjustment value in frame
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].AdjVal2 = ToInt(val);
+                            if (e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].AdjVal2 = ToInt(val);
                         }
                         else if (strcmpi(Word, "lineEndArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && Tx.RtfParaFID > 0)
-                                Tx.ParaFrame[Tx.RtfParaFID].flags2 |= 1;  // draw an arrow at the line end
+                            if (ToInt(val) != 0 && y == 20 && e.RtfParaFID > 0)
+                                e.ParaFrame[e.RtfParaFID].flags2 |= 1;  // draw an arrow at the line end
                         }
                         else if (strcmpi(Word, "lineStartArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && Tx.RtfParaFID > 0)
-                                Tx.ParaFrame[Tx.RtfParaFID].flags2 |= 2;  // draw an arrow at the line start
+                            if (ToInt(val) != 0 && y == 20 && e.RtfParaFID > 0)
+                                e.ParaFrame[e.RtfParaFID].flags2 |= 2;  // draw an arrow at the line start
                         }
                         else if (strcmpi(Word, "txflTextFlow") == 0)
                         {
@@ -744,28 +743,28 @@ namespace CalvoTia.TE
                             {
                                 if (True(rtf.flags2 & 8) && rtf.PictFID > 0)
                                 {
-                                    if (Tx.RtfInput < 2)
+                                    if (e.RtfInput < 2)
                                     {
-                                        Tx.WmParaFID = rtf.PictFID;
-                                        Tx.ParaFrame[rtf.PictFID].flags |= 4194304;
-                                        pid = Tx.ParaFrame[Tx.WmParaFID].pict;
+                                        e.WmParaFID = rtf.PictFID;
+                                        e.ParaFrame[rtf.PictFID].flags |= 4194304;
+                                        pid = e.ParaFrame[e.WmParaFID].pict;
                                         // Brightness and contrast only take effect when they
                                         // differ from the defaults of 0 and 65536, so they must
                                         // come before wzName in the shape.
                                         if (ShapeBrightness != 0 || ShapeContrast != 65536)
                                         {
                                             ApplyPictureBrightnessContrast(pid, ShapeBrightness, ShapeContrast);
-                                            Tx.WmWashed = true;
+                                            e.WmWashed = true;
                                         }
                                         else
                                         {
                                             // The old watermark image attributes are disposed
                                             // before they are dropped.
-                                            if (Tx.WmImageAttr != null) Tx.WmImageAttr.Dispose();
-                                            Tx.WmImageAttr = null;
+                                            if (e.WmImageAttr != null) e.WmImageAttr.Dispose();
+                                            e.WmImageAttr = null;
                                         }
-                                        SetPictSize(pid, TwipsToScrY(Tx.TerFont[pid].PictHeight),
-                                            TwipsToScrX(Tx.TerFont[pid].PictWidth), true);
+                                        SetPictSize(pid, TwipsToScrY(e.TerFont[pid].PictHeight),
+                                            TwipsToScrX(e.TerFont[pid].PictWidth), true);
                                         XlateSizeForPrt(pid);
                                     }
                                     MoveLineData(rtf.PictFrameLine, rtf.PictFrameCol, 1, 'D');
@@ -807,15 +806,15 @@ namespace CalvoTia.TE
                             {
                                 for (int iLevel = group; iLevel < rtf.GroupLevel; ++iLevel)
                                     ar[iLevel].shape.FillPict = ar[rtf.GroupLevel].shape.FillPict;
-                                if ((y == 20 || y == 1) && Tx.RtfParaFID > 0)
+                                if ((y == 20 || y == 1) && e.RtfParaFID > 0)
                                 {
-                                    Tx.ParaFrame[Tx.RtfParaFID].flags |= 8388608;
-                                    Tx.ParaFrame[Tx.RtfParaFID].FillPict = ar[group].shape.FillPict;
+                                    e.ParaFrame[e.RtfParaFID].flags |= 8388608;
+                                    e.ParaFrame[e.RtfParaFID].FillPict = ar[group].shape.FillPict;
                                 }
                             }
                             else if (False(rtf.flags & 16384) && True(rtf.flags & 32768) && !ShapeFilled)
                             {
-                                rtf.OutBuf += new String(Tx.ParaChar, 1);
+                                rtf.OutBuf += new String(e.ParaChar, 1);
                                 ++rtf.OutBufLen;
                                 SendRtfText(rtf);
                             }
@@ -852,7 +851,7 @@ namespace CalvoTia.TE
                     }
                     else if (strcmpi(rtf.CurWord, "shptxt") == 0)
                     {
-                        if (Tx.RtfParaFID > 0 && y == 20)
+                        if (e.RtfParaFID > 0 && y == 20)
                         {
                             rtf.flags |= 16384;
                         }
@@ -862,7 +861,7 @@ namespace CalvoTia.TE
                             // or picture object made for it earlier is removed first.
                             if (y == 1)
                             {
-                                if (Tx.CurLine > 0)
+                                if (e.CurLine > 0)
                                 {
                                     int kk;
                                     if (ShapePictSent)
@@ -870,19 +869,19 @@ namespace CalvoTia.TE
                                         // Finds the one-character line holding the picture object
                                         // (style bit 128) for this frame, then deletes the
                                         // character and the object.
-                                        for (kk = Tx.CurLine - 1; kk >= 0; kk--)
+                                        for (kk = e.CurLine - 1; kk >= 0; kk--)
                                         {
-                                            if (Tx.text[kk].len == 1)
+                                            if (e.text[kk].len == 1)
                                             {
                                                 ushort[] usptr = OpenCfmt(kk);
                                                 int ux = usptr[0];
                                                 CloseCfmt(kk);
-                                                if (True(Tx.TerFont[ux].style & 128) && Tx.TerFont[ux].ParaFID == Tx.RtfParaFID)
+                                                if (True(e.TerFont[ux].style & 128) && e.TerFont[ux].ParaFID == e.RtfParaFID)
                                                 {
                                                     MoveLineData(kk, 0, 1, 'D');
                                                     DeleteTerObject(ux);
-                                                    Tx.ParaFrame[Tx.RtfParaFID].InUse = false;
-                                                    Tx.RtfParaFID = 0;
+                                                    e.ParaFrame[e.RtfParaFID].InUse = false;
+                                                    e.RtfParaFID = 0;
                                                     break;
                                                 }
                                             }
@@ -890,18 +889,18 @@ namespace CalvoTia.TE
                                     }
                                     else
                                     {
-                                        for (kk = Tx.CurLine - 1; kk >= 0; kk--)
-                                            if (Tx.text[kk].fid == Tx.RtfParaFID) break;
+                                        for (kk = e.CurLine - 1; kk >= 0; kk--)
+                                            if (e.text[kk].fid == e.RtfParaFID) break;
 
-                                        if (kk >= 0 && Tx.text[kk].fid > 0)
+                                        if (kk >= 0 && e.text[kk].fid > 0)
                                         {
                                             MoveLineData(kk, 0, 1, 'D');
-                                            Tx.ParaFrame[Tx.RtfParaFID].InUse = false;
-                                            ClsLinePtr clp = Tx.text[kk];
+                                            e.ParaFrame[e.RtfParaFID].InUse = false;
+                                            ClsLinePtr clp = e.text[kk];
                                             // ClsLinePtr is modified through a local variable.
                                             // This clears the line's frame id only if the type is
                                             // a reference type.
-                                            clp.fid = Tx.RtfParaFID = 0;
+                                            clp.fid = e.RtfParaFID = 0;
                                         }
                                     }
                                     ar[group].shape.type = y = 202; // change the shape type to a text box
@@ -966,10 +965,10 @@ namespace CalvoTia.TE
             {
                 ar[shp_group].shape = ar[group].shape;
             }
-            if (Tx.CurObject >= 0 && PictAltInfo.Length > 0) Tx.TerPictAltInfo(Tx.CurObject, false, ref PictAltInfo);
+            if (e.CurObject >= 0 && PictAltInfo.Length > 0) e.TerPictAltInfo(e.CurObject, false, ref PictAltInfo);
             // Without a picture fill colour, and with flags2 bit 128 clear, the paragraph frame id
             // returns to the one in use before the shape.
-            if (!color_set && False(rtf.flags2 & 128)) Tx.RtfParaFID = ShapeParentFID;
+            if (!color_set && False(rtf.flags2 & 128)) e.RtfParaFID = ShapeParentFID;
             return (0);
         }
     }
