@@ -15,7 +15,7 @@ namespace CalvoTia.TE
         internal int ReadRtfShape(ClsRtf rtf)
         {
             int lev, group, p;
-            int start_lev = 0, y = 0;
+            int start_lev = 0, ShapeType = 0;
             int border_w = 20;
             StrRtfGroup[] ar;
             int shp_group;
@@ -190,7 +190,7 @@ namespace CalvoTia.TE
                         if ((strcmpi(Word, "shapeType") == 0 || strcmpi(Word, "pVerticies") == 0) && !ShapeFilled)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            y = 0;
+                            ShapeType = 0;
                             if (strcmpi(Word, "pVerticies") == 0)
                             {
                                 // A vertex list looks like "count;type;(x,y);(x,y)...". Splitting
@@ -203,12 +203,12 @@ namespace CalvoTia.TE
                                     int Type = ToInt(Verticies[1]);
                                     // Vertex type 2 is treated as a line (20) and type 4 as a
                                     // rectangle (1).
-                                    if (Type == 2) y = 20;
-                                    else if (Type == 4) y = 1;
+                                    if (Type == 2) ShapeType = 20;
+                                    else if (Type == 4) ShapeType = 1;
                                     // For an 8-entry line, the first two points move the origin
                                     // and set the size. Example: points (10,20) and (110,70) add
                                     // 10 and 20 to the origin and give a size of 100 by 50.
-                                    if (y == 20 && num_v == 8 && Verticies.Length >= 6)
+                                    if (ShapeType == 20 && num_v == 8 && Verticies.Length >= 6)
                                     {
                                         int x1 = ToInt(Verticies[2]), y1 = ToInt(Verticies[3]);
                                         int x2 = ToInt(Verticies[4]), y2 = ToInt(Verticies[5]);
@@ -221,24 +221,24 @@ namespace CalvoTia.TE
                             }
                             else
                             {
-                                y = ToInt(val);
+                                ShapeType = ToInt(val);
                                 // Type 32 is handled as the line type 20, and 120 as type 3.
-                                if (y == 32) y = 20;
-                                else if (y == 120) y = 3;
+                                if (ShapeType == 32) ShapeType = 20;
+                                else if (ShapeType == 120) ShapeType = 3;
                             }
-                            ar[group].shape.type = y;
+                            ar[group].shape.type = ShapeType;
                             // Types 75 and 201 clear bit 32768 so that the shape paragraph is not
                             // emitted for them.
-                            if (y == 75 || y == 201) ResetUintFlag(ref rtf.flags, 32768);
+                            if (ShapeType == 75 || ShapeType == 201) ResetUintFlag(ref rtf.flags, 32768);
                      
                             // Lines and simple shapes become a frame. It is sent either as an
                             // inline picture object or as a paragraph frame.
-                            if (y == 20 || y == 1 || y == 3 || y == 13)
+                            if (ShapeType == 20 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13)
                             {
                                 // rtf.GroupLevel is briefly set to the shape group while the frame
                                 // is created, then restored from here.
                                 int slev = rtf.GroupLevel; // save group level of the shape
-                                ShapeLine = (y == 20);
+                                ShapeLine = (ShapeType == 20);
                                 if (ShapeLine) ar[group].shape.FrmFlags |= 256;
                                 else ar[group].shape.FrmFlags |= 512;
 
@@ -250,8 +250,8 @@ namespace CalvoTia.TE
                                 // Inside a table cell, for groups with these gflags bits, and for
                                 // all four types accepted above, the shape is sent as a picture
                                 // object of type 11. The paragraph-frame branch below is reached
-                                // only when y is none of these four.
-                                if (True(ar[group].gflags & 536871040) || bInCell || y == 3 || y == 13 || y == 20 || y == 1)
+                                // only when ShapeType is none of these four.
+                                if (True(ar[group].gflags & 536871040) || bInCell || ShapeType == 3 || ShapeType == 13 || ShapeType == 20 || ShapeType == 1)
                                 {
                                     StrRtfPict prp = new StrRtfPict();
                                     prp.PictType = prp.type = 11;
@@ -291,7 +291,7 @@ namespace CalvoTia.TE
                                 // bit 32768 once the frame exists.
                                 ResetUintFlag(ref rtf.flags, 49152);
                             }
-                            else if (y == 202 && False(ar[group].gflags & 128))
+                            else if (ShapeType == 202 && False(ar[group].gflags & 128))
                             {
                                 bool OkToPatchTextBox = true;
                                 if (bInCell)
@@ -328,10 +328,10 @@ namespace CalvoTia.TE
                                     rtf.flags |= 64;
                                 }
                                 else
-                                    y = 0;
+                                    ShapeType = 0;
                             }
-                            else if (y != 75 && y != 201)
-                                y = 0; // don't display shape objects we don't understand
+                            else if (ShapeType != 75 && ShapeType != 201)
+                                ShapeType = 0; // don't display shape objects we don't understand
                             // Each new shape type starts with its line visible until fLine says
                             // otherwise.
                             bLineVisible = true;
@@ -497,12 +497,12 @@ namespace CalvoTia.TE
                                 border_w = ToInt(val);
                                 // Widths arrive in EMU and are stored in twips.
                                 border_w = (int)EmuToTwips(border_w);
-                                if ((y == 20 || y == 1) && pid > 0)
+                                if ((ShapeType == 20 || ShapeType == 1) && pid > 0)
                                 {
                                     e.ParaFrame[pid].LineWdth = border_w;
                                     e.ParaFrame[pid].flags |= 1024;
                                 }
-                                if (y == 202 || y == 1)
+                                if (ShapeType == 202 || ShapeType == 1)
                                 {
                                     ar[group].shape.LineWdth = border_w;
                                     ar[group].shape.FrmFlags |= 1024; // we have a border shape
@@ -514,7 +514,7 @@ namespace CalvoTia.TE
                             pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             bLineVisible = True(ToInt(val));
-                            if (y == 202 || y == 1 || y == 75)
+                            if (ShapeType == 202 || ShapeType == 1 || ShapeType == 75)
                             {
                                 if (bLineVisible)
                                 {
@@ -534,7 +534,7 @@ namespace CalvoTia.TE
                                     if (pid > 0) ResetUintFlag(ref e.ParaFrame[pid].flags, 1024);
                                 }
                             }
-                            else if (y == 20)
+                            else if (ShapeType == 20)
                             {
                                 if (!bLineVisible)
                                 {
@@ -551,9 +551,9 @@ namespace CalvoTia.TE
                             // Only dash style 6 is turned into frame flags (3072).
                             if (dash == 6)
                             {
-                                if ((y == 20 || y == 1) && pid > 0)
+                                if ((ShapeType == 20 || ShapeType == 1) && pid > 0)
                                     e.ParaFrame[pid].flags |= 3072;
-                                if (y == 202 || y == 1)
+                                if (ShapeType == 202 || ShapeType == 1)
                                     ar[group].shape.FrmFlags |= 3072;
                             }
                         }
@@ -630,14 +630,14 @@ namespace CalvoTia.TE
                                     e.TextDefBkColor = color;
                                 else e.PageBkColor = color;
                             }
-                            if ((y == 20 || y == 1 || y == 3 || y == 13) && e.RtfParaFID > 0)
+                            if ((ShapeType == 20 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13) && e.RtfParaFID > 0)
                             {
                                 e.ParaFrame[e.RtfParaFID].BackColor = color;
                                 // FillPattern becomes 0 once fFilled 0 has been read. A colour
                                 // read after that still leaves the frame unfilled.
                                 e.ParaFrame[e.RtfParaFID].FillPattern = FillPattern;
                             }
-                            if (y == 202 || y == 1 || y == 3 || y == 13)
+                            if (ShapeType == 202 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13)
                             {
                                 ar[group].shape.BackColor = color;
                                 ar[group].shape.FillPattern = FillPattern;
@@ -658,11 +658,11 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0)
                                 return p;
                             Color color = ToColor(ToInt(val));
-                            if ((y == 20 || y == 1) && e.RtfParaFID > 0)
+                            if ((ShapeType == 20 || ShapeType == 1) && e.RtfParaFID > 0)
                             {
                                 e.ParaFrame[e.RtfParaFID].LineColor = color;
                             }
-                            if (y == 202 || y == 1)
+                            if (ShapeType == 202 || ShapeType == 1)
                             {
                                 ar[group].shape.LineColor = color;
                             }
@@ -680,13 +680,13 @@ namespace CalvoTia.TE
                         else if (strcmpi(Word, "lineEndArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && e.RtfParaFID > 0)
+                            if (ToInt(val) != 0 && ShapeType == 20 && e.RtfParaFID > 0)
                                 e.ParaFrame[e.RtfParaFID].flags2 |= 1;  // draw an arrow at the line end
                         }
                         else if (strcmpi(Word, "lineStartArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && e.RtfParaFID > 0)
+                            if (ToInt(val) != 0 && ShapeType == 20 && e.RtfParaFID > 0)
                                 e.ParaFrame[e.RtfParaFID].flags2 |= 2;  // draw an arrow at the line start
                         }
                         else if (strcmpi(Word, "txflTextFlow") == 0)
@@ -806,7 +806,7 @@ namespace CalvoTia.TE
                             {
                                 for (int iLevel = group; iLevel < rtf.GroupLevel; ++iLevel)
                                     ar[iLevel].shape.FillPict = ar[rtf.GroupLevel].shape.FillPict;
-                                if ((y == 20 || y == 1) && e.RtfParaFID > 0)
+                                if ((ShapeType == 20 || ShapeType == 1) && e.RtfParaFID > 0)
                                 {
                                     e.ParaFrame[e.RtfParaFID].flags |= 8388608;
                                     e.ParaFrame[e.RtfParaFID].FillPict = ar[group].shape.FillPict;
@@ -851,7 +851,7 @@ namespace CalvoTia.TE
                     }
                     else if (strcmpi(rtf.CurWord, "shptxt") == 0)
                     {
-                        if (e.RtfParaFID > 0 && y == 20)
+                        if (e.RtfParaFID > 0 && ShapeType == 20)
                         {
                             rtf.flags |= 16384;
                         }
@@ -859,7 +859,7 @@ namespace CalvoTia.TE
                         {
                             // A rectangle that carries text is turned into a text box. The frame
                             // or picture object made for it earlier is removed first.
-                            if (y == 1)
+                            if (ShapeType == 1)
                             {
                                 if (e.CurLine > 0)
                                 {
@@ -903,7 +903,7 @@ namespace CalvoTia.TE
                                             clp.fid = e.RtfParaFID = 0;
                                         }
                                     }
-                                    ar[group].shape.type = y = 202; // change the shape type to a text box
+                                    ar[group].shape.type = ShapeType = 202; // change the shape type to a text box
                                     ResetUintFlag(ref ar[group].FrmFlags, 512);
                                     ResetUintFlag(ref ar[group].shape.FrmFlags, 512);
                                     ResetUintFlag(ref ar[group].gflags2, 1);
@@ -935,7 +935,7 @@ namespace CalvoTia.TE
                                     rtf.flags |= 16384;
                                 }
                             }
-                            if (y == 202)
+                            if (ShapeType == 202)
                             {
                                 // Text boxes smaller than 40 twips on both sides have their text
                                 // skipped.
