@@ -200,11 +200,11 @@ namespace CalvoTia.TE
                                 if (Verticies.Length >= 2)
                                 {
                                     int num_v = ToInt(Verticies[0]);
-                                    int Type = ToInt(Verticies[1]);
+                                    int VertexType = ToInt(Verticies[1]);
                                     // Vertex type 2 is treated as a line (20) and type 4 as a
                                     // rectangle (1).
-                                    if (Type == 2) ShapeType = 20;
-                                    else if (Type == 4) ShapeType = 1;
+                                    if (VertexType == 2) ShapeType = 20;
+                                    else if (VertexType == 4) ShapeType = 1;
                                     // For an 8-entry line, the first two points move the origin
                                     // and set the size. Example: points (10,20) and (110,70) add
                                     // 10 and 20 to the origin and give a size of 100 by 50.
@@ -253,13 +253,13 @@ namespace CalvoTia.TE
                                 // only when ShapeType is none of these four.
                                 if (True(ar[group].gflags & 536871040) || bInCell || ShapeType == 3 || ShapeType == 13 || ShapeType == 20 || ShapeType == 1)
                                 {
-                                    StrRtfPict prp = new StrRtfPict();
-                                    prp.PictType = prp.type = 11;
+                                    StrRtfPict pict = new StrRtfPict();
+                                    pict.PictType = pict.type = 11;
                                     ShapePictSent = true;
                                     ar[group].gflags2 |= 1;
                                     e.RtfParaFID = ar[group].ParaFID;
                                     rtf.GroupLevel = group;
-                                    ImportRtfData(6, ref rtf.group[rtf.GroupLevel], null, prp, sro);
+                                    ImportRtfData(6, ref rtf.group[rtf.GroupLevel], null, pict, sro);
                                     rtf.GroupLevel = slev;
                                     ForceInline = true;
                                 }
@@ -349,14 +349,14 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int x2 = ToInt(val);
                             int dx = x2 - xLocal;
-                            int GrpRect = ar[group].ShpGrp.GroupWidth;
+                            int GrpCoordWidth = ar[group].ShpGrp.GroupWidth;
                             int GrpWidth = ar[group].ShpGrp.width;
                             // The right edge rescales the local span from group coordinates to the
                             // group's real width. Example: xLocal 500, GroupLeft 0, width 2000
                             // over GroupWidth 1000 gives an offset of 1000. MulDiv divides by
                             // GroupWidth, so that value must not be zero.
-                            ar[group].shape.x = ar[group].ShpGrp.left + MulDiv(xLocal - ar[group].ShpGrp.GroupLeft, GrpWidth, GrpRect);
-                            ar[group].shape.width = MulDiv(dx, GrpWidth, GrpRect);
+                            ar[group].shape.x = ar[group].ShpGrp.left + MulDiv(xLocal - ar[group].ShpGrp.GroupLeft, GrpWidth, GrpCoordWidth);
+                            ar[group].shape.width = MulDiv(dx, GrpWidth, GrpCoordWidth);
                         }
                         else if (strcmpi(Word, "relTop") == 0)
                         {
@@ -369,11 +369,11 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int y2 = ToInt(val);
                             int dy = y2 - yLocal;
-                            int GrpRect = ar[group].ShpGrp.GroupHeight;
+                            int GrpCoordHeight = ar[group].ShpGrp.GroupHeight;
                             int GrpHeight = ar[group].ShpGrp.height;
                             // Works the same way as relRight, on the vertical axis.
-                            ar[group].shape.y = ar[group].ShpGrp.top + MulDiv(yLocal - ar[group].ShpGrp.GroupTop, GrpHeight, GrpRect);
-                            ar[group].shape.height = MulDiv(dy, GrpHeight, GrpRect);
+                            ar[group].shape.y = ar[group].ShpGrp.top + MulDiv(yLocal - ar[group].ShpGrp.GroupTop, GrpHeight, GrpCoordHeight);
+                            ar[group].shape.height = MulDiv(dy, GrpHeight, GrpCoordHeight);
                         }
                         else if (strcmpi(Word, "posv") == 0)
                         {
@@ -573,10 +573,10 @@ namespace CalvoTia.TE
                         else if (strcmpi(Word, "fillType") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int iLocal = ToInt(val);
+                            int FillType = ToInt(val);
                             // Fill type 3 is a picture fill, treated like fillBlip but leaving
                             // color_set true.
-                            if (iLocal == 3)
+                            if (FillType == 3)
                             {
                                 int i;
                                 for (i = group; i <= rtf.GroupLevel; ++i)
@@ -646,8 +646,8 @@ namespace CalvoTia.TE
                         else if (strcmpi(Word, "fFilled") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int fView = ToInt(val);
-                            if (fView == 0)
+                            int filled = ToInt(val);
+                            if (filled == 0)
                             {
                                 ar[group].shape.FillPattern = FillPattern = 0;
                             }
@@ -693,11 +693,11 @@ namespace CalvoTia.TE
                         {
                             int angle = 0;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int shape_text_flags = ToInt(val);
+                            int text_flow = ToInt(val);
                             // Text flow values 1 and 3 rotate text to 270 degrees, and 2 rotates
                             // it to 90. Every other value gives 0.
-                            if(shape_text_flags == 1 || shape_text_flags == 3) angle = 270;
-                            else if(shape_text_flags == 2) angle = 90;
+                            if(text_flow == 1 || text_flow == 3) angle = 270;
+                            else if(text_flow == 2) angle = 90;
                             for (int i=shp_group; i <=rtf.GroupLevel; ++i)
                                 ar[i].TextAngle = angle;
                         }
@@ -788,7 +788,7 @@ namespace CalvoTia.TE
                     }
                     else if (strcmpi(rtf.CurWord, "pict") == 0)
                     {
-                        int SavePictBlip = LinkPict;
+                        int SaveLinkPict = LinkPict;
                         if (bLinkedPict) LinkPict = -1;
                         // An embedded picture is skipped when a linked picture already exists or
                         // when no picture is wanted (bit 16384 clear).
@@ -820,7 +820,7 @@ namespace CalvoTia.TE
                             }
                             // After a fill picture, the linked picture index is restored so that
                             // the object data can still refer to it.
-                            if (bLinkedPict) LinkPict = SavePictBlip;
+                            if (bLinkedPict) LinkPict = SaveLinkPict;
                             bLinkedPict = false;
                         }
                     }
@@ -873,13 +873,13 @@ namespace CalvoTia.TE
                                         {
                                             if (e.text[kk].len == 1)
                                             {
-                                                ushort[] usptr = OpenCfmt(kk);
-                                                int ux = usptr[0];
+                                                ushort[] fmt = OpenCfmt(kk);
+                                                int obj = fmt[0];
                                                 CloseCfmt(kk);
-                                                if (True(e.TerFont[ux].style & 128) && e.TerFont[ux].ParaFID == e.RtfParaFID)
+                                                if (True(e.TerFont[obj].style & 128) && e.TerFont[obj].ParaFID == e.RtfParaFID)
                                                 {
                                                     MoveLineData(kk, 0, 1, 'D');
-                                                    DeleteTerObject(ux);
+                                                    DeleteTerObject(obj);
                                                     e.ParaFrame[e.RtfParaFID].InUse = false;
                                                     e.RtfParaFID = 0;
                                                     break;
