@@ -496,7 +496,7 @@ namespace CalvoTia.TE
                                 if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                                 border_w = ToInt(val);
                                 // Widths arrive in EMU and are stored in twips.
-                                border_w = (int)EmuToTwips(border_w);
+                                border_w = EmuToTwips(border_w);
                                 if ((ShapeType == 20 || ShapeType == 1) && pid > 0)
                                 {
                                     e.ParaFrame[pid].LineWdth = border_w;
@@ -714,7 +714,7 @@ namespace CalvoTia.TE
                             int dx = ToInt(val);
                             // The left text inset is kept in twips. margin_set stops the default
                             // of 80 from replacing it when a rectangle turns into a text box.
-                            ar[group].TextBoxMargin = (int)EmuToTwips(dx);
+                            ar[group].TextBoxMargin = EmuToTwips(dx);
                             margin_set = true;
                         }
                         
