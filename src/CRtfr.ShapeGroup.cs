@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using sc = System.Windows.Forms;
 
 namespace CalvoTia.TE
 {
