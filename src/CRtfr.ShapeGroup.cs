@@ -18,12 +18,12 @@ namespace CalvoTia.TE
         {
             int l, n, p;
             int grp_lev;
-            int wdth, y_SolColor;
+            int wdth, FillPattern;
             tc.StrRtfGroup[] cGrpPos;
             String CurCmd = "";
             String str;
             bool fLine = true;
-            int iLine, iFmpPos, curX, curY;
+            int iLine, GrpCoordSize, curX, curY;
             int relLeft = 0, relTop = 0;
 
             // The loop ends when a closing brace drops below this level, so nested groups inside
@@ -42,7 +42,7 @@ namespace CalvoTia.TE
             wdth = 20;
             // This is the fill pattern that fillColor applies. It stays 1 unless fFilled 0 is
             // read, which makes any later fillColor keep pattern 0.
-            y_SolColor = 1;
+            FillPattern = 1;
 
             tc.StrShpGrp shpGRP;
             shpGRP = cGrpPos[l].ShpGrp;
@@ -100,7 +100,7 @@ namespace CalvoTia.TE
                     else if (strcmpi(rtf.CurWord, "sn") == 0) ReadRtfShapeParam(rtf, out CurCmd);
                     else
                     {
-                        System.Drawing.Color FilCol;
+                        System.Drawing.Color color;
                         int vertRel, horzRel;
 
                         // If sv names an unlisted property, its value is not consumed here; the
@@ -146,11 +146,11 @@ namespace CalvoTia.TE
                                 // width 2000, relLeft 250, relRight 750 give left 500 +
                                 // 250*2000/1000 = 1000 and width 500*2000/1000 = 1000.
                                 iLine = curX - relLeft;
-                                iFmpPos = shpGRP.GroupWidth;
+                                GrpCoordSize = shpGRP.GroupWidth;
                                 wdth = shpGRP.width;
                                 cGrpPos[n].ShpGrp.left = shpGRP.left +
-                                    MulDiv(relLeft - shpGRP.GroupLeft, wdth, iFmpPos);
-                                cGrpPos[n].ShpGrp.width = MulDiv(iLine, wdth, iFmpPos);
+                                    MulDiv(relLeft - shpGRP.GroupLeft, wdth, GrpCoordSize);
+                                cGrpPos[n].ShpGrp.width = MulDiv(iLine, wdth, GrpCoordSize);
                             }
                             else if (strcmpi(CurCmd, "relTop") == 0)
                             {
@@ -166,11 +166,11 @@ namespace CalvoTia.TE
                                 // This is the vertical counterpart of relRight. It depends on
                                 // groupTop, groupBottom and relTop being read first.
                                 iLine = curY - relTop;
-                                iFmpPos = shpGRP.GroupHeight;
+                                GrpCoordSize = shpGRP.GroupHeight;
                                 wdth = shpGRP.height;
                                 cGrpPos[n].ShpGrp.top = shpGRP.top +
-                                    MulDiv(relTop - shpGRP.GroupTop, wdth, iFmpPos);
-                                cGrpPos[n].ShpGrp.height = MulDiv(iLine, wdth, iFmpPos);
+                                    MulDiv(relTop - shpGRP.GroupTop, wdth, GrpCoordSize);
+                                cGrpPos[n].ShpGrp.height = MulDiv(iLine, wdth, GrpCoordSize);
                             }
                             else if (strcmpi(CurCmd, "lineWidth") == 0)
                             {
@@ -198,9 +198,9 @@ namespace CalvoTia.TE
                             else if (strcmpi(CurCmd, "fillColor") == 0)
                             {
                                 if ((p = ReadRtfShapeParam(rtf, out str)) > 0) return p;
-                                FilCol = ToColor(ToInt(str));
-                                cGrpPos[n].shape.BackColor = FilCol;
-                                cGrpPos[n].shape.FillPattern = y_SolColor;
+                                color = ToColor(ToInt(str));
+                                cGrpPos[n].shape.BackColor = color;
+                                cGrpPos[n].shape.FillPattern = FillPattern;
                             }
                             else if (strcmpi(CurCmd, "fFilled") == 0)
                             {
@@ -208,25 +208,25 @@ namespace CalvoTia.TE
                                 iLine = ToInt(str);
                                 // This clears both the current fill pattern and the pattern that
                                 // later fillColor values will apply.
-                                if (iLine == 0) y_SolColor = cGrpPos[n].shape.FillPattern = 0;
+                                if (iLine == 0) FillPattern = cGrpPos[n].shape.FillPattern = 0;
                             }
                             else if (strcmpi(CurCmd, "lineColor") == 0)
                             {
                                 if ((p = ReadRtfShapeParam(rtf, out str)) > 0) return p;
-                                FilCol = ToColor(ToInt(str));
-                                cGrpPos[n].shape.LineColor = FilCol;
+                                color = ToColor(ToInt(str));
+                                cGrpPos[n].shape.LineColor = color;
                             }
                             else if (strcmpi(CurCmd, "fBehindDocument") == 0)
                             {
                                 if ((p = ReadRtfShapeParam(rtf, out str)) > 0) return p;
-                                int iInFr;
-                                iInFr = ToInt(str);
+                                int behind;
+                                behind = ToInt(str);
                                 // The bit is reset before it is conditionally set, so the last
                                 // fBehindDocument value wins.
                                 tc.ResetUintFlag(
                                     ref cGrpPos[n].shape.FrmFlags,
                                     134217728);
-                                if (True(iInFr))
+                                if (True(behind))
                                     cGrpPos[n].shape.FrmFlags |= 134217728;
                             }
                             else if (strcmpi(CurCmd, "posrelv") == 0)
