@@ -71,7 +71,7 @@ namespace CalvoTia.TE
 		    }
 		}
 	    }
-	    int cid;
+	    int level;
 	    // In this mode the insertion point moves up past plain lines until it reaches a line
 	    // carrying flag bits 1 or 2 or a frame id.
 	    if (True(rtf.flags & 32768) || True(gp.gflags & 16384))
@@ -89,10 +89,10 @@ namespace CalvoTia.TE
 		// such line exists, the current line is kept.
 		if (rtf.InsertBefCell > 0)
 		{
-		    cid = e.cell[rtf.InsertBefCell].level;
+		    level = e.cell[rtf.InsertBefCell].level;
 		    for (i = 0; i < e.TotalLines; i++)
 		    {
-			if (LevelCell(cid, -e.text[i].cid) == rtf.InsertBefCell)
+			if (LevelCell(level, -e.text[i].cid) == rtf.InsertBefCell)
 			    break;
 		    }
 		    if (i < e.TotalLines)
@@ -105,17 +105,17 @@ namespace CalvoTia.TE
 		    // so the new line follows the cell's last line.
 		    if (rtf.InsertAftCell > 0)
 		    {
-			cid = e.cell[rtf.InsertAftCell].level;
+			level = e.cell[rtf.InsertAftCell].level;
 			for (i = 0; i < e.TotalLines; i++)
 			{
-			    if (LevelCell(cid, -e.text[i].cid) == rtf.InsertAftCell)
+			    if (LevelCell(level, -e.text[i].cid) == rtf.InsertAftCell)
 				break;
 			}
 			if (i < e.TotalLines)
 			{
 			    for (; i < e.TotalLines; i++)
 			    {
-				if (LevelCell(cid, -e.text[i].cid) != rtf.InsertAftCell)
+				if (LevelCell(level, -e.text[i].cid) != rtf.InsertAftCell)
 				    break;
 			    }
 			    if (i < e.TotalLines)
@@ -243,8 +243,7 @@ namespace CalvoTia.TE
 	    // text is not placed in a cell.
 	    if (!CurGroup.InTable)
 	    {
-		int table_row_id;
-		if ((table_row_id = e.RtfCurRowId) > 0)
+		if (e.RtfCurRowId > 0)
 		{
 		    rtf.OpenRowId = e.RtfCurRowId;
 		    rtf.OpenCellId = e.RtfCurCellId;
@@ -306,7 +305,7 @@ namespace CalvoTia.TE
              int DefWidth,   // in 20ths of a point
              int DefHeight)  // in 20ths of a point
         {
-	    int i, j, n, cnt, p, scale, BmSize = 0,
+	    int i, j, n, cnt, pict_lev, scale, BmSize = 0,
 		d, k;
 	    int hex_flag = 0;
 	    bool pict_done = false, ignore_image = false;
@@ -315,9 +314,9 @@ namespace CalvoTia.TE
 	    char[] hex = new char[4];
 	    char hex_char, ch;
 	    tc.StrRtfObject obj = new tc.StrRtfObject();
-	    byte[] z;
+	    byte[] hdr_bytes;
 
-	    p = rtf.GroupLevel;
+	    pict_lev = rtf.GroupLevel;
 	    cnt = 0;
 	    pict = new tc.StrRtfPict();
 	    pict.type = -1;
@@ -329,7 +328,7 @@ namespace CalvoTia.TE
 		    continue;
 		if (rtf.GroupEnd)
 		{
-		    if (rtf.GroupLevel < p)
+		    if (rtf.GroupLevel < pict_lev)
 			break;
 		    else
 			continue;
@@ -628,23 +627,23 @@ namespace CalvoTia.TE
 				d = j;
 			}
 	
-			int tmp_buf_sz = 14;
+			int file_hdr_sz = 14;
 			COp.BITMAPFILEHEADER info = new COp.BITMAPFILEHEADER();
 			// 19778 is 0x4D42, which is "BM" in little-endian order.
 			info.bfType = 19778;  // 'BM'
-			info.bfSize = (uint)(pict.data.Length + tmp_buf_sz);
+			info.bfSize = (uint)(pict.data.Length + file_hdr_sz);
 			info.bfReserved1 = 0;
 			info.bfReserved2 = 0;
-			info.bfOffBits = (uint)(d + tmp_buf_sz);
+			info.bfOffBits = (uint)(d + file_hdr_sz);
 
-			z = info.GetBytes();
+			hdr_bytes = info.GetBytes();
 			d = pict.data.Length;
-			byte[] abc = new byte[tmp_buf_sz + d];
-			for (i = 0; i < tmp_buf_sz; i++)
-			    abc[i] = z[i];
+			byte[] bmp_bytes = new byte[file_hdr_sz + d];
+			for (i = 0; i < file_hdr_sz; i++)
+			    bmp_bytes[i] = hdr_bytes[i];
 			for (i = 0; i < d; i++)
-			    abc[tmp_buf_sz + i] = pict.data[i];
-			memStream = new MemoryStream(abc);
+			    bmp_bytes[file_hdr_sz + i] = pict.data[i];
+			memStream = new MemoryStream(bmp_bytes);
 		    }
 		    else
 		    {
@@ -717,7 +716,7 @@ namespace CalvoTia.TE
 		// picture whose size is still zero is dropped.
 		if (pict.width == 0 || pict.height == 0)
 		{
-		    tc.StrRtfGroup gp = rtf.group[p];
+		    tc.StrRtfGroup gp = rtf.group[pict_lev];
 		    if (True(gp.gflags & 33554432))
 		    {
 			pict.width = gp.shape.width;
