@@ -27,7 +27,7 @@ namespace CalvoTia.TE
 	    e.WmImageAttr = new ImageAttributes();
 	    // Brightness is a 0..32768 scale mapped to an additive offset of 0..1; for example, 16384
 	    // gives 0.5, which adds half of full intensity to each channel.
-	    b = (float)((float)bright / 32768f);
+	    b = (float)bright / 32768f;
 	    ColorMatrix MyColorMatrix = new ColorMatrix();
 	    // Row 4 of a ColorMatrix is the translation row, so this adds b to red, green and blue and
 	    // leaves alpha unchanged. The contrast and pict arguments are not used here.
@@ -382,11 +382,11 @@ namespace CalvoTia.TE
 		    else if (0 == strcmpi(rtf.CurWord, "picscaley"))
 			pict.ScaleY = rtf.IntParam;
 		    else if (0 == strcmpi(rtf.CurWord, "wbmbitspixel"))
-			pict.BitsPerPixel = (int)rtf.IntParam;
+			pict.BitsPerPixel = rtf.IntParam;
 		    else if (0 == strcmpi(rtf.CurWord, "wbmplanes"))
-			pict.planes = (int)rtf.IntParam;
+			pict.planes = rtf.IntParam;
 		    else if (0 == strcmpi(rtf.CurWord, "wbmwidthbytes"))
-			pict.WidthBytes = (int)rtf.IntParam;
+			pict.WidthBytes = rtf.IntParam;
 		    else if (0 == strcmpi(rtf.CurWord, "sspicalign"))
 			pict.align = rtf.IntParam;
 		    else if (0 == strcmpi(rtf.CurWord, "sn"))
