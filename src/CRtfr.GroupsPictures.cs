@@ -223,7 +223,7 @@ namespace CalvoTia.TE
 	    tc.ClsRtf rtf = CurGroup.rtf;
 	    // Table nesting is synced to this group's level unless flag 128 suppresses it.
 	    if (rtf.CurTblLevel != CurGroup.level &&
-		False(rtf.flags1 & 128))
+		False(rtf.flags1 & RTFLAG1_SSNEST))
 		SetRtfTblLevel
 		    (rtf,
 		     rtf.GroupLevel,
@@ -731,7 +731,7 @@ namespace CalvoTia.TE
 		return 0;
 	    // A picture inside a shape with this flag becomes the shape's fill, sized to the text
 	    // frame when there is one, rather than being inserted as inline text.
-	    if (True(rtf.group[rtf.GroupLevel].shape.FrmFlags & 8388608))
+	    if (True(rtf.group[rtf.GroupLevel].shape.FrmFlags & SHAPE_EX_PICT))
             {
                 if ((n = FindOpenSlot()) == -1)
                     return 0;
@@ -759,7 +759,7 @@ namespace CalvoTia.TE
 		e.TerPictAltInfo(e.CurObject, false, ref alt_str);
 	    // The return value here is 0 for both success and a rejected picture; 1 means the input
 	    // ended, and k is passed through from shape-parameter reads.
-	    rtf.flags = tc.ResetUintFlag(ref rtf.flags, 16384);
+	    rtf.flags = tc.ResetUintFlag(ref rtf.flags, RTFLAG_PICT);
 	    return 0;
         }
 

@@ -57,7 +57,7 @@ namespace CalvoTia.TE
 
             // A shape that is not already marked as filled at this level sets bit 16384. The pict
             // handler only reads a picture while that bit is set and skips it otherwise.
-            if(!ShapeFilled) rtf.flags |= 16384;
+            if(!ShapeFilled) rtf.flags |= RTFLAG_PICT;
 
             ResetUintFlag(ref rtf.flags1, 4);
             ResetUintFlag(ref rtf.flags2, 8);
@@ -393,7 +393,7 @@ namespace CalvoTia.TE
                             if (pos == 1)
                                 ar[group].shape.FrmFlags |= 33554432;
                             else if (pos == 3)
-                                ar[group].FrmFlags2 |= 16;
+                                ar[group].FrmFlags2 |= FFLAGS2_BELOW;
                         }
                         else if (strcmpi(Word, "posh") == 0)
                         {
@@ -562,9 +562,9 @@ namespace CalvoTia.TE
                             // A fill picture marks every level down to the current one, so the
                             // picture read later can put its FillPict into each of them.
                             for (int i = group; i <= rtf.GroupLevel; ++i)
-                                ar[i].shape.FrmFlags |= 8388608;
+                                ar[i].shape.FrmFlags |= SHAPE_EX_PICT;
 
-                            if (!ShapeFilled) rtf.flags |= 16384;
+                            if (!ShapeFilled) rtf.flags |= RTFLAG_PICT;
                             color_set = false;
                             // bLinkedPict makes the next pict be read even if a linked picture was
                             // already loaded.
@@ -580,9 +580,9 @@ namespace CalvoTia.TE
                             {
                                 int i;
                                 for (i = group; i <= rtf.GroupLevel; ++i)
-                                    ar[i].shape.FrmFlags |= 8388608;
+                                    ar[i].shape.FrmFlags |= SHAPE_EX_PICT;
 
-                                if (!ShapeFilled) rtf.flags |= 16384;
+                                if (!ShapeFilled) rtf.flags |= RTFLAG_PICT;
                                 color_set = true;
                             }
                         }
@@ -606,7 +606,7 @@ namespace CalvoTia.TE
                             else e.TerPictLinkName(LinkPict, false, ref val);
                             // Once a linked picture exists, the embedded pict copy is no longer
                             // wanted.
-                            if (LinkPict >= 0) ResetUintFlag(ref rtf.flags, 16384);
+                            if (LinkPict >= 0) ResetUintFlag(ref rtf.flags, RTFLAG_PICT);
                         }
                         else if (strcmpi(Word, "pibFlags") == 0)
                         {
@@ -792,7 +792,7 @@ namespace CalvoTia.TE
                         if (bLinkedPict) LinkPict = -1;
                         // An embedded picture is skipped when a linked picture already exists or
                         // when no picture is wanted (bit 16384 clear).
-                        if (LinkPict >= 0 || False(rtf.flags & 16384))
+                        if (LinkPict >= 0 || False(rtf.flags & RTFLAG_PICT))
                         {
                             SkipRtfGroup(rtf);
                         }
@@ -802,7 +802,7 @@ namespace CalvoTia.TE
                                 return p;
                             // A fill picture read at the inner level is copied up to the levels
                             // between the shape group and the current one.
-                            if (True(ar[rtf.GroupLevel].shape.FrmFlags & 8388608) && ar[rtf.GroupLevel].shape.FillPict > 0)
+                            if (True(ar[rtf.GroupLevel].shape.FrmFlags & SHAPE_EX_PICT) && ar[rtf.GroupLevel].shape.FillPict > 0)
                             {
                                 for (int iLevel = group; iLevel < rtf.GroupLevel; ++iLevel)
                                     ar[iLevel].shape.FillPict = ar[rtf.GroupLevel].shape.FillPict;
@@ -812,7 +812,7 @@ namespace CalvoTia.TE
                                     e.ParaFrame[e.RtfParaFID].FillPict = ar[group].shape.FillPict;
                                 }
                             }
-                            else if (False(rtf.flags & 16384) && True(rtf.flags & 32768) && !ShapeFilled)
+                            else if (False(rtf.flags & RTFLAG_PICT) && True(rtf.flags & 32768) && !ShapeFilled)
                             {
                                 rtf.OutBuf += new String(e.ParaChar, 1);
                                 ++rtf.OutBufLen;
@@ -853,7 +853,7 @@ namespace CalvoTia.TE
                     {
                         if (e.RtfParaFID > 0 && ShapeType == 20)
                         {
-                            rtf.flags |= 16384;
+                            rtf.flags |= RTFLAG_PICT;
                         }
                         else
                         {
@@ -932,7 +932,7 @@ namespace CalvoTia.TE
                                     }
                                     rtf.flags |= 32768;
                                     rtf.flags |= 64;
-                                    rtf.flags |= 16384;
+                                    rtf.flags |= RTFLAG_PICT;
                                 }
                             }
                             if (ShapeType == 202)
@@ -948,7 +948,7 @@ namespace CalvoTia.TE
                                     if (0 != (p = ReadRtfShapeText(rtf))) 
                                         return p;
                                 }
-                                ResetUintFlag(ref rtf.flags, 16384);
+                                ResetUintFlag(ref rtf.flags, RTFLAG_PICT);
                             }
                         }
                     }
@@ -961,7 +961,7 @@ namespace CalvoTia.TE
             if (SaveBackToNormal) rtf.flags |= 32768; else ResetUintFlag(ref rtf.flags, 32768);
             // If a picture was still wanted and flags1 bit 4 is set, the outer shape group
             // inherits this group's shape settings.
-            if (True(rtf.flags & 16384) && True(rtf.flags1 & 4))
+            if (True(rtf.flags & RTFLAG_PICT) && True(rtf.flags1 & 4))
             {
                 ar[shp_group].shape = ar[group].shape;
             }
