@@ -7,7 +7,6 @@ namespace CalvoTia.TE
 {
     internal partial class CRtfr : COp
     {
-        Tern Tx { get { return e; } }
         /// <summary>
         /// Parses one shape group token by token until the group that opened it closes. Returns 0
         /// when done, 1 when a word cannot be read, 3 when sending the shape paragraph text fails,
@@ -16,7 +15,7 @@ namespace CalvoTia.TE
         internal int ReadRtfShape(ClsRtf rtf)
         {
             int lev, group, p;
-            int start_lev = 0, y = 0;
+            int start_lev = 0, ShapeType = 0;
             int border_w = 20;
             StrRtfGroup[] ar;
             int shp_group;
@@ -30,7 +29,7 @@ namespace CalvoTia.TE
             bool bShapeFlipH = false, bShapeFlipV = false;
             int LinkPict;
             int pid;
-            int ShapeParentFID = Tx.RtfParaFID;
+            int ShapeParentFID = e.RtfParaFID;
             int FillPattern = 1;
             bool bLineVisible = true;
             bool ShapePictSent = false;
@@ -58,7 +57,7 @@ namespace CalvoTia.TE
 
             // A shape that is not already marked as filled at this level sets bit 16384. The pict
             // handler only reads a picture while that bit is set and skips it otherwise.
-            if(!ShapeFilled) rtf.flags |= 16384;
+            if(!ShapeFilled) rtf.flags |= RTFLAG_PICT;
 
             ResetUintFlag(ref rtf.flags1, 4);
             ResetUintFlag(ref rtf.flags2, 8);
@@ -105,25 +104,25 @@ namespace CalvoTia.TE
                         ar[group].shape.x = rtf.IntParam;
                         // ForceInline becomes true once a frame has been made for the shape. After
                         // that, geometry words also update the frame that was already created.
-                        if (ForceInline && Tx.RtfParaFID > 0)
+                        if (ForceInline && e.RtfParaFID > 0)
                         {
-                            Tx.ParaFrame[Tx.RtfParaFID].x = Tx.ParaFrame[Tx.RtfParaFID].OrgX = ar[group].shape.x;
+                            e.ParaFrame[e.RtfParaFID].x = e.ParaFrame[e.RtfParaFID].OrgX = ar[group].shape.x;
                         }
                     }
                     else if (strcmpi(rtf.CurWord, "shpright") == 0)
                     {
                         ar[group].shape.width = rtf.IntParam - ar[group].shape.x;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].width = ar[group].shape.width;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].width = ar[group].shape.width;
                     }
                     else if (strcmpi(rtf.CurWord, "shptop") == 0)
                     {
                         ar[group].shape.y = rtf.IntParam;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].ParaY = ar[group].shape.y;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].ParaY = ar[group].shape.y;
                     }
                     else if (strcmpi(rtf.CurWord, "shpbottom") == 0)
                     {
                         ar[group].shape.height = rtf.IntParam - ar[group].shape.y;
-                        if (ForceInline && Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].height = ar[group].shape.height;
+                        if (ForceInline && e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].height = ar[group].shape.height;
                     }
                     else if (strcmpi(rtf.CurWord, "shpbxpage") == 0)
                         ar[group].shape.FrmFlags |= 1;
@@ -191,7 +190,7 @@ namespace CalvoTia.TE
                         if ((strcmpi(Word, "shapeType") == 0 || strcmpi(Word, "pVerticies") == 0) && !ShapeFilled)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            y = 0;
+                            ShapeType = 0;
                             if (strcmpi(Word, "pVerticies") == 0)
                             {
                                 // A vertex list looks like "count;type;(x,y);(x,y)...". Splitting
@@ -201,15 +200,15 @@ namespace CalvoTia.TE
                                 if (Verticies.Length >= 2)
                                 {
                                     int num_v = ToInt(Verticies[0]);
-                                    int Type = ToInt(Verticies[1]);
+                                    int VertexType = ToInt(Verticies[1]);
                                     // Vertex type 2 is treated as a line (20) and type 4 as a
                                     // rectangle (1).
-                                    if (Type == 2) y = 20;
-                                    else if (Type == 4) y = 1;
+                                    if (VertexType == 2) ShapeType = 20;
+                                    else if (VertexType == 4) ShapeType = 1;
                                     // For an 8-entry line, the first two points move the origin
                                     // and set the size. Example: points (10,20) and (110,70) add
                                     // 10 and 20 to the origin and give a size of 100 by 50.
-                                    if (y == 20 && num_v == 8 && Verticies.Length >= 6)
+                                    if (ShapeType == 20 && num_v == 8 && Verticies.Length >= 6)
                                     {
                                         int x1 = ToInt(Verticies[2]), y1 = ToInt(Verticies[3]);
                                         int x2 = ToInt(Verticies[4]), y2 = ToInt(Verticies[5]);
@@ -222,24 +221,24 @@ namespace CalvoTia.TE
                             }
                             else
                             {
-                                y = ToInt(val);
+                                ShapeType = ToInt(val);
                                 // Type 32 is handled as the line type 20, and 120 as type 3.
-                                if (y == 32) y = 20;
-                                else if (y == 120) y = 3;
+                                if (ShapeType == 32) ShapeType = 20;
+                                else if (ShapeType == 120) ShapeType = 3;
                             }
-                            ar[group].shape.type = y;
+                            ar[group].shape.type = ShapeType;
                             // Types 75 and 201 clear bit 32768 so that the shape paragraph is not
                             // emitted for them.
-                            if (y == 75 || y == 201) ResetUintFlag(ref rtf.flags, 32768);
+                            if (ShapeType == 75 || ShapeType == 201) ResetUintFlag(ref rtf.flags, 32768);
                      
                             // Lines and simple shapes become a frame. It is sent either as an
                             // inline picture object or as a paragraph frame.
-                            if (y == 20 || y == 1 || y == 3 || y == 13)
+                            if (ShapeType == 20 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13)
                             {
                                 // rtf.GroupLevel is briefly set to the shape group while the frame
                                 // is created, then restored from here.
                                 int slev = rtf.GroupLevel; // save group level of the shape
-                                ShapeLine = (y == 20);
+                                ShapeLine = (ShapeType == 20);
                                 if (ShapeLine) ar[group].shape.FrmFlags |= 256;
                                 else ar[group].shape.FrmFlags |= 512;
 
@@ -251,16 +250,16 @@ namespace CalvoTia.TE
                                 // Inside a table cell, for groups with these gflags bits, and for
                                 // all four types accepted above, the shape is sent as a picture
                                 // object of type 11. The paragraph-frame branch below is reached
-                                // only when y is none of these four.
-                                if (True(ar[group].gflags & 536871040) || bInCell || y == 3 || y == 13 || y == 20 || y == 1)
+                                // only when ShapeType is none of these four.
+                                if (True(ar[group].gflags & 536871040) || bInCell || ShapeType == 3 || ShapeType == 13 || ShapeType == 20 || ShapeType == 1)
                                 {
-                                    StrRtfPict prp = new StrRtfPict();
-                                    prp.PictType = prp.type = 11;
+                                    StrRtfPict pict = new StrRtfPict();
+                                    pict.PictType = pict.type = 11;
                                     ShapePictSent = true;
                                     ar[group].gflags2 |= 1;
-                                    Tx.RtfParaFID = ar[group].ParaFID;
+                                    e.RtfParaFID = ar[group].ParaFID;
                                     rtf.GroupLevel = group;
-                                    ImportRtfData(6, ref rtf.group[rtf.GroupLevel], null, prp, sro);
+                                    ImportRtfData(6, ref rtf.group[rtf.GroupLevel], null, pict, sro);
                                     rtf.GroupLevel = slev;
                                     ForceInline = true;
                                 }
@@ -273,7 +272,7 @@ namespace CalvoTia.TE
                                     // The paragraph-frame branch emits a single paragraph
                                     // character so that a frame paragraph exists to carry the
                                     // shape.
-                                    rtf.OutBuf += new String(Tx.ParaChar, 1);
+                                    rtf.OutBuf += new String(e.ParaChar, 1);
                                     ++rtf.OutBufLen;
                                     rtf.GroupLevel = group;
                                     if (!SendRtfText(rtf))
@@ -281,18 +280,18 @@ namespace CalvoTia.TE
                                     rtf.GroupLevel = slev;
                                     ForceInline = true;
                                 }
-                                // Tx.RtfParaFID now names the frame that was just made, so colours
+                                // e.RtfParaFID now names the frame that was just made, so colours
                                 // and the border width read so far are copied into it.
-                                Tx.ParaFrame[Tx.RtfParaFID].LineColor = ar[group].shape.LineColor;
-                                Tx.ParaFrame[Tx.RtfParaFID].BackColor = ar[group].shape.BackColor;
-                                Tx.ParaFrame[Tx.RtfParaFID].LineWdth = border_w;
-                                Tx.ParaFrame[Tx.RtfParaFID].flags |= 1024;
+                                e.ParaFrame[e.RtfParaFID].LineColor = ar[group].shape.LineColor;
+                                e.ParaFrame[e.RtfParaFID].BackColor = ar[group].shape.BackColor;
+                                e.ParaFrame[e.RtfParaFID].LineWdth = border_w;
+                                e.ParaFrame[e.RtfParaFID].flags |= 1024;
                                 if (ShapeLine) SetRtfLineOrient(rtf, bShapeFlipH, bShapeFlipV);
                                 // Clears both the picture-wanted bit 16384 and the frame-paragraph
                                 // bit 32768 once the frame exists.
                                 ResetUintFlag(ref rtf.flags, 49152);
                             }
-                            else if (y == 202 && False(ar[group].gflags & 128))
+                            else if (ShapeType == 202 && False(ar[group].gflags & 128))
                             {
                                 bool OkToPatchTextBox = true;
                                 if (bInCell)
@@ -300,15 +299,15 @@ namespace CalvoTia.TE
                                     // In a cell, a text box is set up only for input modes below
                                     // 2, and only when the line just before the current paragraph
                                     // start holds no cell or frame id.
-                                    if (!(Tx.RtfInput < 2)) OkToPatchTextBox = false;
+                                    if (!(e.RtfInput < 2)) OkToPatchTextBox = false;
                                     else
                                     {
                                         long ll;
                                         // Walks back from the current line until a line has flag
                                         // bits 3 set.
-                                        for (ll = Tx.CurLine; ll > 0; --ll)
-                                            if (True(Tx.text[ll-1].flags & 3)) break;
-                                        if (ll > 0 && (Tx.text[ll-1].cid != 0 || Tx.text[ll-1].fid != 0))
+                                        for (ll = e.CurLine; ll > 0; --ll)
+                                            if (True(e.text[ll-1].flags & 3)) break;
+                                        if (ll > 0 && (e.text[ll-1].cid != 0 || e.text[ll-1].fid != 0))
                                             OkToPatchTextBox = false;
                                     }
                                 }
@@ -329,10 +328,10 @@ namespace CalvoTia.TE
                                     rtf.flags |= 64;
                                 }
                                 else
-                                    y = 0;
+                                    ShapeType = 0;
                             }
-                            else if (y != 75 && y != 201)
-                                y = 0; // don't display shape objects we don't understand
+                            else if (ShapeType != 75 && ShapeType != 201)
+                                ShapeType = 0; // don't display shape objects we don't understand
                             // Each new shape type starts with its line visible until fLine says
                             // otherwise.
                             bLineVisible = true;
@@ -350,14 +349,14 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int x2 = ToInt(val);
                             int dx = x2 - xLocal;
-                            int GrpRect = ar[group].ShpGrp.GroupWidth;
+                            int GrpCoordWidth = ar[group].ShpGrp.GroupWidth;
                             int GrpWidth = ar[group].ShpGrp.width;
                             // The right edge rescales the local span from group coordinates to the
                             // group's real width. Example: xLocal 500, GroupLeft 0, width 2000
                             // over GroupWidth 1000 gives an offset of 1000. MulDiv divides by
                             // GroupWidth, so that value must not be zero.
-                            ar[group].shape.x = ar[group].ShpGrp.left + MulDiv(xLocal - ar[group].ShpGrp.GroupLeft, GrpWidth, GrpRect);
-                            ar[group].shape.width = MulDiv(dx, GrpWidth, GrpRect);
+                            ar[group].shape.x = ar[group].ShpGrp.left + MulDiv(xLocal - ar[group].ShpGrp.GroupLeft, GrpWidth, GrpCoordWidth);
+                            ar[group].shape.width = MulDiv(dx, GrpWidth, GrpCoordWidth);
                         }
                         else if (strcmpi(Word, "relTop") == 0)
                         {
@@ -370,35 +369,35 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int y2 = ToInt(val);
                             int dy = y2 - yLocal;
-                            int GrpRect = ar[group].ShpGrp.GroupHeight;
+                            int GrpCoordHeight = ar[group].ShpGrp.GroupHeight;
                             int GrpHeight = ar[group].ShpGrp.height;
                             // Works the same way as relRight, on the vertical axis.
-                            ar[group].shape.y = ar[group].ShpGrp.top + MulDiv(yLocal - ar[group].ShpGrp.GroupTop, GrpHeight, GrpRect);
-                            ar[group].shape.height = MulDiv(dy, GrpHeight, GrpRect);
+                            ar[group].shape.y = ar[group].ShpGrp.top + MulDiv(yLocal - ar[group].ShpGrp.GroupTop, GrpHeight, GrpCoordHeight);
+                            ar[group].shape.height = MulDiv(dy, GrpHeight, GrpCoordHeight);
                         }
                         else if (strcmpi(Word, "posv") == 0)
                         {
                             // Properties go to the picture frame when one is active (flags2 bit
                             // 8), and to the current paragraph frame otherwise. Each change is
                             // mirrored into the group shape, because the frame may not exist yet.
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int pos = ToInt(val);
                             if (pid > 0)
                             {
                                 if (pos == 1)
-                                    Tx.ParaFrame[pid].flags |= 33554432;
+                                    e.ParaFrame[pid].flags |= 33554432;
                                 else if (pos == 3)
-                                    Tx.ParaFrame[pid].flags2 |= 16;
+                                    e.ParaFrame[pid].flags2 |= 16;
                             }
                             if (pos == 1)
                                 ar[group].shape.FrmFlags |= 33554432;
                             else if (pos == 3)
-                                ar[group].FrmFlags2 |= 16;
+                                ar[group].FrmFlags2 |= FFLAGS2_BELOW;
                         }
                         else if (strcmpi(Word, "posh") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int pos = ToInt(val);
                             if (pid > 0)
@@ -406,11 +405,11 @@ namespace CalvoTia.TE
                                 // posh 1 pins the frame to x 0. Values 2 and 3 set positioning
                                 // flag bits 8 and 4.
                                 if (pos == 1)
-                                    Tx.ParaFrame[pid].x = Tx.ParaFrame[pid].OrgX = 0;
+                                    e.ParaFrame[pid].x = e.ParaFrame[pid].OrgX = 0;
                                 else if (pos == 2)
-                                    Tx.ParaFrame[pid].flags |= 8;
+                                    e.ParaFrame[pid].flags |= 8;
                                 else if (pos == 3)
-                                    Tx.ParaFrame[pid].flags |= 4;
+                                    e.ParaFrame[pid].flags |= 4;
                             }
                             if (pos == 1)
                                 ar[group].shape.x = 0;
@@ -423,15 +422,15 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             ShapeVPosRel = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
                                 // 268435552 covers the three vertical anchor bits: 64 for posrelv
                                 // 0, 32 for 1, and 268435456 for 3.
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 268435552);
-                                if (ShapeVPosRel == 0) Tx.ParaFrame[pid].flags |= 64;
-                                else if (ShapeVPosRel == 1) Tx.ParaFrame[pid].flags |= 32;
-                                else if (ShapeVPosRel == 3) Tx.ParaFrame[pid].flags |= 268435456;
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 268435552);
+                                if (ShapeVPosRel == 0) e.ParaFrame[pid].flags |= 64;
+                                else if (ShapeVPosRel == 1) e.ParaFrame[pid].flags |= 32;
+                                else if (ShapeVPosRel == 3) e.ParaFrame[pid].flags |= 268435456;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 268435552);
                             if (ShapeVPosRel == 0) ar[group].shape.FrmFlags |= 64;
@@ -442,21 +441,21 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             ShapeHPosRel = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
                                 // 1610612737 covers bits 1, 536870912 and 1073741824, the
                                 // horizontal anchors for posrelh 1, 3 and 2.
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 1610612737);
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 1610612737);
                                 if (ShapeHPosRel == 1)
                                 {
                                     // For posrelh 1 the frame x is its original x minus the
                                     // section left margin converted to twips.
-                                    Tx.ParaFrame[pid].x = Tx.ParaFrame[pid].OrgX - (int)InchesToTwips(rtf.sect.LeftMargin);
-                                    Tx.ParaFrame[pid].flags |= 1;
+                                    e.ParaFrame[pid].x = e.ParaFrame[pid].OrgX - (int)InchesToTwips(rtf.sect.LeftMargin);
+                                    e.ParaFrame[pid].flags |= 1;
                                 }
-                                else if (ShapeHPosRel == 2) Tx.ParaFrame[pid].flags |= 1073741824;
-                                else if (ShapeHPosRel == 3) Tx.ParaFrame[pid].flags |= 536870912;
+                                else if (ShapeHPosRel == 2) e.ParaFrame[pid].flags |= 1073741824;
+                                else if (ShapeHPosRel == 3) e.ParaFrame[pid].flags |= 536870912;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 1610612737);
                             if (ShapeHPosRel == 1) ar[group].shape.FrmFlags |= 1;
@@ -468,9 +467,9 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             if (ToInt(val) == 1)
                             {
-                                pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                                pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                                 if (pid > 0)
-                                    Tx.ParaFrame[pid].flags2 |= 128;
+                                    e.ParaFrame[pid].flags2 |= 128;
                                 ar[group].shape.FrmFlags2 |= 128;
                             }
                         }
@@ -478,18 +477,18 @@ namespace CalvoTia.TE
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int InCell = ToInt(val);
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if (pid > 0)
                             {
-                                ResetUintFlag(ref Tx.ParaFrame[pid].flags, 16777216);
-                                if (InCell == 1) Tx.ParaFrame[pid].flags |= 16777216;
+                                ResetUintFlag(ref e.ParaFrame[pid].flags, 16777216);
+                                if (InCell == 1) e.ParaFrame[pid].flags |= 16777216;
                             }
                             ResetUintFlag(ref ar[group].shape.FrmFlags, 16777216);
                             if (InCell == 1) ar[group].shape.FrmFlags |= 16777216;
                         }
                         else if (strcmpi(Word, "lineWidth") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             // While fLine has turned the line off, lineWidth is not read and
                             // border_w keeps its previous value.
                             if (bLineVisible)
@@ -497,13 +496,13 @@ namespace CalvoTia.TE
                                 if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                                 border_w = ToInt(val);
                                 // Widths arrive in EMU and are stored in twips.
-                                border_w = (int)EmuToTwips(border_w);
-                                if ((y == 20 || y == 1) && pid > 0)
+                                border_w = EmuToTwips(border_w);
+                                if ((ShapeType == 20 || ShapeType == 1) && pid > 0)
                                 {
-                                    Tx.ParaFrame[pid].LineWdth = border_w;
-                                    Tx.ParaFrame[pid].flags |= 1024;
+                                    e.ParaFrame[pid].LineWdth = border_w;
+                                    e.ParaFrame[pid].flags |= 1024;
                                 }
-                                if (y == 202 || y == 1)
+                                if (ShapeType == 202 || ShapeType == 1)
                                 {
                                     ar[group].shape.LineWdth = border_w;
                                     ar[group].shape.FrmFlags |= 1024; // we have a border shape
@@ -512,10 +511,10 @@ namespace CalvoTia.TE
                         }
                         else if (strcmpi(Word, "fLine") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             bLineVisible = True(ToInt(val));
-                            if (y == 202 || y == 1 || y == 75)
+                            if (ShapeType == 202 || ShapeType == 1 || ShapeType == 75)
                             {
                                 if (bLineVisible)
                                 {
@@ -525,36 +524,36 @@ namespace CalvoTia.TE
                                     ar[group].shape.FrmFlags |= 1024; // we have a border shape
                                     if (pid > 0)
                                     {
-                                        Tx.ParaFrame[pid].flags |= 1024;
-                                        if (Tx.ParaFrame[pid].LineWdth == 0) Tx.ParaFrame[pid].LineWdth = 20;
+                                        e.ParaFrame[pid].flags |= 1024;
+                                        if (e.ParaFrame[pid].LineWdth == 0) e.ParaFrame[pid].LineWdth = 20;
                                     }
                                 }
                                 else
                                 {
                                     ResetUintFlag(ref ar[group].shape.FrmFlags, 1024);
-                                    if (pid > 0) ResetUintFlag(ref Tx.ParaFrame[pid].flags, 1024);
+                                    if (pid > 0) ResetUintFlag(ref e.ParaFrame[pid].flags, 1024);
                                 }
                             }
-                            else if (y == 20)
+                            else if (ShapeType == 20)
                             {
                                 if (!bLineVisible)
                                 {
                                     // Bit 262144 marks the frame's line as hidden.
-                                    Tx.ParaFrame[pid].flags |= 262144;
+                                    e.ParaFrame[pid].flags |= 262144;
                                 }
                             }
                         }
                         else if (strcmpi(Word, "lineDashing") == 0)
                         {
-                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : Tx.RtfParaFID;
+                            pid = (rtf.PictFID > 0 && True(rtf.flags2 & 8)) ? rtf.PictFID : e.RtfParaFID;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
                             int dash = ToInt(val);
                             // Only dash style 6 is turned into frame flags (3072).
                             if (dash == 6)
                             {
-                                if ((y == 20 || y == 1) && pid > 0)
-                                    Tx.ParaFrame[pid].flags |= 3072;
-                                if (y == 202 || y == 1)
+                                if ((ShapeType == 20 || ShapeType == 1) && pid > 0)
+                                    e.ParaFrame[pid].flags |= 3072;
+                                if (ShapeType == 202 || ShapeType == 1)
                                     ar[group].shape.FrmFlags |= 3072;
                             }
                         }
@@ -563,9 +562,9 @@ namespace CalvoTia.TE
                             // A fill picture marks every level down to the current one, so the
                             // picture read later can put its FillPict into each of them.
                             for (int i = group; i <= rtf.GroupLevel; ++i)
-                                ar[i].shape.FrmFlags |= 8388608;
+                                ar[i].shape.FrmFlags |= SHAPE_EX_PICT;
 
-                            if (!ShapeFilled) rtf.flags |= 16384;
+                            if (!ShapeFilled) rtf.flags |= RTFLAG_PICT;
                             color_set = false;
                             // bLinkedPict makes the next pict be read even if a linked picture was
                             // already loaded.
@@ -574,16 +573,16 @@ namespace CalvoTia.TE
                         else if (strcmpi(Word, "fillType") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int iLocal = ToInt(val);
+                            int FillType = ToInt(val);
                             // Fill type 3 is a picture fill, treated like fillBlip but leaving
                             // color_set true.
-                            if (iLocal == 3)
+                            if (FillType == 3)
                             {
                                 int i;
                                 for (i = group; i <= rtf.GroupLevel; ++i)
-                                    ar[i].shape.FrmFlags |= 8388608;
+                                    ar[i].shape.FrmFlags |= SHAPE_EX_PICT;
 
-                                if (!ShapeFilled) rtf.flags |= 16384;
+                                if (!ShapeFilled) rtf.flags |= RTFLAG_PICT;
                                 color_set = true;
                             }
                         }
@@ -604,10 +603,10 @@ namespace CalvoTia.TE
                                 ar[rtf.GroupLevel].LinkPictHeight = ar[group].shape.height;
                                 LinkPict = ReadRtfLinkedPicture(rtf, val);
                             }
-                            else Tx.TerPictLinkName(LinkPict, false, ref val);
+                            else e.TerPictLinkName(LinkPict, false, ref val);
                             // Once a linked picture exists, the embedded pict copy is no longer
                             // wanted.
-                            if (LinkPict >= 0) ResetUintFlag(ref rtf.flags, 16384);
+                            if (LinkPict >= 0) ResetUintFlag(ref rtf.flags, RTFLAG_PICT);
                         }
                         else if (strcmpi(Word, "pibFlags") == 0)
                         {
@@ -615,7 +614,7 @@ namespace CalvoTia.TE
                             if (LinkPict >= 0 && val != "10" && val != "14")
                             {
                                 string pib_name = "";
-                                Tx.TerPictLinkName(LinkPict, false, ref pib_name);
+                                e.TerPictLinkName(LinkPict, false, ref pib_name);
                             }
                         }
                         else if (strcmpi(Word, "fillColor") == 0)
@@ -625,20 +624,20 @@ namespace CalvoTia.TE
                             // A filled background shape sets the page colour, or the default text
                             // background when TerFlags6 bit 16384 is set. This happens only for
                             // input mode below 2 and when TerFlags3 bit 131072 is clear.
-                            if (ShapeFilled && Tx.RtfInput < 2 && False(Tx.TerFlags3 & 131072))
+                            if (ShapeFilled && e.RtfInput < 2 && False(e.TerFlags3 & 131072))
                             {
-                                if (True(Tx.TerFlags6 & 16384)) 
-                                    Tx.TextDefBkColor = color;
-                                else Tx.PageBkColor = color;
+                                if (True(e.TerFlags6 & 16384)) 
+                                    e.TextDefBkColor = color;
+                                else e.PageBkColor = color;
                             }
-                            if ((y == 20 || y == 1 || y == 3 || y == 13) && Tx.RtfParaFID > 0)
+                            if ((ShapeType == 20 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13) && e.RtfParaFID > 0)
                             {
-                                Tx.ParaFrame[Tx.RtfParaFID].BackColor = color;
+                                e.ParaFrame[e.RtfParaFID].BackColor = color;
                                 // FillPattern becomes 0 once fFilled 0 has been read. A colour
                                 // read after that still leaves the frame unfilled.
-                                Tx.ParaFrame[Tx.RtfParaFID].FillPattern = FillPattern;
+                                e.ParaFrame[e.RtfParaFID].FillPattern = FillPattern;
                             }
-                            if (y == 202 || y == 1 || y == 3 || y == 13)
+                            if (ShapeType == 202 || ShapeType == 1 || ShapeType == 3 || ShapeType == 13)
                             {
                                 ar[group].shape.BackColor = color;
                                 ar[group].shape.FillPattern = FillPattern;
@@ -647,8 +646,8 @@ namespace CalvoTia.TE
                         else if (strcmpi(Word, "fFilled") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int fView = ToInt(val);
-                            if (fView == 0)
+                            int filled = ToInt(val);
+                            if (filled == 0)
                             {
                                 ar[group].shape.FillPattern = FillPattern = 0;
                             }
@@ -659,11 +658,11 @@ namespace CalvoTia.TE
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0)
                                 return p;
                             Color color = ToColor(ToInt(val));
-                            if ((y == 20 || y == 1) && Tx.RtfParaFID > 0)
+                            if ((ShapeType == 20 || ShapeType == 1) && e.RtfParaFID > 0)
                             {
-                                Tx.ParaFrame[Tx.RtfParaFID].LineColor = color;
+                                e.ParaFrame[e.RtfParaFID].LineColor = color;
                             }
-                            if (y == 202 || y == 1)
+                            if (ShapeType == 202 || ShapeType == 1)
                             {
                                 ar[group].shape.LineColor = color;
                             }
@@ -671,34 +670,34 @@ namespace CalvoTia.TE
                         else if(strcmpi(Word, "adjustValue") == 0)
                         { // store first shape adjustment value in frame
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if(Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].AdjVal1 = ToInt(val);
+                            if(e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].AdjVal1 = ToInt(val);
                         }
                         else if (strcmpi(Word, "adjust2Value") == 0)
                         { // store second shape adjustment value in frame
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (Tx.RtfParaFID > 0) Tx.ParaFrame[Tx.RtfParaFID].AdjVal2 = ToInt(val);
+                            if (e.RtfParaFID > 0) e.ParaFrame[e.RtfParaFID].AdjVal2 = ToInt(val);
                         }
                         else if (strcmpi(Word, "lineEndArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && Tx.RtfParaFID > 0)
-                                Tx.ParaFrame[Tx.RtfParaFID].flags2 |= 1;  // draw an arrow at the line end
+                            if (ToInt(val) != 0 && ShapeType == 20 && e.RtfParaFID > 0)
+                                e.ParaFrame[e.RtfParaFID].flags2 |= 1;  // draw an arrow at the line end
                         }
                         else if (strcmpi(Word, "lineStartArrowhead") == 0)
                         {
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            if (ToInt(val) != 0 && y == 20 && Tx.RtfParaFID > 0)
-                                Tx.ParaFrame[Tx.RtfParaFID].flags2 |= 2;  // draw an arrow at the line start
+                            if (ToInt(val) != 0 && ShapeType == 20 && e.RtfParaFID > 0)
+                                e.ParaFrame[e.RtfParaFID].flags2 |= 2;  // draw an arrow at the line start
                         }
                         else if (strcmpi(Word, "txflTextFlow") == 0)
                         {
                             int angle = 0;
                             if ((p = ReadRtfShapeParam(rtf, out val)) > 0) return p;
-                            int shape_text_flags = ToInt(val);
+                            int text_flow = ToInt(val);
                             // Text flow values 1 and 3 rotate text to 270 degrees, and 2 rotates
                             // it to 90. Every other value gives 0.
-                            if(shape_text_flags == 1 || shape_text_flags == 3) angle = 270;
-                            else if(shape_text_flags == 2) angle = 90;
+                            if(text_flow == 1 || text_flow == 3) angle = 270;
+                            else if(text_flow == 2) angle = 90;
                             for (int i=shp_group; i <=rtf.GroupLevel; ++i)
                                 ar[i].TextAngle = angle;
                         }
@@ -715,7 +714,7 @@ namespace CalvoTia.TE
                             int dx = ToInt(val);
                             // The left text inset is kept in twips. margin_set stops the default
                             // of 80 from replacing it when a rectangle turns into a text box.
-                            ar[group].TextBoxMargin = (int)EmuToTwips(dx);
+                            ar[group].TextBoxMargin = EmuToTwips(dx);
                             margin_set = true;
                         }
                         
@@ -744,28 +743,28 @@ namespace CalvoTia.TE
                             {
                                 if (True(rtf.flags2 & 8) && rtf.PictFID > 0)
                                 {
-                                    if (Tx.RtfInput < 2)
+                                    if (e.RtfInput < 2)
                                     {
-                                        Tx.WmParaFID = rtf.PictFID;
-                                        Tx.ParaFrame[rtf.PictFID].flags |= 4194304;
-                                        pid = Tx.ParaFrame[Tx.WmParaFID].pict;
+                                        e.WmParaFID = rtf.PictFID;
+                                        e.ParaFrame[rtf.PictFID].flags |= 4194304;
+                                        pid = e.ParaFrame[e.WmParaFID].pict;
                                         // Brightness and contrast only take effect when they
                                         // differ from the defaults of 0 and 65536, so they must
                                         // come before wzName in the shape.
                                         if (ShapeBrightness != 0 || ShapeContrast != 65536)
                                         {
                                             ApplyPictureBrightnessContrast(pid, ShapeBrightness, ShapeContrast);
-                                            Tx.WmWashed = true;
+                                            e.WmWashed = true;
                                         }
                                         else
                                         {
                                             // The old watermark image attributes are disposed
                                             // before they are dropped.
-                                            if (Tx.WmImageAttr != null) Tx.WmImageAttr.Dispose();
-                                            Tx.WmImageAttr = null;
+                                            if (e.WmImageAttr != null) e.WmImageAttr.Dispose();
+                                            e.WmImageAttr = null;
                                         }
-                                        SetPictSize(pid, TwipsToScrY(Tx.TerFont[pid].PictHeight),
-                                            TwipsToScrX(Tx.TerFont[pid].PictWidth), true);
+                                        SetPictSize(pid, TwipsToScrY(e.TerFont[pid].PictHeight),
+                                            TwipsToScrX(e.TerFont[pid].PictWidth), true);
                                         XlateSizeForPrt(pid);
                                     }
                                     MoveLineData(rtf.PictFrameLine, rtf.PictFrameCol, 1, 'D');
@@ -789,11 +788,11 @@ namespace CalvoTia.TE
                     }
                     else if (strcmpi(rtf.CurWord, "pict") == 0)
                     {
-                        int SavePictBlip = LinkPict;
+                        int SaveLinkPict = LinkPict;
                         if (bLinkedPict) LinkPict = -1;
                         // An embedded picture is skipped when a linked picture already exists or
                         // when no picture is wanted (bit 16384 clear).
-                        if (LinkPict >= 0 || False(rtf.flags & 16384))
+                        if (LinkPict >= 0 || False(rtf.flags & RTFLAG_PICT))
                         {
                             SkipRtfGroup(rtf);
                         }
@@ -803,25 +802,25 @@ namespace CalvoTia.TE
                                 return p;
                             // A fill picture read at the inner level is copied up to the levels
                             // between the shape group and the current one.
-                            if (True(ar[rtf.GroupLevel].shape.FrmFlags & 8388608) && ar[rtf.GroupLevel].shape.FillPict > 0)
+                            if (True(ar[rtf.GroupLevel].shape.FrmFlags & SHAPE_EX_PICT) && ar[rtf.GroupLevel].shape.FillPict > 0)
                             {
                                 for (int iLevel = group; iLevel < rtf.GroupLevel; ++iLevel)
                                     ar[iLevel].shape.FillPict = ar[rtf.GroupLevel].shape.FillPict;
-                                if ((y == 20 || y == 1) && Tx.RtfParaFID > 0)
+                                if ((ShapeType == 20 || ShapeType == 1) && e.RtfParaFID > 0)
                                 {
-                                    Tx.ParaFrame[Tx.RtfParaFID].flags |= 8388608;
-                                    Tx.ParaFrame[Tx.RtfParaFID].FillPict = ar[group].shape.FillPict;
+                                    e.ParaFrame[e.RtfParaFID].flags |= 8388608;
+                                    e.ParaFrame[e.RtfParaFID].FillPict = ar[group].shape.FillPict;
                                 }
                             }
-                            else if (False(rtf.flags & 16384) && True(rtf.flags & 32768) && !ShapeFilled)
+                            else if (False(rtf.flags & RTFLAG_PICT) && True(rtf.flags & 32768) && !ShapeFilled)
                             {
-                                rtf.OutBuf += new String(Tx.ParaChar, 1);
+                                rtf.OutBuf += new String(e.ParaChar, 1);
                                 ++rtf.OutBufLen;
                                 SendRtfText(rtf);
                             }
                             // After a fill picture, the linked picture index is restored so that
                             // the object data can still refer to it.
-                            if (bLinkedPict) LinkPict = SavePictBlip;
+                            if (bLinkedPict) LinkPict = SaveLinkPict;
                             bLinkedPict = false;
                         }
                     }
@@ -852,17 +851,17 @@ namespace CalvoTia.TE
                     }
                     else if (strcmpi(rtf.CurWord, "shptxt") == 0)
                     {
-                        if (Tx.RtfParaFID > 0 && y == 20)
+                        if (e.RtfParaFID > 0 && ShapeType == 20)
                         {
-                            rtf.flags |= 16384;
+                            rtf.flags |= RTFLAG_PICT;
                         }
                         else
                         {
                             // A rectangle that carries text is turned into a text box. The frame
                             // or picture object made for it earlier is removed first.
-                            if (y == 1)
+                            if (ShapeType == 1)
                             {
-                                if (Tx.CurLine > 0)
+                                if (e.CurLine > 0)
                                 {
                                     int kk;
                                     if (ShapePictSent)
@@ -870,19 +869,19 @@ namespace CalvoTia.TE
                                         // Finds the one-character line holding the picture object
                                         // (style bit 128) for this frame, then deletes the
                                         // character and the object.
-                                        for (kk = Tx.CurLine - 1; kk >= 0; kk--)
+                                        for (kk = e.CurLine - 1; kk >= 0; kk--)
                                         {
-                                            if (Tx.text[kk].len == 1)
+                                            if (e.text[kk].len == 1)
                                             {
-                                                ushort[] usptr = OpenCfmt(kk);
-                                                int ux = usptr[0];
+                                                ushort[] fmt = OpenCfmt(kk);
+                                                int obj = fmt[0];
                                                 CloseCfmt(kk);
-                                                if (True(Tx.TerFont[ux].style & 128) && Tx.TerFont[ux].ParaFID == Tx.RtfParaFID)
+                                                if (True(e.TerFont[obj].style & 128) && e.TerFont[obj].ParaFID == e.RtfParaFID)
                                                 {
                                                     MoveLineData(kk, 0, 1, 'D');
-                                                    DeleteTerObject(ux);
-                                                    Tx.ParaFrame[Tx.RtfParaFID].InUse = false;
-                                                    Tx.RtfParaFID = 0;
+                                                    DeleteTerObject(obj);
+                                                    e.ParaFrame[e.RtfParaFID].InUse = false;
+                                                    e.RtfParaFID = 0;
                                                     break;
                                                 }
                                             }
@@ -890,21 +889,21 @@ namespace CalvoTia.TE
                                     }
                                     else
                                     {
-                                        for (kk = Tx.CurLine - 1; kk >= 0; kk--)
-                                            if (Tx.text[kk].fid == Tx.RtfParaFID) break;
+                                        for (kk = e.CurLine - 1; kk >= 0; kk--)
+                                            if (e.text[kk].fid == e.RtfParaFID) break;
 
-                                        if (kk >= 0 && Tx.text[kk].fid > 0)
+                                        if (kk >= 0 && e.text[kk].fid > 0)
                                         {
                                             MoveLineData(kk, 0, 1, 'D');
-                                            Tx.ParaFrame[Tx.RtfParaFID].InUse = false;
-                                            ClsLinePtr clp = Tx.text[kk];
+                                            e.ParaFrame[e.RtfParaFID].InUse = false;
+                                            ClsLinePtr clp = e.text[kk];
                                             // ClsLinePtr is modified through a local variable.
                                             // This clears the line's frame id only if the type is
                                             // a reference type.
-                                            clp.fid = Tx.RtfParaFID = 0;
+                                            clp.fid = e.RtfParaFID = 0;
                                         }
                                     }
-                                    ar[group].shape.type = y = 202; // change the shape type to a text box
+                                    ar[group].shape.type = ShapeType = 202; // change the shape type to a text box
                                     ResetUintFlag(ref ar[group].FrmFlags, 512);
                                     ResetUintFlag(ref ar[group].shape.FrmFlags, 512);
                                     ResetUintFlag(ref ar[group].gflags2, 1);
@@ -933,10 +932,10 @@ namespace CalvoTia.TE
                                     }
                                     rtf.flags |= 32768;
                                     rtf.flags |= 64;
-                                    rtf.flags |= 16384;
+                                    rtf.flags |= RTFLAG_PICT;
                                 }
                             }
-                            if (y == 202)
+                            if (ShapeType == 202)
                             {
                                 // Text boxes smaller than 40 twips on both sides have their text
                                 // skipped.
@@ -949,7 +948,7 @@ namespace CalvoTia.TE
                                     if (0 != (p = ReadRtfShapeText(rtf))) 
                                         return p;
                                 }
-                                ResetUintFlag(ref rtf.flags, 16384);
+                                ResetUintFlag(ref rtf.flags, RTFLAG_PICT);
                             }
                         }
                     }
@@ -962,14 +961,14 @@ namespace CalvoTia.TE
             if (SaveBackToNormal) rtf.flags |= 32768; else ResetUintFlag(ref rtf.flags, 32768);
             // If a picture was still wanted and flags1 bit 4 is set, the outer shape group
             // inherits this group's shape settings.
-            if (True(rtf.flags & 16384) && True(rtf.flags1 & 4))
+            if (True(rtf.flags & RTFLAG_PICT) && True(rtf.flags1 & 4))
             {
                 ar[shp_group].shape = ar[group].shape;
             }
-            if (Tx.CurObject >= 0 && PictAltInfo.Length > 0) Tx.TerPictAltInfo(Tx.CurObject, false, ref PictAltInfo);
+            if (e.CurObject >= 0 && PictAltInfo.Length > 0) e.TerPictAltInfo(e.CurObject, false, ref PictAltInfo);
             // Without a picture fill colour, and with flags2 bit 128 clear, the paragraph frame id
             // returns to the one in use before the shape.
-            if (!color_set && False(rtf.flags2 & 128)) Tx.RtfParaFID = ShapeParentFID;
+            if (!color_set && False(rtf.flags2 & 128)) e.RtfParaFID = ShapeParentFID;
             return (0);
         }
     }
