@@ -32,10 +32,10 @@ namespace CalvoTia.TE {
 // col   -1 = line is an absolute position and col should be ignored
 // repaint = true to repaint after insert operation
 //
-      bool UndoEnabled, pt, UseCurPos = false, UndoStarted;
-      int p, p2, CurFormat, ToLine=0, ToCol=0, UndoBegRow, UndoBegCol, band=0,
+      bool SavePaint, ok, UseCurPos = false, UndoStarted;
+      int p, FirstLine, CurFormat, ToLine=0, ToCol=0, UndoBegRow, UndoBegCol, UndoEndCell=0,
           GrpUndoRef, EndPos;
-      int FileFormat = 2;
+      int ReadMode = 2;
       bool InCell=false;
       int UndoBegPos;
 
@@ -48,7 +48,7 @@ namespace CalvoTia.TE {
           e.CurLine = line = e.TotalLines - 1;
           e.CurCol  = col  = e.text[e.CurLine].len - 1;
           if (e.CurCol < 0) e.CurCol = col = 0;
-          FileFormat = 5;    // append cells if placed at end of doc
+          ReadMode = 5;    // append cells if placed at end of doc
         }
         else {
           line = e.CurLine;   // use current cursor position if caller sent back -1 for line
@@ -88,7 +88,7 @@ namespace CalvoTia.TE {
       e.CurLine = line;
       e.CurCol  = col;
 
-      if (FileFormat == 2 && True(e.text[e.CurLine].cid)) InCell = true;   // inserting inside a table cell
+      if (ReadMode == 2 && True(e.text[e.CurLine].cid)) InCell = true;   // inserting inside a table cell
 
       GrpUndoRef = e.UndoRef;
 
@@ -96,29 +96,29 @@ namespace CalvoTia.TE {
 
 
       // When appending, undo starts at the document's last char.
-      if (FileFormat == 5)                               // append cells
+      if (ReadMode == 5)                               // append cells
         UndoBegPos = RowColToAbs(e.TotalLines-1, e.text[e.TotalLines-1].len-1);
       else {
         UndoStarted = CheckForRowUndo(
-            FileFormat, out UndoBegPos, out band, buf );
+            ReadMode, out UndoBegPos, out UndoEndCell, buf );
         if (! UndoStarted)
           UndoBegPos = RowColToAbs(e.CurLine, e.CurCol);
       }
 
-      pt = false;
+      ok = false;
 
       // The line is split at the cursor so the read starts at column 0. The split skips undo
       // because undo for the whole insert is saved after the read. If the split fails, nothing is
       // read.
       if (e.CurCol > 0) {                              // beginning of paragraph required for RTF
-        UndoEnabled = e.PaintEnabled;
+        SavePaint = e.PaintEnabled;
         e.PaintEnabled = false;
-        pt = TerSplitLine(0, e.TabAlign, /* skip undo */ true);
-        e.PaintEnabled = UndoEnabled;
+        ok = TerSplitLine(0, e.TabAlign, /* skip undo */ true);
+        e.PaintEnabled = SavePaint;
 
         UseCurPos = true;
 
-        if (! pt)  return false;
+        if (! ok)  return false;
       }
 
       // Clears cid on the lines from the nearest line above with flag 4 (or from the first line)
@@ -137,19 +137,19 @@ namespace CalvoTia.TE {
         e.ClipTblLevel = 0;
       }
 
-      p2 = e.CurLine;
+      FirstLine = e.CurLine;
 
-      pt = RtfRead(FileFormat, null, buf, BufLen);
+      ok = RtfRead(ReadMode, null, buf, BufLen);
 
       // After a split the text before the cursor is on the previous line, so the wrap or merge
       // starts one line earlier to include it.
-      if (p2 > 0 && UseCurPos) --p2;
+      if (FirstLine > 0 && UseCurPos) --FirstLine;
 
       if (e.TerArg.WordWrap)
-        WordWrap(p2, e.CurLine-p2+1);
+        WordWrap(FirstLine, e.CurLine-FirstLine+1);
 
-      if (!e.TerArg.WordWrap && e.CurLine > p2) {
-        MergeRtfLinePieces(p2, e.CurLine);
+      if (!e.TerArg.WordWrap && e.CurLine > FirstLine) {
+        MergeRtfLinePieces(FirstLine, e.CurLine);
       }
 
       AbsToRowCol(UndoBegPos,    out UndoBegRow, out UndoBegCol);
@@ -165,18 +165,18 @@ namespace CalvoTia.TE {
       // ToLine/ToCol address the last inserted char, one before EndPos.
       AbsToRowCol(EndPos - 1,  out ToLine, out ToCol);
 
-      if (pt) {
+      if (ok) {
         // Undo is saved only when the read succeeded. A row undo is grouped with the 'D' record
         // saved in CheckForRowUndo.
         if (UndoStarted)
-          this.SaveUndoRows(UndoBegRow, UndoBegCol, band, GrpUndoRef);
+          this.SaveUndoRows(UndoBegRow, UndoBegCol, UndoEndCell, GrpUndoRef);
         else
           SaveUndo(UndoBegRow, UndoBegCol, ToLine, ToCol, 'I');
       }
 
       if (repaint) PaintTer();
 
-      return pt;
+      return ok;
     }
 
     internal bool CheckForRowUndo(
@@ -187,8 +187,8 @@ namespace CalvoTia.TE {
 //
         int RtfReadMode, out int UndoBegPos, out int UndoEndCell, string buf ) {
 
-      int cid, i, mx;
-      int RowId, NextRow, FirstRow, LastCell, line, TableLevel, FirstLine;
+      int cid, i, SaveTblLevel;
+      int RowId, NextRow, FirstCell, LastCell, line, TableLevel, FirstLine;
       bool transition;
       int LastLine;
 
@@ -220,21 +220,21 @@ namespace CalvoTia.TE {
         if (e.TableRow[RowId].PrevRow <= 0 || 
             True(e.TableRow[RowId].flags & 32768) ) break;  // 9-10-06
 
-        FirstRow = e.TableRow[RowId].FirstCell;
+        FirstCell = e.TableRow[RowId].FirstCell;
 
-        for (; FirstRow > 0; FirstRow = e.cell[FirstRow].NextCell)
-          if (True(e.cell[FirstRow].flags & 16)) break;
+        for (; FirstCell > 0; FirstCell = e.cell[FirstCell].NextCell)
+          if (True(e.cell[FirstCell].flags & 16)) break;
 
-        if (! (FirstRow > 0)) break;
+        if (! (FirstCell > 0)) break;
       }
 
       transition = false;
 
-      FirstRow = e.TableRow[RowId].FirstCell;
-      TableLevel = e.cell[FirstRow].level;
+      FirstCell = e.TableRow[RowId].FirstCell;
+      TableLevel = e.cell[FirstCell].level;
 
       // Scans up from the cursor line. Deeper nested lines are skipped and a shallower level stops
-      // the scan. Otherwise it stops on the first line above the block of FirstRow's lines, and
+      // the scan. Otherwise it stops on the first line above the block of FirstCell's lines, and
       // ++line then points at the block's first line.
       for (line=e.CurLine; ! (line < 0); line--) {
         i = e.text[line].cid;
@@ -242,9 +242,9 @@ namespace CalvoTia.TE {
 
         if (e.cell[i].level < TableLevel) break;
 
-        if (i == FirstRow) transition = true;
+        if (i == FirstCell) transition = true;
 
-        if (transition && i != FirstRow) break;
+        if (transition && i != FirstCell) break;
       }
 
       ++line;
@@ -261,12 +261,12 @@ namespace CalvoTia.TE {
         if (NextRow <= 0 ||
         True(e.TableRow[NextRow].flags & 32768)) break;  // 9-10-06
 
-        FirstRow = e.TableRow[RowId].FirstCell;
+        FirstCell = e.TableRow[RowId].FirstCell;
 
-        for (; FirstRow > 0; FirstRow = e.cell[FirstRow].NextCell)
-          if (e.cell[FirstRow].RowSpan > 1) break;
+        for (; FirstCell > 0; FirstCell = e.cell[FirstCell].NextCell)
+          if (e.cell[FirstCell].RowSpan > 1) break;
 
-        if (! (FirstRow > 0)) break;
+        if (! (FirstCell > 0)) break;
       }
 
 
@@ -295,13 +295,13 @@ namespace CalvoTia.TE {
 
       // ClipTblLevel and ClipEmbTable are put back after SaveUndo, so the call leaves the values
       // set for the paste unchanged.
-      mx = e.ClipTblLevel;
-      bool v = e.ClipEmbTable;
+      SaveTblLevel = e.ClipTblLevel;
+      bool SaveEmbTable = e.ClipEmbTable;
 
       SaveUndo(FirstLine, 0, LastLine-1, e.text[LastLine-1].len-1, 'D');
 
-      e.ClipTblLevel = mx;
-      e.ClipEmbTable = v;
+      e.ClipTblLevel = SaveTblLevel;
+      e.ClipEmbTable = SaveEmbTable;
 
 
       return true;
@@ -456,7 +456,7 @@ namespace CalvoTia.TE {
       e.RtfParaFrameInfo = new tc.StrRtfParaFrameInfo();
       e.FirstFreeCellId = 0;
 
-      bool P = e.PaintEnabled;   // 6-7-06
+      bool SavePaint = e.PaintEnabled;   // 6-7-06
       e.PaintEnabled = false;
 
       TS = false;
@@ -555,7 +555,7 @@ namespace CalvoTia.TE {
           e.Parent != null       )
         e.Parent.Text = InFile;
 
-      e.PaintEnabled = P;
+      e.PaintEnabled = SavePaint;
 
       return TS;
     }
@@ -600,30 +600,30 @@ namespace CalvoTia.TE {
 // merge line pieces after insert/paste complete
 //
       int i, j, LineLen, n;
-      int savLen = 0, k;
+      int FirstPiece = 0, k;
       char[] ldata = new char[1];
       char[] LineTxt;
       char ch;
       ushort[] lcfmt = new ushort[1];
       ushort[] LineCfmt;
       bool DoWW;
-      int FirstCol;
+      int CurPos;
 
 
-      FirstCol = 0;
+      CurPos = 0;
       i = 0;
 
-      // FirstCol becomes the cursor's offset from the document start, less one for every ParaChar
+      // CurPos becomes the cursor's offset from the document start, less one for every ParaChar
       // ending a line from FirstLine on. The walk at the end turns it back into a line and column
       // once lines are merged.
       for (;! (i > e.CurLine); i++) {
         if (i < e.CurLine) k = e.text[i].len;
         else k = e.CurCol;
 
-        FirstCol += k;
+        CurPos += k;
 
         if (k > 0 && i >= FirstLine) {
-          if (e.text[i].txt[k-1] == e.ParaChar) --FirstCol;
+          if (e.text[i].txt[k-1] == e.ParaChar) --CurPos;
         }
       }
 
@@ -631,7 +631,7 @@ namespace CalvoTia.TE {
       i = FirstLine;
 
       for (; ! (i > LastLine); i++) {
-        if (k == 0)   savLen = i;             // first merged piece
+        if (k == 0)   FirstPiece = i;             // first merged piece
 
         LineLen = e.text[i].len;
         if (LineLen > 0) ch = e.text[i].txt[LineLen-1];  
@@ -671,23 +671,23 @@ namespace CalvoTia.TE {
           }
 
           if (j != -1) {
-            if (j < savLen) j = savLen;
+            if (j < FirstPiece) j = FirstPiece;
             // A group of one line is left in place. Otherwise the joined text goes into the
             // group's first line and the other n lines are deleted. LastLine and i move back by n,
             // so the scan goes on at the next unmerged line.
-            if (j > savLen) {
-              LineAlloc(savLen, e.text[savLen].len, k);
+            if (j > FirstPiece) {
+              LineAlloc(FirstPiece, e.text[FirstPiece].len, k);
 
-              LineTxt = e.text[savLen].txt;
-              LineCfmt = OpenCfmt(savLen);
+              LineTxt = e.text[FirstPiece].txt;
+              LineCfmt = OpenCfmt(FirstPiece);
               for (int t=0; t < k; t++) {
                 LineTxt[t] = ldata[t];
                 LineCfmt[t] = lcfmt[t];
               }
-              CloseCfmt(savLen);
+              CloseCfmt(FirstPiece);
 
-              n = j - savLen;
-              MoveLineArrays(savLen + 1, n, 'D');
+              n = j - FirstPiece;
+              MoveLineArrays(FirstPiece + 1, n, 'D');
               LastLine -= n;
               i        -= n;
             }
@@ -708,10 +708,10 @@ namespace CalvoTia.TE {
 
       e.CurLine = e.CurCol = 0;
 
-      while (! (FirstCol < 0)) {
-        if (!(FirstCol < e.text[e.CurLine].len)) FirstCol -= e.text[e.CurLine].len;
+      while (! (CurPos < 0)) {
+        if (!(CurPos < e.text[e.CurLine].len)) CurPos -= e.text[e.CurLine].len;
         else {
-          e.CurCol = FirstCol;
+          e.CurCol = CurPos;
           break;
         }
         if (!(e.CurLine < e.TotalLines - 1)) {
