@@ -385,7 +385,7 @@ namespace CalvoTia.TE {
       for (k=0; k < e.TotalCells; k++) {
         if (e.cell[k].InUse) {
           e.cell[k].flags |= 1024;                          // used by check undo func to see assoc of cell to row
-          tc.ResetUintFlag(ref e.CellAux[k].flags, 8);
+          tc.ResetUintFlag(ref e.CellAux[k].flags, tc.CLAUX_RTF_CELL);
         }
       }
 
@@ -759,7 +759,7 @@ namespace CalvoTia.TE {
           // Only a marker with style bit 64 is replaced, and only when the next line has the same
           // cell and fid.
           if (! TransitoryHtag &&
-              True(e.TerFont[CurFormat].style & 64) &&
+              True(e.TerFont[CurFormat].style & tc.STYLE_HIDDEN) &&
               e.text[CurLine].cid == e.text[CurLine+1].cid &&
               e.text[CurLine].fid == e.text[CurLine+1].fid   ) {   // don't match cell markers etc
 
