@@ -8,7 +8,7 @@ internal bool ImportRtfData(int action, ref tc.StrRtfGroup CurGroup, object data
 {
 char ch;
 tc.ClsRtf rtf;
-int i, nn, x, y;
+int i, PrevFormat, x, y;
 bool repaginate=false;
 bool FullRepage;
 float SaveWidth;
@@ -117,8 +117,8 @@ float SaveWidth;
 					if(e.ProtectForm) repaginate=true;
 					else if(e.CurLine>0 || e.CurCol>0)
 						{
-						nn=GetPrevCfmt(e.CurLine, e.CurCol);
-						if(e.TerFont[nn].FieldId==2) repaginate=true;
+						PrevFormat=GetPrevCfmt(e.CurLine, e.CurCol);
+						if(e.TerFont[PrevFormat].FieldId==2) repaginate=true;
 						}
 					if(repaginate)
 						{
@@ -364,16 +364,16 @@ float SaveWidth;
 	//**************************************************************************
 	internal bool DeleteRtfRow(tc.ClsRtf rtf, int row)
 		{
-		int PrevRow, CurCh;
+		int PrevRow, CurCell;
 
 		PrevRow=e.TableRow[row].PrevRow;
-		CurCh=e.TableRow[row].FirstCell;
+		CurCell=e.TableRow[row].FirstCell;
 		if(PrevRow>0) e.TableRow[PrevRow].NextRow=-1;
 		e.TableRow[row].InUse=false;
-		while(CurCh>0)
+		while(CurCell>0)
 			{
-			e.cell[CurCh].InUse=false;
-			CurCh=e.cell[CurCh].NextCell;
+			e.cell[CurCell].InUse=false;
+			CurCell=e.cell[CurCell].NextCell;
 			}
 
 		return true;
