@@ -83,8 +83,7 @@ float SaveWidth;
 				e.RtfParaFID=e.text[e.CurLine].fid;
 				if(e.RtfParaFID>0)
 					{
-                    x = e.ParaFrame[e.RtfParaFID].x;
-                    e.RtfParaFrameInfo.x = x;
+                    e.RtfParaFrameInfo.x = e.ParaFrame[e.RtfParaFID].x;
                     e.RtfParaFrameInfo.y=e.ParaFrame[e.RtfParaFID].ParaY;
 					e.RtfParaFrameInfo.width=e.ParaFrame[e.RtfParaFID].width;
 					e.RtfParaFrameInfo.height=e.ParaFrame[e.RtfParaFID].MinHeight;
