@@ -58,7 +58,7 @@ float SaveWidth;
 					{
 					e.RtfCurRowId=e.cell[e.RtfCurCellId].row;
 					CurGroup.InTable=true;
-					rtf.flags|=4;
+					rtf.flags|=RTFLAG_TABLE;
 					rtf.InitTblCol=GetCellColumn(e.RtfCurCellId, true);
 
                     if (!e.ClipEmbTable && (e.ClipTblLevel <= 0 || (e.cell[e.RtfCurCellId].level == e.ClipTblLevel - 1)))
@@ -149,7 +149,7 @@ float SaveWidth;
 
 			for(y=0; y<e.TotalTableRows; ++y)
 				{
-				if(e.TableRow[y].InUse && True(e.TableAux[y].flags & 4))
+				if(e.TableRow[y].InUse && True(e.TableAux[y].flags & TBLAUX.VIRTUAL))
 					DeleteRtfRow(rtf, y);
 				}
 
@@ -200,7 +200,7 @@ float SaveWidth;
 				// For a non-portrait section with flags2 bit 4, width and height are swapped. A
 				// width of 100 and height of 200 become 200 and 100.
 				e.TerSect[rtf.InitSect]=rtf.sect.Copy();
-				if(True(rtf.flags2 & 4) && !e.TerSect[rtf.InitSect].IsPortrait)
+				if(True(rtf.flags2 & RTF2_PAPER_SIZE) && !e.TerSect[rtf.InitSect].IsPortrait)
 					{
 					SaveWidth=e.TerSect[rtf.InitSect].PprWidth;
 					e.TerSect[rtf.InitSect].PprWidth=e.TerSect[rtf.InitSect].PprHeight;
@@ -265,7 +265,7 @@ float SaveWidth;
 				e.CurCol=0;
 				}
 
-			if((True(rtf.flags & 4096) || True(rtf.flags1 & 32768)) && (!e.ViewPageHdrFtr && e.TerArg.PageMode && False(e.TerFlags2 & 262144)) && !e.InUndo)
+			if((True(rtf.flags & 4096) || True(rtf.flags1 & RTFLAG1_HDR)) && (!e.ViewPageHdrFtr && e.TerArg.PageMode && False(e.TerFlags2 & 262144)) && !e.InUndo)
 				{
 				// Painting is switched off only around the toggle, and its previous state is
 				// restored rather than forced on.
@@ -339,7 +339,7 @@ float SaveWidth;
 				++e.TotalSects;
 				}
 			e.TerSect[i]=rtf.sect.Copy();
-			if(True(rtf.flags2 & 4) && !e.TerSect[i].IsPortrait)
+			if(True(rtf.flags2 & RTF2_PAPER_SIZE) && !e.TerSect[i].IsPortrait)
 				{
 				SaveWidth=e.TerSect[i].PprWidth;
 				e.TerSect[i].PprWidth=e.TerSect[i].PprHeight;
