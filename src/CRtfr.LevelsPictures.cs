@@ -71,11 +71,11 @@ namespace CalvoTia.TE {
 					n = 0;
 					if (e.cell[i].PrevCell > 0) {
 						if ((e.cell[i].border & 4) != 0 && e.cell[i].margin < e.cell[i].BorderWidth[2]) {
-							n = (int)(e.cell[i].BorderWidth[2] / 2);
+							n = e.cell[i].BorderWidth[2] / 2;
 						}
 						j = e.cell[i].PrevCell;
-						if ((e.cell[j].border & 8) != 0 && n < (int)e.cell[j].BorderWidth[3] / 2) {
-							n = (int)e.cell[j].BorderWidth[3] / 2;
+						if ((e.cell[j].border & 8) != 0 && n < e.cell[j].BorderWidth[3] / 2) {
+							n = e.cell[j].BorderWidth[3] / 2;
 						}
 					}
 					else if ((e.cell[i].border & 4) != 0) {
@@ -83,11 +83,11 @@ namespace CalvoTia.TE {
 					}
 					if (e.cell[i].NextCell > 0) {
 						if ((e.cell[i].border & 8) != 0 && e.cell[i].margin < e.cell[i].BorderWidth[3]) {
-							n = (int)(e.cell[i].BorderWidth[3] / 2);
+							n = e.cell[i].BorderWidth[3] / 2;
 						}
 						j = e.cell[i].NextCell;
-						if ((e.cell[j].border & 4) != 0 && n < (int)e.cell[j].BorderWidth[2] / 2) {
-							n = (int)(e.cell[j].BorderWidth[2] / 2);
+						if ((e.cell[j].border & 4) != 0 && n < e.cell[j].BorderWidth[2] / 2) {
+							n = e.cell[j].BorderWidth[2] / 2;
 						}
 					}
 					else if ((e.cell[i].border & 8) != 0) {
