@@ -194,21 +194,21 @@ namespace CalvoTia.TE {
 				// Tab stops move with the indent so they stay in line with the text. Each changed
 				// line gets new tab and paragraph ids through NewTabId and NewParaId2.
 				if (e.RtfInput < 2) {
-					for (var l = 0; l < e.TotalLines; ++l) {
-						if (e.text[l].cid == 0 && e.text[l].fid == 0) {
-							var m = e.text[l].pfmt;
-							var q = e.PfmtId[m].TabId;
-							if (q == 0) {
+					for (var line = 0; line < e.TotalLines; ++line) {
+						if (e.text[line].cid == 0 && e.text[line].fid == 0) {
+							var pfmt = e.text[line].pfmt;
+							var TabId = e.PfmtId[pfmt].TabId;
+							if (TabId == 0) {
 								continue;
 							}
-							var w = e.TerTab[q].Copy();
-							for (i = 0; i < w.count; ++i) {
-								w.pos[i] += p;
+							var tab = e.TerTab[TabId].Copy();
+							for (i = 0; i < tab.count; ++i) {
+								tab.pos[i] += p;
 							}
-							q = NewTabId(q, w);
-							var u = e.PfmtId[e.text[l].pfmt].Copy();
-							u.TabId = q;
-							e.text[l].pfmt = NewParaId2(e.text[l].pfmt, u);
+							TabId = NewTabId(TabId, tab);
+							var para = e.PfmtId[e.text[line].pfmt].Copy();
+							para.TabId = TabId;
+							e.text[line].pfmt = NewParaId2(e.text[line].pfmt, para);
 						}
 					}
 				}
@@ -248,12 +248,12 @@ namespace CalvoTia.TE {
 			SaveRtfLevelInfo(rtf, rtf.CurTblLevel);
 			// Nesting never starts below the initial level, which is one higher inside an embedded
 			// table.
-			var m = e.RtfInitLevel;
+			var MinLevel = e.RtfInitLevel;
 			if (rtf.EmbedTable) {
-				++m;
+				++MinLevel;
 			}
-			if (PrevLevel < m) {
-				PrevLevel = m;
+			if (PrevLevel < MinLevel) {
+				PrevLevel = MinLevel;
 			}
 			GetRtfLevelInfo(rtf, PrevLevel);
 			for (var l = PrevLevel + 1; l <= NewLevel; ++l) {
@@ -342,8 +342,8 @@ namespace CalvoTia.TE {
 			int j, k, l;
 			StrRtfGroup group;
 			StrRtfGroup[] _group;
-			var b1 = false;
-			var b2 = false;
+			var InBefText = false;
+			var InAftText = false;
 			i = rtf.GroupLevel;
 			group = rtf.group[i - 1];
 			_group = rtf.group;
@@ -369,7 +369,7 @@ namespace CalvoTia.TE {
 				if (rtf.IsControlWord) {
 					group.flags |= 8;
 					// Text counts as before- or after-text only until the next control word.
-					b1 = b2 = false;
+					InBefText = InAftText = false;
 					if (strcmpi(rtf.CurWord, "pnlvlblt") == 0 || (strcmpi(rtf.CurWord, "pnlvl") == 0 && rtf.IntParam == 11)) {
 						group.blt.IsBullet = true;
 					}
@@ -459,14 +459,14 @@ namespace CalvoTia.TE {
 						group.blt.NumberType = 4;
 					}
 					else if (strcmpi(rtf.CurWord, "pntxtb") == 0) {
-						b1 = true;
+						InBefText = true;
 					}
 					else if (strcmpi(rtf.CurWord, "pntxta") == 0) {
-						b2 = true;
+						InAftText = true;
 					}
 				}
 				else {
-					if (b1) {
+					if (InBefText) {
 						if (group.blt.IsBullet) {
 							group.blt.BulletChar = rtf.CurWord[0];
 						}
@@ -479,7 +479,7 @@ namespace CalvoTia.TE {
 						}
 					}
 					else {
-						if (b2) {
+						if (InAftText) {
 							if (!group.blt.IsBullet) {
 								group.blt.AftChar = rtf.CurWord[0];
 							}
@@ -750,7 +750,7 @@ namespace CalvoTia.TE {
 		}
 
 		internal bool BuildRtfPicture(ref StrRtfGroup group, StrRtfPict pic, int pict) {
-			int i;
+			int type;
 			var rtf = group.rtf;
 			e.TerFont[pict].InUse = true;
 			e.TerFont[pict].PictType = pic.type;
@@ -782,7 +782,7 @@ namespace CalvoTia.TE {
 					e.TerFont[pict].FieldCode = rtf.FieldCode;
 				}
 			}
-			i = e.TerFont[pict].PictType;
+			type = e.TerFont[pict].PictType;
 			// Scale is a percentage, and 0 means unscaled. Crops are scaled first and then
 			// subtracted. For example, height 2000 at 50% with crop top 400 gives 1000 − 200 =
 			// 800.
@@ -812,13 +812,13 @@ namespace CalvoTia.TE {
 			e.TerFont[pict].PictWidth = pic.width;
 			// Types 2 and 6 take their form and return early, without setting bitmap size. Type 6
 			// with form id 2 is left to later handling through rtf.pict.
-			if (i == 2) {
+			if (type == 2) {
 				e.TerFont[pict].form = pic.form;
 				RealizeControl(pict, null);
 				XlateSizeForPrt(pict);
 				return true;
 			}
-			if (i == 6) {
+			if (type == 6) {
 				e.TerFont[pict].form = pic.form;
 				e.TerFont[pict].FieldId = pic.FormId;
 				if (e.TerFont[pict].FieldId == 2) {
