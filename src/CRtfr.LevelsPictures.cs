@@ -235,10 +235,10 @@ namespace CalvoTia.TE {
 			// stashed.
 			if (NewLevel < PrevLevel) {
 				if (rtf.OpenRowId > 0) {
-					e.TableAux[rtf.OpenRowId].flags |= 4;
+					e.TableAux[rtf.OpenRowId].flags |= TBLAUX.VIRTUAL;
 				}
 				if (e.RtfCurRowId > 0) {
-					e.TableAux[e.RtfCurRowId].flags |= 4;
+					e.TableAux[e.RtfCurRowId].flags |= TBLAUX.VIRTUAL;
 				}
 				SaveRtfLevelInfo(rtf, PrevLevel);
 				GetRtfLevelInfo(rtf, NewLevel);
@@ -271,7 +271,7 @@ namespace CalvoTia.TE {
 				}
 				// A current cell with flag 8 is stepped past, creating a next cell if there is
 				// none, so the nested table goes into a fresh cell.
-				if (e.RtfCurCellId > 0 && (e.CellAux[e.RtfCurCellId].flags & 8) != 0) {
+				if (e.RtfCurCellId > 0 && (e.CellAux[e.RtfCurCellId].flags & CLAUX_RTF_CELL) != 0) {
 					if (e.cell[e.RtfCurCellId].NextCell <= 0 && !CreateRtfCell(rtf, rtf.group, rtf.GroupLevel)) {
 						return false;
 					}
