@@ -7,20 +7,20 @@ namespace CalvoTia.TE {
 			var p = 0;
 			int n;
 			float f;
-			var b = true;
+			var CanShift = true;
 			if ((e.TerFlags4 & 268435456) != 0) {
 				return true;
 			}
 			// Runs at most once. The loop only gives the steps a common exit through break, and
 			// every path ends in break.
 			for ( ; ; ) {
-				if (b && (rtf.flags2 & 64) != 0) {
-					b = false;
+				if (CanShift && (rtf.flags2 & 64) != 0) {
+					CanShift = false;
 				}
-				if (b) {
+				if (CanShift) {
 					for (i = 0; i < e.TotalPfmts; ++i) {
 						if ((e.PfmtId[i].pflags & 1) != 0 && (e.PfmtId[i].pflags & 2) != 0) {
-							b = false;
+							CanShift = false;
 							break;
 						}
 					}
@@ -29,7 +29,7 @@ namespace CalvoTia.TE {
 				// With shifting ruled out, p is still 0, so this only takes AddedIndent back out
 				// of top-level table rows. For example, indent 500 with AddedIndent 108 becomes
 				// 392.
-				if (!b) {
+				if (!CanShift) {
 					for (i = 0; i < e.TotalTableRows; ++i) {
 						j = e.TableRow[i].FirstCell;
 						if (e.TableRow[i].InUse && e.cell[j].InUse && e.cell[j].level == 0) {
