@@ -349,9 +349,9 @@ namespace CalvoTia.TE {
       Cursor savcur = null;
 
       int  ec, k;
-      bool TS;
+      bool HeaderOk;
 
-      TS = false;
+      HeaderOk = false;
 
       dm("RtfRead");
 
@@ -459,10 +459,10 @@ namespace CalvoTia.TE {
       bool SavePaint = e.PaintEnabled;   // 6-7-06
       e.PaintEnabled = false;
 
-      TS = false;
+      HeaderOk = false;
 
       // Nothing is parsed unless the stream opens with a group followed by the rtf control word,
-      // in any case. Otherwise TS stays false and only cleanup runs.
+      // in any case. Otherwise HeaderOk stays false and only cleanup runs.
       if (GetRtfWord(rtf) &&
           True(rtf.GroupBegin)      ) {                   // look for RTF tag
 
@@ -497,7 +497,7 @@ namespace CalvoTia.TE {
               rtf.InitialParaFID= e.RtfParaFID;
               rtf.SectGroup     = rtf.GroupLevel;
 
-              TS = true;
+              HeaderOk = true;
 
               while (GetRtfWord(rtf)) {
 
@@ -506,7 +506,7 @@ namespace CalvoTia.TE {
                   ec = ProcessRtfControl(rtf);
 
                   // Codes 1 and 2 stop the parse with errors 39 and 124 plus the current word's
-                  // details. Code 3 stops without an error. TS stays true, so the read still
+                  // details. Code 3 stops without an error. HeaderOk stays true, so the read still
                   // returns true.
                   if (ec == 1) {
                     string msg = string.Format("pos: {0}, control: {1}, beg group: {2}, end group: {3}, word: {4}, word len: {5}, param: {6}",
@@ -543,7 +543,7 @@ namespace CalvoTia.TE {
 
       // The closing ImportRtfData pass runs only when the header was accepted. Otherwise InRtfRead
       // is cleared directly.
-      if (TS) ImportRtfData(2, ref group[0], rtf, pict, obj);
+      if (HeaderOk) ImportRtfData(2, ref group[0], rtf, pict, obj);
       else    e.InRtfRead = false;
 
       if (restoreCursor) e.Cursor = savcur;
@@ -557,7 +557,7 @@ namespace CalvoTia.TE {
 
       e.PaintEnabled = SavePaint;
 
-      return TS;
+      return HeaderOk;
     }
 
     internal bool CopyToOutBuf(tc.ClsRtf rtf) {  // 11-6-06
