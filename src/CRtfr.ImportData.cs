@@ -8,7 +8,7 @@ internal bool ImportRtfData(int action, ref tc.StrRtfGroup CurGroup, object data
 {
 char ch;
 tc.ClsRtf rtf;
-int i, nn, x, y;
+int i, PrevFormat, x, y;
 bool repaginate=false;
 bool FullRepage;
 float SaveWidth;
@@ -58,7 +58,7 @@ float SaveWidth;
 					{
 					e.RtfCurRowId=e.cell[e.RtfCurCellId].row;
 					CurGroup.InTable=true;
-					rtf.flags|=4;
+					rtf.flags|=RTFLAG_TABLE;
 					rtf.InitTblCol=GetCellColumn(e.RtfCurCellId, true);
 
                     if (!e.ClipEmbTable && (e.ClipTblLevel <= 0 || (e.cell[e.RtfCurCellId].level == e.ClipTblLevel - 1)))
@@ -83,8 +83,7 @@ float SaveWidth;
 				e.RtfParaFID=e.text[e.CurLine].fid;
 				if(e.RtfParaFID>0)
 					{
-                    x = e.ParaFrame[e.RtfParaFID].x;
-                    e.RtfParaFrameInfo.x = x;
+                    e.RtfParaFrameInfo.x = e.ParaFrame[e.RtfParaFID].x;
                     e.RtfParaFrameInfo.y=e.ParaFrame[e.RtfParaFID].ParaY;
 					e.RtfParaFrameInfo.width=e.ParaFrame[e.RtfParaFID].width;
 					e.RtfParaFrameInfo.height=e.ParaFrame[e.RtfParaFID].MinHeight;
@@ -117,8 +116,8 @@ float SaveWidth;
 					if(e.ProtectForm) repaginate=true;
 					else if(e.CurLine>0 || e.CurCol>0)
 						{
-						nn=GetPrevCfmt(e.CurLine, e.CurCol);
-						if(e.TerFont[nn].FieldId==2) repaginate=true;
+						PrevFormat=GetPrevCfmt(e.CurLine, e.CurCol);
+						if(e.TerFont[PrevFormat].FieldId==2) repaginate=true;
 						}
 					if(repaginate)
 						{
@@ -150,7 +149,7 @@ float SaveWidth;
 
 			for(y=0; y<e.TotalTableRows; ++y)
 				{
-				if(e.TableRow[y].InUse && True(e.TableAux[y].flags & 4))
+				if(e.TableRow[y].InUse && True(e.TableAux[y].flags & TBLAUX.VIRTUAL))
 					DeleteRtfRow(rtf, y);
 				}
 
@@ -201,7 +200,7 @@ float SaveWidth;
 				// For a non-portrait section with flags2 bit 4, width and height are swapped. A
 				// width of 100 and height of 200 become 200 and 100.
 				e.TerSect[rtf.InitSect]=rtf.sect.Copy();
-				if(True(rtf.flags2 & 4) && !e.TerSect[rtf.InitSect].IsPortrait)
+				if(True(rtf.flags2 & RTF2_PAPER_SIZE) && !e.TerSect[rtf.InitSect].IsPortrait)
 					{
 					SaveWidth=e.TerSect[rtf.InitSect].PprWidth;
 					e.TerSect[rtf.InitSect].PprWidth=e.TerSect[rtf.InitSect].PprHeight;
@@ -266,7 +265,7 @@ float SaveWidth;
 				e.CurCol=0;
 				}
 
-			if((True(rtf.flags & 4096) || True(rtf.flags1 & 32768)) && (!e.ViewPageHdrFtr && e.TerArg.PageMode && False(e.TerFlags2 & 262144)) && !e.InUndo)
+			if((True(rtf.flags & 4096) || True(rtf.flags1 & RTFLAG1_HDR)) && (!e.ViewPageHdrFtr && e.TerArg.PageMode && False(e.TerFlags2 & 262144)) && !e.InUndo)
 				{
 				// Painting is switched off only around the toggle, and its previous state is
 				// restored rather than forced on.
@@ -340,7 +339,7 @@ float SaveWidth;
 				++e.TotalSects;
 				}
 			e.TerSect[i]=rtf.sect.Copy();
-			if(True(rtf.flags2 & 4) && !e.TerSect[i].IsPortrait)
+			if(True(rtf.flags2 & RTF2_PAPER_SIZE) && !e.TerSect[i].IsPortrait)
 				{
 				SaveWidth=e.TerSect[i].PprWidth;
 				e.TerSect[i].PprWidth=e.TerSect[i].PprHeight;
@@ -364,16 +363,16 @@ float SaveWidth;
 	//**************************************************************************
 	internal bool DeleteRtfRow(tc.ClsRtf rtf, int row)
 		{
-		int PrevRow, CurCh;
+		int PrevRow, CurCell;
 
 		PrevRow=e.TableRow[row].PrevRow;
-		CurCh=e.TableRow[row].FirstCell;
+		CurCell=e.TableRow[row].FirstCell;
 		if(PrevRow>0) e.TableRow[PrevRow].NextRow=-1;
 		e.TableRow[row].InUse=false;
-		while(CurCh>0)
+		while(CurCell>0)
 			{
-			e.cell[CurCh].InUse=false;
-			CurCh=e.cell[CurCh].NextCell;
+			e.cell[CurCell].InUse=false;
+			CurCell=e.cell[CurCell].NextCell;
 			}
 
 		return true;
