@@ -16,19 +16,19 @@ namespace CalvoTia
 		{
 		int 		l;
 		int 		n;
-		int 		p;
+		int 		FieldId;
 		char[] 		s;
 		char 		x;
-		tc.ClsRtf 	y;
+		tc.ClsRtf 	rtf;
 		int 		z;
 		int 		ar;
 		bool 		IsTableNewGroup = false;
 	
-		y = group.rtf;
+		rtf = group.rtf;
 		//
 		// Get insertion line
 		//               
-		if (-1 == (ar = GetRtfInsertionLine (y)))
+		if (-1 == (ar = GetRtfInsertionLine (rtf)))
 			return false;
 		//
 		// Set new rtf document tags
@@ -36,11 +36,11 @@ namespace CalvoTia
 		SetRtfParaFID (ar, ref group);
 		if (True (group.style & 2048))
 			SetRtfFootnote (ref group, ar -1);
-		if (True (group.gflags & 4096) && (y.OutBufLen > 0))
-			y.OutBuf = y.OutBuf.ToUpper ();
+		if (True (group.gflags & 4096) && (rtf.OutBufLen > 0))
+			rtf.OutBuf = rtf.OutBuf.ToUpper ();
 		l = text.Length;
 
-		if (False (y.flags2 & 32) && !y.OutBufHasUnicode)
+		if (False (rtf.flags2 & 32) && !rtf.OutBufHasUnicode)
 		{
 		string		s1;
 		int		CharSet;
@@ -60,7 +60,7 @@ namespace CalvoTia
 				// two bytes giving one character. GetRtfFontId reads it to decide whether a
 				// CharType 3 run whose first character is below 256 still counts as type 3.
 				tc.ResetUintFlag (ref group.gflags2, 16); 
-				if (RtfTextToUnicode (y, text, out s1, ref group))
+				if (RtfTextToUnicode (rtf, text, out s1, ref group))
 				{
 					if (s1.Length < text.Length) group.gflags2 |= 16;
 					text = s1;
@@ -76,7 +76,7 @@ namespace CalvoTia
 				if (l > 0)
 				{
 					if (x < ' ') text = text.Substring(0,l);
-					if (RtfTextToUnicode (y, text, out s1, ref group))
+					if (RtfTextToUnicode (rtf, text, out s1, ref group))
 						text = s1;
 					if (x < ' ') text += new string (x,1);
 				}		
@@ -106,7 +106,7 @@ namespace CalvoTia
 						else
 						{
 							s2 = new string (text[n],1);
-							if (RtfTextToUnicode(y, s2, out s3, ref group))
+							if (RtfTextToUnicode(rtf, s2, out s3, ref group))
 								s2 = s3;
 							s1 += s2;
 						}			
@@ -162,10 +162,10 @@ namespace CalvoTia
 		LineAlloc(ar, 0, l); 
 		s = e.text[ar].txt;
 		if (l > 0) FarMove (text.ToCharArray(), s, l);
-		n = GetRtfFontId (y, group);
-		// p is taken from the text font before any picture font replaces n, so the field flags set
+		n = GetRtfFontId (rtf, group);
+		// FieldId is taken from the text font before any picture font replaces n, so the field flags set
 		// below follow the text font.
-		p = e.TerFont[n].FieldId;
+		FieldId = e.TerFont[n].FieldId;
 		// The picture font replaces the text font only when it is in use and has style bit 128.
 		if (group.PictId > 0 && 
 			e.TerFont[group.PictId].InUse && 
@@ -223,11 +223,11 @@ namespace CalvoTia
 			SetHdrFtrLineFlags(ar, text[0]);
 		}
 		l = text.Length;
-		tc.ResetUintFlag (ref y.flags1, 32);
+		tc.ResetUintFlag (ref rtf.flags1, 32);
 		if (l > 0)
 		{
 			x = text[l-1];
-			if (x == e.ParaChar) y.flags1 |= 32;
+			if (x == e.ParaChar) rtf.flags1 |= 32;
 			if (x == '\x12' || x == e.CellChar)
 			{
 				if (e.text[ar].tabw == null) AllocTabw (ar);
@@ -239,11 +239,11 @@ namespace CalvoTia
 			}
 			SetHdrFtrLineFlags (ar, x);
 			if (x == e.ParaChar || x == e.CellChar) e.text[ar].flags |= 1;
-			if (p == 9) e.text[ar].flags |= 16777216;
-			if (p == 11) e.text[ar].flags |= 134217728;
-			if (p == 12) e.text[ar].flags |= 1073741824;
-			if (p == 13) e.text[ar].flags2 |= 4;
-			y.PrevField = p;
+			if (FieldId == 9) e.text[ar].flags |= 16777216;
+			if (FieldId == 11) e.text[ar].flags |= 134217728;
+			if (FieldId == 12) e.text[ar].flags |= 1073741824;
+			if (FieldId == 13) e.text[ar].flags2 |= 4;
+			rtf.PrevField = FieldId;
 			if (x == (char) 0x0c || x == (char) 0x14 || x == (char) 0x16 || x == (char) 0x12 || IsHdrFtrChar(x))
 				e.text[ar].flags |= 2;
 			if (x == (char) 0x14) e.text[ar].flags |= 2048;
@@ -289,12 +289,12 @@ namespace CalvoTia
 				z = ar -1;
 				while (!(z < 0))
 				{
-				int	zcid;
+				int	cellId;
 				int	zpfmt;
 				
 					if (True (e.text[z].tabw) && True (e.text[z].tabw.type & 16))
 						break;
-					if ((zcid = e.text[z].cid) == 0)
+					if ((cellId = e.text[z].cid) == 0)
 					{
 						e.text[z].cid = current_cell;
 						zpfmt = e.text[z].pfmt;
@@ -347,13 +347,13 @@ namespace CalvoTia
 					// The second loop covers the same range and gives every line that frame id.
 					for (z = ar; z >= 0; z--)
 					{
-					int		zcid;
+					int		cellId;
 
-						if (False (zcid = e.text[z].cid)) break;
-						if (e.cell[zcid].row != row)
+						if (False (cellId = e.text[z].cid)) break;
+						if (e.cell[cellId].row != row)
 						{
-							if (e.TableRow[row].PrevRow != e.cell[zcid].row) break;
-							row = e.cell[zcid].row;
+							if (e.TableRow[row].PrevRow != e.cell[cellId].row) break;
+							row = e.cell[cellId].row;
 						}
 						if ((AdjacentFid = e.text[z].fid) > 0) break;
 					}
@@ -362,13 +362,13 @@ namespace CalvoTia
 						row = e.cell[e.text[ar].cid].row;
 						for (z = ar; z >= 0; z--)
 						{
-						int		zcid;
+						int		cellId;
 
-							if (False (zcid = e.text[z].cid)) break;
-							if (e.cell[zcid].row != row)
+							if (False (cellId = e.text[z].cid)) break;
+							if (e.cell[cellId].row != row)
 							{
-								if (e.TableRow[row].PrevRow != e.cell[zcid].row) break;
-								row = e.cell[zcid].row;
+								if (e.TableRow[row].PrevRow != e.cell[cellId].row) break;
+								row = e.cell[cellId].row;
 							}
 							e.text[z].fid = AdjacentFid;
 						}
@@ -400,7 +400,7 @@ namespace CalvoTia
 				}
 			}
 		}
-		if (True (y.TagId)) ApplyRtfTagId (y, ar);
+		if (True (rtf.TagId)) ApplyRtfTagId (rtf, ar);
 		
 		if (IsTableNewGroup)
 		{
@@ -410,7 +410,7 @@ namespace CalvoTia
 			SetTag (ar, 0, 4, AddHyp, null, e.WrapSect);
 		}
 	
-		y.SomeTextRead = true;
+		rtf.SomeTextRead = true;
 		// CurLine advances by exactly one for each imported line.
 		e.CurLine ++;
 		return true;		
@@ -429,7 +429,7 @@ namespace CalvoTia
 		bool		UseHiFont = false;
 		bool		UseDBFont = false;
 		int		PointSize;
-		int		s;
+		int		FieldId;
 		int		CharType;
 
 		// The footnote rest font is applied once, then reset to 0.
@@ -534,7 +534,7 @@ namespace CalvoTia
 			fnstyle 		= rtf.InitStyle;
 			group.AuxId 		= rtf.InitAuxId;
 		}
-		if (rtf.InitFieldId > 0) s = rtf.InitFieldId; else s = group.FieldId;
+		if (rtf.InitFieldId > 0) FieldId = rtf.InitFieldId; else FieldId = group.FieldId;
 		if (group.CharBkPat != 0 && !IsSameColor(group.CharPatBC, tc.CLR_WHITE))
 				BkColor = group.CharPatBC;
 		else 	BkColor = group.TextBkColor;
@@ -566,13 +566,13 @@ namespace CalvoTia
 			if (e.TerFont[curft].rtlch != group.rtlch) continue;  
 			if (e.TerFont[curft].flow != group.CharFlow) continue;  
 			if (e.TerFont[curft].lang != group.lang) continue;  
-			if (e.TerFont[curft].FieldId != s) continue;
+			if (e.TerFont[curft].FieldId != FieldId) continue;
 			if (e.TerFont[curft].AuxId != group.AuxId) continue;
 			if (e.TerFont[curft].CharId != group.CharId) continue;
 			if (e.TerFont[curft].offset != group.offset) continue;  
 			if (e.TerFont[curft].TextAngle != group.TextAngle) continue;
 			if (e.TerFont[curft].TempStyle != 0) continue; 
-			if (s > 0 && !IsSameFieldCode (e.TerFont[curft].FieldCode, rtf.FieldCode)) continue;
+			if (FieldId > 0 && !IsSameFieldCode (e.TerFont[curft].FieldCode, rtf.FieldCode)) continue;
 			if (e.TerFont[curft].CharSet != CharSet && CharSet != 1) continue;  
 			if (strcmpi (e.TerFont[curft].TypeFace, FontTypeFace) != 0) continue;
 			if (e.TerFont[curft].InsRev != group.InsRev) continue;
@@ -596,13 +596,13 @@ namespace CalvoTia
 			FontId = curft;
 			if (FontId == e.TotalFonts)
 			{
-			int	ftom;
+			int	NewMaxFonts;
 		
 				if (e.TotalFonts >= e.MaxFonts)
 				{
-					ftom = e.MaxFonts + e.MaxFonts / 3 + 1;
-					if (ftom <= e.TotalFonts) ftom = e.TotalFonts + 1;
-					ExpandFontTable (ftom);
+					NewMaxFonts = e.MaxFonts + e.MaxFonts / 3 + 1;
+					if (NewMaxFonts <= e.TotalFonts) NewMaxFonts = e.TotalFonts + 1;
+					ExpandFontTable (NewMaxFonts);
 				}
 				FontId = e.TotalFonts;
 				e.TotalFonts ++;
@@ -619,7 +619,7 @@ namespace CalvoTia
 				e.TerFont[FontId].TextBkColor	= BkColor;
 				e.TerFont[FontId].UlineColor	= group.UlineColor;
 				e.TerFont[FontId].style		= fnstyle;
-				e.TerFont[FontId].FieldId		= s;
+				e.TerFont[FontId].FieldId		= FieldId;
 				e.TerFont[FontId].AuxId		= group.AuxId;
 				e.TerFont[FontId].CharId		= group.CharId;
 				e.TerFont[FontId].lang		= group.lang;
@@ -632,22 +632,22 @@ namespace CalvoTia
 				e.TerFont[FontId].rtlch		= group.rtlch;
 				e.TerFont[FontId].flow		= group.CharFlow;
 				e.TerFont[FontId].CharSet		= (byte)CharSet;
-				if (True (s) && True (rtf.FieldCode))
+				if (True (FieldId) && True (rtf.FieldCode))
 				{
 					e.TerFont[FontId].FieldCode = rtf.FieldCode;
 				}
 				else e.TerFont[FontId].FieldCode = null;
-				string	oem = group.FontFamily;
-				if (UseHiFont && group.FontFamilyHi != null && group.FontFamilyHi.Length > 0) oem = group.FontFamilyHi;
-				if (strcmpi (oem, "Roman") == 0) 
+				string	family = group.FontFamily;
+				if (UseHiFont && group.FontFamilyHi != null && group.FontFamilyHi.Length > 0) family = group.FontFamilyHi;
+				if (strcmpi (family, "Roman") == 0) 
 					n = (byte) 0x10;	// RTF_ROMAN; 
-				else if (strcmpi (oem, "swiss") == 0) 
+				else if (strcmpi (family, "swiss") == 0) 
 					n = (byte) 0x20;	// RTF_SWISS; 
-				else if (strcmpi (oem, "modern") == 0) 
+				else if (strcmpi (family, "modern") == 0) 
 					n = (byte) 0x30;	// RTF_MODERN; 
-				else if (strcmpi (oem, "script") == 0) 
+				else if (strcmpi (family, "script") == 0) 
 					n = (byte) 0x40;	// RTF_SCRIPT; 
-				else if (strcmpi (oem, "decor") == 0) 
+				else if (strcmpi (family, "decor") == 0) 
 					n = (byte) 0x50;	// RTF_DECORATIVE; 
 				else 
 					n = 0;
@@ -863,9 +863,9 @@ namespace CalvoTia
 		{
 		// On an empty line TagId stays pending for the next line.
 		if (e.text[InsLine].len == 0) return true;
-		ushort[] l;
-		l = OpenCtid (InsLine);
-		l[0] = (ushort) rtf.TagId;
+		ushort[] ctid;
+		ctid = OpenCtid (InsLine);
+		ctid[0] = (ushort) rtf.TagId;
 		CloseCtid (InsLine);
 		rtf.TagId = 0;
 		return true;
