@@ -13,17 +13,17 @@ namespace CalvoTia.TE
 		{
 			// A skipped or truncated table takes no more rows; true keeps reading going past it.
 			if (tc.True(rtf.flags & (uint)(tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE))) return true;
-			int j, l, n, p, s, x;
-			bool y;
-			int z, ar, @as;
+			int j, l, n, p, s, cell;
+			bool PastingColumn;
+			int InitLevel, CurLevel;
 			// When the row being read sits at the same nesting level as the initial cell, the
 			// current row and cell are dropped so a new row is started instead of being added to
 			// the one in progress.
 			if (rtf.InitialCell > 0 && rtf.PastingColumn == false)
 			{
-				z = e.cell[rtf.InitialCell].level;
-				ar = (e.RtfCurCellId > 0 ? (short)e.cell[e.RtfCurCellId].level : 0);
-				if (z == ar)
+				InitLevel = e.cell[rtf.InitialCell].level;
+				CurLevel = (e.RtfCurCellId > 0 ? (short)e.cell[e.RtfCurCellId].level : 0);
+				if (InitLevel == CurLevel)
 				{
 					e.RtfCurRowId = e.RtfCurCellId = 0;
 					group[CurGroup].InTable = false;
@@ -38,12 +38,12 @@ namespace CalvoTia.TE
 			// tells CreateRtfCell to walk the existing cells.
 			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.FINALIZED))
 			{
-				@as = (int)e.TableRow[e.RtfCurRowId].FirstCell;
-				while (@as > 0 && tc.True(e.cell[@as].flags & (uint)tc.CFLAG.INVALID)) @as = (int)e.cell[@as].NextCell;
+				cell = (int)e.TableRow[e.RtfCurRowId].FirstCell;
+				while (cell > 0 && tc.True(e.cell[cell].flags & (uint)tc.CFLAG.INVALID)) cell = (int)e.cell[cell].NextCell;
 				// RtfLastCellX points at the cell before the first valid one, or is 0 when that
 				// cell starts the row, so the next cell is taken from the row's first cell.
-				if (@as <= 0 || e.cell[@as].PrevCell <= 0) e.RtfLastCellX = 0;
-				else e.RtfLastCellX = (int)e.cell[@as].PrevCell;
+				if (cell <= 0 || e.cell[cell].PrevCell <= 0) e.RtfLastCellX = 0;
+				else e.RtfLastCellX = (int)e.cell[cell].PrevCell;
 				// Border slots 0 to 18 are cleared; CreateRtfCell reads slots 4 to 7 for the cell
 				// sides and slots 6 and 7 for the margin.
 				for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
@@ -70,14 +70,14 @@ namespace CalvoTia.TE
 				}
 				else
 				{
-					x = (int)e.TableRow[l].FirstCell;
-					while (x > 0)
+					cell = (int)e.TableRow[l].FirstCell;
+					while (cell > 0)
 					{
-						if (tc.False(e.cell[x].flags & (uint)tc.CFLAG.INVALID))
-							RemoveCell(x);
+						if (tc.False(e.cell[cell].flags & (uint)tc.CFLAG.INVALID))
+							RemoveCell(cell);
 						// NextCell is read after RemoveCell, so the cell record must still hold
 						// its link once removed.
-						x = e.cell[x].NextCell;
+						cell = e.cell[cell].NextCell;
 					}
 				}
 				// When no cells remain, the row record is rebuilt from scratch, keeping only its
@@ -128,12 +128,12 @@ namespace CalvoTia.TE
 				e.TableRow[l].flow = (byte)tc.TEFLOW.RTL;
 			// The column-paste case applies only to rows that hold RESTOREWIDTHS and have a valid
 			// starting column.
-			y = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & (uint)tc.RFLAGS.RESTOREWIDTHS));
+			PastingColumn = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & (uint)tc.RFLAGS.RESTOREWIDTHS));
 			// A virtual row keeps its current cell so the reused cells continue from where they
 			// were.
 			if (tc.False(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL)) e.RtfCurCellId = 0;
 			e.RtfLastCellX = 0;
-			if (y)
+			if (PastingColumn)
 			{
 				//If a row with RESTOREWIDTHS flag, then we know table must have been pasting as column
 				j = (int)rtf.InitTblCol;
@@ -218,14 +218,14 @@ namespace CalvoTia.TE
 		internal bool CreateRtfCell(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup)
 		{
 			int j, n;
-			int m = 0;
-			int mc = 0;
-			int s, x, y, z, ax, ay;
-			bool bf1 = false;
+			int CellWidth = 0;
+			int WidthRule = 0;
+			int s, x, RightX, margin, parent, ParentRow;
+			bool NewCell = false;
 			// The width values are read and cleared before the truncation check, so they never
 			// carry over to a later cell, even in a skipped table.
-			m = group[CurGroup].clwWidth;
-			mc = group[CurGroup].clftsWidth;
+			CellWidth = group[CurGroup].clwWidth;
+			WidthRule = group[CurGroup].clftsWidth;
 			group[CurGroup].clwWidth = 0;
 			group[CurGroup].clftsWidth = 0;
 			if (tc.True(rtf.flags & ((uint)tc.RTF.SKIPPINGTBL | (uint)tc.RTF.TRUNCTABLE))) return true; //truncated table
@@ -263,28 +263,28 @@ namespace CalvoTia.TE
 					rtf.flags |= (uint)tc.RTF.TRUNCTABLE;
 					return true;
 				}
-				bf1 = true;
+				NewCell = true;
 				e.cell[s].InUse = true;
 				e.cell[s].row = e.RtfCurRowId;
 				e.cell[s].LastLine = e.cell[s].FirstLine = -1;
 				e.cell[s].level = (short)(rtf.CurTblLevel - 1);
 				// The new cell's parent is the current cell one table level up; that parent's row
 				// is flagged so nesting is written out.
-				e.cell[s].ParentCell = (int)(ax = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
+				e.cell[s].ParentCell = (int)(parent = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
 				if (e.HtmlMode) e.cell[s].flags |= (uint)tc.CFLAG.HTML;
-				if (ax > 0)
+				if (parent > 0)
 				{
-					ay = e.cell[ax].row;
-					e.TableRow[ay].flags |= (uint)tc.RFLAGS.WRITETAG;
+					ParentRow = e.cell[parent].row;
+					e.TableRow[ParentRow].flags |= (uint)tc.RFLAGS.WRITETAG;
 				}
 				e.cell[s].NextCell = e.cell[s].PrevCell = -1;
 			}
 
-			z = e.TableRow[e.RtfCurRowId].CellMargin;
+			margin = e.TableRow[e.RtfCurRowId].CellMargin;
 			// The cell margin is the largest of the row margin and the group border slots 6 and 7.
-			z = Math.Max(z, group[CurGroup].BorderWidth[6]);
-			z = Math.Max(z, group[CurGroup].BorderWidth[7]);
-			e.cell[s].margin = (short)z;
+			margin = Math.Max(margin, group[CurGroup].BorderWidth[6]);
+			margin = Math.Max(margin, group[CurGroup].BorderWidth[7]);
+			e.cell[s].margin = (short)margin;
 			// Padding comes from the group only when some side was set. -2 means "use the row's
 			// value", and a negative result then falls back to the margin for left and right and
 			// to 0 for top and bottom.
@@ -299,8 +299,8 @@ namespace CalvoTia.TE
 				if (group[CurGroup].ClBotPad == -2)
 					group[CurGroup].ClBotPad = e.TableRow[e.RtfCurRowId].BotPad;
 
-				e.cell[s].LeftPad = (int)(group[CurGroup].ClLeftPad >= 0 ? group[CurGroup].ClLeftPad : z);
-				e.cell[s].RightPad = (int)(group[CurGroup].ClRightPad >= 0 ? group[CurGroup].ClRightPad : z);
+				e.cell[s].LeftPad = (int)(group[CurGroup].ClLeftPad >= 0 ? group[CurGroup].ClLeftPad : margin);
+				e.cell[s].RightPad = (int)(group[CurGroup].ClRightPad >= 0 ? group[CurGroup].ClRightPad : margin);
 				e.cell[s].TopPad = (int)(group[CurGroup].ClTopPad >= 0 ? (short)group[CurGroup].ClTopPad : 0);
 				e.cell[s].BotPad = (int)(group[CurGroup].ClBotPad >= 0 ? (short)group[CurGroup].ClBotPad : 0);
 			}
@@ -362,43 +362,43 @@ namespace CalvoTia.TE
 			group[CurGroup].CellFlags = tc.ResetUintFlag(ref group[CurGroup].CellFlags, (uint)n);
 			if (e.RtfCurCellId == 0) e.RtfCurCellId = s;
 			// Only a new slot is linked after RtfLastCellX; a reused cell is already in the row.
-			if (bf1)
+			if (NewCell)
 				InsertCell(s, e.RtfLastCellX, e.RtfCurRowId, 'A');
 			if (e.RtfLastCellX > 0) x = e.cell[e.RtfLastCellX].x + e.cell[e.RtfLastCellX].width;
 			else x = e.TableRow[e.RtfCurRowId].indent;
 			e.cell[s].x = x;
-			y = rtf.IntParam;
+			RightX = rtf.IntParam;
 			
 			// With RESTOREWIDTHS the width is the gap from the previous right edge; otherwise it
 			// runs from the cell's x to the right edge, plus the row's added indent.
-			if (tc.True(e.TableRow[e.RtfCurRowId].flags & (uint)tc.RFLAGS.RESTOREWIDTHS)) e.cell[s].width = y - rtf.PrevCellX;
-			else e.cell[s].width = y - x + e.TableRow[e.RtfCurRowId].AddedIndent;
+			if (tc.True(e.TableRow[e.RtfCurRowId].flags & (uint)tc.RFLAGS.RESTOREWIDTHS)) e.cell[s].width = RightX - rtf.PrevCellX;
+			else e.cell[s].width = RightX - x + e.TableRow[e.RtfCurRowId].AddedIndent;
 			// An exact width overrides the edge value, and the running edge is moved by the same
 			// amount so later cells shift with it. Example: right edge 3000, exact width 2000 for
 			// a cell at 0 gives PrevCellX 2000.
-			if (m > 0 && mc == (int)tc.CLW_RULE.EXACT)
+			if (CellWidth > 0 && WidthRule == (int)tc.CLW_RULE.EXACT)
 			{
-				y += (m - e.cell[s].width);
-				e.cell[s].width = m;
-				if (m <= e.cell[s].margin * 2)
+				RightX += (CellWidth - e.cell[s].width);
+				e.cell[s].width = CellWidth;
+				if (CellWidth <= e.cell[s].margin * 2)
 					//make sure we don't stretch the bottom when margins are too large vs cell width
 				{
 					// Example: width 100 with margin 60 gives margin (100-40)/2 = 30; a width
 					// under 40 gives 0.
-					e.cell[s].margin = (short)((m - 40) / 2);
+					e.cell[s].margin = (short)((CellWidth - 40) / 2);
 					if (e.cell[s].margin < 0) e.cell[s].margin = 0;
 				}
 			}
-			else if (mc == (int)tc.CLW_RULE.AUTO)  //auto width
+			else if (WidthRule == (int)tc.CLW_RULE.AUTO)  //auto width
 			{
 				e.cell[s].flags |= (uint)(tc.CFLAG.FIXCELLWIDTH | tc.CFLAG.CFWCHANGED);
 				e.ReformatTable = true;
 			}
 			// An auto-width cell keeps no fixed width; every other cell fixes its current width.
-			if (mc == (int)tc.CLW_RULE.AUTO)
+			if (WidthRule == (int)tc.CLW_RULE.AUTO)
 				e.cell[s].FixWidth = 0;
 			else e.cell[s].FixWidth = e.cell[s].width;
-			rtf.PrevCellX = y;
+			rtf.PrevCellX = RightX;
 			e.RtfLastCellX = s;
 			// The page-break and keep requests apply once, to this cell only.
 			if (tc.True(rtf.flags & (uint)tc.RTF.INITPCELL))
@@ -560,9 +560,9 @@ namespace CalvoTia.TE
 		{
 			tc.StrRtfFont[] font = null;
 			tc.StrRtfGroup[] group = rtf.group;
-			int j, i, s, nbytes, fid, gi, sid, lev;
-			int ext = 0;
-			ext = rtf.GroupLevel;
+			int j, i, s, NewMaxFonts, fid, gi, sid, lev;
+			int StartLevel = 0;
+			StartLevel = rtf.GroupLevel;
 			GetRtfGroup(rtf, out gi);
 			font = group[gi].font;
 			while (true)
@@ -573,12 +573,12 @@ namespace CalvoTia.TE
 				}
 				else if (rtf.GroupEnd)
 				{
-					if (rtf.GroupLevel < ext) break;
+					if (rtf.GroupLevel < StartLevel) break;
 				}
 				else
 				{
 					// Plain text at the table's own level is ignored.
-					if (rtf.GroupLevel == ext && !rtf.IsControlWord) continue;
+					if (rtf.GroupLevel == StartLevel && !rtf.IsControlWord) continue;
 					if (strcmpi(rtf.CurWord, "f") == 0)
 					{
 						fid = rtf.IntParam;
@@ -602,17 +602,17 @@ namespace CalvoTia.TE
 						{
 							// The array grows 50 slots past the needed one, capped at 4999 slots
 							// but never smaller than sid+1. Example: sid 500 gives 550 slots.
-							nbytes = sid + 50;
-							if (nbytes >= 5000) nbytes = 5000 - 1;
-							if (nbytes < sid + 1) nbytes = sid + 1;
-							group[gi].font = ReAlloc(group[gi].font, nbytes);
-							for (j = group[gi].MaxRtfFonts; j < nbytes; j++)
+							NewMaxFonts = sid + 50;
+							if (NewMaxFonts >= 5000) NewMaxFonts = 5000 - 1;
+							if (NewMaxFonts < sid + 1) NewMaxFonts = sid + 1;
+							group[gi].font = ReAlloc(group[gi].font, NewMaxFonts);
+							for (j = group[gi].MaxRtfFonts; j < NewMaxFonts; j++)
 							{
-								tc.StrRtfFont i_as;
-								i_as = new tc.StrRtfFont();
-								group[gi].font[j] = i_as.init();
+								tc.StrRtfFont NewFont;
+								NewFont = new tc.StrRtfFont();
+								group[gi].font[j] = NewFont.init();
 							}
-							group[gi].MaxRtfFonts = nbytes;
+							group[gi].MaxRtfFonts = NewMaxFonts;
 							font = group[gi].font;
 						}
 						font[sid].InUse = true;
@@ -620,7 +620,7 @@ namespace CalvoTia.TE
 						font[sid].CharSet = (int)tc.CS_OPTION_DEFAULT;
 						font[sid].family = "";
 						font[sid].name = "";
-						bool bh = false;
+						bool HaveWord = false;
 						if (!GetRtfWord(rtf)) return tc.KEYWD_MEM;
 						// The word after \f is either the character set, or a family word that
 						// loses its leading f; plain text is kept for the name loop below.
@@ -640,14 +640,14 @@ namespace CalvoTia.TE
 								font[sid].family = font[sid].family.Trim();
 							}
 						}
-						else bh = true;
+						else HaveWord = true;
 						lev = rtf.GroupLevel;
-						bool fault = true;
+						bool ReadingName = true;
 						while (true)
 						{
-							// bh makes the first pass use the word already read.
-							if (!bh && !GetRtfWord(rtf)) return tc.KEYWD_MEM;
-							bh = false;
+							// HaveWord makes the first pass use the word already read.
+							if (!HaveWord && !GetRtfWord(rtf)) return tc.KEYWD_MEM;
+							HaveWord = false;
 							if (rtf.GroupEnd && rtf.GroupLevel < lev)
 							{
 								font[sid].name = font[sid].name.Trim();
@@ -669,7 +669,7 @@ namespace CalvoTia.TE
 									{
 										if (rtf.GroupLevel > lev) SkipRtfGroup(rtf);
 									}
-									else { font[sid].name2 = font[sid].name; font[sid].name = ""; fault = true; }
+									else { font[sid].name2 = font[sid].name; font[sid].name = ""; ReadingName = true; }
 								}
 								else if (strcmpi(rtf.CurWord, "fcharset") == 0)
 									font[sid].CharSet = i = rtf.IntParam;
@@ -677,7 +677,7 @@ namespace CalvoTia.TE
 							}
 							else
 							{
-								if (fault) font[sid].name += rtf.CurWord;
+								if (ReadingName) font[sid].name += rtf.CurWord;
 								int dl = rtf.CurWord.Length;
 								// A trailing ';' ends the font name; it is cut off, and a trailing
 								// word from the charset list is removed too.
@@ -691,7 +691,7 @@ namespace CalvoTia.TE
 									else
 									{
 										s = font[sid].name.Length;
-										if (fault && s > 0)
+										if (ReadingName && s > 0)
 										{
 											bool isUnicode = false;
 											font[sid].name = font[sid].name.Substring(0, s - 1);
@@ -727,7 +727,7 @@ namespace CalvoTia.TE
 										// inside a nested group keeps reading and stops collecting
 										// the name.
 										if (rtf.GroupLevel == lev) break;
-										fault = false;
+										ReadingName = false;
 									}
 								}
 							}
