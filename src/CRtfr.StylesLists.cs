@@ -162,7 +162,7 @@ namespace CalvoTia {
             //===================================================
             internal int ReadRtfList(tc.ClsRtf rtf) {
                 int i;
-                int list_lvl = -1,
+                int list_idx = -1,
                     start_group = rtf.GroupLevel,
                     current_lvl = 0,
                     LevelNumChars = 0;
@@ -175,9 +175,9 @@ namespace CalvoTia {
                 int MaxLst = 0;
                 int result;
                 tc.StrList e_list = new tc.StrList();
-                string backslash = "";
+                string name = "";
                 tc.StrListLevel curr_level;
-                int backslash_length;
+                int len;
 
                 tc.StrListLevel pls = new tc.StrListLevel();
                 curr_level = pls.init();
@@ -192,10 +192,10 @@ namespace CalvoTia {
                         if (rtf.GroupLevel < sn_lvl) READ_TEXT = false;
                         if (IN_LIST && rtf.GroupLevel < sn_ls_lvl)
                         { // end of the list group
-                            if (list_lvl >= 0)
-                                e.list[list_lvl] = e_list;
+                            if (list_idx >= 0)
+                                e.list[list_idx] = e_list;
                             IN_LIST = false;
-                            list_lvl = -1;
+                            list_idx = -1;
                         }
                         if (IN_LISTLEVEL && rtf.GroupLevel < sn_ln_lvl)
                         { // end of the listlevel group
@@ -249,22 +249,22 @@ namespace CalvoTia {
                             }
                             e_list.LevelCount = MaxLst;
                         } else if (strcmpi(rtf.CurWord, "listname") == 0) {
-                            ReadRtfGroupText(rtf, out backslash);
-                            backslash_length = backslash.Length;
-                            if (backslash_length > 0 && backslash[backslash_length - 1] == ';')
-                                backslash = backslash.Substring(0, backslash_length - 1);
-                            e_list.name = backslash;
+                            ReadRtfGroupText(rtf, out name);
+                            len = name.Length;
+                            if (len > 0 && name[len - 1] == ';')
+                                name = name.Substring(0, len - 1);
+                            e_list.name = name;
                         } else if (strcmpi(rtf.CurWord, "listid") == 0) {
                             e_list.id = rtf.IntParam;
                             for (i = 1; i < e.TotalLists; i++)
                                 if (e.list[i].InUse && e.list[i].id == rtf.IntParam)
                                     break;
                             if (i < e.TotalLists) { // found a match - remove
-                                list_lvl = i;
-                                FreeList(list_lvl);
+                                list_idx = i;
+                                FreeList(list_idx);
                             }
                             else {// if not found, put new list wherever
-                                if ((list_lvl = GetListSlot()) < 0)
+                                if ((list_idx = GetListSlot()) < 0)
                                     return 2;
                             }
                         } else if (strcmpi(rtf.CurWord, "listlevel") == 0) {
@@ -476,10 +476,10 @@ namespace CalvoTia {
                                 sn_ln_lvl = rtf.GroupLevel;
                                 curr_level = e_list_or.level[list_lvl];
                                 READ_TEXT = false;
-                                tc.StrList ListLvl = e.list[e_list_or.ListIdx];
-                                if (list_lvl < ListLvl.LevelCount)
+                                tc.StrList list = e.list[e_list_or.ListIdx];
+                                if (list_lvl < list.LevelCount)
                                 {
-                                    curr_level = ListLvl.level[list_lvl].Copy();
+                                    curr_level = list.level[list_lvl].Copy();
                                 }
                                 SetRtfFontDefault(rtf, rtf.group);
 
