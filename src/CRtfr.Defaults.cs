@@ -473,15 +473,15 @@ namespace CalvoTia.TE
 			int c;
 			int first = 0;
 			int w = 0;
-			int ncells = 0;
+			int last = 0;
 
 			if (True(e.TableRow[row].flags & 2097152) && e.TableRow[row].PrefWidth != 0)
 			{
-				first = ncells = c = e.TableRow[row].FirstCell;
+				first = last = c = e.TableRow[row].FirstCell;
 				while (c > 0)
 				{
 					w += e.cell[c].width;
-					ncells = c;
+					last = c;
 					c = e.cell[c].NextCell;
 				}
 				// An empty row or a zero total width is left alone, which also avoids division by
@@ -494,11 +494,11 @@ namespace CalvoTia.TE
 				// PrefWidth 2500 it becomes 1500.
 				if (d > 0)
 				{
-					e.cell[ncells].width += d;
+					e.cell[last].width += d;
 				}
 				else
 				{
-					if (e.cell[ncells].width > -d) e.cell[ncells].width += d;
+					if (e.cell[last].width > -d) e.cell[last].width += d;
 					else
 					{ // reduce all cells
 						c = first;
