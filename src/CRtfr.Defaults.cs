@@ -402,7 +402,7 @@ namespace CalvoTia.TE
 
 			// retain table properties until \intbl, but not footnote
 			if (rtf.InitialCell == 0 && !FootNote &&	// InitialCell=0 means that this is a continuation block, eg encap3.rtf
-				False(group[k].gflags & 524288)) // resistance.rtf
+				False(group[k].gflags & STYLE_RTF_NEST)) // resistance.rtf
 			{
 				group[k].InTable = false;
 			}
@@ -423,7 +423,7 @@ namespace CalvoTia.TE
 			group[k].CellShading = 0;
 			group[k].CellPatBC = tc.CLR_WHITE;
 			group[k].CellPatFC = Color.Black;
-			group[k].CellBorderType = 8;
+			group[k].CellBorderType = tc.BRD_OPTION_DEFAULT;
 			group[k].CellColSpan = 1;
 			group[k].SpaceBefore = 0;	// spcb, spca, spbc, spl twips
 			group[k].SpaceAfter = 0;
@@ -433,7 +433,7 @@ namespace CalvoTia.TE
 			group[k].RtfLs = 0;		// RTF_LISTOVERRIDE
 			group[k].ListLvl = 0;	// RTF_LISTOVERRIDE
 			if (!FootNote) group[k].ParaStyId = 0;	// 0=Normal
-			if (False(rtf.flags1 & 128) && !FootNote)
+			if (False(rtf.flags1 & RTFLAG1_SSNEST) && !FootNote)
 				group[k].level = e.RtfInitLevel;	// outline level (0-9)
 			// these bits indicate that style values are to used unless \pard also appears
 			// \pard cancels style value and uses no value here or in TWIPS
@@ -442,7 +442,7 @@ namespace CalvoTia.TE
 			// Clears the style-supplied bits so \pard values win over style values.
 			True(group[k].pflags &= (int)~mask);
 			if (rtf.SetWidowOrphan)
-				group[k].pflags |= 32;
+				group[k].pflags |= PARA_ORPHANS;
 			// these reset position frame data
 			if (rtf.InitialParaFID == 0 && False(group[k].gflags & 33554436) && !FootNote)
 			{
@@ -455,7 +455,7 @@ namespace CalvoTia.TE
 					group[k].TextBoxMargin = 0;
 					group[k].ParaFID = 0;
 					group[k].TextAngle = 0;
-					tc.ResetUintFlag(ref group[k].gflags, 192);
+					tc.ResetUintFlag(ref group[k].gflags, STYLE_RTF_FRM_H | STYLE_RTF_FRM_V);
 				}
 			}
 
@@ -517,7 +517,7 @@ namespace CalvoTia.TE
 		{
 			// Bits 8 and 16 are set below when a row or cell slot cannot be allocated, so rows
 			// after that are skipped.
-			if (True(rtf.flags & 24))
+			if (True(rtf.flags & (tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE)))
 				return true;	// not any rows here
 			int x, c, r, ac;
 			bool PastingColumn;
@@ -535,13 +535,13 @@ namespace CalvoTia.TE
 			if (r <= 0 && (r = GetTableRowSlot()) < 0)
 			{
 				PrintError(112, "CopyRtfRow");
-				rtf.flags |= 8;
+				rtf.flags |= tc.RTF.SKIPPINGTBL;
 				return true;
 			}
 			ac = e.RtfCurRowId;
 			e.RtfCurRowId = r;
 			PastingColumn = rtf.PastingColumn && rtf.InitTblCol >= 0 &&
-				True(e.TableRow[e.RtfCurRowId].flags & 16384);
+				True(e.TableRow[e.RtfCurRowId].flags & LFLAG_RTF_ROW);
 
 			if (!PastingColumn)
 			{ // normal
@@ -553,8 +553,8 @@ namespace CalvoTia.TE
 				e.TableRow[r].PrevRow = ac;
 				e.TableRow[r].NextRow = -1;
 				e.TableRow[r].flags = tc.ResetUintFlag(ref e.TableRow[r].flags, 49152);
-				tc.ResetUintFlag(ref e.TableAux[r].flags, 16);
-				e.TableAux[r].flags |= 36;
+				tc.ResetUintFlag(ref e.TableAux[r].flags, tc.TBLAUX.REFRESHCONTPTR);
+				e.TableAux[r].flags |= tc.TBLAUX.VIRTUAL | tc.TBLAUX.FINALIZED;
 			}	// otherwise append columns to existing row in TableRow[]
 
 			// some RTF does not set \cellx at row beginning, e.g. lvl5020.rtf
@@ -589,7 +589,7 @@ namespace CalvoTia.TE
 				if ((c = GetCellSlot(false)) <= 0)
 				{
 					PrintError(101, "CopyRtfRow");
-					rtf.flags |= 16;
+					rtf.flags |= tc.RTF.TRUNCTABLE;
 					return true;
 				}
 
@@ -598,7 +598,7 @@ namespace CalvoTia.TE
 				// Spans restart at 1 because MergeRtfColCells increments ColSpan again when
 				// merging.
 				e.cell[c].ColSpan = e.cell[c].RowSpan = 1;
-				tc.ResetUintFlag(ref e.CellAux[c].flags, 8);
+				tc.ResetUintFlag(ref e.CellAux[c].flags, CLAUX_RTF_CELL);
 				if (e.cell[c].level > 0) tc.ResetUintFlag(ref e.cell[c].flags, 4);
 				InsertCell(c, last, r, 'A');
 				last = c;
@@ -612,7 +612,7 @@ namespace CalvoTia.TE
 			}
 
 			if (rtf.PastingColumn && rtf.InitTblCol >= 0 &&
-				True(e.TableRow[ac].flags & 16384))
+				True(e.TableRow[ac].flags & LFLAG_RTF_ROW))
 			{
 				if (e.RtfCurCellId > 0 && e.cell[e.RtfCurCellId].PrevCell > 0)
 					rtf.InsertAftCell = e.cell[e.RtfCurCellId].PrevCell;

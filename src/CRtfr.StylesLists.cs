@@ -15,7 +15,7 @@ namespace CalvoTia {
                 string str;
 
                 tc.StrRtfGroup GrpPlain = GetRtfGroup(rtf, out p);
-                if (True(rtf.group[rtf.GroupLevel].gflags2 & 32))
+                if (True(rtf.group[rtf.GroupLevel].gflags2 & STYLE_RTF_TS))
                     return true;
 
                 //remove whitespace and a trailing semicolon from name
@@ -29,7 +29,7 @@ namespace CalvoTia {
                 rtf.OutBuf = "";
 
                 pGroup = rtf.group[rtf.GroupLevel];
-                if (True(pGroup.gflags & 8)) type = 1;
+                if (True(pGroup.gflags & STYLE_RTF_CS)) type = 1;
                 if (type == 2)
                     rtf_sid_id = pGroup.ParaStyId;
                 else
