@@ -38,12 +38,12 @@ namespace CalvoTia.TE
 			// tells CreateRtfCell to walk the existing cells.
 			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.FINALIZED))
 			{
-				cell = (int)e.TableRow[e.RtfCurRowId].FirstCell;
-				while (cell > 0 && tc.True(e.cell[cell].flags & (uint)tc.CFLAG.INVALID)) cell = (int)e.cell[cell].NextCell;
+				cell = e.TableRow[e.RtfCurRowId].FirstCell;
+				while (cell > 0 && tc.True(e.cell[cell].flags & tc.CFLAG.INVALID)) cell = e.cell[cell].NextCell;
 				// RtfLastCellX points at the cell before the first valid one, or is 0 when that
 				// cell starts the row, so the next cell is taken from the row's first cell.
 				if (cell <= 0 || e.cell[cell].PrevCell <= 0) e.RtfLastCellX = 0;
-				else e.RtfLastCellX = (int)e.cell[cell].PrevCell;
+				else e.RtfLastCellX = e.cell[cell].PrevCell;
 				// Border slots 0 to 18 are cleared; CreateRtfCell reads slots 4 to 7 for the cell
 				// sides and slots 6 and 7 for the margin.
 				for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
@@ -70,10 +70,10 @@ namespace CalvoTia.TE
 				}
 				else
 				{
-					cell = (int)e.TableRow[l].FirstCell;
+					cell = e.TableRow[l].FirstCell;
 					while (cell > 0)
 					{
-						if (tc.False(e.cell[cell].flags & (uint)tc.CFLAG.INVALID))
+						if (tc.False(e.cell[cell].flags & tc.CFLAG.INVALID))
 							RemoveCell(cell);
 						// NextCell is read after RemoveCell, so the cell record must still hold
 						// its link once removed.
@@ -128,7 +128,7 @@ namespace CalvoTia.TE
 				e.TableRow[l].flow = (byte)tc.TEFLOW.RTL;
 			// The column-paste case applies only to rows that hold RESTOREWIDTHS and have a valid
 			// starting column.
-			PastingColumn = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & (uint)tc.RFLAGS.RESTOREWIDTHS));
+			PastingColumn = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & tc.RFLAGS.RESTOREWIDTHS));
 			// A virtual row keeps its current cell so the reused cells continue from where they
 			// were.
 			if (tc.False(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL)) e.RtfCurCellId = 0;
@@ -136,7 +136,7 @@ namespace CalvoTia.TE
 			if (PastingColumn)
 			{
 				//If a row with RESTOREWIDTHS flag, then we know table must have been pasting as column
-				j = (int)rtf.InitTblCol;
+				j = rtf.InitTblCol;
 				// Moves to the cell before the paste column, counting column spans. Example:
 				// InitTblCol 3 over cells spanning 1 and 1 moves two cells and stops with j at 1.
 				if (j > 0)
@@ -199,12 +199,12 @@ namespace CalvoTia.TE
 				if (rtf.EmbedTable == false)
 					group[CurGroup].level--;
 				if (rtf.CurTblLevel != group[CurGroup].level)
-					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, (int)rtf.CurTblLevel);
+					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, rtf.CurTblLevel);
 			}
 			if (tc.True(group[CurGroup].gflags2 & (uint)tc.RTFGRP2.DFRMTXT) && tc.False(rtf.flags1 & (uint)tc.RTF1.PASTEDTABLE))
 			{
 				if (rtf.CurTblLevel != group[CurGroup].level)
-					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, (int)rtf.CurTblLevel);
+					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, rtf.CurTblLevel);
 			}
 			if (SetRtfRowDefault(rtf, group, CurGroup) == false)
 			{
@@ -270,12 +270,12 @@ namespace CalvoTia.TE
 				e.cell[s].level = (short)(rtf.CurTblLevel - 1);
 				// The new cell's parent is the current cell one table level up; that parent's row
 				// is flagged so nesting is written out.
-				e.cell[s].ParentCell = (int)(parent = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
+				e.cell[s].ParentCell = (parent = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
 				if (e.HtmlMode) e.cell[s].flags |= (uint)tc.CFLAG.HTML;
 				if (parent > 0)
 				{
 					ParentRow = e.cell[parent].row;
-					e.TableRow[ParentRow].flags |= (uint)tc.RFLAGS.WRITETAG;
+					e.TableRow[ParentRow].flags |= tc.RFLAGS.WRITETAG;
 				}
 				e.cell[s].NextCell = e.cell[s].PrevCell = -1;
 			}
@@ -299,8 +299,8 @@ namespace CalvoTia.TE
 				if (group[CurGroup].ClBotPad == -2)
 					group[CurGroup].ClBotPad = e.TableRow[e.RtfCurRowId].BotPad;
 
-				e.cell[s].LeftPad = (int)(group[CurGroup].ClLeftPad >= 0 ? group[CurGroup].ClLeftPad : margin);
-				e.cell[s].RightPad = (int)(group[CurGroup].ClRightPad >= 0 ? group[CurGroup].ClRightPad : margin);
+				e.cell[s].LeftPad = (group[CurGroup].ClLeftPad >= 0 ? group[CurGroup].ClLeftPad : margin);
+				e.cell[s].RightPad = (group[CurGroup].ClRightPad >= 0 ? group[CurGroup].ClRightPad : margin);
 				e.cell[s].TopPad = (int)(group[CurGroup].ClTopPad >= 0 ? (short)group[CurGroup].ClTopPad : 0);
 				e.cell[s].BotPad = (int)(group[CurGroup].ClBotPad >= 0 ? (short)group[CurGroup].ClBotPad : 0);
 			}
@@ -371,12 +371,12 @@ namespace CalvoTia.TE
 			
 			// With RESTOREWIDTHS the width is the gap from the previous right edge; otherwise it
 			// runs from the cell's x to the right edge, plus the row's added indent.
-			if (tc.True(e.TableRow[e.RtfCurRowId].flags & (uint)tc.RFLAGS.RESTOREWIDTHS)) e.cell[s].width = RightX - rtf.PrevCellX;
+			if (tc.True(e.TableRow[e.RtfCurRowId].flags & tc.RFLAGS.RESTOREWIDTHS)) e.cell[s].width = RightX - rtf.PrevCellX;
 			else e.cell[s].width = RightX - x + e.TableRow[e.RtfCurRowId].AddedIndent;
 			// An exact width overrides the edge value, and the running edge is moved by the same
 			// amount so later cells shift with it. Example: right edge 3000, exact width 2000 for
 			// a cell at 0 gives PrevCellX 2000.
-			if (CellWidth > 0 && WidthRule == (int)tc.CLW_RULE.EXACT)
+			if (CellWidth > 0 && WidthRule == tc.CLW_RULE.EXACT)
 			{
 				RightX += (CellWidth - e.cell[s].width);
 				e.cell[s].width = CellWidth;
@@ -389,13 +389,13 @@ namespace CalvoTia.TE
 					if (e.cell[s].margin < 0) e.cell[s].margin = 0;
 				}
 			}
-			else if (WidthRule == (int)tc.CLW_RULE.AUTO)  //auto width
+			else if (WidthRule == tc.CLW_RULE.AUTO)  //auto width
 			{
 				e.cell[s].flags |= (uint)(tc.CFLAG.FIXCELLWIDTH | tc.CFLAG.CFWCHANGED);
 				e.ReformatTable = true;
 			}
 			// An auto-width cell keeps no fixed width; every other cell fixes its current width.
-			if (WidthRule == (int)tc.CLW_RULE.AUTO)
+			if (WidthRule == tc.CLW_RULE.AUTO)
 				e.cell[s].FixWidth = 0;
 			else e.cell[s].FixWidth = e.cell[s].width;
 			rtf.PrevCellX = RightX;
@@ -617,7 +617,7 @@ namespace CalvoTia.TE
 						}
 						font[sid].InUse = true;
 						font[sid].FontId = fid;
-						font[sid].CharSet = (int)tc.CS_OPTION_DEFAULT;
+						font[sid].CharSet = tc.CS_OPTION_DEFAULT;
 						font[sid].family = "";
 						font[sid].name = "";
 						bool HaveWord = false;
@@ -663,7 +663,7 @@ namespace CalvoTia.TE
 								{
 									bool isUnicode = false;
 									string n = font[sid].name.ToLower();
-									GetCharSet(e.TerGr, (string)font[sid].name, ref isUnicode);
+									GetCharSet(e.TerGr, font[sid].name, ref isUnicode);
 									if (isUnicode == true || n == "arial" || n == "courier" || n == "courier new" ||
 										n == "times new roman")
 									{
@@ -696,7 +696,7 @@ namespace CalvoTia.TE
 											bool isUnicode = false;
 											font[sid].name = font[sid].name.Substring(0, s - 1);
 											font[sid].name = font[sid].name.Trim();
-											GetCharSet(e.TerGr, (string)font[sid].name, ref isUnicode);
+											GetCharSet(e.TerGr, font[sid].name, ref isUnicode);
 											if (isUnicode == false)
 											{
 												string ChSets = "Western,Greek,Cyr,CE,(Hebrew),(Arabic),(Baltic)";
