@@ -88,7 +88,7 @@ namespace CalvoTia.TE
 						PageAlign = true;
 						// Page-aligned frames keep the \posx page x in OrgX, but info.x is made
 						// relative to the left margin.
-						info.x = rtf.group[gl].ParaFrameInfo.x - (int)InchesToTwips((float)rtf.sect.LeftMargin);
+						info.x = rtf.group[gl].ParaFrameInfo.x - (int)InchesToTwips(rtf.sect.LeftMargin);
 					}
 					if (info.width == 0 && False(group.FrmFlags & 256))
 					{
@@ -438,9 +438,9 @@ namespace CalvoTia.TE
 			// these bits indicate that style values are to used unless \pard also appears
 			// \pard cancels style value and uses no value here or in TWIPS
 
-			mask = (int)PFLAG_STYLES;
+			mask = PFLAG_STYLES;
 			// Clears the style-supplied bits so \pard values win over style values.
-			True(group[k].pflags &= (int)~mask);
+			True(group[k].pflags &= ~mask);
 			if (rtf.SetWidowOrphan)
 				group[k].pflags |= PARA_ORPHANS;
 			// these reset position frame data
