@@ -30,7 +30,7 @@ namespace CalvoTia.TE
 			else
 			{
 				maxx = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].ScrWidth;
-				if (maxx > e.TerWinOrgX + (int)e.TerWinWidth) maxx = e.TerWinOrgX + (int)e.TerWinWidth;
+				if (maxx > e.TerWinOrgX + e.TerWinWidth) maxx = e.TerWinOrgX + e.TerWinWidth;
 			}
 			bool hdc = (e.ScrFrameAngle > 0);
 			bool rtlseg;
@@ -85,7 +85,7 @@ namespace CalvoTia.TE
 					// The run is split into format runs using per-character format ids; OldFmt
 					// starts as the format of the character just before this segment so a
 					// preceding overhang run can be detected.
-					if (col > 0) OldFmt = (ushort)e.TempCfmt[col - 1];
+					if (col > 0) OldFmt = e.TempCfmt[col - 1];
 					// TempBuf and TempWidth are views starting at col, so index 0 here is
 					// character col of the line and all indices below are relative to the segment.
 					TempBuf = CopyArray(e.TempCfmt,col);
@@ -165,7 +165,7 @@ namespace CalvoTia.TE
 									// Boxed characters start ExtraSpaceScrX to the right; the
 									// flags are reset after drawing so they apply to this run
 									// only.
-									x += (int)e.ExtraSpaceScrX;
+									x += e.ExtraSpaceScrX;
 									e.CharBoxLeft = true;
 								}
 								if (!NonUniFmt && e.text[line].tabw != null && col + i - 1 < e.text[line].tabw.CharFlagsLen
@@ -235,7 +235,7 @@ namespace CalvoTia.TE
 				WRect.right = maxx;
 				// At the window's right edge the rectangle is widened by one pixel so the last
 				// column is painted too.
-				if (WRect.right == e.TerWinOrgX + (int)e.TerWinWidth) WRect.right++;
+				if (WRect.right == e.TerWinOrgX + e.TerWinWidth) WRect.right++;
 				rtlsav = false;
 				if (rtlseg)
 				{
@@ -282,7 +282,7 @@ namespace CalvoTia.TE
 					if (e.TerArg.PageMode)
 						rect.right = e.NextX = e.frame[e.CurFrame].x + e.frame[e.CurFrame].width - 10;
 					else
-						rect.right = e.NextX = rect.left + (int)e.TerWinWidth;
+						rect.right = e.NextX = rect.left + e.TerWinWidth;
 					TempPage1Line = true;
 				}
 			}
@@ -375,9 +375,9 @@ namespace CalvoTia.TE
 				}
 				int[] tempwidth = this.GetTextCharWidth(e.CurFmtId, Temp, count, pWidth);
 				if (e.CharBoxLeft)
-					tempwidth[0] -= ((int)e.ExtraSpaceScrX);
+					tempwidth[0] -= e.ExtraSpaceScrX;
 				if (e.CharBoxRight && count > 0)
-					tempwidth[count - 1] -= ((int)e.ExtraSpaceScrX);
+					tempwidth[count - 1] -= e.ExtraSpaceScrX;
 
 
 				// Shown paragraph and cell ends are replaced by visible symbols for drawing and
@@ -399,9 +399,9 @@ namespace CalvoTia.TE
 				{
 					NRect = rect;
 					if (e.CharBoxLeft)
-						NRect.left = NRect.left + (int)e.ExtraSpaceScrX;
+						NRect.left = NRect.left + e.ExtraSpaceScrX;
 					if (e.CharBoxRight)
-						NRect.right = NRect.right - (int)e.ExtraSpaceScrX;
+						NRect.right = NRect.right - e.ExtraSpaceScrX;
 					TRect = NRect;
 					TRect.top = TRect.top + e.SpaceBef;
 					TRect.bottom = TRect.bottom - e.SpaceAft;
@@ -442,25 +442,25 @@ namespace CalvoTia.TE
 				{    /* if (e.SpaceBef > 0 || e.SpaceAft > 0) */
 					TRect = rect;
 					if (e.CharBoxLeft)
-						TRect.left = TRect.left + (int)e.ExtraSpaceScrX;
+						TRect.left = TRect.left + e.ExtraSpaceScrX;
 					if (e.CharBoxRight)
-						TRect.right = TRect.right - (int)e.ExtraSpaceScrX;
+						TRect.right = TRect.right - e.ExtraSpaceScrX;
 					OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, Temp, count, tempwidth);
 				}
 				if (hch != 0) Temp[count - 1] = hch;
 				if ((e.TextBorder & 1) != 0) 
-					DrawShadowLine(gr, rect.left, y + 1 + (int)e.SpaceBef, rect.right, y + 1 + (int)e.SpaceBef, e.PagePen, null);
+					DrawShadowLine(gr, rect.left, y + 1 + e.SpaceBef, rect.right, y + 1 + e.SpaceBef, e.PagePen, null);
 				if ((e.TextBorder & 2) != 0)
-					DrawShadowLine(gr, rect.left, rect.bottom - 1 - (int)e.SpaceAft, rect.right, rect.bottom - 1 - (int)e.SpaceAft, e.PagePen, null);
+					DrawShadowLine(gr, rect.left, rect.bottom - 1 - e.SpaceAft, rect.right, rect.bottom - 1 - e.SpaceAft, e.PagePen, null);
 				if (count > 0 && ((style & 64) != 0 || (((style & 2048) != 0) && (e.TerOpFlags & 1024) == 0 )))
 				{
 					pen = new Pen(GetTextColor(gr));
 					if (pen != null)
 					{
 						if (BaseHeight == 0)
-							z = y + (int)e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
+							z = y + e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
 						else
-							z = BaseHeight + RRect.top + (int)e.SpaceBef + e.ScrYOffset;
+							z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
 						pen.DashStyle = DashStyle.Dot;
 						ar_temp2 = e.TerFont[e.CurFmtId].BaseHeight;
 						DrawShadowLine(gr, RRect.left, z + 2, RRect.right, z + 2, pen, null);
@@ -519,9 +519,9 @@ namespace CalvoTia.TE
 										SumWidth += (pWidth != null) ? pWidth[j] : LwrCharWidth(e.CurFmtId, true, Temp[j]);
 								}
 								if (BaseHeight == 0)
-									z = y + (int)e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
+									z = y + e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
 								else
-									z = BaseHeight + RRect.top + (int)e.SpaceBef + e.ScrYOffset;
+									z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
 								if (PP)
 									DrawWigglyLine(gr, RRect.left, z + 1, RRect.left + SumWidth, z + 1, color);
 								else if ((DLineStyle & 256) != 0)
@@ -557,7 +557,7 @@ namespace CalvoTia.TE
 						TRect.left = RRect.left;
 						int SumWidth = 0;
 						TRect.top = rect.top + 1;
-						TRect.bottom = rect.top + (int)e.DispTextHt - 2;
+						TRect.bottom = rect.top + e.DispTextHt - 2;
 						if (LCount == 0) SumWidth = RRect.right - RRect.left;
 						else {
 							for (j = 0; j < count; j++)
@@ -661,7 +661,7 @@ namespace CalvoTia.TE
 				// picture, falling back to the parent if that frame is not a picture in use.
 				if ((e.TerFont[pict].anim != null) && ((e.TerFont[pict].anim.CurAnim) != 0))
 				{
-					cpict = (int)e.TerFont[pict].anim.CurAnim;
+					cpict = e.TerFont[pict].anim.CurAnim;
 					if (e.TerFont[cpict].InUse && ((e.TerFont[cpict].style & 128) != 0))
 					{
 						e.TerFont[cpict].CharWidth[24] = e.TerFont[pict].CharWidth[24];
@@ -671,7 +671,7 @@ namespace CalvoTia.TE
 						cpict = pict;
 				}
 				var width = (int)e.TerFont[cpict].CharWidth[24];
-				var height = (int)e.TerFont[cpict].height;
+				var height = e.TerFont[cpict].height;
 				// In a rotated frame the picture's rectangle is rotated and its top-left taken as
 				// the smaller coordinates.
 				if (e.ScrFrameAngle != 0)
@@ -680,8 +680,8 @@ namespace CalvoTia.TE
 					nrect = new RECT();
 					SetRect(out nrect, CurX, CurY, CurX + width, CurY + height);
 					FrameRotateRect(ref nrect, e.CurFrame);
-					CurX = ((int)(nrect.left) < (int)(nrect.right)) ? (int)nrect.left : (int)nrect.right;
-					CurY = ((int)(nrect.top) < (int)(nrect.bottom)) ? (int)nrect.top : (int)nrect.bottom;
+					CurX = (nrect.left < nrect.right) ? nrect.left : nrect.right;
+					CurY = (nrect.top < nrect.bottom) ? nrect.top : nrect.bottom;
 				}
 				PictOut(gr, CurX, CurY, width, height, cpict, count, LineNo, true);
 			}
@@ -702,14 +702,14 @@ namespace CalvoTia.TE
 			}
 			var x = e.TotalPendPicts;
 			int width = (int)e.TerFont[pict].CharWidth[24];
-			int height = (int)e.TerFont[pict].height;
+			int height = e.TerFont[pict].height;
 			if (e.ScrFrameAngle != 0)
 			{
 				RECT nrect = new RECT();
 				SetRect(out nrect, CurX, CurY, CurX + width, CurY + height);
 				FrameRotateRect(ref nrect, e.CurFrame);
-				CurX = ((int)(nrect.left) < (int)(nrect.right)) ? (int)nrect.left : (int)nrect.right;
-				CurY = ((int)(nrect.top) < (int)(nrect.bottom)) ? (int)nrect.top : (int)nrect.bottom;
+				CurX = (nrect.left < nrect.right) ? nrect.left : nrect.right;
+				CurY = (nrect.top < nrect.bottom) ? nrect.top : nrect.bottom;
 			}
 			e.PendPict[x].x = CurX;
 			e.PendPict[x].y = CurY;
