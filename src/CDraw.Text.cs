@@ -15,7 +15,7 @@ namespace CalvoTia.TE
 			RECT WRect = new RECT();
 			int i, maxx;
 			int j, startch, x;
-			int z, BaseHeightAdj;
+			int FramePos, BaseHeightAdj;
 			ushort[] TempBuf;
 			ushort OldFmt = 0;
 			ushort NewFmt;
@@ -32,7 +32,7 @@ namespace CalvoTia.TE
 				maxx = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].ScrWidth;
 				if (maxx > e.TerWinOrgX + e.TerWinWidth) maxx = e.TerWinOrgX + e.TerWinWidth;
 			}
-			bool hdc = (e.ScrFrameAngle > 0);
+			bool rotated = (e.ScrFrameAngle > 0);
 			bool rtlseg;
 			int mincol;
 			if (e.ScrRtl && e.pScrSeg != null)
@@ -51,21 +51,21 @@ namespace CalvoTia.TE
 			}
 			WRect.top = RowUnits;
 			WRect.bottom = WRect.top + height + e.SpaceBef + e.SpaceAft;
-			int HWidth = WRect.bottom - WRect.top;
+			int RectHeight = WRect.bottom - WRect.top;
 			RowUnits += e.SpaceBef;
 			int l = e.text[line].len;
 			if (count > 0)
 			{
 				// Text wholly past the right edge is skipped unless the frame is rotated, where x
 				// is not a horizontal screen coordinate.
-				if (e.NextX > maxx && !hdc) return true;
+				if (e.NextX > maxx && !rotated) return true;
 				if (!NonUniFmt && e.text[line].fmt == null && !e.ExpandLineFmt)
 				{
 					NewFmt = e.text[line].UniFmt;
 					NewStyle = e.TerFont[NewFmt].style;
 					SetFont(gr, NewFmt, area);
 					BaseHeightAdj = e.TerFont[NewFmt].BaseHeightAdj;
-					if (e.NextX < maxx || hdc)
+					if (e.NextX < maxx || rotated)
 					{
 						WRect.left = x = e.NextX;
 						for (j = 0; j < count; j++) e.NextX += e.pLineCharWidth[col + j];
@@ -97,7 +97,7 @@ namespace CalvoTia.TE
 					startch = 0;
 					if (!NonUniFmt && e.text[line].tabw != null && (e.text[line].tabw.type & 1024) != 0 &&
 						e.text[line].tabw.FrameCharPos == col && col == 0)
-						WriteFrameSpace(gr, line, WRect.top, HWidth);
+						WriteFrameSpace(gr, line, WRect.top, RectHeight);
 					i = 1;
 					// When the previous run overhangs into this one and this run does not, a
 					// leading space is skipped and its width added, so the overhang is not
@@ -116,9 +116,9 @@ namespace CalvoTia.TE
 					while (i <= count)
 					{
 						if (!NonUniFmt && e.text[line].tabw != null && (e.text[line].tabw.type & 1024) != 0)
-							z = e.text[line].tabw.FrameCharPos;
+							FramePos = e.text[line].tabw.FrameCharPos;
 						else
-							z = -1;
+							FramePos = -1;
 						bool DoneFrame = !NonUniFmt && e.text[line].tabw != null && e.text[line].tabw.CharFlagsLen > 0;
 						char ch = i < count ? ptr[i] : (char)0;
 						// A run ends at a format change, a tab, marker characters, a shown space,
@@ -126,7 +126,7 @@ namespace CalvoTia.TE
 						// because each of these must be drawn separately.
 						if ((i == count) || TempBuf[i] != NewFmt || ch == '\t' || ch == 6 || ch == 28 || ptr[i] == 4 || 
 							(ch == ' ' && e.ShowParaMark && (e.TerFlags5 & 32768) == 0) ||
-							(!e.TerArg.PageMode && ch == 20) || (z == col + i) || (e.ScrRtl && rtlseg && (ptr[i - 1] == ' ' || ch == ' ')) ||
+							(!e.TerArg.PageMode && ch == 20) || (FramePos == col + i) || (e.ScrRtl && rtlseg && (ptr[i - 1] == ' ' || ch == ' ')) ||
 							(DoneFrame && col + i - 1 > 0 && ((e.text[line].tabw.CharFlags[col + i - 1] & 2) != 0)) ||
 							(col + i >= mincol))
 						{
@@ -136,12 +136,12 @@ namespace CalvoTia.TE
 							// here, and the rest of the run from startch is drawn as text.
 							if (ptr[startch] == '\t' && !HiddenText(TempBuf[startch]))
 							{
-								WriteTab(gr, line, y, WRect.top, HWidth, BaseHeight + e.SpaceBef, TempWidth[startch]);
+								WriteTab(gr, line, y, WRect.top, RectHeight, BaseHeight + e.SpaceBef, TempWidth[startch]);
 								startch++;
 							}
 							else if (e.ShowParaMark && ptr[startch] == ' ' && !HiddenText(TempBuf[startch]) && (e.TerFlags5 & 32768) == 0)
 							{
-								WriteSpace(gr, line, y, WRect.top, HWidth, BaseHeight + e.SpaceBef, TempWidth[startch]);
+								WriteSpace(gr, line, y, WRect.top, RectHeight, BaseHeight + e.SpaceBef, TempWidth[startch]);
 								startch++;
 							}
 							else if ((ptr[startch] == 6 || ptr[startch] == 28) && !e.ShowParaMark)
@@ -155,7 +155,7 @@ namespace CalvoTia.TE
 							e.ShowPageBreak = startch < count && ptr[startch] == 12 && e.CurLine == line;
 							// i > startch guards against an empty run after the leading special
 							// character was consumed.
-							if ((e.NextX < maxx || hdc) && i > startch)  
+							if ((e.NextX < maxx || rotated) && i > startch)  
 							{
 								WRect.left = x = e.NextX;
 								for (j = 0; j < i - startch; j++) e.NextX += TempWidth[startch + j];
@@ -174,7 +174,7 @@ namespace CalvoTia.TE
 									e.CharBoxRight = true;
 								}
 								if (ToEOL && i == count && ((NewStyle & 4) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
-								WRect.right = (e.NextX <= maxx || hdc) ? e.NextX : maxx; 
+								WRect.right = (e.NextX <= maxx || rotated) ? e.NextX : maxx; 
 								y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 								if ((NewStyle & 128) != 0)
 									TerPictOut(gr, x, y + e.ScrYOffset, WRect, NewFmt, i - startch, line);
@@ -193,8 +193,8 @@ namespace CalvoTia.TE
 									}
 								}
 							}
-							if (z == col + i) 
-								WriteFrameSpace(gr, line, WRect.top, HWidth);
+							if (FramePos == col + i) 
+								WriteFrameSpace(gr, line, WRect.top, RectHeight);
 							if (i == count)
 							{
 								break;
@@ -259,9 +259,9 @@ namespace CalvoTia.TE
 			Color ar_temp3;
 			Pen pen;
 			RECT TRect, NRect, RRect;
-			bool TempPage1Line = false;
-			Color inset_sshadow_color;
-			Color inset_bg;
+			bool BreakMarker = false;
+			Color SaveForeColor;
+			Color SaveBackColor;
 			int BkMode;
 			int LCount = count;
 			int trailing = 0;
@@ -271,7 +271,7 @@ namespace CalvoTia.TE
 			if (count == 0) ptr = new char[0];
 			if (e.transparent == false) opt = 2;
 			if ((e.TerFlags2 & 32) != 0 && (e.transparent || e.ScrFrameAngle > 0 || e.ScrRtl)) flags2 = 0;
-			var PP = ((e.TerFlags4 & 256) != 0 || (e.TerOpFlags & 268435456) != 0) && (e.TerFont[e.CurFmtId].flags & 1024) != 0;
+			var WigglyLine = ((e.TerFlags4 & 256) != 0 || (e.TerOpFlags & 268435456) != 0) && (e.TerFont[e.CurFmtId].flags & 1024) != 0;
 			// A single page, column, section or header/footer break character is drawn as a
 			// full-width marker line instead of text.
 			if (count == 1)
@@ -283,7 +283,7 @@ namespace CalvoTia.TE
 						rect.right = e.NextX = e.frame[e.CurFrame].x + e.frame[e.CurFrame].width - 10;
 					else
 						rect.right = e.NextX = rect.left + e.TerWinWidth;
-					TempPage1Line = true;
+					BreakMarker = true;
 				}
 			}
 			if (rect.right < e.TerWinOrgX && e.ScrFrameAngle == 0 && !e.ScrRtl) return true;
@@ -295,7 +295,7 @@ namespace CalvoTia.TE
 			}
 			if (!HiddenText(e.CurFmtId) || count == 0)
 			{
-				var ScrLastFmt = e.OverhangFont;
+				var PrevOverhangFont = e.OverhangFont;
 				if ((e.TerFont[e.CurFmtId].flags & 1) != 0 && count > 0)
 					e.OverhangFont = e.CurFmtId;
 				else
@@ -307,9 +307,9 @@ namespace CalvoTia.TE
 					// When the previous run overhangs, this run starts after its extra width;
 					// otherwise a one-space gap is cleared first so the overhang has a clean
 					// background.
-					if (ScrLastFmt >= 0)
+					if (PrevOverhangFont >= 0)
 					{
-						rect.left = rect.left + LwrCharWidth(ScrLastFmt, true, 'W');
+						rect.left = rect.left + LwrCharWidth(PrevOverhangFont, true, 'W');
 						if (rect.left > rect.right) rect.left = rect.right;
 					}
 					else
@@ -321,7 +321,7 @@ namespace CalvoTia.TE
 					}
 				}
 			}
-			if (TempPage1Line)
+			if (BreakMarker)
 			{
 				OurExtTextOut(gr, x, y, opt, rect, null, 0, null);
 				y = rect.top + (rect.bottom - rect.top) / 2;
@@ -411,8 +411,8 @@ namespace CalvoTia.TE
 						ar_temp2 = e.ParaShading;
 						ar_temp3 = e.ParaBackColor;
 						BkMode = GetBkMode(gr);
-						inset_sshadow_color = e.CurForeColor;
-						inset_bg = e.CurBackColor;
+						SaveForeColor = e.CurForeColor;
+						SaveBackColor = e.CurBackColor;
 						TRect = NRect;
 						TRect.top = TRect.top + e.ParaSpcBef;
 						TRect.bottom = NRect.top + e.SpaceBef;
@@ -425,15 +425,15 @@ namespace CalvoTia.TE
 						SetColor(gr, 'T', 0);
 						SetBkMode(gr, 2);
 						OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, null, 0, null);
-						if (inset_sshadow_color != e.CurForeColor)
+						if (SaveForeColor != e.CurForeColor)
 						{
-							SetTextColor(gr, inset_sshadow_color);
-							e.CurForeColor = inset_sshadow_color;
+							SetTextColor(gr, SaveForeColor);
+							e.CurForeColor = SaveForeColor;
 						}
-						if (inset_bg != e.CurBackColor)
+						if (SaveBackColor != e.CurBackColor)
 						{
-							SetBkColor(gr, inset_bg);
-							e.CurBackColor = inset_bg;
+							SetBkColor(gr, SaveBackColor);
+							e.CurBackColor = SaveBackColor;
 						}
 						SetBkMode(gr, BkMode);
 					}
@@ -472,7 +472,7 @@ namespace CalvoTia.TE
 				// Underline, double underline and strike-through are drawn in two passes: pass 0
 				// for underline or spell-check squiggle, pass 1 for double strike-through.
 				if ((style & 524545) != 0
-					&& (style & 48) == 0 || ((TempStyle & 1) != 0) || PP)
+					&& (style & 48) == 0 || ((TempStyle & 1) != 0) || WigglyLine)
 				{
 					if (count > 0)
 					{
@@ -488,13 +488,13 @@ namespace CalvoTia.TE
 								dash = ((TempStyle & 1) != 0 && ((DLineStyle & 257) != 0)) ? DashStyle.Dot : DashStyle.Solid;
 								color = GetTextColor(gr);
 								if (e.TerFont[e.CurFmtId].UlineColor != tc.CLR_AUTO) color = e.TerFont[e.CurFmtId].UlineColor;
-								if (PP)
+								if (WigglyLine)
 								{
-									Color wright = IsSameColor(e.TerFont[e.CurFmtId].WlineColor, tc.CLR_AUTO) ? Color.Red : e.TerFont[e.CurFmtId].WlineColor;
-									if (!IsSameColor(e.CurBackColor, wright))
-										color = wright;
+									Color WigglyColor = IsSameColor(e.TerFont[e.CurFmtId].WlineColor, tc.CLR_AUTO) ? Color.Red : e.TerFont[e.CurFmtId].WlineColor;
+									if (!IsSameColor(e.CurBackColor, WigglyColor))
+										color = WigglyColor;
 								}
-								if (DLineStyle == 0 && !PP) continue;
+								if (DLineStyle == 0 && !WigglyLine) continue;
 							}
 							else
 							{
@@ -509,7 +509,7 @@ namespace CalvoTia.TE
 							pen = new Pen(color, thick);
 							if (pen != null)
 							{
-								int DShadow = ((DLineStyle & 1) == 0 && !PP) ? 0 : 1;
+								int DShadow = ((DLineStyle & 1) == 0 && !WigglyLine) ? 0 : 1;
 								int SumWidth = 0;
 								pen.DashStyle = dash;
 								if (LCount == 0) SumWidth = RRect.right - RRect.left;
@@ -522,7 +522,7 @@ namespace CalvoTia.TE
 									z = y + e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
 								else
 									z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
-								if (PP)
+								if (WigglyLine)
 									DrawWigglyLine(gr, RRect.left, z + 1, RRect.left + SumWidth, z + 1, color);
 								else if ((DLineStyle & 256) != 0)
 								{
@@ -594,16 +594,16 @@ namespace CalvoTia.TE
 			bool show = true;
 			bool UseOffscreen = false;
 			if (HiddenText(pict)) return true;
-			bool FormFieldTemp = (e.TerFont[pict].FrameType == 0 || (e.TerOpFlags & 512) != 0);
+			bool InLinePict = (e.TerFont[pict].FrameType == 0 || (e.TerOpFlags & 512) != 0);
 			// Pictures inside a paragraph frame with flags2 128 are positioned like in-line form
 			// fields.
-			if (!FormFieldTemp && e.TerFont[pict].ParaFID > 0)
+			if (!InLinePict && e.TerFont[pict].ParaFID > 0)
 			{
 				int pfrm = e.TerFont[pict].ParaFID;
 				if ((e.ParaFrame[pfrm].flags2 & 128) != 0)
-					FormFieldTemp = true;
+					InLinePict = true;
 			}
-			if (FormFieldTemp)
+			if (InLinePict)
 			{
 				// The picture's position is stored relative to the window origin, mirrored first
 				// for right-to-left text.
@@ -700,7 +700,7 @@ namespace CalvoTia.TE
 				e.MaxPendPicts += 10;
 				e.PendPict = ReAlloc(e.PendPict, e.MaxPendPicts);
 			}
-			var x = e.TotalPendPicts;
+			var n = e.TotalPendPicts;
 			int width = (int)e.TerFont[pict].CharWidth[24];
 			int height = e.TerFont[pict].height;
 			if (e.ScrFrameAngle != 0)
@@ -711,13 +711,13 @@ namespace CalvoTia.TE
 				CurX = (nrect.left < nrect.right) ? nrect.left : nrect.right;
 				CurY = (nrect.top < nrect.bottom) ? nrect.top : nrect.bottom;
 			}
-			e.PendPict[x].x = CurX;
-			e.PendPict[x].y = CurY;
-			e.PendPict[x].width = width;
-			e.PendPict[x].height = height;
-			e.PendPict[x].pict = pict;
-			e.PendPict[x].count = count;
-			e.PendPict[x].LineNo = LineNo;
+			e.PendPict[n].x = CurX;
+			e.PendPict[n].y = CurY;
+			e.PendPict[n].width = width;
+			e.PendPict[n].height = height;
+			e.PendPict[n].pict = pict;
+			e.PendPict[n].count = count;
+			e.PendPict[n].LineNo = LineNo;
 			e.TotalPendPicts++;
 			return true;
 		}
