@@ -342,14 +342,14 @@ internal partial class CDraw : COp {
   }
 
   internal bool AdjustHilight() {
-     int HdrLineNo;
+     int pfmt;
     if(e.HilightType == 2 && !e.PictureClicked) {
       // The start row is checked against TotalLines after the table adjustment because that
       // adjustment may change the block.
       if(AdjustBlockForTable(true)) PaintTer();
       if(e.HilightBegRow >= e.TotalLines) return true;
-      HdrLineNo = e.text[e.HilightBegRow].pfmt;
-      if(True(e.PfmtId[HdrLineNo].flags & PAGE_HDR_FTR)
+      pfmt = e.text[e.HilightBegRow].pfmt;
+      if(True(e.PfmtId[pfmt].flags & PAGE_HDR_FTR)
       && !AllSelected()) {
         int i;
         // A selection starting in a header or footer is cut off at the first row flagged as a
@@ -369,7 +369,7 @@ internal partial class CDraw : COp {
   }
 
   internal bool TerSetCharHilight() {
-    bool keydown;
+    bool ShiftDown;
     KillHilightTimer();
     if(e.PictureClicked)
       e.HilightType = 0;
@@ -377,8 +377,8 @@ internal partial class CDraw : COp {
       return true;
     // Shift held means keyboard movement extends the hilight, starting a new one at the caret if
     // none is active; without Shift an active hilight is dropped.
-    keydown = True(GetKeyState(VK_SHIFT) & 0x8000);
-    if(keydown) {
+    ShiftDown = True(GetKeyState(VK_SHIFT) & 0x8000);
+    if(ShiftDown) {
       if(e.HilightType != 2) {
         e.HilightType = 2;
         e.HilightEndRow = e.HilightBegRow = e.CurLine;
@@ -526,15 +526,15 @@ internal partial class CDraw : COp {
 
   internal bool SetMouseStopTimer(int lParam) {
     e.MouseX = (Int16)LOWORD(lParam);
-    int tsx = e.MouseX;
+    int x = e.MouseX;
     e.MouseY = (Int16)HIWORD(lParam);
-    int tsy = e.MouseY;
+    int y = e.MouseY;
     // A repeated report at the same pixel while the timer runs is ignored, so resting the mouse
     // does not keep restarting the 500 ms delay.
-    if(e.MouseStopTimerOn && tsx == e.MouseStopX && tsy == e.MouseStopY)
+    if(e.MouseStopTimerOn && x == e.MouseStopX && y == e.MouseStopY)
       return true;
-    e.MouseStopX = tsx;
-    e.MouseStopY = tsy;
+    e.MouseStopX = x;
+    e.MouseStopY = y;
     TerMousePos(lParam,true);
     if(e.MouseStopTimerOn
     && e.MouseLine == e.MouseStopLine
@@ -593,13 +593,13 @@ internal partial class CDraw : COp {
     string[] p = new string[10];
     if(e.InPrintPreview) return true;
     nLen = text.Length;
-    int Lin = 0;
+    int LineStart = 0;
     // Text is split on newlines into at most 10 lines; extra lines are dropped.
     for(i=0; i<=nLen; i++) {
       if(i==nLen || text[i]=='\n') {
-        p[Lines] = text.Substring(Lin,i-Lin);
+        p[Lines] = text.Substring(LineStart,i-LineStart);
         ++Lines;
-        Lin = i+1;
+        LineStart = i+1;
         if(Lines >= 10) break;
       }
     }
