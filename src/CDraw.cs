@@ -10,21 +10,21 @@ internal partial class CDraw : COp
 internal CDraw(Tern tern) : base(tern) { }
 internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   {
-  int left,n,i,j,x,y,temp,width,pfmt,fmt,space,space2,first,height,SpaceBef,SpaceAft,ParaSpaceBef,ParaSpaceAft;
+  int left,n,i,j,x,y,temp,width,pfmt,fmt,space,space2,first,LastLine,SpaceBef,SpaceAft,ParaSpaceBef,ParaSpaceAft;
   int HilightBegRow2=0,HilightEndRow2=0,HilightBegCol2=0,HilightEndCol2=0,tmp1,tmp2,q;
   int bottom,TextX,BaseHeight,FontHeight,SegCount;
   char []c;
   RECT r=new RECT();
-  int cell,MinLevel,MinCell=(-1),MaxCell=(-1),SaveType,shading,isfirst;
+  int cell,MinLevel,MinCell=(-1),MaxCell=(-1),SaveType,shading,CellFirstLine;
   bool ClearFlag=false;
   Color cr,bkcolor;
   char PaintStatus,LastChar;
-  bool cl=false,SaveParaComplete=false,OneCellHilight=false,TableHilight=false;
-  bool NeedClear,NonHorz;
+  bool PartialLine=false,SaveParaComplete=false,OneCellHilight=false,TableHilight=false;
+  bool NeedNewFont,NonHorz;
   bool draw;
   string str;
   int cellfmtptr;
-  bool FrameBorder=false,ClearSpace=false,BorderOutside=false;
+  bool FrameBorder=false,ClearSpace=false,RightAlign=false;
   
   dm("PaintRows");
   SaveType=e.HilightType;
@@ -48,10 +48,10 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
   if (bottom > e.frame[e.CurFrame].y+e.frame[e.CurFrame].height) bottom=e.frame[e.CurFrame].y+e.frame[e.CurFrame].height;
   
   // Compute the last line of the page
-  height=e.frame[e.CurFrame].PageLastLine;
+  LastLine=e.frame[e.CurFrame].PageLastLine;
   // When the page's last line has LineInfo flag 32, it is not painted, unless it is also the
   // page's first line.
-  if (height<e.TotalLines && LineInfo(height,32) && height>e.frame[e.CurFrame].PageFirstLine) height--;
+  if (LastLine<e.TotalLines && LineInfo(LastLine,32) && LastLine>e.frame[e.CurFrame].PageFirstLine) LastLine--;
 
   e.FrameCellId=e.frame[e.CurFrame].CellId;
   e.FrameRowId=e.frame[e.CurFrame].RowId;
@@ -74,7 +74,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
         ClearSpace=true;
         // A zero-size frame whose only line is a header or footer paragraph still paints its rows,
         // so the header or footer is not lost.
-        if (e.frame[e.CurFrame].PageFirstLine==height && height>=0 && height<e.TotalLines && True(e.PfmtId[e.text[height].pfmt].flags & PAGE_HDR_FTR))
+        if (e.frame[e.CurFrame].PageFirstLine==LastLine && LastLine>=0 && LastLine<e.TotalLines && True(e.PfmtId[e.text[LastLine].pfmt].flags & PAGE_HDR_FTR))
               ClearSpace=false;
         if (ClearSpace) goto FrameBorderPaint;
         }
@@ -138,13 +138,13 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
         
         // Check if the page border color is needed
         cellfmtptr=e.frame[e.CurFrame].CellId;
-        isfirst=e.cell[cellfmtptr].FirstLine;
+        CellFirstLine=e.cell[cellfmtptr].FirstLine;
         // The page border color replaces the frame background only while this clear runs. It is
         // put back right after the clear.
         if (True(e.frame[e.CurFrame].flags & FRAME_BORDER) && (False(e.BkPictId) || False(e.TerFlags2 & 16))) FrameBorder=true;
         
         // Check if a full table cell must be hilighted
-        if (cellfmtptr>0 && True(e.frame[e.CurFrame].flags1 & 1) && e.HilightType!=0 && !OneCellHilight && isfirst>=HilightBegRow2 && isfirst<=HilightEndRow2 && LineSelected(isfirst))
+        if (cellfmtptr>0 && True(e.frame[e.CurFrame].flags1 & 1) && e.HilightType!=0 && !OneCellHilight && CellFirstLine>=HilightBegRow2 && CellFirstLine<=HilightEndRow2 && LineSelected(CellFirstLine))
              e.FullCellHilight=true;
         
         // FrameBkColor is swapped in here and restored below, so later rows keep the normal
@@ -222,7 +222,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
    e.ParaBoxSpace=20;
     
    // Handle empty lines at the end
-   if (i>height || i>=e.TotalLines)
+   if (i>LastLine || i>=e.TotalLines)
          { 
          // Clear the last line
          if (!e.TerArg.PageMode) e.WinHeight=n;
@@ -294,19 +294,19 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
         if (shading>0 || bkcolor!=tc.CLR_WHITE) SaveParaComplete=true; else SaveParaComplete=false;
           
         // Check if right justification
-        BorderOutside=false;
+        RightAlign=false;
         // On an RTL line with flag 256, alignment is applied unless paragraph flag bits 2050 or
         // TerFlags6 bit 1073741824 are set.
         if (e.ScrRtl && True(e.text[i].flags2 & 256))
            {  
-           BorderOutside=true;
-           if (True(width & 2050)) BorderOutside=false;
-           if (True(e.TerFlags6 & 1073741824)) BorderOutside=false;
+           RightAlign=true;
+           if (True(width & 2050)) RightAlign=false;
+           if (True(e.TerFlags6 & 1073741824)) RightAlign=false;
            }
         else if (True(width & 2))   
-           BorderOutside=true;
+           RightAlign=true;
           
-        if (True(width & 1) || BorderOutside)
+        if (True(width & 1) || RightAlign)
            {
            // Check if the line can be aligned
            draw = (!LineInfo(i,1024) && False(e.text[i].flags & 536870912));
@@ -393,7 +393,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
     if (e.RowY[e.frame[e.CurFrame].RowOffset + n+1]>(e.TerWinOrgY+e.TerWinHeight) && n!=0 && e.ScrFrameAngle==0)
       {
       // Allow one partial line when a quarter inch or more remains
-      if (bottom-e.RowY[e.frame[e.CurFrame].RowOffset + n]>e.ScrResY/4 && !cl) cl=true;
+      if (bottom-e.RowY[e.frame[e.CurFrame].RowOffset + n]>e.ScrResY/4 && !PartialLine) PartialLine=true;
       else
         {
         if (!e.TerArg.PageMode) e.WinHeight=n+1;
@@ -553,7 +553,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
             fmt=e.TempCfmt[j-1];
             str="Arial";
             FontHeight=e.TerFont[fmt].TwipsSize/20;
-            NeedClear=false;
+            NeedNewFont=false;
             if (draw)
               {
               if (c[j-1]==e.ParaChar && True(e.TerFlags2 & 4194304))
@@ -565,11 +565,11 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
                   str="Symbol";
                   if (FontHeight>3) FontHeight-=3;
                   }
-              NeedClear=true;
+              NeedNewFont=true;
               }
             else if (e.TerFont[fmt].CharSet > 2)
-              NeedClear=true;
-            if (NeedClear)
+              NeedNewFont=true;
+            if (NeedNewFont)
                    e.TempCfmt[j-1]=(ushort)GetNewFont(gr,fmt,str,FontHeight*20,0,e.TerFont[fmt].TextColor,e.TerFont[fmt].TextBkColor,
                                      e.TerFont[fmt].UlineColor,0,0,0,1,0,0,0,0,null,0,1,0,e.TerFont[fmt].TextAngle);
             }
