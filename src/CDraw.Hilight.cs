@@ -136,7 +136,7 @@ internal partial class CDraw : COp {
         ScrollText();
         e.PaintEnabled = true;
         e.MouseLine = e.CurLine;
-        if(False(e.text[e.CurLine].flags2 & 32))
+        if(False(e.text[e.CurLine].flags2 & PFLAG_RTL_CONTEXT))
           e.MouseCol = e.CurCol;
         HilightBegUpdated = true;
       }
@@ -181,7 +181,7 @@ internal partial class CDraw : COp {
       && (e.HilightEndCol > e.HilightBegCol
       || e.HilightEndCol == e.HilightBegCol
       && e.MouseX > MouseX
-      && False(e.text[e.MouseLine].flags2 & 32)))
+      && False(e.text[e.MouseLine].flags2 & PFLAG_RTL_CONTEXT)))
       {
         HilightCol++;
         if(e.TerArg.WordWrap && HilightCol >= e.text[e.MouseLine].len)

@@ -71,7 +71,7 @@ namespace CalvoTia.TE
 						for (j = 0; j < count; j++) e.NextX += e.pLineCharWidth[col + j];
 						// An overhanging (flags 1) run that is not itself marked gets one 'W'
 						// width added at end of line so the slanted glyphs are not clipped.
-						if (ToEOL && ((NewStyle & 4) != 0) && ((e.TerFont[NewFmt].flags & 1) == 0)) e.NextX += LwrCharWidth(NewFmt, true, 'W');
+						if (ToEOL && ((NewStyle & STYLE_ITAL) != 0) && ((e.TerFont[NewFmt].flags & 1) == 0)) e.NextX += LwrCharWidth(NewFmt, true, 'W');
 						WRect.right = (e.NextX <= maxx) ? e.NextX : maxx;
 						if ((NewStyle & 128) != 0)
 							TerPictOut(gr, x, RowUnits, WRect, NewFmt, count, line);
@@ -173,7 +173,7 @@ namespace CalvoTia.TE
 								{
 									e.CharBoxRight = true;
 								}
-								if (ToEOL && i == count && ((NewStyle & 4) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
+								if (ToEOL && i == count && ((NewStyle & STYLE_ITAL) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
 								WRect.right = (e.NextX <= maxx || rotated) ? e.NextX : maxx; 
 								y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 								if ((NewStyle & 128) != 0)
@@ -452,7 +452,7 @@ namespace CalvoTia.TE
 					DrawShadowLine(gr, rect.left, y + 1 + e.SpaceBef, rect.right, y + 1 + e.SpaceBef, e.PagePen, null);
 				if ((e.TextBorder & 2) != 0)
 					DrawShadowLine(gr, rect.left, rect.bottom - 1 - e.SpaceAft, rect.right, rect.bottom - 1 - e.SpaceAft, e.PagePen, null);
-				if (count > 0 && ((style & 64) != 0 || (((style & 2048) != 0) && (e.TerOpFlags & 1024) == 0 )))
+				if (count > 0 && ((style & STYLE_HIDDEN) != 0 || (((style & 2048) != 0) && (e.TerOpFlags & 1024) == 0 )))
 				{
 					pen = new Pen(GetTextColor(gr));
 					if (pen != null)
@@ -472,7 +472,7 @@ namespace CalvoTia.TE
 				// Underline, double underline and strike-through are drawn in two passes: pass 0
 				// for underline or spell-check squiggle, pass 1 for double strike-through.
 				if ((style & 524545) != 0
-					&& (style & 48) == 0 || ((TempStyle & 1) != 0) || WigglyLine)
+					&& (style & (STYLE_SUPER | STYLE_SUB)) == 0 || ((TempStyle & 1) != 0) || WigglyLine)
 				{
 					if (count > 0)
 					{

@@ -203,7 +203,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
    e.SpaceBef=e.SpaceAft=e.ScrYOffset=e.ParaSpcBef=e.ParaSpcAft=0;
    e.ShadeEnd=e.ShadeBegin=e.bullet=e.CharBoxRight=e.CharBoxLeft=false;
    e.ExpandLineFmt=false;
-   e.ScrRtl = (i>=0 && i<e.TotalLines && True(e.text[i].flags2 & 32));
+   e.ScrRtl = (i>=0 && i<e.TotalLines && True(e.text[i].flags2 & PFLAG_RTL_CONTEXT));
    e.CurScrSeg=0;
    e.TotalScrSeg=0;
    NonHorz = (e.ScrRtl || e.ScrFrameAngle>0);
@@ -300,13 +300,13 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
         if (e.ScrRtl && True(e.text[i].flags2 & 256))
            {  
            RightAlign=true;
-           if (True(width & 2050)) RightAlign=false;
+           if (True(width & (PARA_ALIGN_LEFT | PARA_ALIGN_RIGHT))) RightAlign=false;
            if (True(e.TerFlags6 & 1073741824)) RightAlign=false;
            }
-        else if (True(width & 2))   
+        else if (True(width & PARA_ALIGN_RIGHT))   
            RightAlign=true;
           
-        if (True(width & 1) || RightAlign)
+        if (True(width & PARA_ALIGN_CENTER) || RightAlign)
            {
            // Check if the line can be aligned
            draw = (!LineInfo(i,1024) && False(e.text[i].flags & 536870912));
@@ -329,7 +329,7 @@ internal void PaintRows(Graphics gr, int FirstRow, int LastRow)
                            -GetLineWidth2(i,true,false,true)-tmp1;
               if (space2>0)
                   {
-                  if (True(e.PfmtId[pfmt].flags & 1))
+                  if (True(e.PfmtId[pfmt].flags & PARA_ALIGN_CENTER))
                         e.RowX[e.frame[e.CurFrame].RowOffset + n]=e.RowX[e.frame[e.CurFrame].RowOffset + n] + space2/2;
                     
                   else // Right align by just adding the spaces
