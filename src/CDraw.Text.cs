@@ -255,8 +255,6 @@ namespace CalvoTia.TE
 			int j, z;
 			int opt = 0;
 			int flags2 = 4;
-			int ar_temp2;
-			Color ar_temp3;
 			Pen pen;
 			RECT TRect, NRect, RRect;
 			bool BreakMarker = false;
@@ -408,8 +406,6 @@ namespace CalvoTia.TE
 					OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, Temp, count, tempwidth);
 					if (e.BkPictId == 0 )
 					{
-						ar_temp2 = e.ParaShading;
-						ar_temp3 = e.ParaBackColor;
 						BkMode = GetBkMode(gr);
 						SaveForeColor = e.CurForeColor;
 						SaveBackColor = e.CurBackColor;
@@ -462,7 +458,6 @@ namespace CalvoTia.TE
 						else
 							z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
 						pen.DashStyle = DashStyle.Dot;
-						ar_temp2 = e.TerFont[e.CurFmtId].BaseHeight;
 						DrawShadowLine(gr, RRect.left, z + 2, RRect.right, z + 2, pen, null);
 						pen.Dispose();
 					}
@@ -509,7 +504,6 @@ namespace CalvoTia.TE
 							pen = new Pen(color, thick);
 							if (pen != null)
 							{
-								int DShadow = ((DLineStyle & 1) == 0 && !WigglyLine) ? 0 : 1;
 								int SumWidth = 0;
 								pen.DashStyle = dash;
 								if (LCount == 0) SumWidth = RRect.right - RRect.left;
@@ -573,7 +567,6 @@ namespace CalvoTia.TE
 						// overlap it.
 						if (TRect.bottom > rect.bottom - 2)
 							TRect.bottom = rect.bottom - 2;
-						ar_temp2 = e.TerFont[e.CurFmtId].BaseHeight;
 						DrawShadowLine(gr, TRect.left, TRect.top, TRect.right, TRect.top, pen, null);
 						DrawShadowLine(gr, TRect.left, TRect.bottom, TRect.right, TRect.bottom, pen, null);
 						if (e.CharBoxLeft)
