@@ -9,7 +9,7 @@ namespace CalvoTia.TE
 {
 	internal partial class CDraw : CalvoTia.TE.COp
 	{
-		internal bool DisplayText(System.Drawing.Graphics gr, int col, int RowUnits,
+		internal bool DisplayText(System.Drawing.Graphics gr, int col, int RowY,
 			int height, int BaseHeight, char[] ptr, int count, int line, bool ToEOL, char area)
 		{
 			RECT WRect = new RECT();
@@ -49,10 +49,10 @@ namespace CalvoTia.TE
 				// left-to-right text.
 				mincol = 9999;
 			}
-			WRect.top = RowUnits;
+			WRect.top = RowY;
 			WRect.bottom = WRect.top + height + e.SpaceBef + e.SpaceAft;
 			int RectHeight = WRect.bottom - WRect.top;
-			RowUnits += e.SpaceBef;
+			RowY += e.SpaceBef;
 			int l = e.text[line].len;
 			if (count > 0)
 			{
@@ -74,9 +74,9 @@ namespace CalvoTia.TE
 						if (ToEOL && ((NewStyle & STYLE_ITAL) != 0) && ((e.TerFont[NewFmt].flags & 1) == 0)) e.NextX += LwrCharWidth(NewFmt, true, 'W');
 						WRect.right = (e.NextX <= maxx) ? e.NextX : maxx;
 						if ((NewStyle & 128) != 0)
-							TerPictOut(gr, x, RowUnits, WRect, NewFmt, count, line);
+							TerPictOut(gr, x, RowY, WRect, NewFmt, count, line);
 						else
-							TerTextOut(gr, x, RowUnits + BaseHeightAdj, WRect, ptr, count, CopyArray(e.pLineCharWidth,col), BaseHeight);
+							TerTextOut(gr, x, RowY + BaseHeightAdj, WRect, ptr, count, CopyArray(e.pLineCharWidth,col), BaseHeight);
 					}
 					OldFmt = NewFmt;
 				}
@@ -131,7 +131,7 @@ namespace CalvoTia.TE
 							(col + i >= mincol))
 						{
 							SetFont(gr, NewFmt, area);
-							var y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
+							var y = RowY + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 							// A tab, shown space or skipped marker at the run start is consumed
 							// here, and the rest of the run from startch is drawn as text.
 							if (ptr[startch] == '\t' && !HiddenText(TempBuf[startch]))
@@ -175,7 +175,7 @@ namespace CalvoTia.TE
 								}
 								if (ToEOL && i == count && ((NewStyle & STYLE_ITAL) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
 								WRect.right = (e.NextX <= maxx || rotated) ? e.NextX : maxx; 
-								y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
+								y = RowY + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 								if ((NewStyle & 128) != 0)
 									TerPictOut(gr, x, y + e.ScrYOffset, WRect, NewFmt, i - startch, line);
 								else
