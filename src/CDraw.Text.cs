@@ -9,13 +9,13 @@ namespace CalvoTia.TE
 {
 	internal partial class CDraw : CalvoTia.TE.COp
 	{
-		internal bool DisplayText(System.Drawing.Graphics gr, int col, int RowUnits,
+		internal bool DisplayText(System.Drawing.Graphics gr, int col, int RowY,
 			int height, int BaseHeight, char[] ptr, int count, int line, bool ToEOL, char area)
 		{
 			RECT WRect = new RECT();
 			int i, maxx;
 			int j, startch, x;
-			int z, BaseHeightAdj;
+			int FramePos, BaseHeightAdj;
 			ushort[] TempBuf;
 			ushort OldFmt = 0;
 			ushort NewFmt;
@@ -30,9 +30,9 @@ namespace CalvoTia.TE
 			else
 			{
 				maxx = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].ScrWidth;
-				if (maxx > e.TerWinOrgX + (int)e.TerWinWidth) maxx = e.TerWinOrgX + (int)e.TerWinWidth;
+				if (maxx > e.TerWinOrgX + e.TerWinWidth) maxx = e.TerWinOrgX + e.TerWinWidth;
 			}
-			bool hdc = (e.ScrFrameAngle > 0);
+			bool rotated = (e.ScrFrameAngle > 0);
 			bool rtlseg;
 			int mincol;
 			if (e.ScrRtl && e.pScrSeg != null)
@@ -49,34 +49,34 @@ namespace CalvoTia.TE
 				// left-to-right text.
 				mincol = 9999;
 			}
-			WRect.top = RowUnits;
+			WRect.top = RowY;
 			WRect.bottom = WRect.top + height + e.SpaceBef + e.SpaceAft;
-			int HWidth = WRect.bottom - WRect.top;
-			RowUnits += e.SpaceBef;
+			int RectHeight = WRect.bottom - WRect.top;
+			RowY += e.SpaceBef;
 			int l = e.text[line].len;
 			if (count > 0)
 			{
 				// Text wholly past the right edge is skipped unless the frame is rotated, where x
 				// is not a horizontal screen coordinate.
-				if (e.NextX > maxx && !hdc) return true;
+				if (e.NextX > maxx && !rotated) return true;
 				if (!NonUniFmt && e.text[line].fmt == null && !e.ExpandLineFmt)
 				{
 					NewFmt = e.text[line].UniFmt;
 					NewStyle = e.TerFont[NewFmt].style;
 					SetFont(gr, NewFmt, area);
 					BaseHeightAdj = e.TerFont[NewFmt].BaseHeightAdj;
-					if (e.NextX < maxx || hdc)
+					if (e.NextX < maxx || rotated)
 					{
 						WRect.left = x = e.NextX;
 						for (j = 0; j < count; j++) e.NextX += e.pLineCharWidth[col + j];
 						// An overhanging (flags 1) run that is not itself marked gets one 'W'
 						// width added at end of line so the slanted glyphs are not clipped.
-						if (ToEOL && ((NewStyle & 4) != 0) && ((e.TerFont[NewFmt].flags & 1) == 0)) e.NextX += LwrCharWidth(NewFmt, true, 'W');
+						if (ToEOL && ((NewStyle & STYLE_ITAL) != 0) && ((e.TerFont[NewFmt].flags & 1) == 0)) e.NextX += LwrCharWidth(NewFmt, true, 'W');
 						WRect.right = (e.NextX <= maxx) ? e.NextX : maxx;
 						if ((NewStyle & 128) != 0)
-							TerPictOut(gr, x, RowUnits, WRect, NewFmt, count, line);
+							TerPictOut(gr, x, RowY, WRect, NewFmt, count, line);
 						else
-							TerTextOut(gr, x, RowUnits + BaseHeightAdj, WRect, ptr, count, CopyArray(e.pLineCharWidth,col), BaseHeight);
+							TerTextOut(gr, x, RowY + BaseHeightAdj, WRect, ptr, count, CopyArray(e.pLineCharWidth,col), BaseHeight);
 					}
 					OldFmt = NewFmt;
 				}
@@ -85,7 +85,7 @@ namespace CalvoTia.TE
 					// The run is split into format runs using per-character format ids; OldFmt
 					// starts as the format of the character just before this segment so a
 					// preceding overhang run can be detected.
-					if (col > 0) OldFmt = (ushort)e.TempCfmt[col - 1];
+					if (col > 0) OldFmt = e.TempCfmt[col - 1];
 					// TempBuf and TempWidth are views starting at col, so index 0 here is
 					// character col of the line and all indices below are relative to the segment.
 					TempBuf = CopyArray(e.TempCfmt,col);
@@ -97,7 +97,7 @@ namespace CalvoTia.TE
 					startch = 0;
 					if (!NonUniFmt && e.text[line].tabw != null && (e.text[line].tabw.type & 1024) != 0 &&
 						e.text[line].tabw.FrameCharPos == col && col == 0)
-						WriteFrameSpace(gr, line, WRect.top, HWidth);
+						WriteFrameSpace(gr, line, WRect.top, RectHeight);
 					i = 1;
 					// When the previous run overhangs into this one and this run does not, a
 					// leading space is skipped and its width added, so the overhang is not
@@ -116,9 +116,9 @@ namespace CalvoTia.TE
 					while (i <= count)
 					{
 						if (!NonUniFmt && e.text[line].tabw != null && (e.text[line].tabw.type & 1024) != 0)
-							z = e.text[line].tabw.FrameCharPos;
+							FramePos = e.text[line].tabw.FrameCharPos;
 						else
-							z = -1;
+							FramePos = -1;
 						bool DoneFrame = !NonUniFmt && e.text[line].tabw != null && e.text[line].tabw.CharFlagsLen > 0;
 						char ch = i < count ? ptr[i] : (char)0;
 						// A run ends at a format change, a tab, marker characters, a shown space,
@@ -126,22 +126,22 @@ namespace CalvoTia.TE
 						// because each of these must be drawn separately.
 						if ((i == count) || TempBuf[i] != NewFmt || ch == '\t' || ch == 6 || ch == 28 || ptr[i] == 4 || 
 							(ch == ' ' && e.ShowParaMark && (e.TerFlags5 & 32768) == 0) ||
-							(!e.TerArg.PageMode && ch == 20) || (z == col + i) || (e.ScrRtl && rtlseg && (ptr[i - 1] == ' ' || ch == ' ')) ||
+							(!e.TerArg.PageMode && ch == 20) || (FramePos == col + i) || (e.ScrRtl && rtlseg && (ptr[i - 1] == ' ' || ch == ' ')) ||
 							(DoneFrame && col + i - 1 > 0 && ((e.text[line].tabw.CharFlags[col + i - 1] & 2) != 0)) ||
 							(col + i >= mincol))
 						{
 							SetFont(gr, NewFmt, area);
-							var y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
+							var y = RowY + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 							// A tab, shown space or skipped marker at the run start is consumed
 							// here, and the rest of the run from startch is drawn as text.
 							if (ptr[startch] == '\t' && !HiddenText(TempBuf[startch]))
 							{
-								WriteTab(gr, line, y, WRect.top, HWidth, BaseHeight + e.SpaceBef, TempWidth[startch]);
+								WriteTab(gr, line, y, WRect.top, RectHeight, BaseHeight + e.SpaceBef, TempWidth[startch]);
 								startch++;
 							}
 							else if (e.ShowParaMark && ptr[startch] == ' ' && !HiddenText(TempBuf[startch]) && (e.TerFlags5 & 32768) == 0)
 							{
-								WriteSpace(gr, line, y, WRect.top, HWidth, BaseHeight + e.SpaceBef, TempWidth[startch]);
+								WriteSpace(gr, line, y, WRect.top, RectHeight, BaseHeight + e.SpaceBef, TempWidth[startch]);
 								startch++;
 							}
 							else if ((ptr[startch] == 6 || ptr[startch] == 28) && !e.ShowParaMark)
@@ -155,7 +155,7 @@ namespace CalvoTia.TE
 							e.ShowPageBreak = startch < count && ptr[startch] == 12 && e.CurLine == line;
 							// i > startch guards against an empty run after the leading special
 							// character was consumed.
-							if ((e.NextX < maxx || hdc) && i > startch)  
+							if ((e.NextX < maxx || rotated) && i > startch)  
 							{
 								WRect.left = x = e.NextX;
 								for (j = 0; j < i - startch; j++) e.NextX += TempWidth[startch + j];
@@ -165,7 +165,7 @@ namespace CalvoTia.TE
 									// Boxed characters start ExtraSpaceScrX to the right; the
 									// flags are reset after drawing so they apply to this run
 									// only.
-									x += (int)e.ExtraSpaceScrX;
+									x += e.ExtraSpaceScrX;
 									e.CharBoxLeft = true;
 								}
 								if (!NonUniFmt && e.text[line].tabw != null && col + i - 1 < e.text[line].tabw.CharFlagsLen
@@ -173,9 +173,9 @@ namespace CalvoTia.TE
 								{
 									e.CharBoxRight = true;
 								}
-								if (ToEOL && i == count && ((NewStyle & 4) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
-								WRect.right = (e.NextX <= maxx || hdc) ? e.NextX : maxx; 
-								y = RowUnits + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
+								if (ToEOL && i == count && ((NewStyle & STYLE_ITAL) != 0) && !LastOpFmt) e.NextX += LwrCharWidth(NewFmt, true, 'W');
+								WRect.right = (e.NextX <= maxx || rotated) ? e.NextX : maxx; 
+								y = RowY + BaseHeight - e.TerFont[NewFmt].BaseHeight + e.TerFont[NewFmt].BaseHeightAdj;
 								if ((NewStyle & 128) != 0)
 									TerPictOut(gr, x, y + e.ScrYOffset, WRect, NewFmt, i - startch, line);
 								else
@@ -193,8 +193,8 @@ namespace CalvoTia.TE
 									}
 								}
 							}
-							if (z == col + i) 
-								WriteFrameSpace(gr, line, WRect.top, HWidth);
+							if (FramePos == col + i) 
+								WriteFrameSpace(gr, line, WRect.top, RectHeight);
 							if (i == count)
 							{
 								break;
@@ -235,7 +235,7 @@ namespace CalvoTia.TE
 				WRect.right = maxx;
 				// At the window's right edge the rectangle is widened by one pixel so the last
 				// column is painted too.
-				if (WRect.right == e.TerWinOrgX + (int)e.TerWinWidth) WRect.right++;
+				if (WRect.right == e.TerWinOrgX + e.TerWinWidth) WRect.right++;
 				rtlsav = false;
 				if (rtlseg)
 				{
@@ -255,13 +255,11 @@ namespace CalvoTia.TE
 			int j, z;
 			int opt = 0;
 			int flags2 = 4;
-			int ar_temp2;
-			Color ar_temp3;
 			Pen pen;
 			RECT TRect, NRect, RRect;
-			bool TempPage1Line = false;
-			Color inset_sshadow_color;
-			Color inset_bg;
+			bool BreakMarker = false;
+			Color SaveForeColor;
+			Color SaveBackColor;
 			int BkMode;
 			int LCount = count;
 			int trailing = 0;
@@ -271,7 +269,7 @@ namespace CalvoTia.TE
 			if (count == 0) ptr = new char[0];
 			if (e.transparent == false) opt = 2;
 			if ((e.TerFlags2 & 32) != 0 && (e.transparent || e.ScrFrameAngle > 0 || e.ScrRtl)) flags2 = 0;
-			var PP = ((e.TerFlags4 & 256) != 0 || (e.TerOpFlags & 268435456) != 0) && (e.TerFont[e.CurFmtId].flags & 1024) != 0;
+			var WigglyLine = ((e.TerFlags4 & 256) != 0 || (e.TerOpFlags & 268435456) != 0) && (e.TerFont[e.CurFmtId].flags & 1024) != 0;
 			// A single page, column, section or header/footer break character is drawn as a
 			// full-width marker line instead of text.
 			if (count == 1)
@@ -282,8 +280,8 @@ namespace CalvoTia.TE
 					if (e.TerArg.PageMode)
 						rect.right = e.NextX = e.frame[e.CurFrame].x + e.frame[e.CurFrame].width - 10;
 					else
-						rect.right = e.NextX = rect.left + (int)e.TerWinWidth;
-					TempPage1Line = true;
+						rect.right = e.NextX = rect.left + e.TerWinWidth;
+					BreakMarker = true;
 				}
 			}
 			if (rect.right < e.TerWinOrgX && e.ScrFrameAngle == 0 && !e.ScrRtl) return true;
@@ -295,7 +293,7 @@ namespace CalvoTia.TE
 			}
 			if (!HiddenText(e.CurFmtId) || count == 0)
 			{
-				var ScrLastFmt = e.OverhangFont;
+				var PrevOverhangFont = e.OverhangFont;
 				if ((e.TerFont[e.CurFmtId].flags & 1) != 0 && count > 0)
 					e.OverhangFont = e.CurFmtId;
 				else
@@ -307,9 +305,9 @@ namespace CalvoTia.TE
 					// When the previous run overhangs, this run starts after its extra width;
 					// otherwise a one-space gap is cleared first so the overhang has a clean
 					// background.
-					if (ScrLastFmt >= 0)
+					if (PrevOverhangFont >= 0)
 					{
-						rect.left = rect.left + LwrCharWidth(ScrLastFmt, true, 'W');
+						rect.left = rect.left + LwrCharWidth(PrevOverhangFont, true, 'W');
 						if (rect.left > rect.right) rect.left = rect.right;
 					}
 					else
@@ -321,7 +319,7 @@ namespace CalvoTia.TE
 					}
 				}
 			}
-			if (TempPage1Line)
+			if (BreakMarker)
 			{
 				OurExtTextOut(gr, x, y, opt, rect, null, 0, null);
 				y = rect.top + (rect.bottom - rect.top) / 2;
@@ -375,9 +373,9 @@ namespace CalvoTia.TE
 				}
 				int[] tempwidth = this.GetTextCharWidth(e.CurFmtId, Temp, count, pWidth);
 				if (e.CharBoxLeft)
-					tempwidth[0] -= ((int)e.ExtraSpaceScrX);
+					tempwidth[0] -= e.ExtraSpaceScrX;
 				if (e.CharBoxRight && count > 0)
-					tempwidth[count - 1] -= ((int)e.ExtraSpaceScrX);
+					tempwidth[count - 1] -= e.ExtraSpaceScrX;
 
 
 				// Shown paragraph and cell ends are replaced by visible symbols for drawing and
@@ -399,20 +397,18 @@ namespace CalvoTia.TE
 				{
 					NRect = rect;
 					if (e.CharBoxLeft)
-						NRect.left = NRect.left + (int)e.ExtraSpaceScrX;
+						NRect.left = NRect.left + e.ExtraSpaceScrX;
 					if (e.CharBoxRight)
-						NRect.right = NRect.right - (int)e.ExtraSpaceScrX;
+						NRect.right = NRect.right - e.ExtraSpaceScrX;
 					TRect = NRect;
 					TRect.top = TRect.top + e.SpaceBef;
 					TRect.bottom = TRect.bottom - e.SpaceAft;
 					OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, Temp, count, tempwidth);
 					if (e.BkPictId == 0 )
 					{
-						ar_temp2 = e.ParaShading;
-						ar_temp3 = e.ParaBackColor;
 						BkMode = GetBkMode(gr);
-						inset_sshadow_color = e.CurForeColor;
-						inset_bg = e.CurBackColor;
+						SaveForeColor = e.CurForeColor;
+						SaveBackColor = e.CurBackColor;
 						TRect = NRect;
 						TRect.top = TRect.top + e.ParaSpcBef;
 						TRect.bottom = NRect.top + e.SpaceBef;
@@ -425,15 +421,15 @@ namespace CalvoTia.TE
 						SetColor(gr, 'T', 0);
 						SetBkMode(gr, 2);
 						OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, null, 0, null);
-						if (inset_sshadow_color != e.CurForeColor)
+						if (SaveForeColor != e.CurForeColor)
 						{
-							SetTextColor(gr, inset_sshadow_color);
-							e.CurForeColor = inset_sshadow_color;
+							SetTextColor(gr, SaveForeColor);
+							e.CurForeColor = SaveForeColor;
 						}
-						if (inset_bg != e.CurBackColor)
+						if (SaveBackColor != e.CurBackColor)
 						{
-							SetBkColor(gr, inset_bg);
-							e.CurBackColor = inset_bg;
+							SetBkColor(gr, SaveBackColor);
+							e.CurBackColor = SaveBackColor;
 						}
 						SetBkMode(gr, BkMode);
 					}
@@ -442,27 +438,26 @@ namespace CalvoTia.TE
 				{    /* if (e.SpaceBef > 0 || e.SpaceAft > 0) */
 					TRect = rect;
 					if (e.CharBoxLeft)
-						TRect.left = TRect.left + (int)e.ExtraSpaceScrX;
+						TRect.left = TRect.left + e.ExtraSpaceScrX;
 					if (e.CharBoxRight)
-						TRect.right = TRect.right - (int)e.ExtraSpaceScrX;
+						TRect.right = TRect.right - e.ExtraSpaceScrX;
 					OurExtTextOut(gr, x, y + e.ScrYOffset, opt | flags2, TRect, Temp, count, tempwidth);
 				}
 				if (hch != 0) Temp[count - 1] = hch;
 				if ((e.TextBorder & 1) != 0) 
-					DrawShadowLine(gr, rect.left, y + 1 + (int)e.SpaceBef, rect.right, y + 1 + (int)e.SpaceBef, e.PagePen, null);
+					DrawShadowLine(gr, rect.left, y + 1 + e.SpaceBef, rect.right, y + 1 + e.SpaceBef, e.PagePen, null);
 				if ((e.TextBorder & 2) != 0)
-					DrawShadowLine(gr, rect.left, rect.bottom - 1 - (int)e.SpaceAft, rect.right, rect.bottom - 1 - (int)e.SpaceAft, e.PagePen, null);
-				if (count > 0 && ((style & 64) != 0 || (((style & 2048) != 0) && (e.TerOpFlags & 1024) == 0 )))
+					DrawShadowLine(gr, rect.left, rect.bottom - 1 - e.SpaceAft, rect.right, rect.bottom - 1 - e.SpaceAft, e.PagePen, null);
+				if (count > 0 && ((style & STYLE_HIDDEN) != 0 || (((style & 2048) != 0) && (e.TerOpFlags & 1024) == 0 )))
 				{
 					pen = new Pen(GetTextColor(gr));
 					if (pen != null)
 					{
 						if (BaseHeight == 0)
-							z = y + (int)e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
+							z = y + e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
 						else
-							z = BaseHeight + RRect.top + (int)e.SpaceBef + e.ScrYOffset;
+							z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
 						pen.DashStyle = DashStyle.Dot;
-						ar_temp2 = e.TerFont[e.CurFmtId].BaseHeight;
 						DrawShadowLine(gr, RRect.left, z + 2, RRect.right, z + 2, pen, null);
 						pen.Dispose();
 					}
@@ -472,7 +467,7 @@ namespace CalvoTia.TE
 				// Underline, double underline and strike-through are drawn in two passes: pass 0
 				// for underline or spell-check squiggle, pass 1 for double strike-through.
 				if ((style & 524545) != 0
-					&& (style & 48) == 0 || ((TempStyle & 1) != 0) || PP)
+					&& (style & (STYLE_SUPER | STYLE_SUB)) == 0 || ((TempStyle & 1) != 0) || WigglyLine)
 				{
 					if (count > 0)
 					{
@@ -488,13 +483,13 @@ namespace CalvoTia.TE
 								dash = ((TempStyle & 1) != 0 && ((DLineStyle & 257) != 0)) ? DashStyle.Dot : DashStyle.Solid;
 								color = GetTextColor(gr);
 								if (e.TerFont[e.CurFmtId].UlineColor != tc.CLR_AUTO) color = e.TerFont[e.CurFmtId].UlineColor;
-								if (PP)
+								if (WigglyLine)
 								{
-									Color wright = IsSameColor(e.TerFont[e.CurFmtId].WlineColor, tc.CLR_AUTO) ? Color.Red : e.TerFont[e.CurFmtId].WlineColor;
-									if (!IsSameColor(e.CurBackColor, wright))
-										color = wright;
+									Color WigglyColor = IsSameColor(e.TerFont[e.CurFmtId].WlineColor, tc.CLR_AUTO) ? Color.Red : e.TerFont[e.CurFmtId].WlineColor;
+									if (!IsSameColor(e.CurBackColor, WigglyColor))
+										color = WigglyColor;
 								}
-								if (DLineStyle == 0 && !PP) continue;
+								if (DLineStyle == 0 && !WigglyLine) continue;
 							}
 							else
 							{
@@ -509,7 +504,6 @@ namespace CalvoTia.TE
 							pen = new Pen(color, thick);
 							if (pen != null)
 							{
-								int DShadow = ((DLineStyle & 1) == 0 && !PP) ? 0 : 1;
 								int SumWidth = 0;
 								pen.DashStyle = dash;
 								if (LCount == 0) SumWidth = RRect.right - RRect.left;
@@ -519,10 +513,10 @@ namespace CalvoTia.TE
 										SumWidth += (pWidth != null) ? pWidth[j] : LwrCharWidth(e.CurFmtId, true, Temp[j]);
 								}
 								if (BaseHeight == 0)
-									z = y + (int)e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
+									z = y + e.TerFont[e.CurFmtId].BaseHeight + e.ScrYOffset;
 								else
-									z = BaseHeight + RRect.top + (int)e.SpaceBef + e.ScrYOffset;
-								if (PP)
+									z = BaseHeight + RRect.top + e.SpaceBef + e.ScrYOffset;
+								if (WigglyLine)
 									DrawWigglyLine(gr, RRect.left, z + 1, RRect.left + SumWidth, z + 1, color);
 								else if ((DLineStyle & 256) != 0)
 								{
@@ -557,7 +551,7 @@ namespace CalvoTia.TE
 						TRect.left = RRect.left;
 						int SumWidth = 0;
 						TRect.top = rect.top + 1;
-						TRect.bottom = rect.top + (int)e.DispTextHt - 2;
+						TRect.bottom = rect.top + e.DispTextHt - 2;
 						if (LCount == 0) SumWidth = RRect.right - RRect.left;
 						else {
 							for (j = 0; j < count; j++)
@@ -573,7 +567,6 @@ namespace CalvoTia.TE
 						// overlap it.
 						if (TRect.bottom > rect.bottom - 2)
 							TRect.bottom = rect.bottom - 2;
-						ar_temp2 = e.TerFont[e.CurFmtId].BaseHeight;
 						DrawShadowLine(gr, TRect.left, TRect.top, TRect.right, TRect.top, pen, null);
 						DrawShadowLine(gr, TRect.left, TRect.bottom, TRect.right, TRect.bottom, pen, null);
 						if (e.CharBoxLeft)
@@ -594,16 +587,16 @@ namespace CalvoTia.TE
 			bool show = true;
 			bool UseOffscreen = false;
 			if (HiddenText(pict)) return true;
-			bool FormFieldTemp = (e.TerFont[pict].FrameType == 0 || (e.TerOpFlags & 512) != 0);
+			bool InLinePict = (e.TerFont[pict].FrameType == 0 || (e.TerOpFlags & 512) != 0);
 			// Pictures inside a paragraph frame with flags2 128 are positioned like in-line form
 			// fields.
-			if (!FormFieldTemp && e.TerFont[pict].ParaFID > 0)
+			if (!InLinePict && e.TerFont[pict].ParaFID > 0)
 			{
 				int pfrm = e.TerFont[pict].ParaFID;
 				if ((e.ParaFrame[pfrm].flags2 & 128) != 0)
-					FormFieldTemp = true;
+					InLinePict = true;
 			}
-			if (FormFieldTemp)
+			if (InLinePict)
 			{
 				// The picture's position is stored relative to the window origin, mirrored first
 				// for right-to-left text.
@@ -661,7 +654,7 @@ namespace CalvoTia.TE
 				// picture, falling back to the parent if that frame is not a picture in use.
 				if ((e.TerFont[pict].anim != null) && ((e.TerFont[pict].anim.CurAnim) != 0))
 				{
-					cpict = (int)e.TerFont[pict].anim.CurAnim;
+					cpict = e.TerFont[pict].anim.CurAnim;
 					if (e.TerFont[cpict].InUse && ((e.TerFont[cpict].style & 128) != 0))
 					{
 						e.TerFont[cpict].CharWidth[24] = e.TerFont[pict].CharWidth[24];
@@ -671,7 +664,7 @@ namespace CalvoTia.TE
 						cpict = pict;
 				}
 				var width = (int)e.TerFont[cpict].CharWidth[24];
-				var height = (int)e.TerFont[cpict].height;
+				var height = e.TerFont[cpict].height;
 				// In a rotated frame the picture's rectangle is rotated and its top-left taken as
 				// the smaller coordinates.
 				if (e.ScrFrameAngle != 0)
@@ -680,8 +673,8 @@ namespace CalvoTia.TE
 					nrect = new RECT();
 					SetRect(out nrect, CurX, CurY, CurX + width, CurY + height);
 					FrameRotateRect(ref nrect, e.CurFrame);
-					CurX = ((int)(nrect.left) < (int)(nrect.right)) ? (int)nrect.left : (int)nrect.right;
-					CurY = ((int)(nrect.top) < (int)(nrect.bottom)) ? (int)nrect.top : (int)nrect.bottom;
+					CurX = (nrect.left < nrect.right) ? nrect.left : nrect.right;
+					CurY = (nrect.top < nrect.bottom) ? nrect.top : nrect.bottom;
 				}
 				PictOut(gr, CurX, CurY, width, height, cpict, count, LineNo, true);
 			}
@@ -700,24 +693,24 @@ namespace CalvoTia.TE
 				e.MaxPendPicts += 10;
 				e.PendPict = ReAlloc(e.PendPict, e.MaxPendPicts);
 			}
-			var x = e.TotalPendPicts;
+			var n = e.TotalPendPicts;
 			int width = (int)e.TerFont[pict].CharWidth[24];
-			int height = (int)e.TerFont[pict].height;
+			int height = e.TerFont[pict].height;
 			if (e.ScrFrameAngle != 0)
 			{
 				RECT nrect = new RECT();
 				SetRect(out nrect, CurX, CurY, CurX + width, CurY + height);
 				FrameRotateRect(ref nrect, e.CurFrame);
-				CurX = ((int)(nrect.left) < (int)(nrect.right)) ? (int)nrect.left : (int)nrect.right;
-				CurY = ((int)(nrect.top) < (int)(nrect.bottom)) ? (int)nrect.top : (int)nrect.bottom;
+				CurX = (nrect.left < nrect.right) ? nrect.left : nrect.right;
+				CurY = (nrect.top < nrect.bottom) ? nrect.top : nrect.bottom;
 			}
-			e.PendPict[x].x = CurX;
-			e.PendPict[x].y = CurY;
-			e.PendPict[x].width = width;
-			e.PendPict[x].height = height;
-			e.PendPict[x].pict = pict;
-			e.PendPict[x].count = count;
-			e.PendPict[x].LineNo = LineNo;
+			e.PendPict[n].x = CurX;
+			e.PendPict[n].y = CurY;
+			e.PendPict[n].width = width;
+			e.PendPict[n].height = height;
+			e.PendPict[n].pict = pict;
+			e.PendPict[n].count = count;
+			e.PendPict[n].LineNo = LineNo;
 			e.TotalPendPicts++;
 			return true;
 		}
