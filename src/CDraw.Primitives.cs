@@ -17,7 +17,7 @@ namespace CalvoTia.TE
         {
             string temp;
             int nFont = 0;
-            int i, line, z, LineStep;
+            int i, line, sect, LineStep;
             int width = 0;
             int count;
             int OldBkMode = 0;
@@ -27,9 +27,9 @@ namespace CalvoTia.TE
 
             // line is one-based within the section: SectLine plus the row index plus one, so row 0
             // with SectLine 10 prints 11.
-            z = e.frame[e.CurFrame].sect;
+            sect = e.frame[e.CurFrame].sect;
             line = e.SectLine + row + 1;
-            LineStep = e.TerSect[z].LineStep;        // Print every nth line
+            LineStep = e.TerSect[sect].LineStep;        // Print every nth line
             // Only multiples of LineStep get a number; a LineStep of zero would throw here, so
             // sections are expected to carry a positive step.
             if ((line % LineStep) > 0)
@@ -37,13 +37,13 @@ namespace CalvoTia.TE
 
             temp = line.ToString();
             bool Rtl;
-            int alignment;
+            int options;
             // 128 is passed as the ExtTextOut option when the default language is right-to-left,
             // otherwise no option is used.
             if (Rtl = IsDefLangRtl())
-                alignment = 128;
+                options = 128;
             else
-                alignment = 0;
+                options = 0;
 
             //
             //	Figure out how many pixels to the left the line numbers should
@@ -93,7 +93,7 @@ namespace CalvoTia.TE
                 x = RtlX(x, size1.cx, e.CurFrame, new tc.StrLineSeg());
             }
 
-            ExtTextOut(gr, x, y, alignment, temp.ToCharArray(), count, null);
+            ExtTextOut(gr, x, y, options, temp.ToCharArray(), count, null);
 
             if (e.InPrinting)
                 SetBkMode(gr, OldBkMode);
@@ -128,15 +128,15 @@ namespace CalvoTia.TE
             if (True(e.PfmtId[e.text[li].pfmt].flags & PAGE_HDR_FTR))                    // Only show line numbers in regular text...not headers and footers
                 return (-1);
 
-            int zf = e.frame[FrameNo].sect;
+            int FrameSect = e.frame[FrameNo].sect;
 
-            if (False(e.TerSect[zf].flags & 512))
+            if (False(e.TerSect[FrameSect].flags & 512))
                 return (-1);
 
-            int ld, x;
+            int ld, page;
 
-            x = e.text[li].page;                        // Which page are we on
-            p = e.PageInfo[x].FirstLine;
+            page = e.text[li].page;                        // Which page are we on
+            p = e.PageInfo[page].FirstLine;
             int sect1 = GetSection(p);
             int sect2;
             le = p;
@@ -144,9 +144,9 @@ namespace CalvoTia.TE
             // Walks the page from its first line; lines of other pages, cells, frames and
             // header/footer paragraphs are skipped without being counted, so they never advance
             // the number.
-            while (le <= e.PageInfo[x].LastLine)             // Go through all visible lines on this page
+            while (le <= e.PageInfo[page].LastLine)             // Go through all visible lines on this page
             {
-                if (e.text[le].page != x)                    // Skip lines of another page
+                if (e.text[le].page != page)                    // Skip lines of another page
                 {
                     le++;
                     continue;
@@ -173,7 +173,7 @@ namespace CalvoTia.TE
                 // sect1 is taken from the page's first line; only when it differs from this
                 // frame's section is each line's own section checked, and a section without the
                 // 512 flag resets the count to -1 so numbering restarts after it.
-                if (sect1 != zf)
+                if (sect1 != FrameSect)
                 {
                     sect2 = GetSection(le);
                     if (False(e.TerSect[sect2].flags & 512))  // Restart if we hit a section that has the no display line number attribute
