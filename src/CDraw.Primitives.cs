@@ -38,10 +38,10 @@ namespace CalvoTia.TE
             temp = line.ToString();
             bool Rtl;
             int options;
-            // 128 is passed as the ExtTextOut option when the default language is right-to-left,
+            // ETO_RTLREADING is passed as the ExtTextOut option when the default language is right-to-left,
             // otherwise no option is used.
             if (Rtl = IsDefLangRtl())
-                options = 128;
+                options = ETO_RTLREADING;
             else
                 options = 0;
 
