@@ -461,7 +461,7 @@ namespace CalvoTia.TE
         internal bool DrawWigglyLine(Graphics gr, int x1, int y1, int x2, int y2, Color color)
         {
             int x, y;
-            int ctl = 0;
+            int offset = 0;
             int count;
             bool Horizontal = true;
 
@@ -506,16 +506,16 @@ namespace CalvoTia.TE
                     SwapInts(ref x1, ref x2);
                 // The offset cycles 0,0,1,0,-1,0,1,0,-1... one pixel per step, giving a wave two
                 // pixels high with a four-pixel period.
-                ctl = 0;
+                offset = 0;
                 for (x = x1; x <= x2; x++)
                 {
-                    SetPixel(gr, x, y1 + ctl, color);
-                    ctl = (count % 4);
+                    SetPixel(gr, x, y1 + offset, color);
+                    offset = (count % 4);
                     count++;
-                    if (ctl == 2)
-                        ctl = 0;
-                    else if (ctl == 3)
-                        ctl = -1;
+                    if (offset == 2)
+                        offset = 0;
+                    else if (offset == 3)
+                        offset = -1;
                 }
             }
             else
@@ -525,16 +525,16 @@ namespace CalvoTia.TE
                 //
                 if (y1 > y2)
                     SwapInts(ref y1, ref y2);
-                ctl = 0;
+                offset = 0;
                 for (y = y1; y <= y2; y++)
                 {
-                    SetPixel(gr, x1 + ctl, y, color);
-                    ctl = count % 4;
+                    SetPixel(gr, x1 + offset, y, color);
+                    offset = count % 4;
                     count++;
-                    if (ctl == 2)
-                        ctl = 0;
-                    else if (ctl == 3)
-                        ctl = -1;
+                    if (offset == 2)
+                        offset = 0;
+                    else if (offset == 3)
+                        offset = -1;
                 }
             }
 
