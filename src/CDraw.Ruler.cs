@@ -714,7 +714,7 @@ namespace CalvoTia.TE
 			} 
 		internal bool SaveHlLine(Graphics gr, int LineNo, int HiBegCol, int HiEndCol, int y, int height)
 			{ 
-			int j, k, s, x1, z, ar, save_curscrseg;
+			int j, k, BegCol, EndCol, BegX, EndX, save_curscrseg;
 
 			save_curscrseg = e.CurScrSeg; 
 
@@ -737,31 +737,31 @@ namespace CalvoTia.TE
 						continue; 
 
 					if( HiBegCol > e.pScrSeg[j].col ) 
-						s = HiBegCol; 
+						BegCol = HiBegCol; 
 					else 
-						s = e.pScrSeg[j].col; 
+						BegCol = e.pScrSeg[j].col; 
 					if( HiEndCol < e.pScrSeg[j].col + e.pScrSeg[j].count ) 
-						x1 = HiEndCol; 
+						EndCol = HiEndCol; 
 					else 
-						x1 = e.pScrSeg[j].col + e.pScrSeg[j].count;
-					// x1 is the last highlighted column, inclusive. HiEndCol is exclusive.
-					x1 --; 
+						EndCol = e.pScrSeg[j].col + e.pScrSeg[j].count;
+					// EndCol is the last highlighted column, inclusive. HiEndCol is exclusive.
+					EndCol --; 
 					} 
 				else 
 					{ 
-					s = HiBegCol; 
-					x1 = HiEndCol - 1; 
+					BegCol = HiBegCol; 
+					EndCol = HiEndCol - 1; 
 					} 
 
-				z = ColToUnits( s, LineNo, 0 ); 
-				ar = ColToUnits( x1, LineNo, 2 ); 
+				BegX = ColToUnits( BegCol, LineNo, 0 ); 
+				EndX = ColToUnits( EndCol, LineNo, 2 ); 
 
 				// Sets the current segment so AddHlSeg mirrors through it. The saved value is
 				// restored at 704.
 				if( e.ScrRtl && True(e.pScrSeg) ) 
 					e.CurScrSeg = j; 
 
-				AddHlSeg( gr, z, y, ar - z, height );
+				AddHlSeg( gr, BegX, y, EndX - BegX, height );
 				} 
 
 			e.CurScrSeg = save_curscrseg; 
