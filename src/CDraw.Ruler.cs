@@ -308,7 +308,7 @@ namespace CalvoTia.TE
 			if( !e.TerArg.ruler )
 				return; 
 
-			int x = 0, l, n, p, s, x1, x3, x4, y, z, ar, FrameNo, t, ClipBg, ClipBegX, ClipBegY, Slot = 0;
+			int x = 0, FrameNo, n, p, s, x1, x3, x4, y, z, ar, UnitNo, t, ClipWidth, ClipBegX, ClipBegY, Slot = 0;
 
 			float inc, pos;
 
@@ -368,19 +368,19 @@ namespace CalvoTia.TE
 			if( x3 < e.TerWinOrgX + e.TerWinWidth )
 				x3 = e.TerWinOrgX + e.TerWinWidth; 
 
-			l = GetFrame( e.CurLine );
+			FrameNo = GetFrame( e.CurLine );
 			// A negative frame from GetFrame falls back to frame 0.
-			if( l < 0 )
-				l = 0; 
+			if( FrameNo < 0 )
+				FrameNo = 0; 
 
-			e.CurFrame = l;
-			x1 = e.frame[l].x + e.frame[l].SpaceLeft;
+			e.CurFrame = FrameNo;
+			x1 = e.frame[FrameNo].x + e.frame[FrameNo].SpaceLeft;
 
 			TerResetClipRgn();
 
 			rr.left = e.TerWinOrgX + ( e.RulerRect.left - e.TerWinRect.left );
 			rr.right = e.TerWinOrgX + e.TerWinWidth + ( e.RulerRect.right - e.TerWinRect.right );
-			ClipBg = rr.right - rr.left;
+			ClipWidth = rr.right - rr.left;
 
 			rr.top = 0;
 			rr.bottom = e.RulerRect.bottom - e.RulerRect.top;
@@ -424,25 +424,25 @@ namespace CalvoTia.TE
 				inc = inc * 10 / InchesToMm( 1 );
 
 			z = rr.top;
-			FrameNo = 0;
+			UnitNo = 0;
 
 			while( pos <= x3 )
 				{
 				n = RoundInt( (int)( pos * 10 ), 10 ) / 10;
 
 				DrawShadowLine( MemGr, n, y, n, z, Pen1, Pen2 );
-				buf = FrameNo.ToString();
+				buf = UnitNo.ToString();
 
 				t = n + 2; 
 				if( e.ScrRtl ) 
-					t = RtlX( t - 5, 0, l, default(StrLineSeg) ); 
+					t = RtlX( t - 5, 0, FrameNo, default(StrLineSeg) ); 
 	
 				// The zero label at the left edge is skipped, as on the vertical ruler.
 				if (pos > x1)
 					MemGr.DrawString(buf, e.RulerFont, Brushes.Black, new Point(t, z));
 
 				pos += inc; 
-				FrameNo ++;
+				UnitNo ++;
 				}
 
 			inc = ar / 2f; 
@@ -505,7 +505,7 @@ namespace CalvoTia.TE
 				if( drag_available && (e.CurSID < 0 || e.EditingParaStyle ) 
 						&& ( Slot = GetDragObjectSlot() ) >= 0 ) 
 					{
-					x4 = e.ScrRtl ? RtlX( s, 0, l, default(StrLineSeg) ) : s;
+					x4 = e.ScrRtl ? RtlX( s, 0, FrameNo, default(StrLineSeg) ) : s;
 					e.DragObj[Slot].InUse = true; 
 					e.DragObj[Slot].type = TD_RULER_TAB; 
 					e.DragObj[Slot].id1 = p; 
@@ -594,7 +594,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{ 
 				for( p=0; p<3; p++ ) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -635,7 +635,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{ 
 				for( p=0; p<3; p++ ) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -674,7 +674,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{
 				for( p=0; p<3; p++) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -701,9 +701,9 @@ namespace CalvoTia.TE
 
 			e.TerGr.DrawImage(bitmap, new Rectangle(ClipBegX, 
 													e.TerWinOrgY + rr.top - (e.TerWinRect.top - e.RulerRect.top), 
-													ClipBg, 
+													ClipWidth, 
 													rr.bottom - rr.top),
-													new Rectangle(0, rr.top, ClipBg, rr.bottom - rr.top),
+													new Rectangle(0, rr.top, ClipWidth, rr.bottom - rr.top),
 													GraphicsUnit.Pixel);
 			MemGr.Dispose();
 			bitmap.Dispose();
