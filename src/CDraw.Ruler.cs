@@ -14,13 +14,13 @@ namespace CalvoTia.TE
 			if( !e.ShowVRuler )
 				return; 
 
-			int l, x, n = e.ScrResY, p = e.VRulerRect.bottom - e.VRulerRect.top, s, y, z, ar;
+			int sect, PageTop, ResY = e.ScrResY, RulerHeight = e.VRulerRect.bottom - e.VRulerRect.top, TextTop, TextHeight, PageHeight, ar;
 			RECT r, t = new RECT(); 
 			Pen SolidPen, ShadowPen; 
 			Brush brush, RulerBrush;
 			int Tic; 
 
-			if( p <= 0 )
+			if( RulerHeight <= 0 )
 				return; //not very useful args!
 
 			TerResetClipRgn();
@@ -28,7 +28,7 @@ namespace CalvoTia.TE
 			t.left = 0;
 			t.right = t.left + (e.VRulerRect.right - e.VRulerRect.left);
 			t.top = e.TerWinOrgY - ( e.TerWinRect.top - e.VRulerRect.top );
-			t.bottom = t.top + p;
+			t.bottom = t.top + RulerHeight;
 			ar = t.left;//store original t.left in ar
 			// The ruler is drawn off-screen and copied in one DrawImage, which avoids flicker.
 			// Sizes are inclusive, hence the +1.
@@ -56,89 +56,89 @@ namespace CalvoTia.TE
 			if( e.TerArg.WordWrap && e.TerArg.PageMode && !e.TerArg.FittedView )
 				{
 				if( e.CurPage == e.FirstFramePage )
-					x = 0; 
+					PageTop = 0; 
 				else
-					x = e.frame[e.FirstPage2Frame].y; 
+					PageTop = e.frame[e.FirstPage2Frame].y; 
 
 				if( e.BorderShowing )
-					x += UnitToScrY( e.TopBorderHeight ); 
+					PageTop += UnitToScrY( e.TopBorderHeight ); 
 
-				l = e.PageInfo[e.CurPage].TopSect; 
-				// Page height in screen pixels (n is vertical pixels per unit).
-				z = (int)( e.TerSect1[l].PgHeight * n ); 
+				sect = e.PageInfo[e.CurPage].TopSect; 
+				// Page height in screen pixels (ResY is vertical pixels per unit).
+				PageHeight = (int)( e.TerSect1[sect].PgHeight * ResY ); 
 
-				// With header/footer or border view, the whole page is shown, and s and y mark the
-				// text area inside the margins. Otherwise z itself shrinks to the text height.
+				// With header/footer or border view, the whole page is shown, and TextTop and TextHeight mark the
+				// text area inside the margins. Otherwise PageHeight itself shrinks to the text height.
 				if( e.ViewPageHdrFtr || e.BorderShowing )
 					{ 
-					s = x + (int)( e.TerSect[l].TopMargin * n ); 
-					y = z - (int)( n * ( e.TerSect[l].TopMargin + e.TerSect[l].BotMargin ) ); 
+					TextTop = PageTop + (int)( e.TerSect[sect].TopMargin * ResY ); 
+					TextHeight = PageHeight - (int)( ResY * ( e.TerSect[sect].TopMargin + e.TerSect[sect].BotMargin ) ); 
 					} 
 				else
 					{ 
-					z -= (int)( n * ( e.TerSect[l].TopMargin + e.TerSect[l].BotMargin ) ); 
-					s = x; 
-					y = z;
+					PageHeight -= (int)( ResY * ( e.TerSect[sect].TopMargin + e.TerSect[sect].BotMargin ) ); 
+					TextTop = PageTop; 
+					TextHeight = PageHeight;
 					} 
 				} 
 			else
 				{ 
-				s = x = e.TerWinOrgY;
-				y = z = e.TerWinHeight; 
+				TextTop = PageTop = e.TerWinOrgY;
+				TextHeight = PageHeight = e.TerWinHeight; 
 				} 
 			Tic = e.RulerFontHeight / 2;
 
 			RulerBrush = e.ToolbarBrush != null ? e.ToolbarBrush : Brushes.LightGray;
 
 			// Shades the area above the page start.
-			if (x > t.top)
+			if (PageTop > t.top)
 			{
 				r = t;
 
-				if (x < r.bottom)
-					r.bottom = x;
+				if (PageTop < r.bottom)
+					r.bottom = PageTop;
 
 				MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, 
 															r.right - r.left + 2, 
 															r.bottom - r.top + 1));
 			}
 
-			// Shades the area below the page end at x + z.
-			if (x + z < t.bottom)
+			// Shades the area below the page end at PageTop + PageHeight.
+			if (PageTop + PageHeight < t.bottom)
 			{  //shade bottom rectangle
 				r = t;
 
-				if (x + z > r.top)
-					r.top = x + z;
+				if (PageTop + PageHeight > r.top)
+					r.top = PageTop + PageHeight;
 
 				MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, 
 															r.right - r.left + 2, 
 															r.bottom - r.top + 1));
 			}
 
-			// The gray margin bands exist only when s > x, that is, when margins are shown inside
+			// The gray margin bands exist only when TextTop > PageTop, that is, when margins are shown inside
 			// the page.
-			if (s > x)   
-			{  //shade top part between x and s
+			if (TextTop > PageTop)   
+			{  //shade top part between PageTop and TextTop
 				r = t;
-				r.top = x;
-				r.bottom = s;
+				r.top = PageTop;
+				r.bottom = TextTop;
 				MemGr.FillRectangle(Brushes.Gray, new Rectangle(r.left, r.top,
 													r.right - r.left + 2, r.bottom - r.top + 1));
 			}
 
-			if (s > x)   
-			{  //shade bottom part between s+y and x+z
+			if (TextTop > PageTop)   
+			{  //shade bottom part between TextTop+TextHeight and PageTop+PageHeight
 				r = t;
-				r.top = s + y;
-				r.bottom = x + z;
+				r.top = TextTop + TextHeight;
+				r.bottom = PageTop + PageHeight;
 				MemGr.FillRectangle(Brushes.Gray, new Rectangle(r.left, r.top,
 													r.right - r.left + 2, r.bottom - r.top + 1));
 			}
 
 			r = t;
-			r.top = x;
-			r.bottom = r.top + z;
+			r.top = PageTop;
+			r.bottom = r.top + PageHeight;
 			r.right = Tic; 
 			MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, r.right - r.left + 2, r.bottom - r.top + 1));
 
@@ -146,10 +146,10 @@ namespace CalvoTia.TE
 			r.left = r.right - Tic - 1; 
 			MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, r.right - r.left + 2, r.bottom - r.top + 1));
 			// Numbers downward from the margin start to the page bottom.
-			DrawVRulerMarkers(MemGr, t.left + Tic, s, x + z, e.RulerFont, SolidPen, ShadowPen);
+			DrawVRulerMarkers(MemGr, t.left + Tic, TextTop, PageTop + PageHeight, e.RulerFont, SolidPen, ShadowPen);
 			// The second call numbers upward from the margin start to the page top in bold, so
 			// page-header space shows its own count.
-			DrawVRulerMarkers(MemGr, t.left + Tic, s, x, e.RulerFontBold, SolidPen, ShadowPen);
+			DrawVRulerMarkers(MemGr, t.left + Tic, TextTop, PageTop, e.RulerFontBold, SolidPen, ShadowPen);
 
 			SetBkMode(MemGr, TEROPAQUE);
 
