@@ -770,7 +770,7 @@ namespace CalvoTia.TE
 		internal bool AddHlSeg( Graphics gr, int DestX, int DestY, int DestWidth, int DestHeight )
 			{ 
 			RECT t;
-			int n, p, s, x;
+			int x, y, x1, x2;
 			int i = e.TotalHlSegs;
 			e.TotalHlSegs ++; 
 
@@ -785,12 +785,12 @@ namespace CalvoTia.TE
 			// taken.
 			if( e.ScrRtl && True(e.pScrSeg) && e.CurScrSeg < e.TotalScrSeg ) 
 				{ 
-				s = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				x = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				if( x < s ) 
-					SwapInts( ref s, ref x ); 
-				DestX = s; 
-				DestWidth = x - s; 
+				x1 = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				x2 = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				if( x2 < x1 ) 
+					SwapInts( ref x1, ref x2 ); 
+				DestX = x1; 
+				DestWidth = x2 - x1; 
 				} 
 
 			if( e.ScrFrameAngle == 0 ) 
@@ -806,11 +806,11 @@ namespace CalvoTia.TE
 			SetRect( out t, DestX, DestY, DestX + DestWidth, DestY + DestHeight ); 
 			FrameRotateRect( ref t, e.CurFrame ); 
 
-			n = t.left < t.right ? t.left : t.right; 
-			p = t.top < t.bottom ? t.top : t.bottom;
+			x = t.left < t.right ? t.left : t.right; 
+			y = t.top < t.bottom ? t.top : t.bottom;
 			
-			e.HlSeg[i].x = n; 
-			e.HlSeg[i].y = p; 
+			e.HlSeg[i].x = x; 
+			e.HlSeg[i].y = y; 
 			// Width and height are swapped, since the rotated rect is taken as a quarter turn.
 			e.HlSeg[i].width = DestHeight; 
 			e.HlSeg[i].height = DestWidth; 
@@ -821,7 +821,7 @@ namespace CalvoTia.TE
 					Graphics SrcGr, Bitmap SrcBM, int SrcX, int SrcY, int rop)
 			{
 			RECT t;
-			int n, p;
+			int x, y;
 
 			// Without a window and outside printing, nothing is drawn but success is reported.
 			if( !e.UseWin && !e.InPrinting ) 
@@ -829,12 +829,12 @@ namespace CalvoTia.TE
 
 			if( e.ScrRtl && True(e.pScrSeg) && e.CurScrSeg < e.TotalScrSeg ) 
 				{ 
-				int s = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				int x = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				if( x < s ) 
-					SwapInts( ref s, ref x ); 
-				DestX = s; 
-				DestWidth = x - s; 
+				int x1 = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				int x2 = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				if( x2 < x1 ) 
+					SwapInts( ref x1, ref x2 ); 
+				DestX = x1; 
+				DestWidth = x2 - x1; 
 				} 
 
 			if( e.ScrFrameAngle == 0 ) 
@@ -846,11 +846,11 @@ namespace CalvoTia.TE
 			SetRect( out t, DestX, DestY, DestX + DestWidth, DestY + DestHeight ); 
 			FrameRotateRect( ref t, e.CurFrame ); 
 
-			n = t.left < t.right ? t.left : t.right; 
-			p = t.top < t.bottom ? t.top : t.bottom; 
+			x = t.left < t.right ? t.left : t.right; 
+			y = t.top < t.bottom ? t.top : t.bottom; 
 
 			// Width and height are swapped for the rotated frame, as in AddHlSeg.
-			return( BitBlt( gr, n, p, DestHeight, DestWidth, SrcGr, SrcBM, SrcX, SrcY, rop ) ); 
+			return( BitBlt( gr, x, y, DestHeight, DestWidth, SrcGr, SrcBM, SrcX, SrcY, rop ) ); 
 			}
 		internal int OurExtTextOut( Graphics gr, int x, int y, int options, RECT rect, char[] txt, 
 			int count, int[] pDX )
