@@ -44,7 +44,7 @@ namespace CalvoTia.TE
 			SolidPen = Pens.Black; 
 			ShadowPen = Pens.White; 
 			// A stock brush is used for white. Any other colour gets a new brush, which is
-			// disposed at 52 only in that case.
+			// disposed below only in that case.
 			brush = IsSameColor(e.TextDefBkColor, CLR_WHITE) ? Brushes.White : new SolidBrush(e.TextDefBkColor);
 
 			MemGr.FillRectangle(brush, 
@@ -709,7 +709,7 @@ namespace CalvoTia.TE
 			bitmap.Dispose();
 
 			TerResetClipRgn();
-			// Resets the RTL mode set at 378 so later text drawing is not mirrored.
+			// Resets the RTL mode set above so later text drawing is not mirrored.
 			e.ScrRtl = false; 
 			} 
 		internal bool SaveHlLine(Graphics gr, int LineNo, int HiBegCol, int HiEndCol, int y, int height)
@@ -757,7 +757,7 @@ namespace CalvoTia.TE
 				EndX = ColToUnits( EndCol, LineNo, 2 ); 
 
 				// Sets the current segment so AddHlSeg mirrors through it. The saved value is
-				// restored at 704.
+				// restored after the loop.
 				if( e.ScrRtl && True(e.pScrSeg) ) 
 					e.CurScrSeg = j; 
 
