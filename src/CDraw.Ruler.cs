@@ -174,10 +174,10 @@ namespace CalvoTia.TE
 		internal void DrawVRulerMarkers( Graphics MemGr, int BegX, int BegY, int EndY, 
 			Font font, Pen SolidPen, Pen ShadowPen )
 			{
-			int s = e.ScrResY, l;
+			int ResY = e.ScrResY, l;
 			float n, p;
 			int x, y;
-			string bn;
+			string label;
 			bool r2l = false; 
 
 			float am = 0, vScale = -1, hScale = 1, ah=0;
@@ -197,7 +197,7 @@ namespace CalvoTia.TE
 
 			n = BegY;
 
-			p = s;     
+			p = ResY;     
 			// With this flag the unit becomes the centimetre: pixels per inch * 10 / millimetres
 			// per inch.
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
@@ -212,7 +212,7 @@ namespace CalvoTia.TE
 				// The float position is rounded through tenths to an integer pixel, so accumulated
 				// fractional steps don't drift.
 				y = RoundInt( (int)( n * 10 ), 10 ) / 10;
-				bn = l.ToString();
+				label = l.ToString();
 
 				if( r2l ) 
 					{ 
@@ -226,13 +226,13 @@ namespace CalvoTia.TE
 				if( n > BegY )
 				{
 					GraphicsState save = MemGr.Save();
-					float f = matrix.OffsetX + BegX;
-					float ff = matrix.OffsetY + x;
+					float OffsetX = matrix.OffsetX + BegX;
+					float OffsetY = matrix.OffsetY + x;
 					// Matrix (0, -1, 1, 0) turns the text a quarter turn so the numbers run along
 					// the vertical ruler. The offset places the label origin at BegX and x, on top
 					// of the existing translation.
-					using (Matrix turn = new Matrix(am, vScale, hScale, ah, f, ff)) MemGr.Transform = turn;
-					MemGr.DrawString(bn, font, Brushes.Black, new Point(0, 0), stringFormat);
+					using (Matrix turn = new Matrix(am, vScale, hScale, ah, OffsetX, OffsetY)) MemGr.Transform = turn;
+					MemGr.DrawString(label, font, Brushes.Black, new Point(0, 0), stringFormat);
 					MemGr.Restore(save);
 				}
 
@@ -242,7 +242,7 @@ namespace CalvoTia.TE
 			stringFormat.Dispose();
 			matrix.Dispose();
 
-			p = s / 2f; 
+			p = ResY / 2f; 
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
 				p = p * 10 / InchesToMm( 1 ); 
 
@@ -273,7 +273,7 @@ namespace CalvoTia.TE
 				n += p;
 				}
 
-			p = s / 8f;     
+			p = ResY / 8f;     
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
 				p = p * 10 * 2 / InchesToMm( 1 ); 
 
