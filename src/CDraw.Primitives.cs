@@ -133,14 +133,14 @@ namespace CalvoTia.TE
             if (False(e.TerSect[FrameSect].flags & 512))
                 return (-1);
 
-            int ld, page;
+            int DispLine, page;
 
             page = e.text[li].page;                        // Which page are we on
             p = e.PageInfo[page].FirstLine;
             int sect1 = GetSection(p);
             int sect2;
             le = p;
-            ld = -1;
+            DispLine = -1;
             // Walks the page from its first line; lines of other pages, cells, frames and
             // header/footer paragraphs are skipped without being counted, so they never advance
             // the number.
@@ -178,18 +178,18 @@ namespace CalvoTia.TE
                     sect2 = GetSection(le);
                     if (False(e.TerSect[sect2].flags & 512))  // Restart if we hit a section that has the no display line number attribute
                     {
-                        ld = -1;
+                        DispLine = -1;
                         le++;
                         continue;
                     }
                 }
 
-                ld++; // Count all visible lines
+                DispLine++; // Count all visible lines
 
                 le++;
             }
 
-            return (ld);
+            return (DispLine);
         }
 
         internal bool DrawTrackingLine(Graphics gr, int x, int y, int height)
