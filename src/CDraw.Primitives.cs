@@ -17,7 +17,7 @@ namespace CalvoTia.TE
         {
             string temp;
             int nFont = 0;
-            int i, line, z, LineStep;
+            int i, line, sect, LineStep;
             int width = 0;
             int count;
             int OldBkMode = 0;
@@ -27,9 +27,9 @@ namespace CalvoTia.TE
 
             // line is one-based within the section: SectLine plus the row index plus one, so row 0
             // with SectLine 10 prints 11.
-            z = e.frame[e.CurFrame].sect;
+            sect = e.frame[e.CurFrame].sect;
             line = e.SectLine + row + 1;
-            LineStep = e.TerSect[z].LineStep;        // Print every nth line
+            LineStep = e.TerSect[sect].LineStep;        // Print every nth line
             // Only multiples of LineStep get a number; a LineStep of zero would throw here, so
             // sections are expected to carry a positive step.
             if ((line % LineStep) > 0)
@@ -37,13 +37,13 @@ namespace CalvoTia.TE
 
             temp = line.ToString();
             bool Rtl;
-            int alignment;
-            // 128 is passed as the ExtTextOut option when the default language is right-to-left,
+            int options;
+            // ETO_RTLREADING is passed as the ExtTextOut option when the default language is right-to-left,
             // otherwise no option is used.
             if (Rtl = IsDefLangRtl())
-                alignment = 128;
+                options = ETO_RTLREADING;
             else
-                alignment = 0;
+                options = 0;
 
             //
             //	Figure out how many pixels to the left the line numbers should
@@ -93,7 +93,7 @@ namespace CalvoTia.TE
                 x = RtlX(x, size1.cx, e.CurFrame, new tc.StrLineSeg());
             }
 
-            ExtTextOut(gr, x, y, alignment, temp.ToCharArray(), count, null);
+            ExtTextOut(gr, x, y, options, temp.ToCharArray(), count, null);
 
             if (e.InPrinting)
                 SetBkMode(gr, OldBkMode);
@@ -128,25 +128,25 @@ namespace CalvoTia.TE
             if (True(e.PfmtId[e.text[li].pfmt].flags & PAGE_HDR_FTR))                    // Only show line numbers in regular text...not headers and footers
                 return (-1);
 
-            int zf = e.frame[FrameNo].sect;
+            int FrameSect = e.frame[FrameNo].sect;
 
-            if (False(e.TerSect[zf].flags & 512))
+            if (False(e.TerSect[FrameSect].flags & 512))
                 return (-1);
 
-            int ld, x;
+            int DispLine, page;
 
-            x = e.text[li].page;                        // Which page are we on
-            p = e.PageInfo[x].FirstLine;
+            page = e.text[li].page;                        // Which page are we on
+            p = e.PageInfo[page].FirstLine;
             int sect1 = GetSection(p);
             int sect2;
             le = p;
-            ld = -1;
+            DispLine = -1;
             // Walks the page from its first line; lines of other pages, cells, frames and
             // header/footer paragraphs are skipped without being counted, so they never advance
             // the number.
-            while (le <= e.PageInfo[x].LastLine)             // Go through all visible lines on this page
+            while (le <= e.PageInfo[page].LastLine)             // Go through all visible lines on this page
             {
-                if (e.text[le].page != x)                    // Skip lines of another page
+                if (e.text[le].page != page)                    // Skip lines of another page
                 {
                     le++;
                     continue;
@@ -173,23 +173,23 @@ namespace CalvoTia.TE
                 // sect1 is taken from the page's first line; only when it differs from this
                 // frame's section is each line's own section checked, and a section without the
                 // 512 flag resets the count to -1 so numbering restarts after it.
-                if (sect1 != zf)
+                if (sect1 != FrameSect)
                 {
                     sect2 = GetSection(le);
                     if (False(e.TerSect[sect2].flags & 512))  // Restart if we hit a section that has the no display line number attribute
                     {
-                        ld = -1;
+                        DispLine = -1;
                         le++;
                         continue;
                     }
                 }
 
-                ld++; // Count all visible lines
+                DispLine++; // Count all visible lines
 
                 le++;
             }
 
-            return (ld);
+            return (DispLine);
         }
 
         internal bool DrawTrackingLine(Graphics gr, int x, int y, int height)
@@ -461,7 +461,7 @@ namespace CalvoTia.TE
         internal bool DrawWigglyLine(Graphics gr, int x1, int y1, int x2, int y2, Color color)
         {
             int x, y;
-            int ctl = 0;
+            int offset = 0;
             int count;
             bool Horizontal = true;
 
@@ -506,16 +506,16 @@ namespace CalvoTia.TE
                     SwapInts(ref x1, ref x2);
                 // The offset cycles 0,0,1,0,-1,0,1,0,-1... one pixel per step, giving a wave two
                 // pixels high with a four-pixel period.
-                ctl = 0;
+                offset = 0;
                 for (x = x1; x <= x2; x++)
                 {
-                    SetPixel(gr, x, y1 + ctl, color);
-                    ctl = (count % 4);
+                    SetPixel(gr, x, y1 + offset, color);
+                    offset = (count % 4);
                     count++;
-                    if (ctl == 2)
-                        ctl = 0;
-                    else if (ctl == 3)
-                        ctl = -1;
+                    if (offset == 2)
+                        offset = 0;
+                    else if (offset == 3)
+                        offset = -1;
                 }
             }
             else
@@ -525,16 +525,16 @@ namespace CalvoTia.TE
                 //
                 if (y1 > y2)
                     SwapInts(ref y1, ref y2);
-                ctl = 0;
+                offset = 0;
                 for (y = y1; y <= y2; y++)
                 {
-                    SetPixel(gr, x1 + ctl, y, color);
-                    ctl = count % 4;
+                    SetPixel(gr, x1 + offset, y, color);
+                    offset = count % 4;
                     count++;
-                    if (ctl == 2)
-                        ctl = 0;
-                    else if (ctl == 3)
-                        ctl = -1;
+                    if (offset == 2)
+                        offset = 0;
+                    else if (offset == 3)
+                        offset = -1;
                 }
             }
 

@@ -14,13 +14,13 @@ namespace CalvoTia.TE
 			if( !e.ShowVRuler )
 				return; 
 
-			int l, x, n = e.ScrResY, p = e.VRulerRect.bottom - e.VRulerRect.top, s, y, z, ar;
+			int sect, PageTop, ResY = e.ScrResY, RulerHeight = e.VRulerRect.bottom - e.VRulerRect.top, TextTop, TextHeight, PageHeight, ar;
 			RECT r, t = new RECT(); 
 			Pen SolidPen, ShadowPen; 
 			Brush brush, RulerBrush;
 			int Tic; 
 
-			if( p <= 0 )
+			if( RulerHeight <= 0 )
 				return; //not very useful args!
 
 			TerResetClipRgn();
@@ -28,7 +28,7 @@ namespace CalvoTia.TE
 			t.left = 0;
 			t.right = t.left + (e.VRulerRect.right - e.VRulerRect.left);
 			t.top = e.TerWinOrgY - ( e.TerWinRect.top - e.VRulerRect.top );
-			t.bottom = t.top + p;
+			t.bottom = t.top + RulerHeight;
 			ar = t.left;//store original t.left in ar
 			// The ruler is drawn off-screen and copied in one DrawImage, which avoids flicker.
 			// Sizes are inclusive, hence the +1.
@@ -44,7 +44,7 @@ namespace CalvoTia.TE
 			SolidPen = Pens.Black; 
 			ShadowPen = Pens.White; 
 			// A stock brush is used for white. Any other colour gets a new brush, which is
-			// disposed at 52 only in that case.
+			// disposed below only in that case.
 			brush = IsSameColor(e.TextDefBkColor, CLR_WHITE) ? Brushes.White : new SolidBrush(e.TextDefBkColor);
 
 			MemGr.FillRectangle(brush, 
@@ -56,89 +56,89 @@ namespace CalvoTia.TE
 			if( e.TerArg.WordWrap && e.TerArg.PageMode && !e.TerArg.FittedView )
 				{
 				if( e.CurPage == e.FirstFramePage )
-					x = 0; 
+					PageTop = 0; 
 				else
-					x = e.frame[e.FirstPage2Frame].y; 
+					PageTop = e.frame[e.FirstPage2Frame].y; 
 
 				if( e.BorderShowing )
-					x += UnitToScrY( e.TopBorderHeight ); 
+					PageTop += UnitToScrY( e.TopBorderHeight ); 
 
-				l = e.PageInfo[e.CurPage].TopSect; 
-				// Page height in screen pixels (n is vertical pixels per unit).
-				z = (int)( e.TerSect1[l].PgHeight * n ); 
+				sect = e.PageInfo[e.CurPage].TopSect; 
+				// Page height in screen pixels (ResY is vertical pixels per unit).
+				PageHeight = (int)( e.TerSect1[sect].PgHeight * ResY ); 
 
-				// With header/footer or border view, the whole page is shown, and s and y mark the
-				// text area inside the margins. Otherwise z itself shrinks to the text height.
+				// With header/footer or border view, the whole page is shown, and TextTop and TextHeight mark the
+				// text area inside the margins. Otherwise PageHeight itself shrinks to the text height.
 				if( e.ViewPageHdrFtr || e.BorderShowing )
 					{ 
-					s = x + (int)( e.TerSect[l].TopMargin * n ); 
-					y = z - (int)( n * ( e.TerSect[l].TopMargin + e.TerSect[l].BotMargin ) ); 
+					TextTop = PageTop + (int)( e.TerSect[sect].TopMargin * ResY ); 
+					TextHeight = PageHeight - (int)( ResY * ( e.TerSect[sect].TopMargin + e.TerSect[sect].BotMargin ) ); 
 					} 
 				else
 					{ 
-					z -= (int)( n * ( e.TerSect[l].TopMargin + e.TerSect[l].BotMargin ) ); 
-					s = x; 
-					y = z;
+					PageHeight -= (int)( ResY * ( e.TerSect[sect].TopMargin + e.TerSect[sect].BotMargin ) ); 
+					TextTop = PageTop; 
+					TextHeight = PageHeight;
 					} 
 				} 
 			else
 				{ 
-				s = x = e.TerWinOrgY;
-				y = z = e.TerWinHeight; 
+				TextTop = PageTop = e.TerWinOrgY;
+				TextHeight = PageHeight = e.TerWinHeight; 
 				} 
 			Tic = e.RulerFontHeight / 2;
 
 			RulerBrush = e.ToolbarBrush != null ? e.ToolbarBrush : Brushes.LightGray;
 
 			// Shades the area above the page start.
-			if (x > t.top)
+			if (PageTop > t.top)
 			{
 				r = t;
 
-				if (x < r.bottom)
-					r.bottom = x;
+				if (PageTop < r.bottom)
+					r.bottom = PageTop;
 
 				MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, 
 															r.right - r.left + 2, 
 															r.bottom - r.top + 1));
 			}
 
-			// Shades the area below the page end at x + z.
-			if (x + z < t.bottom)
+			// Shades the area below the page end at PageTop + PageHeight.
+			if (PageTop + PageHeight < t.bottom)
 			{  //shade bottom rectangle
 				r = t;
 
-				if (x + z > r.top)
-					r.top = x + z;
+				if (PageTop + PageHeight > r.top)
+					r.top = PageTop + PageHeight;
 
 				MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, 
 															r.right - r.left + 2, 
 															r.bottom - r.top + 1));
 			}
 
-			// The gray margin bands exist only when s > x, that is, when margins are shown inside
+			// The gray margin bands exist only when TextTop > PageTop, that is, when margins are shown inside
 			// the page.
-			if (s > x)   
-			{  //shade top part between x and s
+			if (TextTop > PageTop)   
+			{  //shade top part between PageTop and TextTop
 				r = t;
-				r.top = x;
-				r.bottom = s;
+				r.top = PageTop;
+				r.bottom = TextTop;
 				MemGr.FillRectangle(Brushes.Gray, new Rectangle(r.left, r.top,
 													r.right - r.left + 2, r.bottom - r.top + 1));
 			}
 
-			if (s > x)   
-			{  //shade bottom part between s+y and x+z
+			if (TextTop > PageTop)   
+			{  //shade bottom part between TextTop+TextHeight and PageTop+PageHeight
 				r = t;
-				r.top = s + y;
-				r.bottom = x + z;
+				r.top = TextTop + TextHeight;
+				r.bottom = PageTop + PageHeight;
 				MemGr.FillRectangle(Brushes.Gray, new Rectangle(r.left, r.top,
 													r.right - r.left + 2, r.bottom - r.top + 1));
 			}
 
 			r = t;
-			r.top = x;
-			r.bottom = r.top + z;
+			r.top = PageTop;
+			r.bottom = r.top + PageHeight;
 			r.right = Tic; 
 			MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, r.right - r.left + 2, r.bottom - r.top + 1));
 
@@ -146,10 +146,10 @@ namespace CalvoTia.TE
 			r.left = r.right - Tic - 1; 
 			MemGr.FillRectangle(RulerBrush, new Rectangle(r.left, r.top, r.right - r.left + 2, r.bottom - r.top + 1));
 			// Numbers downward from the margin start to the page bottom.
-			DrawVRulerMarkers(MemGr, t.left + Tic, s, x + z, e.RulerFont, SolidPen, ShadowPen);
+			DrawVRulerMarkers(MemGr, t.left + Tic, TextTop, PageTop + PageHeight, e.RulerFont, SolidPen, ShadowPen);
 			// The second call numbers upward from the margin start to the page top in bold, so
 			// page-header space shows its own count.
-			DrawVRulerMarkers(MemGr, t.left + Tic, s, x, e.RulerFontBold, SolidPen, ShadowPen);
+			DrawVRulerMarkers(MemGr, t.left + Tic, TextTop, PageTop, e.RulerFontBold, SolidPen, ShadowPen);
 
 			SetBkMode(MemGr, TEROPAQUE);
 
@@ -174,10 +174,10 @@ namespace CalvoTia.TE
 		internal void DrawVRulerMarkers( Graphics MemGr, int BegX, int BegY, int EndY, 
 			Font font, Pen SolidPen, Pen ShadowPen )
 			{
-			int s = e.ScrResY, l;
+			int ResY = e.ScrResY, l;
 			float n, p;
 			int x, y;
-			string bn;
+			string label;
 			bool r2l = false; 
 
 			float am = 0, vScale = -1, hScale = 1, ah=0;
@@ -197,7 +197,7 @@ namespace CalvoTia.TE
 
 			n = BegY;
 
-			p = s;     
+			p = ResY;     
 			// With this flag the unit becomes the centimetre: pixels per inch * 10 / millimetres
 			// per inch.
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
@@ -212,7 +212,7 @@ namespace CalvoTia.TE
 				// The float position is rounded through tenths to an integer pixel, so accumulated
 				// fractional steps don't drift.
 				y = RoundInt( (int)( n * 10 ), 10 ) / 10;
-				bn = l.ToString();
+				label = l.ToString();
 
 				if( r2l ) 
 					{ 
@@ -226,13 +226,13 @@ namespace CalvoTia.TE
 				if( n > BegY )
 				{
 					GraphicsState save = MemGr.Save();
-					float f = matrix.OffsetX + BegX;
-					float ff = matrix.OffsetY + x;
+					float OffsetX = matrix.OffsetX + BegX;
+					float OffsetY = matrix.OffsetY + x;
 					// Matrix (0, -1, 1, 0) turns the text a quarter turn so the numbers run along
 					// the vertical ruler. The offset places the label origin at BegX and x, on top
 					// of the existing translation.
-					using (Matrix turn = new Matrix(am, vScale, hScale, ah, f, ff)) MemGr.Transform = turn;
-					MemGr.DrawString(bn, font, Brushes.Black, new Point(0, 0), stringFormat);
+					using (Matrix turn = new Matrix(am, vScale, hScale, ah, OffsetX, OffsetY)) MemGr.Transform = turn;
+					MemGr.DrawString(label, font, Brushes.Black, new Point(0, 0), stringFormat);
 					MemGr.Restore(save);
 				}
 
@@ -242,7 +242,7 @@ namespace CalvoTia.TE
 			stringFormat.Dispose();
 			matrix.Dispose();
 
-			p = s / 2f; 
+			p = ResY / 2f; 
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
 				p = p * 10 / InchesToMm( 1 ); 
 
@@ -273,7 +273,7 @@ namespace CalvoTia.TE
 				n += p;
 				}
 
-			p = s / 8f;     
+			p = ResY / 8f;     
 			if( True(e.TerFlags & TFLAG_X_DUPPIXELPERPIXEL) ) 
 				p = p * 10 * 2 / InchesToMm( 1 ); 
 
@@ -308,7 +308,7 @@ namespace CalvoTia.TE
 			if( !e.TerArg.ruler )
 				return; 
 
-			int x = 0, l, n, p, s, x1, x3, x4, y, z, ar, FrameNo, t, ClipBg, ClipBegX, ClipBegY, Slot = 0;
+			int x = 0, FrameNo, n, p, s, x1, x3, x4, y, z, ar, UnitNo, t, ClipWidth, ClipBegX, ClipBegY, Slot = 0;
 
 			float inc, pos;
 
@@ -368,19 +368,19 @@ namespace CalvoTia.TE
 			if( x3 < e.TerWinOrgX + e.TerWinWidth )
 				x3 = e.TerWinOrgX + e.TerWinWidth; 
 
-			l = GetFrame( e.CurLine );
+			FrameNo = GetFrame( e.CurLine );
 			// A negative frame from GetFrame falls back to frame 0.
-			if( l < 0 )
-				l = 0; 
+			if( FrameNo < 0 )
+				FrameNo = 0; 
 
-			e.CurFrame = l;
-			x1 = e.frame[l].x + e.frame[l].SpaceLeft;
+			e.CurFrame = FrameNo;
+			x1 = e.frame[FrameNo].x + e.frame[FrameNo].SpaceLeft;
 
 			TerResetClipRgn();
 
 			rr.left = e.TerWinOrgX + ( e.RulerRect.left - e.TerWinRect.left );
 			rr.right = e.TerWinOrgX + e.TerWinWidth + ( e.RulerRect.right - e.TerWinRect.right );
-			ClipBg = rr.right - rr.left;
+			ClipWidth = rr.right - rr.left;
 
 			rr.top = 0;
 			rr.bottom = e.RulerRect.bottom - e.RulerRect.top;
@@ -424,25 +424,25 @@ namespace CalvoTia.TE
 				inc = inc * 10 / InchesToMm( 1 );
 
 			z = rr.top;
-			FrameNo = 0;
+			UnitNo = 0;
 
 			while( pos <= x3 )
 				{
 				n = RoundInt( (int)( pos * 10 ), 10 ) / 10;
 
 				DrawShadowLine( MemGr, n, y, n, z, Pen1, Pen2 );
-				buf = FrameNo.ToString();
+				buf = UnitNo.ToString();
 
 				t = n + 2; 
 				if( e.ScrRtl ) 
-					t = RtlX( t - 5, 0, l, default(StrLineSeg) ); 
+					t = RtlX( t - 5, 0, FrameNo, default(StrLineSeg) ); 
 	
 				// The zero label at the left edge is skipped, as on the vertical ruler.
 				if (pos > x1)
 					MemGr.DrawString(buf, e.RulerFont, Brushes.Black, new Point(t, z));
 
 				pos += inc; 
-				FrameNo ++;
+				UnitNo ++;
 				}
 
 			inc = ar / 2f; 
@@ -505,7 +505,7 @@ namespace CalvoTia.TE
 				if( drag_available && (e.CurSID < 0 || e.EditingParaStyle ) 
 						&& ( Slot = GetDragObjectSlot() ) >= 0 ) 
 					{
-					x4 = e.ScrRtl ? RtlX( s, 0, l, default(StrLineSeg) ) : s;
+					x4 = e.ScrRtl ? RtlX( s, 0, FrameNo, default(StrLineSeg) ) : s;
 					e.DragObj[Slot].InUse = true; 
 					e.DragObj[Slot].type = TD_RULER_TAB; 
 					e.DragObj[Slot].id1 = p; 
@@ -594,7 +594,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{ 
 				for( p=0; p<3; p++ ) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -635,7 +635,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{ 
 				for( p=0; p<3; p++ ) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -674,7 +674,7 @@ namespace CalvoTia.TE
 			if( e.ScrRtl )
 				{
 				for( p=0; p<3; p++) 
-					lp[p].X = RtlX( lp[p].X, 0, l, default(StrLineSeg) ); 
+					lp[p].X = RtlX( lp[p].X, 0, FrameNo, default(StrLineSeg) ); 
 				} 
 
 			MemGr.FillPolygon(Brushes.Black, lp);
@@ -701,20 +701,20 @@ namespace CalvoTia.TE
 
 			e.TerGr.DrawImage(bitmap, new Rectangle(ClipBegX, 
 													e.TerWinOrgY + rr.top - (e.TerWinRect.top - e.RulerRect.top), 
-													ClipBg, 
+													ClipWidth, 
 													rr.bottom - rr.top),
-													new Rectangle(0, rr.top, ClipBg, rr.bottom - rr.top),
+													new Rectangle(0, rr.top, ClipWidth, rr.bottom - rr.top),
 													GraphicsUnit.Pixel);
 			MemGr.Dispose();
 			bitmap.Dispose();
 
 			TerResetClipRgn();
-			// Resets the RTL mode set at 378 so later text drawing is not mirrored.
+			// Resets the RTL mode set above so later text drawing is not mirrored.
 			e.ScrRtl = false; 
 			} 
 		internal bool SaveHlLine(Graphics gr, int LineNo, int HiBegCol, int HiEndCol, int y, int height)
 			{ 
-			int j, k, s, x1, z, ar, save_curscrseg;
+			int j, k, BegCol, EndCol, BegX, EndX, save_curscrseg;
 
 			save_curscrseg = e.CurScrSeg; 
 
@@ -737,31 +737,31 @@ namespace CalvoTia.TE
 						continue; 
 
 					if( HiBegCol > e.pScrSeg[j].col ) 
-						s = HiBegCol; 
+						BegCol = HiBegCol; 
 					else 
-						s = e.pScrSeg[j].col; 
+						BegCol = e.pScrSeg[j].col; 
 					if( HiEndCol < e.pScrSeg[j].col + e.pScrSeg[j].count ) 
-						x1 = HiEndCol; 
+						EndCol = HiEndCol; 
 					else 
-						x1 = e.pScrSeg[j].col + e.pScrSeg[j].count;
-					// x1 is the last highlighted column, inclusive. HiEndCol is exclusive.
-					x1 --; 
+						EndCol = e.pScrSeg[j].col + e.pScrSeg[j].count;
+					// EndCol is the last highlighted column, inclusive. HiEndCol is exclusive.
+					EndCol --; 
 					} 
 				else 
 					{ 
-					s = HiBegCol; 
-					x1 = HiEndCol - 1; 
+					BegCol = HiBegCol; 
+					EndCol = HiEndCol - 1; 
 					} 
 
-				z = ColToUnits( s, LineNo, 0 ); 
-				ar = ColToUnits( x1, LineNo, 2 ); 
+				BegX = ColToUnits( BegCol, LineNo, 0 ); 
+				EndX = ColToUnits( EndCol, LineNo, 2 ); 
 
 				// Sets the current segment so AddHlSeg mirrors through it. The saved value is
-				// restored at 704.
+				// restored after the loop.
 				if( e.ScrRtl && True(e.pScrSeg) ) 
 					e.CurScrSeg = j; 
 
-				AddHlSeg( gr, z, y, ar - z, height );
+				AddHlSeg( gr, BegX, y, EndX - BegX, height );
 				} 
 
 			e.CurScrSeg = save_curscrseg; 
@@ -770,7 +770,7 @@ namespace CalvoTia.TE
 		internal bool AddHlSeg( Graphics gr, int DestX, int DestY, int DestWidth, int DestHeight )
 			{ 
 			RECT t;
-			int n, p, s, x;
+			int x, y, x1, x2;
 			int i = e.TotalHlSegs;
 			e.TotalHlSegs ++; 
 
@@ -785,12 +785,12 @@ namespace CalvoTia.TE
 			// taken.
 			if( e.ScrRtl && True(e.pScrSeg) && e.CurScrSeg < e.TotalScrSeg ) 
 				{ 
-				s = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				x = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				if( x < s ) 
-					SwapInts( ref s, ref x ); 
-				DestX = s; 
-				DestWidth = x - s; 
+				x1 = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				x2 = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				if( x2 < x1 ) 
+					SwapInts( ref x1, ref x2 ); 
+				DestX = x1; 
+				DestWidth = x2 - x1; 
 				} 
 
 			if( e.ScrFrameAngle == 0 ) 
@@ -806,11 +806,11 @@ namespace CalvoTia.TE
 			SetRect( out t, DestX, DestY, DestX + DestWidth, DestY + DestHeight ); 
 			FrameRotateRect( ref t, e.CurFrame ); 
 
-			n = t.left < t.right ? t.left : t.right; 
-			p = t.top < t.bottom ? t.top : t.bottom;
+			x = t.left < t.right ? t.left : t.right; 
+			y = t.top < t.bottom ? t.top : t.bottom;
 			
-			e.HlSeg[i].x = n; 
-			e.HlSeg[i].y = p; 
+			e.HlSeg[i].x = x; 
+			e.HlSeg[i].y = y; 
 			// Width and height are swapped, since the rotated rect is taken as a quarter turn.
 			e.HlSeg[i].width = DestHeight; 
 			e.HlSeg[i].height = DestWidth; 
@@ -821,7 +821,7 @@ namespace CalvoTia.TE
 					Graphics SrcGr, Bitmap SrcBM, int SrcX, int SrcY, int rop)
 			{
 			RECT t;
-			int n, p;
+			int x, y;
 
 			// Without a window and outside printing, nothing is drawn but success is reported.
 			if( !e.UseWin && !e.InPrinting ) 
@@ -829,12 +829,12 @@ namespace CalvoTia.TE
 
 			if( e.ScrRtl && True(e.pScrSeg) && e.CurScrSeg < e.TotalScrSeg ) 
 				{ 
-				int s = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				int x = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
-				if( x < s ) 
-					SwapInts( ref s, ref x ); 
-				DestX = s; 
-				DestWidth = x - s; 
+				int x1 = RtlX( DestX, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				int x2 = RtlX( DestX + DestWidth, 0, e.CurFrame, e.pScrSeg[e.CurScrSeg] ); 
+				if( x2 < x1 ) 
+					SwapInts( ref x1, ref x2 ); 
+				DestX = x1; 
+				DestWidth = x2 - x1; 
 				} 
 
 			if( e.ScrFrameAngle == 0 ) 
@@ -846,11 +846,11 @@ namespace CalvoTia.TE
 			SetRect( out t, DestX, DestY, DestX + DestWidth, DestY + DestHeight ); 
 			FrameRotateRect( ref t, e.CurFrame ); 
 
-			n = t.left < t.right ? t.left : t.right; 
-			p = t.top < t.bottom ? t.top : t.bottom; 
+			x = t.left < t.right ? t.left : t.right; 
+			y = t.top < t.bottom ? t.top : t.bottom; 
 
 			// Width and height are swapped for the rotated frame, as in AddHlSeg.
-			return( BitBlt( gr, n, p, DestHeight, DestWidth, SrcGr, SrcBM, SrcX, SrcY, rop ) ); 
+			return( BitBlt( gr, x, y, DestHeight, DestWidth, SrcGr, SrcBM, SrcX, SrcY, rop ) ); 
 			}
 		internal int OurExtTextOut( Graphics gr, int x, int y, int options, RECT rect, char[] txt, 
 			int count, int[] pDX )
