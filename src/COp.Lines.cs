@@ -220,7 +220,7 @@ namespace CalvoTia.TE
 			{
 				int f = l.fmt != null ? l.fmt[i] : l.UniFmt;
 				if (True(type & 1024) && True(e.TerFont[f].style & 128)) return true;   // picture font
-				if (True(type & 16384) && (e.TerFont[f].FieldId == (int)RFC.FLD_PAGE || e.TerFont[f].FieldId == (int)RFC.FLD_NUMPAGES)) return true;
+				if (True(type & 16384) && (e.TerFont[f].FieldId == RFC.FLD_PAGE || e.TerFont[f].FieldId == RFC.FLD_NUMPAGES)) return true;
 				if (l.fmt == null) break;
 			}
 			return false;

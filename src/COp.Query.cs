@@ -573,8 +573,8 @@ namespace CalvoTia.TE
 				if (IsBreakChar(t.txt[i])) continue;
 				string s = null;
 				int id = e.TerFont[f].FieldId;
-				if (id == (int)RFC.FLD_PAGE) s = ((page > 0 ? page : t.page) + 1).ToString();
-				else if (id == (int)RFC.FLD_NUMPAGES) s = Math.Max(e.TotalPages, 1).ToString();
+				if (id == RFC.FLD_PAGE) s = ((page > 0 ? page : t.page) + 1).ToString();
+				else if (id == RFC.FLD_NUMPAGES) s = Math.Max(e.TotalPages, 1).ToString();
 				else if (id == 8) GetDateString(e.TerFont[f].FieldCode, out s, -1);	// DATE and TIME fields
 				if (string.IsNullOrEmpty(s) || s == new string(t.txt, i, j - i)) continue;
 				if (s.Length > j - i) MoveLineData(line, i, s.Length - (j - i), 'B');
