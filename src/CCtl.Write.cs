@@ -24,7 +24,7 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool NormalizeBlock()
 		{
-			if (e.HilightType == 0 || e.HilightBegRow < 0 || e.HilightEndRow < 0) return false;
+			if (e.HilightType == NO_HILIGHT || e.HilightBegRow < 0 || e.HilightEndRow < 0) return false;
 			if (e.HilightBegRow > e.HilightEndRow || (e.HilightBegRow == e.HilightEndRow && e.HilightBegCol > e.HilightEndCol))
 			{
 				SwapInts(ref e.HilightBegRow, ref e.HilightEndRow);

@@ -54,7 +54,7 @@ namespace CalvoTia.TE
 			e.CurBackColor = bg;
 			SetTextColor(gr, fg);
 			SetBkColor(gr, bg);
-			SetBkMode(gr, e.transparent ? 1 : 2);
+			SetBkMode(gr, e.transparent ? TERTRANSPARENT : TEROPAQUE);
 			return true;
 		}
 
@@ -224,7 +224,7 @@ namespace CalvoTia.TE
 			{
 				RECT r;
 				SetRect(out r, x, y, x + sz.cx, y + sz.cy);
-				int mode = SetBkMode(gr, 1);	// the margin is painted already
+				int mode = SetBkMode(gr, TERTRANSPARENT);	// the margin is painted already
 				e.draw.OurExtTextOut(gr, x, y + BaseHeight - e.TerFont[fmt].BaseHeight, 0, r, s.ToCharArray(), s.Length, dx);
 				SetBkMode(gr, mode);
 			}
@@ -533,7 +533,7 @@ namespace CalvoTia.TE
 				e.CurFrame = 0;
 				int x = ColToUnits(e.CurCol, e.CurLine, 0), y = e.RowY[row];
 				e.CurFrame = save;
-				if (True(e.text[e.CurLine].flags2 & 32)) x = RtlX(x, 0, 0, default(StrLineSeg));
+				if (True(e.text[e.CurLine].flags2 & PFLAG_RTL_CONTEXT)) x = RtlX(x, 0, 0, default(StrLineSeg));
 				e.TerCaret.SetBounds(x - e.TerWinOrgX + e.TerWinRect.left, y - e.TerWinOrgY + e.TerWinRect.top, 1, Math.Max(1, e.RowY[row + 1] - y));
 				e.TerCaret.Visible = true;
 			}
@@ -596,7 +596,7 @@ namespace CalvoTia.TE
 			ushort[] cw = GetLineCharWidth(line);
 			int len = e.text[line].len, pos = ColToUnits(0, line, 0);
 			e.CurFrame = save;
-			if (True(e.text[line].flags2 & 32)) lx = RtlX(lx, 0, 0, default(StrLineSeg));
+			if (True(e.text[line].flags2 & PFLAG_RTL_CONTEXT)) lx = RtlX(lx, 0, 0, default(StrLineSeg));
 			while (col < len && lx >= pos + cw[col]) pos += cw[col++];
 			e.TerOpFlags &= ~0x80000u;
 			if (col >= len)

@@ -84,7 +84,7 @@ namespace CalvoTia.TE
 			}
 			if ((options & 2) != 0 && rc.Width > 0 && rc.Height > 0)
 				using (SolidBrush b = new SolidBrush(dc.BkColor)) gr.FillRectangle(b, rc);
-			if (txt != null && count > 0) DrawChars(gr, dc, x, y, txt, count, pDX, (options & ETO_RTLREADING) != 0, (options & 2) == 0 && dc.BkMode == 2);
+			if (txt != null && count > 0) DrawChars(gr, dc, x, y, txt, count, pDX, (options & ETO_RTLREADING) != 0, (options & 2) == 0 && dc.BkMode == TEROPAQUE);
 			if (st != null) gr.Restore(st);
 			return 1;
 		}
@@ -93,7 +93,7 @@ namespace CalvoTia.TE
 		internal int ExtTextOut(Graphics gr, int x, int y, int options, char[] txt, int count, int[] pDX)
 		{
 			GdiDC dc = DC(gr);
-			if (txt != null && count > 0) DrawChars(gr, dc, x, y, txt, count, pDX, (options & ETO_RTLREADING) != 0, dc.BkMode == 2);
+			if (txt != null && count > 0) DrawChars(gr, dc, x, y, txt, count, pDX, (options & ETO_RTLREADING) != 0, dc.BkMode == TEROPAQUE);
 			return 1;
 		}
 
@@ -362,7 +362,7 @@ namespace CalvoTia.TE
 			}
 			if (min <= 0x109 && max >= 0x100 && Control.ModifierKeys != GdiLastMods)
 			{
-				msg.message = 0x100;
+				msg.message = WM_KEYDOWN;
 				if ((flags & 1) != 0) GdiLastMods = Control.ModifierKeys;
 				return true;
 			}
@@ -377,7 +377,7 @@ namespace CalvoTia.TE
 			bool down = false;
 			switch (vk)
 			{
-				case 0x10: down = (m & Keys.Shift) != 0; break;
+				case VK_SHIFT: down = (m & Keys.Shift) != 0; break;
 				case 0x11: down = (m & Keys.Control) != 0; break;
 				case 0x12: down = (m & Keys.Alt) != 0; break;
 				case 0x01: down = (b & MouseButtons.Left) != 0; break;

@@ -192,7 +192,7 @@ namespace CalvoTia.TE
 		internal bool IsBreakChar(int ch)
 		{
 			return ch == e.ParaChar || ch == e.CellChar || ch == ROW_CHAR || ch == PAGE_CHAR || ch == SECT_CHAR ||
-				ch == 22 || IsHdrFtrChar(ch);   // 22: column break
+				ch == COLUMN_CHAR || IsHdrFtrChar(ch);
 		}
 
 		/// <summary>Marks a line ending in a header (LFLAG_HDRS) or footer marker as a header/footer boundary.</summary>

@@ -64,7 +64,7 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool LineSelected(int line)
 		{
-			if (e.HilightType == 0) return false;
+			if (e.HilightType == NO_HILIGHT) return false;
 			if (!e.HilightWithColCursor) return true;
 			int c = e.text[line].cid, col;
 			if (c <= 0) return false;
@@ -360,7 +360,7 @@ namespace CalvoTia.TE
 		{
 			ClsLinePtr t = e.text[line];
 			int n = t.len, w = 0, i;
-			while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == 15)) n--;
+			while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == SOFT_RETURN_CHAR)) n--;
 			while (n > 0 && t.txt[n - 1] == ' ') n--;
 			ushort[] cw = GetLineCharWidth(line);
 			for (i = 0; i < n; i++) w += cw[i];
@@ -384,7 +384,7 @@ namespace CalvoTia.TE
 				char ch = t.txt[i];
 				f = t.fmt == null ? t.UniFmt : t.fmt[i];
 				if (HiddenText(f) || ch == '\t') continue;
-				if (e.ShowParaMark && (ch == e.ParaChar || ch == e.CellChar || ch == 15)) ch = '¶';
+				if (e.ShowParaMark && (ch == e.ParaChar || ch == e.CellChar || ch == SOFT_RETURN_CHAR)) ch = '¶';
 				if (True(e.TerFont[f].style & 196608)) ch = char.ToUpper(ch);
 				w = LwrCharWidth(f, true, ch);
 				if (t.tabw != null && i < t.tabw.CharFlagsLen)
@@ -461,7 +461,7 @@ namespace CalvoTia.TE
 		{
 			ClsLinePtr t = e.text[line];
 			List<StrLineSeg> segs = new List<StrLineSeg>();
-			bool rtl = True(t.flags2 & 32);
+			bool rtl = True(t.flags2 & PFLAG_RTL_CONTEXT);
 			for (int i = 0; i < t.len; i++)
 			{
 				char ch = t.txt[i];

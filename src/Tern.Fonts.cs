@@ -27,11 +27,11 @@ namespace CalvoTia.TE
 			StyleId[0] = rtfr.NewStyleId();
 			StyleId[0].InUse = true;
 			StyleId[0].name = "Normal";
-			StyleId[0].type = 2;
+			StyleId[0].type = tc.STYLE_PARA;
 			StyleId[1] = rtfr.NewStyleId();
 			StyleId[1].InUse = true;
 			StyleId[1].name = "Default Paragraph Font";
-			StyleId[1].type = 1;
+			StyleId[1].type = tc.STYLE_CHAR;
 			StyleId[1].flags = 1;
 			TotalSID = 2;
 		}

@@ -129,7 +129,7 @@ namespace CalvoTia.TE
 			TerWinOrgY = TerWinRect.top;
 			TerWinWidth = Math.Max(TerWinRect.right - TerWinRect.left, 0);
 			TerWinHeight = Math.Max(TerWinRect.bottom - TerWinRect.top, 0);
-			for (i = 0; i < TotalSects; i++) if (TerSect[i].InUse && tc.True(TerSect[i].flags & 512)) LineNbr = true;
+			for (i = 0; i < TotalSects; i++) if (TerSect[i].InUse && tc.True(TerSect[i].flags & tc.SECT_STEP)) LineNbr = true;
 			if (LineNbr) draw.Repaginate(true, false, 0, false);	// line numbers count the lines of their page
 			if (BeginLine >= TotalLines) BeginLine = Math.Max(TotalLines - 1, 0);
 			ref tc.StrFrame f = ref frame[0];
