@@ -81,11 +81,11 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool SetClipInfo()
 		{
-			int r1, c1, r2, c2, b, l, TblLevel = 0, emb = 0;
-			if (!GetCopyBlock(out r1, out c1, out r2, out c2, out b)) return false;
+			int r1, c1, r2, c2, BaseLevel, l, TblLevel = 0, emb = 0;
+			if (!GetCopyBlock(out r1, out c1, out r2, out c2, out BaseLevel)) return false;
 			for (l = r1; l <= r2 && (l < r2 || c2 > 0); l++)
 				if (!LineCopied(l, r1, r2)) continue;
-				else if (RelLevel(l, b) >= 0) TblLevel = b + 1;
+				else if (RelLevel(l, BaseLevel) >= 0) TblLevel = BaseLevel + 1;
 				else emb = 1;
 			e.ClipInfo = TblLevel + "," + (TblLevel > 0 ? emb : 0);
 			return true;
@@ -99,19 +99,19 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool RtfWrite(int output, string file, out string warnings)
 		{
-			int r1, c1, r2, c2, b, l, c, i, f, r, rel, end, row = 0;
+			int r1, c1, r2, c2, BaseLevel, l, c, i, f, r, rel, end, row = 0;
 			var fonts = new List<string>();
 			var colors = new List<int>();
 			var body = new StringBuilder();
 			bool ParaStart = true;
 			warnings = "";
 			e.RtfClipData = null;
-			if (!GetCopyBlock(out r1, out c1, out r2, out c2, out b)) return false;
+			if (!GetCopyBlock(out r1, out c1, out r2, out c2, out BaseLevel)) return false;
 			for (l = r1; l <= r2; l++)
 			{
 				if (!LineCopied(l, r1, r2)) continue;
 				ClsLinePtr t = e.text[l];
-				rel = RelLevel(l, b);
+				rel = RelLevel(l, BaseLevel);
 				end = l == r2 ? c2 : t.len;
 				for (c = l == r1 ? c1 : 0; c < end; c = i)
 				{
@@ -126,7 +126,7 @@ namespace CalvoTia.TE
 						ParaStart = true;
 						continue;
 					}
-					if (rel >= 0 && (r = e.cell[LevelCell(b, l)].row) != row) body.Append(RowDef(row = r));
+					if (rel >= 0 && (r = e.cell[LevelCell(BaseLevel, l)].row) != row) body.Append(RowDef(row = r));
 					if (ParaStart) body.Append(ParaProps(e.PfmtId[t.pfmt], rel));
 					ParaStart = false;
 					if (True(e.TerFont[f].style & 128))
@@ -195,9 +195,9 @@ namespace CalvoTia.TE
 		/// <summary>The font (entered in the font table), size, style and colour (entered in the colour table) of a format.</summary>
 		string CharProps(StrFont f, List<string> fonts, List<int> colors)
 		{
-			string d = "\\f" + FamilyWord[f.FontFamily >> 4] + "\\fcharset" + f.CharSet + " " + Escape(f.TypeFace ?? "") + ";";
-			int n = fonts.IndexOf(d), argb = f.TextColor.ToArgb();
-			if (n < 0) fonts.Add(d);
+			string entry = "\\f" + FamilyWord[f.FontFamily >> 4] + "\\fcharset" + f.CharSet + " " + Escape(f.TypeFace ?? "") + ";";
+			int n = fonts.IndexOf(entry), argb = f.TextColor.ToArgb();
+			if (n < 0) fonts.Add(entry);
 			var s = new StringBuilder("\\f" + (n < 0 ? fonts.Count - 1 : n) + "\\fs" + f.TwipsSize / 10);
 			if (True(f.style & STYLE_BOLD)) s.Append("\\b");
 			if (True(f.style & STYLE_ITAL)) s.Append("\\i");
