@@ -27,13 +27,13 @@ namespace CalvoTia.TE
 		/// </summary>
 		public string TerGetTextSel()
 		{
-			int r1, c1, r2, c2, b;
+			int r1, c1, r2, c2, BaseLevel;
 			var s = new StringBuilder();
-			if (!ctl.GetCopyBlock(out r1, out c1, out r2, out c2, out b)) return "";
+			if (!ctl.GetCopyBlock(out r1, out c1, out r2, out c2, out BaseLevel)) return "";
 			for (int l = r1; l <= r2; l++)
 			{
 				if (!ctl.LineCopied(l, r1, r2)) continue;
-				bool InTable = ctl.RelLevel(l, b) >= 0;
+				bool InTable = ctl.RelLevel(l, BaseLevel) >= 0;
 				for (int c = l == r1 ? c1 : 0; c < (l == r2 ? c2 : text[l].len); c++)
 				{
 					char ch = text[l].txt[c];
