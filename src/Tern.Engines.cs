@@ -43,18 +43,18 @@ namespace CalvoTia.TE
 		{
 			DataLen = 0;
 			if (!File.Exists(FileName)) return null;
-			byte[] b;
+			byte[] bytes;
 			try
 			{
-				b = File.ReadAllBytes(FileName);
+				bytes = File.ReadAllBytes(FileName);
 			}
 			catch (Exception ex)
 			{
 				rtfr.PrintError(28, FileName + ": " + ex.Message);
 				return null;
 			}
-			char[] buf = new char[b.Length];
-			for (int i = 0; i < b.Length; i++) buf[i] = (char)b[i];
+			char[] buf = new char[bytes.Length];
+			for (int i = 0; i < bytes.Length; i++) buf[i] = (char)bytes[i];
 			DataLen = buf.Length;
 			return buf;
 		}
