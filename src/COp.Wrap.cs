@@ -71,17 +71,17 @@ namespace CalvoTia.TE
 			return ch == SOFT_RETURN_CHAR || IsBreakChar(ch);
 		}
 
-		/// <summary>Breaks the text of lines a .. b (a paragraph, or a line-broken part of one) into
-		/// new lines added to made. ParaFirst: a starts a paragraph.</summary>
-		void WrapUnit(int a, int b, bool ParaFirst, List<ClsLinePtr> made)
+		/// <summary>Breaks the text of lines first .. last (a paragraph, or a line-broken part of one) into
+		/// new lines added to made. ParaFirst: first starts a paragraph.</summary>
+		void WrapUnit(int first, int last, bool ParaFirst, List<ClsLinePtr> made)
 		{
 			int n = 0, i, j, k = 0, sp;
 			bool bullet;
-			for (i = a; i <= b; i++) n += e.text[i].len;
+			for (i = first; i <= last; i++) n += e.text[i].len;
 			char[] t = new char[n];
 			ushort[] f = new ushort[n], tg = new ushort[n];
 			int[] src = new int[n];
-			for (i = a; i <= b; i++)
+			for (i = first; i <= last; i++)
 			{
 				ClsLinePtr o = e.text[i];
 				for (j = 0; j < o.len; j++, k++)
@@ -94,12 +94,12 @@ namespace CalvoTia.TE
 			}
 
 			// Break points: each line holds t[s] .. t[next s - 1].
-			int pfmt = e.text[a].pfmt, wrap = TerWrapWidth(a, -1);
+			int pfmt = e.text[first].pfmt, wrap = TerWrapWidth(first, -1);
 			List<int> starts = new List<int>();
 			for (int s = 0; s < n || starts.Count == 0;)
 			{
 				starts.Add(s);
-				int x = e.PfmtId[pfmt].LeftIndent + (ParaFirst && starts.Count == 1 ? GetFirstIndent(a, out sp, out bullet, true) : 0);
+				int x = e.PfmtId[pfmt].LeftIndent + (ParaFirst && starts.Count == 1 ? GetFirstIndent(first, out sp, out bullet, true) : 0);
 				int limit = wrap - e.PfmtId[pfmt].RightIndent, brk = -1;
 				for (k = s; k < n; k++)
 				{
@@ -123,7 +123,7 @@ namespace CalvoTia.TE
 			{
 				int s = starts[j], end = j + 1 < m ? starts[j + 1] : n, len = end - s;
 				bool LastLine = j == m - 1;
-				ClsLinePtr p = e.text[len > 0 ? src[s] : a], l = new ClsLinePtr();
+				ClsLinePtr p = e.text[len > 0 ? src[s] : first], l = new ClsLinePtr();
 				l.len = len;
 				l.txt = new char[len];
 				Array.Copy(t, s, l.txt, 0, len);
@@ -149,7 +149,7 @@ namespace CalvoTia.TE
 				ResetUintFlag(ref l.flags, LastLine ? 4u : 2055u);	// the ending flags (1, 2, 2048) stay on the last line
 				if (ParaFirst && j == 0) l.flags |= 4;
 				ResetUintFlag(ref l.flags2, 1);	// to be spell-checked again
-				if (LastLine) l.tabw = e.text[b].tabw;
+				if (LastLine) l.tabw = e.text[last].tabw;
 				l.height = len > 0 ? 0 : e.PrtFont[l.UniFmt].height;
 				bool shown = false;
 				for (k = s; k < end; k++)
