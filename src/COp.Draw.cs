@@ -99,7 +99,7 @@ namespace CalvoTia.TE
 			SetRect(out r, e.NextX, top, e.NextX + width, top + height);
 			WriteSpaceRect(gr, r);
 			StrTab tab = e.TerTab[e.PfmtId[e.text[line].pfmt].TabId];
-			int x0 = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].SpaceLeft, b = top + BaseY, x;
+			int x0 = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].SpaceLeft, baseline = top + BaseY, x;
 			// Tab stops run left to right: the first one at or past the end of this tab is the one it reaches.
 			e.TabFlags = 0;
 			for (; e.NextTab < tab.count; e.NextTab++)
@@ -111,9 +111,9 @@ namespace CalvoTia.TE
 			if (True(e.TabFlags & 7) && width > 6)
 				using (Pen pen = new Pen(e.CurForeColor, Math.Max(1, e.TerFont[e.CurFmtId].TwipsSize / 240)))
 				{
-					if (True(e.TabFlags & 1)) for (x = r.left + 2; x < r.right - 3; x += 4) e.draw.OurDrawLine(gr, pen, x, b - 1, x + 1, b - 1);
-					else if (True(e.TabFlags & 2)) for (x = r.left + 2; x < r.right - 5; x += 6) e.draw.OurDrawLine(gr, pen, x, (y + 2 * b) / 3, x + 3, (y + 2 * b) / 3);
-					else e.draw.OurDrawLine(gr, pen, r.left, b + 1, r.right - 1, b + 1);
+					if (True(e.TabFlags & 1)) for (x = r.left + 2; x < r.right - 3; x += 4) e.draw.OurDrawLine(gr, pen, x, baseline - 1, x + 1, baseline - 1);
+					else if (True(e.TabFlags & 2)) for (x = r.left + 2; x < r.right - 5; x += 6) e.draw.OurDrawLine(gr, pen, x, (y + 2 * baseline) / 3, x + 3, (y + 2 * baseline) / 3);
+					else e.draw.OurDrawLine(gr, pen, r.left, baseline + 1, r.right - 1, baseline + 1);
 				}
 			e.NextX += width;
 			return true;
