@@ -244,24 +244,24 @@ namespace CalvoTia.TE
 			ushort[] f = OpenCfmt(line);
 			for (int i = 0; i < f.Length; i++)
 			{
-				int o = f[i], n;
-				if (e.TerFont[o].ParaStyId == StyId || True(e.TerFont[o].style & 128)) continue;
+				int old = f[i], n;
+				if (e.TerFont[old].ParaStyId == StyId || True(e.TerFont[old].style & 128)) continue;
 				for (n = 0; n < e.TotalFonts; n++)
 					if (e.TerFont[n].InUse && e.TerFont[n].ParaStyId == StyId && e.TerFont[n].TempStyle == 0 &&
-						e.TerFont[n].TwipsSize == e.TerFont[o].TwipsSize && e.TerFont[n].style == e.TerFont[o].style &&
-						e.TerFont[n].TextColor == e.TerFont[o].TextColor && e.TerFont[n].TextBkColor == e.TerFont[o].TextBkColor &&
-						e.TerFont[n].CharStyId == e.TerFont[o].CharStyId && e.TerFont[n].FieldId == e.TerFont[o].FieldId &&
-						e.TerFont[n].CharSet == e.TerFont[o].CharSet && e.TerFont[n].offset == e.TerFont[o].offset &&
-						strcmpi(e.TerFont[n].TypeFace, e.TerFont[o].TypeFace) == 0) break;
+						e.TerFont[n].TwipsSize == e.TerFont[old].TwipsSize && e.TerFont[n].style == e.TerFont[old].style &&
+						e.TerFont[n].TextColor == e.TerFont[old].TextColor && e.TerFont[n].TextBkColor == e.TerFont[old].TextBkColor &&
+						e.TerFont[n].CharStyId == e.TerFont[old].CharStyId && e.TerFont[n].FieldId == e.TerFont[old].FieldId &&
+						e.TerFont[n].CharSet == e.TerFont[old].CharSet && e.TerFont[n].offset == e.TerFont[old].offset &&
+						strcmpi(e.TerFont[n].TypeFace, e.TerFont[old].TypeFace) == 0) break;
 				if (n == e.TotalFonts)
 				{
 					if ((n = FindOpenSlot()) < 0) continue;
-					e.TerFont[n] = e.TerFont[o];
+					e.TerFont[n] = e.TerFont[old];
 					e.TerFont[n].ParaStyId = StyId;
 					e.TerFont[n].CharWidth = null;
 					if (!CreateOneFont(e.TerGr, n, true)) continue;
 				}
-				for (int j = i; j < f.Length; j++) if (f[j] == o) f[j] = (ushort)n;
+				for (int j = i; j < f.Length; j++) if (f[j] == old) f[j] = (ushort)n;
 			}
 			return CloseCfmt(line);
 		}
