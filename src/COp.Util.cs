@@ -148,32 +148,32 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal static void GetDateString(string picture, out string result, int when)
 		{
-			DateTime t = DateTime.Now;
+			DateTime now = DateTime.Now;
 			if (picture == null || picture.Trim().Length == 0)
 			{
-				result = t.ToShortDateString();
+				result = now.ToShortDateString();
 				return;
 			}
-			StringBuilder f = new StringBuilder();
+			StringBuilder format = new StringBuilder();
 			for (int i = 0; i < picture.Length; i++)
 			{
 				char c = picture[i];
 				if (string.Compare(picture, i, "am/pm", 0, 5, true) == 0)
 				{
-					f.Append("tt");
+					format.Append("tt");
 					i += 4;
 				}
-				else if ("MdyHhmsD".IndexOf(c) >= 0) f.Append(c == 'D' ? 'd' : c);
+				else if ("MdyHhmsD".IndexOf(c) >= 0) format.Append(c == 'D' ? 'd' : c);
 				else if (c == '\'')
 				{
 					int j = picture.IndexOf('\'', i + 1);
 					if (j < 0) j = picture.Length;
-					f.Append('"').Append(picture, i + 1, j - i - 1).Append('"');
+					format.Append('"').Append(picture, i + 1, j - i - 1).Append('"');
 					i = j;
 				}
-				else f.Append('\\').Append(c);
+				else format.Append('\\').Append(c);
 			}
-			result = t.ToString(f.ToString());
+			result = now.ToString(format.ToString());
 		}
 
 		/// <summary>Border types 14..17 are the page borders (\pgbrdrt, b, l, r) of a section.</summary>
