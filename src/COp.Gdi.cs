@@ -372,17 +372,17 @@ namespace CalvoTia.TE
 		/// <summary>The state of a key or mouse button: bit 0x8000 set while it is down.</summary>
 		internal int GetKeyState(int vk)
 		{
-			Keys m = GdiLastMods = e.KeyMods ?? Control.ModifierKeys;	// during a key: the modifiers of that key
-			MouseButtons b = Control.MouseButtons;
+			Keys mods = GdiLastMods = e.KeyMods ?? Control.ModifierKeys;	// during a key: the modifiers of that key
+			MouseButtons buttons = Control.MouseButtons;
 			bool down = false;
 			switch (vk)
 			{
-				case VK_SHIFT: down = (m & Keys.Shift) != 0; break;
-				case 0x11: down = (m & Keys.Control) != 0; break;
-				case 0x12: down = (m & Keys.Alt) != 0; break;
-				case 0x01: down = (b & MouseButtons.Left) != 0; break;
-				case 0x02: down = (b & MouseButtons.Right) != 0; break;
-				case 0x04: down = (b & MouseButtons.Middle) != 0; break;
+				case VK_SHIFT: down = (mods & Keys.Shift) != 0; break;
+				case 0x11: down = (mods & Keys.Control) != 0; break;
+				case 0x12: down = (mods & Keys.Alt) != 0; break;
+				case 0x01: down = (buttons & MouseButtons.Left) != 0; break;
+				case 0x02: down = (buttons & MouseButtons.Right) != 0; break;
+				case 0x04: down = (buttons & MouseButtons.Middle) != 0; break;
 			}
 			return down ? 0x8000 : 0;
 		}
