@@ -127,11 +127,11 @@ namespace CalvoTia.TE
 		{
 			int line = 0, page = 0, y = 0, done = 0, sect, avail;
 			bool brk = false;
-			int b = Math.Min(e.RepageBeginLine, e.TotalLines) - 1;	// the last line left as it was
-			if (!FromTop && b >= 0)
+			int kept = Math.Min(e.RepageBeginLine, e.TotalLines) - 1;	// the last line left as it was
+			if (!FromTop && kept >= 0)
 			{
-				page = Math.Max(0, Math.Min(e.text[b].page, e.TotalPages - 1));
-				line = Math.Max(0, Math.Min(e.PageInfo[page].FirstLine, b));
+				page = Math.Max(0, Math.Min(e.text[kept].page, e.TotalPages - 1));
+				line = Math.Max(0, Math.Min(e.PageInfo[page].FirstLine, kept));
 			}
 			if (wrap && e.TerArg.WordWrap) WordWrap(line, e.TotalLines - line);
 			SetSectPageSize();
