@@ -32,16 +32,16 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool ScrollText()
 		{
-			int b, h = 0;
+			int line, h = 0;
 			if (e.CurLine < e.BeginLine) e.BeginLine = e.CurLine;
 			else
 			{
-				for (b = e.CurLine; b >= e.BeginLine; b--)
+				for (line = e.CurLine; line >= e.BeginLine; line--)
 				{
-					h += ScrLineHeight(b, true);
+					h += ScrLineHeight(line, true);
 					if (h > e.TerWinHeight) break;
 				}
-				if (b >= e.BeginLine) e.BeginLine = Math.Min(b + 1, e.CurLine);
+				if (line >= e.BeginLine) e.BeginLine = Math.Min(line + 1, e.CurLine);
 			}
 			e.CurRow = e.CurLine - e.BeginLine;
 			return PaintTer();
