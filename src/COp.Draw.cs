@@ -54,7 +54,7 @@ namespace CalvoTia.TE
 			e.CurBackColor = bg;
 			SetTextColor(gr, fg);
 			SetBkColor(gr, bg);
-			SetBkMode(gr, e.transparent ? 1 : 2);
+			SetBkMode(gr, e.transparent ? TERTRANSPARENT : TEROPAQUE);
 			return true;
 		}
 
@@ -99,7 +99,7 @@ namespace CalvoTia.TE
 			SetRect(out r, e.NextX, top, e.NextX + width, top + height);
 			WriteSpaceRect(gr, r);
 			StrTab tab = e.TerTab[e.PfmtId[e.text[line].pfmt].TabId];
-			int x0 = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].SpaceLeft, b = top + BaseY, x;
+			int x0 = e.frame[e.CurFrame].ScrX + e.frame[e.CurFrame].SpaceLeft, baseline = top + BaseY, x;
 			// Tab stops run left to right: the first one at or past the end of this tab is the one it reaches.
 			e.TabFlags = 0;
 			for (; e.NextTab < tab.count; e.NextTab++)
@@ -111,9 +111,9 @@ namespace CalvoTia.TE
 			if (True(e.TabFlags & 7) && width > 6)
 				using (Pen pen = new Pen(e.CurForeColor, Math.Max(1, e.TerFont[e.CurFmtId].TwipsSize / 240)))
 				{
-					if (True(e.TabFlags & 1)) for (x = r.left + 2; x < r.right - 3; x += 4) e.draw.OurDrawLine(gr, pen, x, b - 1, x + 1, b - 1);
-					else if (True(e.TabFlags & 2)) for (x = r.left + 2; x < r.right - 5; x += 6) e.draw.OurDrawLine(gr, pen, x, (y + 2 * b) / 3, x + 3, (y + 2 * b) / 3);
-					else e.draw.OurDrawLine(gr, pen, r.left, b + 1, r.right - 1, b + 1);
+					if (True(e.TabFlags & 1)) for (x = r.left + 2; x < r.right - 3; x += 4) e.draw.OurDrawLine(gr, pen, x, baseline - 1, x + 1, baseline - 1);
+					else if (True(e.TabFlags & 2)) for (x = r.left + 2; x < r.right - 5; x += 6) e.draw.OurDrawLine(gr, pen, x, (y + 2 * baseline) / 3, x + 3, (y + 2 * baseline) / 3);
+					else e.draw.OurDrawLine(gr, pen, r.left, baseline + 1, r.right - 1, baseline + 1);
 				}
 			e.NextX += width;
 			return true;
@@ -224,7 +224,7 @@ namespace CalvoTia.TE
 			{
 				RECT r;
 				SetRect(out r, x, y, x + sz.cx, y + sz.cy);
-				int mode = SetBkMode(gr, 1);	// the margin is painted already
+				int mode = SetBkMode(gr, TERTRANSPARENT);	// the margin is painted already
 				e.draw.OurExtTextOut(gr, x, y + BaseHeight - e.TerFont[fmt].BaseHeight, 0, r, s.ToCharArray(), s.Length, dx);
 				SetBkMode(gr, mode);
 			}
@@ -533,7 +533,7 @@ namespace CalvoTia.TE
 				e.CurFrame = 0;
 				int x = ColToUnits(e.CurCol, e.CurLine, 0), y = e.RowY[row];
 				e.CurFrame = save;
-				if (True(e.text[e.CurLine].flags2 & 32)) x = RtlX(x, 0, 0, default(StrLineSeg));
+				if (True(e.text[e.CurLine].flags2 & PFLAG_RTL_CONTEXT)) x = RtlX(x, 0, 0, default(StrLineSeg));
 				e.TerCaret.SetBounds(x - e.TerWinOrgX + e.TerWinRect.left, y - e.TerWinOrgY + e.TerWinRect.top, 1, Math.Max(1, e.RowY[row + 1] - y));
 				e.TerCaret.Visible = true;
 			}
@@ -596,7 +596,7 @@ namespace CalvoTia.TE
 			ushort[] cw = GetLineCharWidth(line);
 			int len = e.text[line].len, pos = ColToUnits(0, line, 0);
 			e.CurFrame = save;
-			if (True(e.text[line].flags2 & 32)) lx = RtlX(lx, 0, 0, default(StrLineSeg));
+			if (True(e.text[line].flags2 & PFLAG_RTL_CONTEXT)) lx = RtlX(lx, 0, 0, default(StrLineSeg));
 			while (col < len && lx >= pos + cw[col]) pos += cw[col++];
 			e.TerOpFlags &= ~0x80000u;
 			if (col >= len)

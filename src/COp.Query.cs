@@ -32,16 +32,16 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool ScrollText()
 		{
-			int b, h = 0;
+			int line, h = 0;
 			if (e.CurLine < e.BeginLine) e.BeginLine = e.CurLine;
 			else
 			{
-				for (b = e.CurLine; b >= e.BeginLine; b--)
+				for (line = e.CurLine; line >= e.BeginLine; line--)
 				{
-					h += ScrLineHeight(b, true);
+					h += ScrLineHeight(line, true);
 					if (h > e.TerWinHeight) break;
 				}
-				if (b >= e.BeginLine) e.BeginLine = Math.Min(b + 1, e.CurLine);
+				if (line >= e.BeginLine) e.BeginLine = Math.Min(line + 1, e.CurLine);
 			}
 			e.CurRow = e.CurLine - e.BeginLine;
 			return PaintTer();
@@ -64,7 +64,7 @@ namespace CalvoTia.TE
 		/// </summary>
 		internal bool LineSelected(int line)
 		{
-			if (e.HilightType == 0) return false;
+			if (e.HilightType == NO_HILIGHT) return false;
 			if (!e.HilightWithColCursor) return true;
 			int c = e.text[line].cid, col;
 			if (c <= 0) return false;
@@ -360,7 +360,7 @@ namespace CalvoTia.TE
 		{
 			ClsLinePtr t = e.text[line];
 			int n = t.len, w = 0, i;
-			while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == 15)) n--;
+			while (n > 0 && (IsBreakChar(t.txt[n - 1]) || t.txt[n - 1] == SOFT_RETURN_CHAR)) n--;
 			while (n > 0 && t.txt[n - 1] == ' ') n--;
 			ushort[] cw = GetLineCharWidth(line);
 			for (i = 0; i < n; i++) w += cw[i];
@@ -384,7 +384,7 @@ namespace CalvoTia.TE
 				char ch = t.txt[i];
 				f = t.fmt == null ? t.UniFmt : t.fmt[i];
 				if (HiddenText(f) || ch == '\t') continue;
-				if (e.ShowParaMark && (ch == e.ParaChar || ch == e.CellChar || ch == 15)) ch = '¶';
+				if (e.ShowParaMark && (ch == e.ParaChar || ch == e.CellChar || ch == SOFT_RETURN_CHAR)) ch = '¶';
 				if (True(e.TerFont[f].style & 196608)) ch = char.ToUpper(ch);
 				w = LwrCharWidth(f, true, ch);
 				if (t.tabw != null && i < t.tabw.CharFlagsLen)
@@ -461,7 +461,7 @@ namespace CalvoTia.TE
 		{
 			ClsLinePtr t = e.text[line];
 			List<StrLineSeg> segs = new List<StrLineSeg>();
-			bool rtl = True(t.flags2 & 32);
+			bool rtl = True(t.flags2 & PFLAG_RTL_CONTEXT);
 			for (int i = 0; i < t.len; i++)
 			{
 				char ch = t.txt[i];
@@ -573,8 +573,8 @@ namespace CalvoTia.TE
 				if (IsBreakChar(t.txt[i])) continue;
 				string s = null;
 				int id = e.TerFont[f].FieldId;
-				if (id == (int)RFC.FLD_PAGE) s = ((page > 0 ? page : t.page) + 1).ToString();
-				else if (id == (int)RFC.FLD_NUMPAGES) s = Math.Max(e.TotalPages, 1).ToString();
+				if (id == RFC.FLD_PAGE) s = ((page > 0 ? page : t.page) + 1).ToString();
+				else if (id == RFC.FLD_NUMPAGES) s = Math.Max(e.TotalPages, 1).ToString();
 				else if (id == 8) GetDateString(e.TerFont[f].FieldCode, out s, -1);	// DATE and TIME fields
 				if (string.IsNullOrEmpty(s) || s == new string(t.txt, i, j - i)) continue;
 				if (s.Length > j - i) MoveLineData(line, i, s.Length - (j - i), 'B');
