@@ -61,7 +61,7 @@ namespace CalvoTia.TE
 		internal static readonly float[] DefPaperHeight = { 11f, 17f, 14f, 10.5f, 16.54f, 11.69f, 8.27f, 10.12f, 9.5f };
 		internal static readonly int DefPaperCount = DefPaperSize.Length;
 
-		// Character style (int). Literals: 1/256 single/double underline, 2 bold, 4 italic, 16|32 sub/super,
+		// Character style (int). Bits: 1/256 single/double underline, 2 bold, 4 italic, 16|32 sub/super,
 		// 64 hidden, 128 picture, 2048 footnote text, 4096 pending footnote rest, 8192 box, 32768 endnote,
 		// 65536|131072 caps, 524288 double strike. The RTF_STYLE_* names are the same bits.
 		internal const int STYLE_ULINE = 1, STYLE_BOLD = 2, STYLE_ITAL = 4, STYLE_STRIKE = 8, STYLE_SUB = 16, STYLE_SUPER = 32, STYLE_HIDDEN = 64, STYLE_DBL_ULINE = 256;
@@ -70,7 +70,7 @@ namespace CalvoTia.TE
 		internal const int STYLE_NOTE_TEXT = STYLE_FOOTNOTE, RTF_STYLE_HIDDEN = STYLE_HIDDEN, RTF_STYLE_FOOTNOTE = STYLE_RTF_REST, RTF_STYLE_FOOTNOTE_CHAR_INSERTED = STYLE_FOOTNOTE;
 		internal const int FNOTEALL = STYLE_FOOTNOTE | STYLE_RTF_REST | STYLE_RTF_ENDNOTE | STYLE_NOTE_DEFINED, FNOTENONE = ~FNOTEALL;
 
-		// RTF group flags (gflags, uint). Literals: 1, 4096, 8192, 32768, 65536, 8388608, 2^27, 2^28.
+		// RTF group flags (gflags, uint). Bits: 1, 4096, 8192, 32768, 65536, 8388608, 2^27, 2^28.
 		internal const uint STYLE_RTF_XE = 2, RTF_STYLE = STYLE_RTF_XE, STYLE_RTF_DP = 4, STYLE_RTF_DO = STYLE_RTF_DP, STYLE_RTF_DP_FREE = STYLE_RTF_DP;	// \do sets the three together
 		internal const uint STYLE_RTF_CS = 8, RTF_STYLESHEET = 16, STYLE_RTF_BACKGROUND = 32, STYLE_RTF_FRM_H = 64, STYLE_RTF_FRM_V = 128, STYLE_RTF_SHPGRP = 256;
 		internal const uint STYLE_RTF_DP_GROUP = 512, STYLE_RTF_SEQ = 1024, STYLE_RTF_DP_DIMENSION = 2048, RTF_IN_SHAPE = 16384, STYLE_RTF_DP_TEXT = RTF_IN_SHAPE, RTF_IN_UPICT = RTF_IN_SHAPE;
@@ -79,20 +79,20 @@ namespace CalvoTia.TE
 		// \leveltext and \levelnumbers set 2^27 and 2^28: their \'hh bytes (length, level placeholders) are kept as text.
 		internal const uint RTF_TABBED_TEXT = 0x8000000, RTF_COLUMN_TEXT = 0x10000000;
 		internal const uint STYLE_RTF_SHAPE = 0x2000000, RTF_IN_INLINESHAPE = 0x20000000;
-		// Second group flags (gflags2, uint). Literals: 1, 16, 64.
+		// Second group flags (gflags2, uint). Bits: 1, 16, 64.
 		internal const uint RTF3_HDR_FTR = 4, RTF_EXACT_SIZE = RTF3_HDR_FTR, RTF3_NEST = 8, STYLE_RTF_TS = 32, RTF_GFLAG2_TEXT_BOX_BEGIN = 128;
 
-		// Paragraph flags (int). Literals: 8 bullet, 16..128 border sides, 65536 border between.
+		// Paragraph flags (int). Bits: 8 bullet, 16..128 border sides, 65536 border between.
 		internal const int PARA_ALIGN_CENTER = 1, PARA_ALIGN_RIGHT = 2, PARA_JUSTIFY = 4, PARA_BOX = 240, PARA_DBL_BORDER = 256, PARA_BOLD_BORDER = 512;
 		internal const int PARA_KEEP = 1024, PARA_ALIGN_LEFT = 2048, RTFLAG_HEADER = 4096, RTFLAG_FOOTER = 8192, PAGE_HDR_FTR = RTFLAG_HEADER | RTFLAG_FOOTER;
 		internal const int PARA_KEEP_NEXT = 16384, PARA_SPACE_100 = 32768, RTF_DEF_SPACE_BEFORE = 0x20000, RTF_DEF_SPACE_AFTER = 0x40000;
 		internal const int RTFLAG_LIST_TABLE = 0x80000, RTFLAG_LIST_OVERRIDE_TABLE = 0x100000;
-		// Paragraph pflags (int). Literals: 1 in frame, 2 in cell; 32 is widow/orphan control.
+		// Paragraph pflags (int). Bits: 1 in frame, 2 in cell; 32 is widow/orphan control.
 		internal const int PARA_PAGE_BREAK_BEFORE = 4, PARA_AUTO_WIDTH = 8, PARA_ORPHANS = 32, PFLAG_STYLES = PARA_PAGE_BREAK_BEFORE | PARA_AUTO_WIDTH | PARA_ORPHANS;
-		internal const int PFLAG_RTL_CONTEXT = 32;	// line flags2: right-to-left line (CDraw also tests 32)
+		internal const int PFLAG_RTL_CONTEXT = 32;	// line flags2: right-to-left line
 
 		// Frame flags: group FrmFlags, shape FrmFlags and ParaFrame flags share one space (int).
-		// Literals: 1 page x, 2 framed, 4/8 right/center, 32/64 page/margin y, 128 text box, 256 line,
+		// Bits: 1 page x, 2 framed, 4/8 right/center, 32/64 page/margin y, 128 text box, 256 line,
 		// 512 rect, 1024 border, 2048 dotted, 8192 wrap none, 8388608 fill picture, and 16, 131072..2^30.
 		internal const int FHPOS_PAGE = 1, FRMFLAG_PARENT_HREL = FHPOS_PAGE, FWRAP_AROUND = 2, FHPOS_RIGHT = 4, FHPOS_CENTER = 8, FVPOS_PAGE = 32, FVPOS_MARGIN = 64;
 		internal const int FFLAGS_TEXT_BOX = 128, FFLAGS_LINE = 256, FFLAGS_RECT = 512, FRMFLAG_NO_FILL = 1024, FRMFLAG_ALLOW_NO_BORDER = 2048, FWRAP_NONE = 8192;
@@ -102,30 +102,30 @@ namespace CalvoTia.TE
 		// Screen frame flags (int): side bits 32 right, 64 left, 128 bottom, 256 top; MAX_FONTS thick.
 		internal const int MAX_FONTS = 512, FRAME_BORDER = 32 | 64 | 128 | 256 | MAX_FONTS;
 
-		// Reader flags (ClsRtf.flags, uint). Literals: 4 in table, 8/16 no row/cell slot, 64, 128,
+		// Reader flags (ClsRtf.flags, uint). Bits: 4 in table, 8/16 no row/cell slot, 64, 128,
 		// 1024/2048 header/footer read, 4096, 8192, 16384 picture wanted, 32768.
 		internal const uint RTFLAG_CELL_MERGE_RIGHT = 1, RTFLAG_NO_ROW_CELL = 2, RTFLAG_TABLE = 4, RTFLAG_OBJECT = 32, RTFLAG_PICT = 16384;
 		internal const uint RTFFLAG_INSERT_RESETINS = 256, RTFFLAG_MAC = 512, RTFFLAG_PAGEBREAK = 0x10000;
-		// ClsRtf.flags1 (uint). Literals: 4, 8|16 first header/footer read, 32, 64, 128 \sssubtable, 16384,
+		// ClsRtf.flags1 (uint). Bits: 4, 8|16 first header/footer read, 32, 64, 128 \sssubtable, 16384,
 		// 32768 header or footer read.
 		internal const uint RTFLAG1_HDR_RIGHT = 1, RTFLAG1_FIRST_HDR_LEFT = 2, RTFLAG1_FIRST_HDR = 8, RTFLAG1_FIRST_FTR = 16, RTFLAG1_SSNEST = 128;
 		internal const uint RTFLAG1_FTR_RIGHT = 1024, RTFLAG1_FIRST_FTR_LEFT = 2048, RTFLAG1_CELL_MERGE_DOWN = 4096, RTFLAG1_IGNORE_HDR_FTR = 8192;
 		internal const uint RTFLAG1_HDR = 32768, RTFLAG1_FTR = RTFLAG1_HDR, RTFLAG1_MIRROR_MARGINS = 0x10000;
 		internal const uint RTFFLAG1_IMPORT_HF = 0x20000, RTFFLAG1_KEEP_SPACE = 0x40000, RTFFLAG1_TABLE_BEGIN = 0x80000;
-		// ClsRtf.flags2 (uint). Literals: 1, 8, 16, 32, 64, 128.
+		// ClsRtf.flags2 (uint). Bits: 1, 8, 16, 32, 64, 128.
 		internal const uint RTF2_MARGIN = 2, RTF2_PAPER_SIZE = 4, RTF2_NOTE = 256, RTF2_FOOTNOTE = 512, RTF2_FTN_NBR = 1024;
 
 		// Line flags (uint). Text lines use literals 1, 2, 4, 128, 2048, 16384, 65536 and up; a header
 		// or footer marker line carries LFLAG_HDRS or the footer bit. LFLAG_FHDR_FFTR is RTFLAG1_FIRST_*.
 		internal const uint LFLAG_HDRS = 0x100, LFLAG_HDRS_FTRS = 0x300, LFLAG_HDR_FTR = LFLAG_HDRS_FTRS, LFLAG_FHDR_FFTR = 0x18;
-		// Table row flags (uint). Literals: 16384 row loaded before the read, 32768, 2097152 fixed width
+		// Table row flags (uint). Bits: 16384 row loaded before the read, 32768, 2097152 fixed width
 		// (\trftsWidth3); LFLAG_HDR_FTR is the autofit bit pair there.
 		internal const uint LFLAG_CELL_ALIGN_CENTER = 32, LFLAG_CELL_ALIGN_RIGHT = 64, LFLAG_RTF_ROW = 16384, LFLAG_HEADER_ROW = 0x80000;
 		internal const uint LFLAG_PERCENT_W = 0x200000, LFLAG_NO_OVERLAP = 0x400000;
 		internal const uint CELL_CENTER = 4096, CELL_BOTTOM = 8192, CELL_SS_ALIGN_BOTTOM = 16384, CELL_PATTERN_CLR = 65536;	// copied to the cell (mask 94208)
 		internal const uint CLAUX_RTF_CELL = 8, ROWAUX_BORDER_ATTR = 2;
 
-		// Section flags (uint). Literals: 4, 512 line numbering (\linemod).
+		// Section flags (uint). Bits: 4, 512 line numbering (\linemod).
 		internal const uint SECT_NEW_PAGE = 1, SECT_PAGE_START = 2, SECT_DIFF_FIRST_HDR_FTR = 8, SECT_DIFF_EVEN_ODD_PG = 16, SECT_TOP_MARGIN = 32, SECT_BOT_MARGIN = 64;
 		internal const uint SECT_CENTER_PAGE = 128, SECT_BOT_ALIGN = 256, SECT_STEP = 512, SECT_COL_LINE = 1024, SECT_FIX_LINES = 2048, SECT_HDR_BORDER = 4096, SECT_FTR_BORDER = 8192;
 
@@ -135,7 +135,7 @@ namespace CalvoTia.TE
 
 		/// <summary>RTF cell border slots of StrRtfGroup.BorderWidth/BorderColor.</summary>
 		internal static class RTFCELL { internal const int TOP = 4, BOTTOM = 5, LEFT = 6, RIGHT = 7; }
-		/// <summary>Table cell flags (cell.flags). Literals: 4, 16, 1024, 131072 and the CELL_* bits.</summary>
+		/// <summary>Table cell flags (cell.flags). Bits: 4, 16, 1024, 131072 and the CELL_* bits.</summary>
 		internal static class CFLAG { internal const uint INVALID = 1, HTML = 2, FIXCELLWIDTH = 8, CFWCHANGED = 32, PAGEBREAKBEFORE = 64, CELLKEEP = 128; }
 		/// <summary>Cell border sides (cell.border), in BorderWidth order: left, top, right, bottom.</summary>
 		internal static class CBD { internal const int LFT = 1, TOP = 2, RGT = 4, BOT = 8; }
