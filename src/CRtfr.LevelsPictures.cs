@@ -592,8 +592,8 @@ namespace CalvoTia.TE {
 		internal bool InitGroupFromStyle(ClsRtf rtf, int id, int type, bool initialize) {
 			int i;
 			var group = GetRtfGroup(rtf);
-			var object2 = rtf.group[rtf.GroupLevel];
-			if ((object2.style & FNOTEALL) != 0) {
+			var pGroup = rtf.group[rtf.GroupLevel];
+			if ((pGroup.style & FNOTEALL) != 0) {
 				return true;
 			}
 			if (id >= group.RtfSID.Length) {
@@ -607,50 +607,50 @@ namespace CalvoTia.TE {
 				return true;
 			}
 			if (type == 2) {
-				object2.ParaStyId = id;
+				pGroup.ParaStyId = id;
 			}
 			else {
-				object2.CharStyId = id;
+				pGroup.CharStyId = id;
 			}
 			// Without initialize, only the style id is recorded.
 			if (!initialize) {
-				rtf.group[rtf.GroupLevel] = object2;
+				rtf.group[rtf.GroupLevel] = pGroup;
 				return true;
 			}
 			// An empty face or a zero size keeps the value the group already has.
 			if (e.StyleId[id].TypeFace.Length > 0) {
-				object2.TypeFace = e.StyleId[id].TypeFace;
+				pGroup.TypeFace = e.StyleId[id].TypeFace;
 			}
 			if (e.StyleId[id].TwipsSize > 0) {
 				// For example, TwipsSize 240 gives 24.
-				object2.PointSize2 = e.StyleId[id].TwipsSize / 10;
+				pGroup.PointSize2 = e.StyleId[id].TwipsSize / 10;
 			}
 			// The FNOTEALL bits come from the group, not from the style.
-			object2.style = e.StyleId[id].style | (object2.style & FNOTEALL);
-			object2.TextColor = e.StyleId[id].TextColor;
-			object2.TextBkColor = e.StyleId[id].TextBkColor;
-			object2.UlineColor = e.StyleId[id].UlineColor;
-			object2.expand = e.StyleId[id].expand;
-			object2.CharScaleX = e.StyleId[id].CharScaleX;
-			object2.offset = e.StyleId[id].offset;
+			pGroup.style = e.StyleId[id].style | (pGroup.style & FNOTEALL);
+			pGroup.TextColor = e.StyleId[id].TextColor;
+			pGroup.TextBkColor = e.StyleId[id].TextBkColor;
+			pGroup.UlineColor = e.StyleId[id].UlineColor;
+			pGroup.expand = e.StyleId[id].expand;
+			pGroup.CharScaleX = e.StyleId[id].CharScaleX;
+			pGroup.offset = e.StyleId[id].offset;
 			if (type == 2) {
-				object2.LeftIndent = e.StyleId[id].LeftIndentTwips;
-				object2.RightIndent = e.StyleId[id].RightIndentTwips;
-				object2.FirstIndent = e.StyleId[id].FirstIndentTwips;
-				object2.flags |= e.StyleId[id].ParaFlags;
-				object2.pflags |= e.StyleId[id].pflags;
-				object2.ParShading = e.StyleId[id].shading;
-				object2.SpaceBefore = e.StyleId[id].SpaceBefore;
-				object2.SpaceAfter = e.StyleId[id].SpaceAfter;
-				object2.SpaceBetween = e.StyleId[id].SpaceBetween;
-				object2.LineSpacing = e.StyleId[id].LineSpacing;
-				object2.ParaBkColor = e.StyleId[id].ParaBkColor;
-				object2.ParaBorderColor = e.StyleId[id].ParaBorderColor;
-				object2.OutlineLevel = e.StyleId[id].OutlineLevel;
+				pGroup.LeftIndent = e.StyleId[id].LeftIndentTwips;
+				pGroup.RightIndent = e.StyleId[id].RightIndentTwips;
+				pGroup.FirstIndent = e.StyleId[id].FirstIndentTwips;
+				pGroup.flags |= e.StyleId[id].ParaFlags;
+				pGroup.pflags |= e.StyleId[id].pflags;
+				pGroup.ParShading = e.StyleId[id].shading;
+				pGroup.SpaceBefore = e.StyleId[id].SpaceBefore;
+				pGroup.SpaceAfter = e.StyleId[id].SpaceAfter;
+				pGroup.SpaceBetween = e.StyleId[id].SpaceBetween;
+				pGroup.LineSpacing = e.StyleId[id].LineSpacing;
+				pGroup.ParaBkColor = e.StyleId[id].ParaBkColor;
+				pGroup.ParaBorderColor = e.StyleId[id].ParaBorderColor;
+				pGroup.OutlineLevel = e.StyleId[id].OutlineLevel;
 				i = e.StyleId[id].TabId;
-				object2.tab = e.TerTab[i].Copy();
+				pGroup.tab = e.TerTab[i].Copy();
 			}
-			rtf.group[rtf.GroupLevel] = object2;
+			rtf.group[rtf.GroupLevel] = pGroup;
 			return true;
 		}
 		#endregion
