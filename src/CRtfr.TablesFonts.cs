@@ -12,7 +12,7 @@ namespace CalvoTia.TE
 		internal bool SetRtfRowDefault(tc.ClsRtf rtf, tc.StrRtfGroup[] group, int CurGroup)
 		{
 			// A skipped or truncated table takes no more rows; true keeps reading going past it.
-			if (tc.True(rtf.flags & (uint)(tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE))) return true;
+			if (tc.True(rtf.flags & (tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE))) return true;
 			int j, l, n, p, s, cell;
 			bool PastingColumn;
 			int InitLevel, CurLevel;
@@ -36,7 +36,7 @@ namespace CalvoTia.TE
 			// A row already finalized is being defined again: its cells are reused in order, so
 			// only the last-cell pointer and the group cell defaults are reset, and REFRESHCONTPTR
 			// tells CreateRtfCell to walk the existing cells.
-			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.FINALIZED))
+			if (tc.True(e.TableAux[e.RtfCurRowId].flags & tc.TBLAUX.FINALIZED))
 			{
 				cell = e.TableRow[e.RtfCurRowId].FirstCell;
 				while (cell > 0 && tc.True(e.cell[cell].flags & tc.CFLAG.INVALID)) cell = e.cell[cell].NextCell;
@@ -48,15 +48,15 @@ namespace CalvoTia.TE
 				// sides and slots 6 and 7 for the margin.
 				for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
 				for (s = 0; s < 19; s++) group[CurGroup].BorderColor[s] = tc.CLR_AUTO;
-				group[CurGroup].CellShading = (int)0;
+				group[CurGroup].CellShading = 0;
 				group[CurGroup].CellPatBC = tc.CLR_WHITE;
 				group[CurGroup].CellPatFC = Color.Black;
-				group[CurGroup].CellColSpan = (int)1;
-				group[CurGroup].TextAngle = (int)0;
-				group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
+				group[CurGroup].CellColSpan = 1;
+				group[CurGroup].TextAngle = 0;
+				group[CurGroup].CellBorderType = tc.BRD_OPTION_DEFAULT;
 				// -1 marks padding as unset; CreateRtfCell then takes the padding from the row.
 				group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = -1;
-				e.TableAux[e.RtfCurRowId].flags |= (uint)tc.TBLAUX.REFRESHCONTPTR;
+				e.TableAux[e.RtfCurRowId].flags |= tc.TBLAUX.REFRESHCONTPTR;
 				return true;
 			}
 			l = e.RtfCurRowId;
@@ -64,9 +64,9 @@ namespace CalvoTia.TE
 			{
 				// A virtual row keeps its cells and is only marked to reuse them; otherwise every
 				// valid cell is removed so the row gets new cells.
-				if (tc.True(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL))
+				if (tc.True(e.TableAux[l].flags & tc.TBLAUX.VIRTUAL))
 				{
-					e.TableAux[l].flags |= (uint)tc.TBLAUX.REFRESHCONTPTR;
+					e.TableAux[l].flags |= tc.TBLAUX.REFRESHCONTPTR;
 				}
 				else
 				{
@@ -92,9 +92,9 @@ namespace CalvoTia.TE
 					e.TableRow[l].InUse = true;
 					e.TableRow[l].PrevRow = (short)n;
 					e.TableRow[l].NextRow = (short)p;
-					e.TableRow[l].flags = tc.ResetUintFlag(ref e.TableRow[l].flags, (uint)tc.RFLAGS.RESTOREWIDTHS);
+					e.TableRow[l].flags = tc.ResetUintFlag(ref e.TableRow[l].flags, tc.RFLAGS.RESTOREWIDTHS);
 					e.TableRow[l].CellMargin = 0;
-					e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = (int)-1;
+					e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = -1;
 				}
 				e.TableRow[l].MinHeight = 0;
 			}
@@ -112,26 +112,26 @@ namespace CalvoTia.TE
 				e.TableRow[l].FirstCell = (short)-1;
 				e.TableRow[l].NextRow = (short)-1;
 				e.TableRow[l].CellMargin = 0;
-				e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = (int)-1;
+				e.TableRow[l].LeftPad = e.TableRow[l].RightPad = e.TableRow[l].TopPad = e.TableRow[l].BotPad = -1;
 				// -2 marks the row band as not yet assigned, both on the row and in the group.
 				e.TableAux[l].RowBand = -2;
 				group[CurGroup].RowBand = -2;
 				// A pending row-keep request is used once, by this row only, and then cleared.
-				if (tc.True(rtf.flags1 & (uint)tc.RTF1.PRESROWKEEP))
+				if (tc.True(rtf.flags1 & tc.RTF1.PRESROWKEEP))
 				{
-					e.TableRow[l].flags |= (uint)tc.RFLAGS.ROWKEEP;
-					tc.ResetUintFlag(ref rtf.flags1, (uint)tc.RTF1.PRESROWKEEP);
+					e.TableRow[l].flags |= tc.RFLAGS.ROWKEEP;
+					tc.ResetUintFlag(ref rtf.flags1, tc.RTF1.PRESROWKEEP);
 				}
 			}
 			else return false;	// no row slot: out of memory
-			if (tc.True(e.TerFlags7 & (uint)tc.TFLAG7.DEFAULTRTL))
+			if (tc.True(e.TerFlags7 & tc.TFLAG7.DEFAULTRTL))
 				e.TableRow[l].flow = (byte)tc.TEFLOW.RTL;
 			// The column-paste case applies only to rows that hold RESTOREWIDTHS and have a valid
 			// starting column.
 			PastingColumn = (rtf.PastingColumn && rtf.InitTblCol >= 0 && tc.True(e.TableRow[l].flags & tc.RFLAGS.RESTOREWIDTHS));
 			// A virtual row keeps its current cell so the reused cells continue from where they
 			// were.
-			if (tc.False(e.TableAux[l].flags & (uint)tc.TBLAUX.VIRTUAL)) e.RtfCurCellId = 0;
+			if (tc.False(e.TableAux[l].flags & tc.TBLAUX.VIRTUAL)) e.RtfCurCellId = 0;
 			e.RtfLastCellX = 0;
 			if (PastingColumn)
 			{
@@ -151,15 +151,15 @@ namespace CalvoTia.TE
 			}
 			for (s = 0; s < 19; s++) group[CurGroup].BorderWidth[s] = 0;
 			for (s = 0; s < 19; s++) group[CurGroup].BorderColor[s] = tc.CLR_AUTO;
-			group[CurGroup].CellShading = (int)0;
+			group[CurGroup].CellShading = 0;
 			group[CurGroup].CellPatBC = tc.CLR_WHITE;
 			group[CurGroup].CellPatFC = Color.Black;
-			group[CurGroup].CellColSpan = (int)1;
-			group[CurGroup].TextAngle = (int)0;
-			group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
-			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = (int)-1;
+			group[CurGroup].CellColSpan = 1;
+			group[CurGroup].TextAngle = 0;
+			group[CurGroup].CellBorderType = tc.BRD_OPTION_DEFAULT;
+			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = -1;
 			// Marking the row finalized makes a repeated row definition take the reuse path above.
-			e.TableAux[e.RtfCurRowId].flags |= (uint)tc.TBLAUX.FINALIZED;
+			e.TableAux[e.RtfCurRowId].flags |= tc.TBLAUX.FINALIZED;
 			rtf.TableRead = true;
 			return true;
 		}
@@ -173,13 +173,13 @@ namespace CalvoTia.TE
 			if (tc.True(group[CurGroup].FrmFlags & (uint)tc.GFRM2.INTABLE)) rtf.TableInFrame = true;
 			// For later input types, when non-table text just ended a line that is not part of a
 			// segment chain, a paragraph mark is sent first so the table starts on its own line.
-			if (e.RtfInput >= (int)tc.RTF_INPUT.WORDPADWRITE2 && e.RtfInput != (int)tc.RTF_INPUT.WORD0 && tc.False(rtf.flags1 & (uint)tc.RTF1.BODYTEXT)
+			if (e.RtfInput >= tc.RTF_INPUT.WORDPADWRITE2 && e.RtfInput != tc.RTF_INPUT.WORD0 && tc.False(rtf.flags1 & tc.RTF1.BODYTEXT)
 				&& e.RtfCurCellId == 0 && e.CurLine > 0 && e.text[e.CurLine - 1].len > 0 && e.text[e.CurLine - 1].cid == 0 &&
-				tc.False(e.text[e.CurLine - 1].flags & ((uint)tc.TFLAG.FIRSTSEG | (uint)tc.TFLAG.CONTSEG)))
+				tc.False(e.text[e.CurLine - 1].flags & (tc.TFLAG.FIRSTSEG | tc.TFLAG.CONTSEG)))
 			{
 				rtf.OutBuf += new string(e.ParaChar, 1);
 				rtf.OutBufLen++;
-				if (!SendRtfText(rtf)) { ResultCode = (int)rtf.RtfResult.TABLE_ERR; return false; }
+				if (!SendRtfText(rtf)) { ResultCode = rtf.RtfResult.TABLE_ERR; return false; }
 			}
 			// A column paste must start with a table; text read before the first table stops the
 			// reading here.
@@ -191,7 +191,7 @@ namespace CalvoTia.TE
 				MessageBeep(0);
 				return false;
 			}
-			if (tc.False(group[CurGroup].gflags & (uint)tc.RTFGRP.PLAINTEXT) && tc.False(rtf.flags1 & (uint)tc.RTF1.PASTEDTABLE))
+			if (tc.False(group[CurGroup].gflags & tc.RTFGRP.PLAINTEXT) && tc.False(rtf.flags1 & tc.RTF1.PASTEDTABLE))
 			{
 				// The group level is one below the start level when the table is not embedded, and
 				// the table level is changed only when it differs.
@@ -201,14 +201,14 @@ namespace CalvoTia.TE
 				if (rtf.CurTblLevel != group[CurGroup].level)
 					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, rtf.CurTblLevel);
 			}
-			if (tc.True(group[CurGroup].gflags2 & (uint)tc.RTFGRP2.DFRMTXT) && tc.False(rtf.flags1 & (uint)tc.RTF1.PASTEDTABLE))
+			if (tc.True(group[CurGroup].gflags2 & tc.RTFGRP2.DFRMTXT) && tc.False(rtf.flags1 & tc.RTF1.PASTEDTABLE))
 			{
 				if (rtf.CurTblLevel != group[CurGroup].level)
 					SetRtfTblLevel(rtf, CurGroup, group[CurGroup].level, rtf.CurTblLevel);
 			}
 			if (SetRtfRowDefault(rtf, group, CurGroup) == false)
 			{
-				ResultCode = (int)rtf.RtfResult.OUTOFMEM;
+				ResultCode = rtf.RtfResult.OUTOFMEM;
 				return false;
 			}
 			rtf.SkipSpaces = true;
@@ -228,7 +228,7 @@ namespace CalvoTia.TE
 			WidthRule = group[CurGroup].clftsWidth;
 			group[CurGroup].clwWidth = 0;
 			group[CurGroup].clftsWidth = 0;
-			if (tc.True(rtf.flags & ((uint)tc.RTF.SKIPPINGTBL | (uint)tc.RTF.TRUNCTABLE))) return true; //truncated table
+			if (tc.True(rtf.flags & (tc.RTF.SKIPPINGTBL | tc.RTF.TRUNCTABLE))) return true; //truncated table
 
 			int ResultCode;
 			if (e.RtfCurRowId == 0)
@@ -246,13 +246,13 @@ namespace CalvoTia.TE
 			s = -1;
 			// When a finalized row is being defined again, the next existing cell after
 			// RtfLastCellX is reused; an invalid one forces a new slot.
-			if (tc.True(e.TableAux[e.RtfCurRowId].flags & (uint)tc.TBLAUX.REFRESHCONTPTR))
+			if (tc.True(e.TableAux[e.RtfCurRowId].flags & tc.TBLAUX.REFRESHCONTPTR))
 			{
 				if (e.RtfLastCellX == 0) s = e.TableRow[e.RtfCurRowId].FirstCell;
 				else
 				{
 					s = e.cell[e.RtfLastCellX].NextCell;
-					if (s > 0 && tc.True(e.cell[s].flags & (uint)tc.CFLAG.INVALID)) s = -1;
+					if (s > 0 && tc.True(e.cell[s].flags & tc.CFLAG.INVALID)) s = -1;
 				}
 			}
 			if (s <= 0)
@@ -260,7 +260,7 @@ namespace CalvoTia.TE
 				if ((s = GetCellSlot(false)) <= 0)
 				{
 					PrintError(tc.ERR_LIMIT_CELLS, null);
-					rtf.flags |= (uint)tc.RTF.TRUNCTABLE;
+					rtf.flags |= tc.RTF.TRUNCTABLE;
 					return true;
 				}
 				NewCell = true;
@@ -271,7 +271,7 @@ namespace CalvoTia.TE
 				// The new cell's parent is the current cell one table level up; that parent's row
 				// is flagged so nesting is written out.
 				e.cell[s].ParentCell = (parent = rtf.TblLevel[rtf.CurTblLevel - 1].CurCellId);
-				if (e.HtmlMode) e.cell[s].flags |= (uint)tc.CFLAG.HTML;
+				if (e.HtmlMode) e.cell[s].flags |= tc.CFLAG.HTML;
 				if (parent > 0)
 				{
 					ParentRow = e.cell[parent].row;
@@ -312,22 +312,22 @@ namespace CalvoTia.TE
 				e.cell[s].BotPad = (int)e.TableRow[e.RtfCurRowId].BotPad;
 			}
 			e.cell[s].border = (byte)0;
-			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.LEFT])) e.cell[s].border |= (byte)tc.CBD.LFT;
-			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.TOP])) e.cell[s].border |= (byte)tc.CBD.TOP;
-			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.RIGHT])) e.cell[s].border |= (byte)tc.CBD.RGT;
-			if (tc.True(group[CurGroup].BorderWidth[(int)tc.RTFCELL.BOTTOM])) e.cell[s].border |= (byte)tc.CBD.BOT;
+			if (tc.True(group[CurGroup].BorderWidth[tc.RTFCELL.LEFT])) e.cell[s].border |= (byte)tc.CBD.LFT;
+			if (tc.True(group[CurGroup].BorderWidth[tc.RTFCELL.TOP])) e.cell[s].border |= (byte)tc.CBD.TOP;
+			if (tc.True(group[CurGroup].BorderWidth[tc.RTFCELL.RIGHT])) e.cell[s].border |= (byte)tc.CBD.RGT;
+			if (tc.True(group[CurGroup].BorderWidth[tc.RTFCELL.BOTTOM])) e.cell[s].border |= (byte)tc.CBD.BOT;
 			if (tc.True(e.cell[s].border & (byte)tc.CBD.LFT))
-				e.cell[s].BorderWidth[0] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.LEFT];
+				e.cell[s].BorderWidth[0] = (byte)group[CurGroup].BorderWidth[tc.RTFCELL.LEFT];
 			if (tc.True(e.cell[s].border & (byte)tc.CBD.TOP))
-				e.cell[s].BorderWidth[1] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.TOP];
+				e.cell[s].BorderWidth[1] = (byte)group[CurGroup].BorderWidth[tc.RTFCELL.TOP];
 			if (tc.True(e.cell[s].border & (byte)tc.CBD.RGT))
-				e.cell[s].BorderWidth[2] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.RIGHT];
+				e.cell[s].BorderWidth[2] = (byte)group[CurGroup].BorderWidth[tc.RTFCELL.RIGHT];
 			if (tc.True(e.cell[s].border & (byte)tc.CBD.BOT))
-				e.cell[s].BorderWidth[3] = (byte)group[CurGroup].BorderWidth[(int)tc.RTFCELL.BOTTOM];
-			e.cell[s].BorderColor[0] = group[CurGroup].BorderColor[(int)tc.RTFCELL.LEFT];
-			e.cell[s].BorderColor[1] = group[CurGroup].BorderColor[(int)tc.RTFCELL.TOP];
-			e.cell[s].BorderColor[2] = group[CurGroup].BorderColor[(int)tc.RTFCELL.RIGHT];
-			e.cell[s].BorderColor[3] = group[CurGroup].BorderColor[(int)tc.RTFCELL.BOTTOM];
+				e.cell[s].BorderWidth[3] = (byte)group[CurGroup].BorderWidth[tc.RTFCELL.BOTTOM];
+			e.cell[s].BorderColor[0] = group[CurGroup].BorderColor[tc.RTFCELL.LEFT];
+			e.cell[s].BorderColor[1] = group[CurGroup].BorderColor[tc.RTFCELL.TOP];
+			e.cell[s].BorderColor[2] = group[CurGroup].BorderColor[tc.RTFCELL.RIGHT];
+			e.cell[s].BorderColor[3] = group[CurGroup].BorderColor[tc.RTFCELL.BOTTOM];
 			// Clears the four side borders so the next cell does not inherit them; the other
 			// border slots stay for the row.
 			for (j = 0; j < 4; j++)  //reset cell border vars for next cell
@@ -346,14 +346,14 @@ namespace CalvoTia.TE
 			}
 			if (group[CurGroup].CellColSpan > 0) e.cell[s].ColSpan = (ushort)group[CurGroup].CellColSpan;
 			e.cell[s].TextAngle = (short)group[CurGroup].TextAngle;
-			group[CurGroup].CellShading = (int)0;
+			group[CurGroup].CellShading = 0;
 			group[CurGroup].CellPatBC = tc.CLR_WHITE;
 			group[CurGroup].CellPatFC = Color.Black;
-			group[CurGroup].CellColSpan = (int)1;
-			group[CurGroup].TextAngle = (int)0;
-			group[CurGroup].CellBorderType = (int)tc.BRD_OPTION_DEFAULT;
-			group[CurGroup].CellMargin = (int)0;
-			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = (int)-1;
+			group[CurGroup].CellColSpan = 1;
+			group[CurGroup].TextAngle = 0;
+			group[CurGroup].CellBorderType = tc.BRD_OPTION_DEFAULT;
+			group[CurGroup].CellMargin = 0;
+			group[CurGroup].ClLeftPad = group[CurGroup].ClRightPad = group[CurGroup].ClTopPad = group[CurGroup].ClBotPad = -1;
 			// Only the cell flag bits in this mask are copied from the group, and they are cleared
 			// from the group after use.
 			n = 94208;
@@ -391,7 +391,7 @@ namespace CalvoTia.TE
 			}
 			else if (WidthRule == tc.CLW_RULE.AUTO)  //auto width
 			{
-				e.cell[s].flags |= (uint)(tc.CFLAG.FIXCELLWIDTH | tc.CFLAG.CFWCHANGED);
+				e.cell[s].flags |= (tc.CFLAG.FIXCELLWIDTH | tc.CFLAG.CFWCHANGED);
 				e.ReformatTable = true;
 			}
 			// An auto-width cell keeps no fixed width; every other cell fixes its current width.
@@ -401,18 +401,18 @@ namespace CalvoTia.TE
 			rtf.PrevCellX = RightX;
 			e.RtfLastCellX = s;
 			// The page-break and keep requests apply once, to this cell only.
-			if (tc.True(rtf.flags & (uint)tc.RTF.INITPCELL))
+			if (tc.True(rtf.flags & tc.RTF.INITPCELL))
 			{
-				e.cell[s].flags |= (uint)tc.CFLAG.PAGEBREAKBEFORE;
-				rtf.flags = tc.ResetUintFlag(ref rtf.flags, (uint)tc.RTF.INITPCELL);
+				e.cell[s].flags |= tc.CFLAG.PAGEBREAKBEFORE;
+				rtf.flags = tc.ResetUintFlag(ref rtf.flags, tc.RTF.INITPCELL);
 			}
-			else tc.ResetUintFlag(ref e.cell[s].flags, (uint)tc.CFLAG.PAGEBREAKBEFORE);
-			if (tc.True(rtf.flags1 & (uint)tc.RTF1.PCELLKEEP))
+			else tc.ResetUintFlag(ref e.cell[s].flags, tc.CFLAG.PAGEBREAKBEFORE);
+			if (tc.True(rtf.flags1 & tc.RTF1.PCELLKEEP))
 			{
-				e.cell[s].flags |= (uint)tc.CFLAG.CELLKEEP;
-				rtf.flags1 = tc.ResetUintFlag(ref rtf.flags1, (uint)tc.RTF1.PCELLKEEP);
+				e.cell[s].flags |= tc.CFLAG.CELLKEEP;
+				rtf.flags1 = tc.ResetUintFlag(ref rtf.flags1, tc.RTF1.PCELLKEEP);
 			}
-			else tc.ResetUintFlag(ref e.cell[s].flags, (uint)tc.CFLAG.CELLKEEP);
+			else tc.ResetUintFlag(ref e.cell[s].flags, tc.CFLAG.CELLKEEP);
 			return true;
 		}
 
@@ -442,10 +442,10 @@ namespace CalvoTia.TE
 				return true;
 			}
 			// The text is left in OutBuf here, unlike the other early returns.
-			if (tc.True(rtf.group[rtf.GroupLevel].gflags & (uint)tc.RTFGRP.SHPTEXT)) return true; //text either processed or ignored
+			if (tc.True(rtf.group[rtf.GroupLevel].gflags & tc.RTFGRP.SHPTEXT)) return true; //text either processed or ignored
 			// Text inside a form item is added to that form's starting text and not put into the
 			// document.
-			if (tc.True(grp.gflags & (uint)tc.RTFGRP.FORMITEM) && rtf.pict >= 0 && rtf.pict < e.TotalFonts && e.TerFont[rtf.pict].InUse &&
+			if (tc.True(grp.gflags & tc.RTFGRP.FORMITEM) && rtf.pict >= 0 && rtf.pict < e.TotalFonts && e.TerFont[rtf.pict].InUse &&
 				tc.True(e.TerFont[rtf.pict].style & (uint)tc.FS.FORMITEM))
 			{
 				tc.ClsForm ff = e.TerFont[rtf.pict].form;
@@ -479,8 +479,8 @@ namespace CalvoTia.TE
 				rtf.OutBufLen = 0;
 			}
 			rtf.OutBufHasUnicode = false;
-			rtf.flags |= (uint)tc.RTF.PTEXT;
-			rtf.flags1 |= (uint)tc.RTF1.BODYTEXT;
+			rtf.flags |= tc.RTF.PTEXT;
+			rtf.flags1 |= tc.RTF1.BODYTEXT;
 			return rc;
 		}
 		/// <summary>
@@ -492,7 +492,7 @@ namespace CalvoTia.TE
 		{
 			tc.StrRtfGroup grp = GetRtfGroup(rtf);
 			int j, fi, df;
-			if (tc.False(grp.gflags2 & (uint)tc.RTFGRP2.DEFFSET))
+			if (tc.False(grp.gflags2 & tc.RTFGRP2.DEFFSET))
 			{
 				// \f0 \f12 \f55
 				df = rtf.group[rtf.GroupLevel].DefFont;
@@ -512,7 +512,7 @@ namespace CalvoTia.TE
 				for (j = rtf.group[rtf.GroupLevel].RtfGroup; j <= rtf.GroupLevel; j++)
 				{
 					rtf.group[j].DefFont = fi;
-					rtf.group[j].gflags2 |= (uint)tc.RTFGRP2.DEFFSET;
+					rtf.group[j].gflags2 |= tc.RTFGRP2.DEFFSET;
 				}
 			}
 			fi = rtf.group[rtf.GroupLevel].DefFont;
